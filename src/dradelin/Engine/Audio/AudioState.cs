@@ -1,0 +1,10 @@
+namespace dradelin.Engine.Audio
+{
+    /// <summary>
+    /// Empty subclass of the Wwise state component, so game code refers to its own audio type.
+    /// </summary>
+    public class AudioState : AkState
+    {
+
+    }
+}

@@ -1,0 +1,137 @@
+namespace dradelin.Game {
+using UnityEngine;
+using System.Collections.Generic;
+using UnityEngine.Networking;
+
+using dradelin.Core;
+using dradelin.Engine.Actors;
+using dradelin.Engine.Actors.Sense;
+
+[AddComponentMenu("evlaVex/Managers/ImprintVolumePool")]
+public class ImprintVolumePool : dradelin.Engine.Networking.NetBehaviour {
+#region "Public Members"
+	public GameObject	prefabImprintVolume;		// Instance to duplicate.
+	
+	[Range(1, 64)]
+	public int	poolSize = 16;		// Number of instances. Will be allocated once.
+#endregion
+
+
+#region "Private Members"
+	private List<GameObject>	freeVolumes = new List<GameObject>();
+	private List<GameObject>	usedVolumes = new List<GameObject>();
+#endregion
+
+
+
+	/// <summary>
+	/// Hands out the last free volume and moves it to the used list. Returns null without authority
+	/// or once all poolSize volumes are out.
+	/// </summary>
+	public ImprintVolume GetFreeImprintVolume() {
+		if( ! hasAuthority)
+			return null;
+
+		if(freeVolumes.Count == 0)
+			return null;
+
+		int	lastIndex = freeVolumes.Count-1;
+		GameObject	goImprintVolume = freeVolumes[lastIndex];
+
+		freeVolumes.Remove(goImprintVolume);
+		usedVolumes.Add(goImprintVolume);
+			
+		return goImprintVolume.GetComponent<ImprintVolume>() ? goImprintVolume.GetComponent<ImprintVolume>() : null;
+	}
+
+
+
+	/// <summary>
+	/// Null volumes and calls without authority are ignored. The volume is not checked against the
+	/// used list before it is added back to the free list.
+	/// </summary>
+	public void ReleaseImprintVolume(ImprintVolume releasedImprintVolume) {
+		if( ! hasAuthority)
+			return;
+
+		if( ! releasedImprintVolume)
+			return;
+
+		GameObject goImprintVolume = releasedImprintVolume.gameObject;
+		usedVolumes.Remove(goImprintVolume);
+		freeVolumes.Add(goImprintVolume);
+	}
+
+
+
+	#region "Network"
+	/// <summary>
+	/// freeVolumes is a plain List and is not synced, so only the copy of this component that runs
+	/// the command holds the pool.
+	/// </summary>
+	[Command]
+	private void CmdSpawnImprintVolumes(bool withClientAuthority) {
+		if( ! prefabImprintVolume)
+			return;
+
+		if(freeVolumes.Count > 0)
+			Debug.LogError("SyncList of ImprintVolume already populated!");
+
+		// Create pool.
+		for(int i=0 ; i < poolSize ; ++i) {
+			GameObject	goImprintVolume = (GameObject)Instantiate(prefabImprintVolume);
+
+			if(goImprintVolume) {
+				ImprintVolume impImprintVolume = goImprintVolume.GetComponent<ImprintVolume>();
+				goImprintVolume.name += i.ToString();
+
+				if(impImprintVolume != null) {
+					impImprintVolume.pool = gameObject;
+
+					if(withClientAuthority) {
+						// connectionToClient belongs to the client that owns this pool, so each
+						// volume gets that player as its authority.
+						NetworkServer.SpawnWithClientAuthority(goImprintVolume, this.connectionToClient);
+					} else {
+						NetworkServer.Spawn(goImprintVolume);
+					}
+
+					freeVolumes.Add(goImprintVolume);
+				}
+			}
+		}
+	}
+	#endregion
+
+
+
+#region "MonoBehaviour API"
+    protected virtual void Awake() {
+		GameEvents.GameStarted += HandleGameStart;
+	}
+	
+	protected virtual void OnDestroy() {
+		GameEvents.GameStarted -= HandleGameStart;
+	}
+
+	private void HandleGameStart() {
+		if( ! hasAuthority)
+			return;
+
+		// Spawns only while the free list is empty, so a repeated game start does not allocate a
+		// second pool.
+		if(isServer && freeVolumes.Count != poolSize && freeVolumes.Count == 0)
+			CmdSpawnImprintVolumes(false);
+	}
+
+	public override void OnStartLocalPlayer() {
+		base.OnStartLocalPlayer();
+
+		// Owned player pools are filled from here with client authority. Unowned pools are filled
+		// at game start.
+		if(isLocalPlayer && hasAuthority)
+			CmdSpawnImprintVolumes(true);
+	}
+#endregion
+}
+}

@@ -1,0 +1,222 @@
+using UnityEngine;
+using System.Collections;
+using dradelin.Game;
+using dradelin.Game.Inputs;
+using dradelin.Core.Audio;
+using dradelin.Core;
+using dradelin.Engine;
+using dradelin.Engine.Networking;
+using UnityEngine.Networking;
+
+namespace dradelin.Game.Networking{
+
+    [RequireComponent(typeof(NetworkIdentity))]
+    [AddComponentMenu("")]
+    public class NetCharacterBase : NetBehaviour {
+
+        public enum ECharacterState
+        {
+            Load,       // initializing game
+			
+			Init,       // initializing from the lobby
+						
+			Start,      // ready to start		
+			
+			End,        // end of the networked game
+        }
+		
+		public byte slot = 255;
+		
+        [SyncVar(hook="OnChangeCharacterState")]
+        public ECharacterState state = ECharacterState.End;
+        
+        [SyncVar(hook="OnChangeGameState")]
+        protected GameStateManager.EGameState m_eGameState = GameStateManager.EGameState.eMainMenu;
+
+        public GameObject comm_ok;
+        public GameObject comm_no;
+        public GameObject comm_beware;
+        public GameObject comm_here;
+
+        public GameObject commOKPrefab;
+        public GameObject commNoPrefab;
+        public GameObject commBewarePrefab;
+        public GameObject commHerePrefab;
+        public GameObject commWhatPrefab;
+
+        protected NetManager netmgr;
+        protected InstanceManager instanceMgr;
+        protected bool isReady = true;
+
+        protected virtual void Awake(){}
+
+        [Command]
+        protected void CmdLinkToRoot(GameObject gameObject){
+            gameObject.transform.parent = null;
+            NetworkServer.SendToAll(48, new SetNullParentMessage(gameObject));
+        }
+
+        [Command]
+        protected void CmdLinkToParent(GameObject child, GameObject parent){
+            child.transform.parent = parent.transform;
+            NetworkServer.SendToAll(49, new SetParentMessage(child, parent));
+        }
+
+        public void LinkToRoot(GameObject gameObject){
+            this.CmdLinkToRoot(gameObject);
+        }
+        
+        public void LinkChild(GameObject child){
+            this.CmdLinkToParent(child, this.gameObject);
+        }
+        
+        public static void OnSetNullParent(NetworkMessage netMsg){
+            var msg = netMsg.ReadMessage<SetNullParentMessage>();
+            ClientScene.objects[msg.netId].transform.parent = null;
+        }
+        
+        public static void OnSetParent(NetworkMessage netMsg){
+            var msg = netMsg.ReadMessage<SetParentMessage>();
+            ClientScene.objects[msg.netId].transform.parent = ClientScene.objects[msg.parentNetId].transform;
+        }
+
+        // netbehaviour implementation
+		public override void OnStartLocalPlayer() {
+			this.ChangeState(ECharacterState.Load);
+		}
+
+		public override void OnStartServer() {
+			this.netmgr = NetManager.instance;
+		}
+		
+		public override void OnNetworkDestroy() {
+			base.OnNetworkDestroy();
+			
+			if(!this.netmgr || this.netmgr.characters == null || this.netmgr.characters.Length <= this.slot) return;
+			
+			if(this.netmgr.characters[this.slot] == this) this.netmgr.characters[this.slot] = null;
+		}
+
+        protected void ChangeState(ECharacterState newState)
+        {
+			if(!this.isLocalPlayer) return;
+			
+			this.StartCoroutine(this.CoSyncGameState(newState));
+		}
+
+		IEnumerator CoSyncGameState(ECharacterState newState){
+            if(this.instanceMgr == null)
+            {
+                this.instanceMgr = this.GetComponent<InstanceManager>();
+                if(this.isLocalPlayer){
+                    InstanceManager.instance = this.instanceMgr;
+                }
+            }
+
+            while(this.instanceMgr && !this.instanceMgr.Ready)
+                yield return null;
+
+			if(newState == ECharacterState.Start)
+            {
+				this.isReady = false;
+				this.StartCoroutine(this.CoWaitForReady(newState));
+				GameEvents.TriggerPlayerReadyToPlay();
+			} else {
+				this.CmdTryToSyncGameState(newState);
+			}
+		}
+
+        IEnumerator CoWaitForKeyDown(){
+
+            while (!Input.GetMouseButtonDown(0) && !Input.GetKeyDown(KeyCode.Space) && !Input.GetKeyDown(KeyCode.Escape) && !Input.GetKeyDown(KeyCode.KeypadEnter) && !Singleton<InputInterface>.instance.GetButton("Use_P1") )
+                yield return null;
+
+            if(!this.isReady) this.isReady = true;
+        }
+
+        IEnumerator CoWaitForReadyTime(){
+            yield return new WaitForSeconds(NetManager.instance.startGameWaitTime);
+            if(!this.isReady) this.isReady = true;
+        }
+
+        protected IEnumerator CoWaitForReady(ECharacterState newState){
+			this.StartCoroutine(this.CoWaitForKeyDown());
+            this.StartCoroutine(this.CoWaitForReadyTime());
+			
+			while(!this.isReady){
+				
+				yield return null;
+			}
+			
+			this.CmdTryToSyncGameState(newState);
+		}
+		
+		// player will wait untill all players are ready
+		[Command]
+		// called by client to server to try to sync game state for all players
+		protected void CmdTryToSyncGameState(ECharacterState newState){
+            this.state = newState;
+			
+            Debug.Log("<color=green>state changed for " + this.name + "(" + this.slot + ") to " + System.Enum.GetName(typeof(ECharacterState), this.state) + "</color>");
+			if(this.netmgr != null){
+                this.netmgr.TryToSyncGameState();
+            }
+		}
+		
+		[Command]
+		// called by client to server to replace player object with another (for example when the networked game starts on the map)
+		public void CmdReplaceMe(GameObject newPlayerObject){
+			NetworkConnection conn = this.connectionToClient;
+			short playerControllerId = this.playerControllerId;
+			
+			// refer to this new player object in the netmanager
+			NetCharacterBase netChar = newPlayerObject.GetComponent<NetCharacterBase>();
+			if(netChar != null){
+                this.netmgr.characters[netChar.slot] = netChar;
+			}
+			
+			bool ok = NetworkServer.ReplacePlayerForConnection(conn, newPlayerObject, playerControllerId);
+			if(!ok){
+				Debug.LogError("Cannot ReplacePlayerForConnection");
+				return;
+			}
+
+			this.RpcNetCharReplaced();
+		}
+		
+		[ClientRpc]
+		protected void RpcNetCharReplaced(){
+		}
+
+        void OnChangeCharacterState(ECharacterState newState){
+            this.state = newState;
+			
+			Debug.Log("<color=green>state changed for " + this.name + "(" + this.slot + ") to " + System.Enum.GetName(typeof(ECharacterState), this.state) + "</color>");
+        }
+
+        void OnChangeGameState(GameStateManager.EGameState newState){
+            this.m_eGameState = newState;
+            
+			Debug.Log("<color=green>game state changed for " + this.name + "(" + this.slot + ") to " + System.Enum.GetName(typeof(GameStateManager.EGameState), this.m_eGameState) + "</color>");
+
+            if(this.isLocalPlayer){
+                this.ChangeGameState(newState);
+            }
+        }
+
+        [Server]
+        public void SetGameState(GameStateManager.EGameState newState)
+        {
+            this.m_eGameState = newState;
+            
+			Debug.Log("<color=green>game state changed for " + this.name + "(" + this.slot + ") to " + System.Enum.GetName(typeof(GameStateManager.EGameState), this.m_eGameState) + "</color>");
+        }
+
+        public void ChangeGameState(GameStateManager.EGameState newState)
+        {
+            Debug.Log("ChangeGameState of " + this.gameObject.name + " to " + System.Enum.GetName(typeof(GameStateManager.EGameState), newState) + " for player " + this.slot);
+            
+            GameEvents.TriggerChangeGameState(newState);
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+
+namespace dradelin.Game.Skills{
+	 [AddComponentMenu("xlDev/Skills/SkillExtraPusher")]
+	 public class SkillExtraPusher : PassiveSkill {
+
+
+        protected override void HandleGameStarted()
+        {
+            base.HandleGameStarted();
+
+            ChangeValue();
+        }
+
+        public void ChangeValue()
+        {
+            if (!m_pcAction || m_pcAction.passiveSkillUpgrade == null) return;
+
+          
+            m_pcAction.passiveSkillUpgrade.extraPusher = true;
+        }
+    }
+
+}
