@@ -10,16 +10,3 @@ public interface ICustomHandler : IEventSystemHandler
     void OnCustomCode(CustomEvent eventData);
 
 }
-
-/// <summary>
-/// Custom events can contain data to be passed to subscribers
-/// </summary>
-public class CustomEvent : BaseEventData
-{
-    /// <summary>
-    /// A single float payload carried to subscribers.
-    /// </summary>
-    public float data;
-
-    public CustomEvent(EventSystem eventSystem) : base(eventSystem) { }
-};

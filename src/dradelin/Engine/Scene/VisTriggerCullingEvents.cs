@@ -1,5 +1,3 @@
-using dradelin.Core.ScriptExtensions;
-
 namespace dradelin.Engine.Scene
 {
     public enum VisEventTriggerType

@@ -2,11 +2,8 @@ using UnityEngine;
 
 using dradelin.Core;
 using dradelin.Game.Utility;
-using dradelin.Game.Controls;
-using dradelin.Game.Managers;
 using dradelin.Engine.Actors.PC;
 
-using dradelin.Game.Input;
 using XInputDotNetPure;
 
 using UnityEngine.UI;
