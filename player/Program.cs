@@ -16,9 +16,12 @@ static class Program
 	// the boot scene's objects
 	static void BuildBoot()
 	{
+		// built inactive, so that the fields the scene sets are in place before Awake and OnEnable
 		GameObject managers = new GameObject("Managers");
-		managers.AddComponent<dradelin.Game.Inputs.InputMap>();
+		managers.SetActive(false);
+		managers.AddComponent<dradelin.Game.Inputs.InputMap>().fileName = "InputManager";
 		managers.AddComponent<dradelin.Game.Inputs.XInputInterface>();
 		managers.AddComponent<Platform>();
+		managers.SetActive(true);
 	}
 }
