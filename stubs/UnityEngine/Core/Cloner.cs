@@ -148,6 +148,26 @@ namespace UnityEngine.StandIn
 				}
 		}
 
+		// a script made outside a scene gets what the engine's deserialization gives its serialized fields:
+		// empty strings, arrays and lists, and an instance of each serializable class
+		internal static void FillSerializedDefaults(object o, int depth)
+		{
+			for (Type t = o.GetType(); t != null && !IsEngineBase(t); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(Fields))
+				{
+					if (!IsSerialized(f) || f.FieldType.IsValueType || typeof(Object).IsAssignableFrom(f.FieldType) || f.GetValue(o) != null) continue;
+					Type ft = f.FieldType;
+					if (ft == typeof(string)) f.SetValue(o, "");
+					else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (depth < 7 && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+					{
+						object v = Activator.CreateInstance(ft, true);
+						if (!(v is System.Collections.IList)) FillSerializedDefaults(v, depth + 1);
+						f.SetValue(o, v);
+					}
+				}
+		}
+
 		internal static bool IsSerialized(FieldInfo f)
 		{
 			if (f.IsStatic || f.IsLiteral || f.IsInitOnly) return false;

@@ -28,34 +28,26 @@ namespace UnityEngine.StandIn
 			s_loose.Add(o);
 		}
 
-		internal static void ReassignId(Object copy)
-		{
-			typeof(Object).GetField("m_instanceId", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(copy, NewId());
-			RegisterLoose(copy);
-		}
-
-		static int s_cloneIds = int.MinValue / 2;
-		static int NewId() { return ++s_cloneIds; }
-
 		internal static void RegisterGameObject(GameObject go) { s_gameObjects.Add(go); }
 
 		internal static List<GameObject> AllGameObjects() { return new List<GameObject>(s_gameObjects); }
 
 		internal static List<MonoBehaviour> AllBehaviours() { return new List<MonoBehaviour>(s_behaviours); }
 
-		internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
+		// live objects of a type, on active game objects only, as FindObjectsOfType
+		internal static IEnumerable<Object> FindObjects(Type type)
 		{
 			if (type == typeof(GameObject))
 			{
 				foreach (GameObject go in AllGameObjects())
-					if (!go.m_destroyed && (includeInactive || go.activeInHierarchy)) yield return go;
+					if (!go.m_destroyed && go.activeInHierarchy) yield return go;
 				yield break;
 			}
 			if (typeof(Component).IsAssignableFrom(type) || type.IsInterface || type == typeof(Object))
 			{
 				foreach (GameObject go in AllGameObjects())
 				{
-					if (go.m_destroyed || (!includeInactive && !go.activeInHierarchy)) continue;
+					if (go.m_destroyed || !go.activeInHierarchy) continue;
 					foreach (Component c in go.m_components.ToArray())
 						if (!c.m_destroyed && type.IsInstanceOfType(c)) yield return c;
 				}
@@ -131,6 +123,7 @@ namespace UnityEngine.StandIn
 			{
 				Component c = (Component)Activator.CreateInstance(type, true);
 				c.m_gameObject = go;
+				if (c is MonoBehaviour) Cloner.FillSerializedDefaults(c, 0);
 				return c;
 			}
 			catch (TargetInvocationException e) { throw e.InnerException ?? e; }

@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine core): the frame loop driver (not an engine API) — the start and the tests step the engine with it.
 using System;
+using System.Diagnostics;
+using System.Threading;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 
@@ -39,16 +41,25 @@ namespace UnityEngine
 			Input.EndFrame();
 		}
 
-		// steps until Application.Quit() (or maxFrames frames), then sends OnApplicationQuit
+		// steps in real time (a frame every deltaTime seconds, as a player runs) until Application.Quit()
+		// or maxFrames frames, then sends OnApplicationQuit
 		public static void Run(float deltaTime = 1f / 60f, int maxFrames = -1)
 		{
 			if (s_running) throw new InvalidOperationException("FrameLoop.Run is already running");
 			s_running = true;
 			Application.s_quitRequested = false;
+			Stopwatch clock = Stopwatch.StartNew();
+			double due = 0;
 			try
 			{
 				for (int n = 0; (maxFrames < 0 || n < maxFrames) && !Application.s_quitRequested; n++)
+				{
 					Step(deltaTime);
+					due += deltaTime;
+					double ahead = due - clock.Elapsed.TotalSeconds;
+					if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
+					else if (ahead < -1.0) due = clock.Elapsed.TotalSeconds;	// far behind: don't rush to catch up
+				}
 				if (Application.s_quitRequested)
 				{
 					foreach (MonoBehaviour b in Engine.AllBehaviours())

@@ -10,7 +10,7 @@ namespace UnityEngine
 	public class Object
 	{
 		static int s_nextId;
-		internal readonly int m_instanceId;
+		internal int m_instanceId;
 		internal bool m_destroyed;
 		internal bool m_destroyPending;
 		internal bool m_dontDestroyOnLoad;
@@ -122,7 +122,8 @@ namespace UnityEngine
 		internal Object CloneLoose()
 		{
 			Object copy = (Object)MemberwiseClone();
-			Engine.ReassignId(copy);
+			copy.m_instanceId = --s_nextId;
+			Engine.RegisterLoose(copy);
 			copy.m_destroyed = false;
 			copy.m_destroyPending = false;
 			copy.m_dontDestroyOnLoad = false;
@@ -170,7 +171,7 @@ namespace UnityEngine
 		// --- Find -------------------------------------------------------------------------------------
 		public static Object FindObjectOfType(Type type)
 		{
-			foreach (Object o in Engine.FindObjects(type, false))
+			foreach (Object o in Engine.FindObjects(type))
 				return o;
 			return null;
 		}
@@ -182,13 +183,13 @@ namespace UnityEngine
 
 		public static Object[] FindObjectsOfType(Type type)
 		{
-			return new List<Object>(Engine.FindObjects(type, false)).ToArray();
+			return new List<Object>(Engine.FindObjects(type)).ToArray();
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			List<T> list = new List<T>();
-			foreach (Object o in Engine.FindObjects(typeof(T), false)) list.Add((T)o);
+			foreach (Object o in Engine.FindObjects(typeof(T))) list.Add((T)o);
 			return list.ToArray();
 		}
 	}

@@ -149,15 +149,6 @@ namespace UnityEngine.Networking
 	// Messages the high-level API exchanges between its own client and server.
 	namespace NetworkSystem
 	{
-		public class IntegerMessage : MessageBase
-		{
-			public int value;
-			public IntegerMessage() { }
-			public IntegerMessage(int v) { value = v; }
-			public override void Deserialize(NetworkReader reader) { value = (int)reader.ReadPackedUInt32(); }
-			public override void Serialize(NetworkWriter writer) { writer.WritePackedUInt32((uint)value); }
-		}
-
 		public class StringMessage : MessageBase
 		{
 			public string value;

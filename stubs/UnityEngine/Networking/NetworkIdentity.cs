@@ -77,6 +77,7 @@ namespace UnityEngine.Networking
 		{
 			get
 			{
+				if (this == null) return m_Behaviours ?? new NetworkBehaviour[0];
 				if (m_Behaviours == null || (m_Behaviours.Length > 0 && m_Behaviours[0].gameObject != gameObject))
 					m_Behaviours = GetComponents<NetworkBehaviour>();
 				return m_Behaviours;

@@ -209,13 +209,6 @@ namespace UnityEngine.Networking
 
 		public bool IsClientConnected() { return client != null && client.isConnected; }
 
-		public static void Shutdown()
-		{
-			if (singleton == null) return;
-			singleton.StopHost();
-			singleton = null;
-		}
-
 		// The engine's match service is not part of this stand-in: the game talks to its own match server.
 		public void StartMatchMaker()
 		{

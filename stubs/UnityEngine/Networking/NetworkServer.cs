@@ -359,10 +359,7 @@ namespace UnityEngine.Networking
 		{
 			if (!s_Active) return true;
 			foreach (NetworkIdentity uv in SceneObjects.Collect())
-			{
-				if (!uv.gameObject.activeSelf) uv.gameObject.SetActive(true);
 				Spawn(uv.gameObject);
-			}
 			return true;
 		}
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
-using dradelin.Game.Messages;
-using dradelin.Game.Asset;
 
 namespace dradelin.Game.GUI
 {

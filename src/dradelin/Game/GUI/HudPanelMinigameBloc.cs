@@ -5,7 +5,6 @@ using dradelin.Game.GUI;
 
 using Action = System.Action;
 using dradelin.Game.Objects;
-using dradelin.Game.IDifusion;
 using Type = System.Type;
 
 namespace dradelin.Game.GUI

@@ -24,7 +24,7 @@ namespace dradelin.Game.GUI
             if (uiMenuInput && continueButton)
             {
                 // While a panel is shown, only its continue button takes menu input.
-                uiMenuInput.EnableOnly(continueButton);
+                uiMenuInput.EnableOnly(continueButton, null, null, null, null);
             }
         }
 

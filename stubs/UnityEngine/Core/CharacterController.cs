@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine.CharacterController), needed only because the A* movement scripts (AIPath, and
-// ActorPath through it) steer with one when the actor has it: SimpleMove walks at the given speed, with no ground to fall to.
+// Stand-in for the Unity engine (UnityEngine.CharacterController): the A* movement scripts (AIPath, and ActorPath through it)
+// steer with one when the actor has it: SimpleMove walks at the given speed, with no ground to fall to.
 namespace UnityEngine
 {
 	public class CharacterController : Collider
