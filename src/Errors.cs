@@ -17,6 +17,8 @@ public class Errors
         FriendAlreadyInvited = 3,
         FriendAlreadyFriend = 4,
         FriendUserNotFound = 5,
+        CharacterForbidden = 6,
+        CharacterNameError = 7,
     };
 
 

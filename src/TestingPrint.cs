@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using dradelin.Core;
-using dradelin.Game.Factories;
-using dradelin.Game.Minigames;
 using dradelin.Game.Progression;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 using UnityEngine.UI;
-using dradelin;
+using Game = dradelin.Game;
 
 public class TextPlayerName : MonoBehaviour
 {

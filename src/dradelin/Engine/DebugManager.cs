@@ -52,9 +52,9 @@ namespace dradelin.Engine
       res.SetSuccess();
       res.address = NetManager.instance.networkAddress;
       res.port = NetManager.instance.networkPort;
-      res.networkId = (UnityEngine.Networking.NetworkID)0;
+      res.networkId = (ulong)(UnityEngine.Networking.Types.NetworkID)0;
       res.accessTokenString = string.Empty;
-      res.nodeId = (UnityEngine.Networking.NodeID)0;
+      res.nodeId = (ushort)(UnityEngine.Networking.Types.NodeID)0;
       res.usingRelay = false;
       NetManager.maxNetPlayers = 1;
       NetManager.instance.OnMatchCreate(res);

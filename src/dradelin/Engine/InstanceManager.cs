@@ -125,7 +125,7 @@ namespace dradelin.Engine
         }
 
 
-        public static Transform Spawn(Transform prefab, Vector3 pos, Quaternion rot, Vector3 scale, int parentKey, int groupKey, string name = null)
+        public static Transform Spawn(Transform prefab, Vector3 pos, Quaternion rot, Vector3 scale, int parentKey, int groupKey = 0, string name = null)
         {
             if(!prefab)
                 return null;

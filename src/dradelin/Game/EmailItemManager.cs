@@ -30,7 +30,7 @@ namespace dradelin.Game
 
             Singleton<EmailItemManager>.instance.emailCollection = new List<Email>();
 
-            string filePath = Application.streamingAssetsPath + "\\Emails.json";
+            string filePath = Application.streamingAssetsPath + "/Emails.json";
             // The Replace result is discarded, so the path is used as built.
             filePath.Replace("/", "\\");
 

@@ -181,9 +181,13 @@ namespace UnityEngine
 			return (T)FindObjectOfType(typeof(T));
 		}
 
+		// the array is of the asked type, so that callers may cast it to T[]
 		public static Object[] FindObjectsOfType(Type type)
 		{
-			return new List<Object>(Engine.FindObjects(type)).ToArray();
+			List<Object> found = new List<Object>(Engine.FindObjects(type));
+			Object[] result = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(result);
+			return result;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object

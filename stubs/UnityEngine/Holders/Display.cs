@@ -68,6 +68,10 @@ namespace UnityEngine
         public Rect pixelInset { get; set; }
     }
 
+    public sealed class GUILayer : Behaviour
+    {
+    }
+
     public sealed class Light : Behaviour
     {
     }

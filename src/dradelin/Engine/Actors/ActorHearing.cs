@@ -5,16 +5,11 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Networking.NetworkSystem;
 using UnityEngine.Networking.Types;
-using NodeCanvas;
-using NodeCanvas.BehaviourTrees;
-using ParadoxNotion;
-using ParadoxNotion.Design;
 using dradelin.Core;
 using dradelin.Game;
 using dradelin.Game.Networking;
 using dradelin.Engine.Objects;
 using dradelin.Engine.Actors.PC;
-using dradelin.Engine.Actors.Sensors;
 
 namespace dradelin.Engine.Actors
 {

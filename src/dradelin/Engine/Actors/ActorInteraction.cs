@@ -2,19 +2,13 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Networking.NetworkSystem;
 using UnityEngine.Networking.Types;
-using NodeCanvas;
-using NodeCanvas.BehaviourTrees;
-using ParadoxNotion;
-using ParadoxNotion.Design;
 using XInputDotNetPure;
 using dradelin.Core;
 using dradelin.Game;
 using dradelin.Game.Level;
-using dradelin.Engine.Interfaces;
 using dradelin.Engine.Networking;
 using dradelin.Engine.Level;
 using dradelin.Engine.Objects;
-using dradelin.Engine.Actors.Sensors;
 
 namespace dradelin.Engine.Actors
 {

@@ -3,18 +3,12 @@ using UnityEngine.Networking;
 using UnityEngine.Networking.NetworkSystem;
 using UnityEngine.Networking.Types;
 using Pathfinding;
-using NodeCanvas;
-using NodeCanvas.BehaviourTrees;
-using ParadoxNotion;
-using ParadoxNotion.Design;
 using dradelin.Core;
 using dradelin.Game;
 using dradelin.Game.Networking;
 using dradelin.Engine;
 using dradelin.Engine.Networking;
 using dradelin.Engine.Objects;
-using dradelin.Engine.Actors.Remote;
-using dradelin.Engine.Cutscene;
 
 namespace dradelin.Engine.Actors {
 	[AddComponentMenu("xlDev/Actors/ActorMovement")]

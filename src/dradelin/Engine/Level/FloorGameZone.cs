@@ -5,7 +5,6 @@ using System.Linq;
 using System;
 using dradelin.Core;
 using dradelin.Core.Geometry;
-using dradelin.Core.Utility;
 using dradelin.Game.Level;
 using dradelin.Engine.Objects;
 using dradelin.Engine.Actors;
@@ -14,7 +13,6 @@ using dradelin.Game.Utility;
 using dradelin.Engine.Utility;
 using dradelin.Engine.PCG;
 using dradelin.Engine.Urbanize;
-using UnityEngine.Assertions;
 using dradelin.Game.Objects;
 using dradelin.Game.Networking;
 using dradelin.Game;
@@ -750,6 +748,40 @@ namespace dradelin.Engine.Level
 					NetGrid.InitWaypoints(enemy);
 				}
 			}
+		}
+
+		/// <summary>
+		/// The edges of the halls (open rooms) registered in the zones, one array per hall and
+		/// direction. Rooms are registered when their instances are made, so before that it is
+		/// empty.
+		/// </summary>
+		public List<CellEdge[]> halledges
+		{
+			get
+			{
+				List<CellEdge[]> edges = new List<CellEdge[]>();
+				foreach (GameZone zone in zones)
+				{
+					foreach (RoomGameZone hallZone in zone.halls)
+					{
+						Cell hall;
+						if (hallZone.room && floorGen.CellDatabase.TryGetValue(hallZone.room.key, out hall))
+						{
+							for (int dir = 0; dir < (int)CellDirection.Count; ++dir)
+								edges.Add(hall.GetEdges((CellDirection)dir));
+						}
+					}
+				}
+				return edges;
+			}
+		}
+
+		/// <summary>
+		/// The room zone on the instance of cell; null while the cell has no instance.
+		/// </summary>
+		public RoomGameZone SelectRoomFromCell(Cell cell)
+		{
+			return cell.instance ? cell.instance.GetComponent<RoomGameZone>() : null;
 		}
 
 		public void RegisterRoom(RoomGameZone roomZone)

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using dradelin;
 using dradelin.Core;
 using dradelin.Core.Geometry;
-using dradelin.Engine.Config;
 using dradelin.Engine.PCG;
 
 using dradelin.Game.Actors.PC;

@@ -7,7 +7,6 @@ using UnityEngine.Networking.Match;
 using UnityEngine.Networking.NetworkSystem;
 using UnityEngine.Networking.Interfaces;
 using System.Collections.Generic;
-using RakNetSwig;
 using SocketIO;
 using dradelin.Engine.Networking.Match;
 using dradelin.Game.Networking;
@@ -620,9 +619,9 @@ namespace dradelin.Engine.Networking
                 return null;
             }
             DestroyNetMatchRequest req = new DestroyNetMatchRequest();
-            req.sourceId = (ulong)Utility.GetSourceID();
+            req.sourceId = (ulong)UnityEngine.Networking.Utility.GetSourceID();
             req.projectId = m_ProjectID;
-            req.appId = (ulong)Utility.GetAppID();
+            req.appId = (ulong)UnityEngine.Networking.Utility.GetAppID();
             req.domain = 1;
             req.networkId = (ulong)(matchInfo != null ? matchInfo.networkId : 0);
             return DestroyMatch(req, callback);
@@ -732,7 +731,7 @@ namespace dradelin.Engine.Networking
 
         public void SetProgramAppID(AppID programAppID)
         {
-            Utility.SetAppID(programAppID);
+            UnityEngine.Networking.Utility.SetAppID(programAppID);
         }
 
         private void OnSocketOpen(SocketIOEvent e)

@@ -1,13 +1,11 @@
 using System.Collections;
 using System.Collections.Generic;
-using Anim;
 using UnityEngine;
 using UnityEngine.Networking;
 using dradelin.Engine.Actors.PC;
 using dradelin.Engine.Networking;
 using dradelin.Game;
 using dradelin.Game.Actors.PC;
-using dradelin.Game.GUI.Minigame;
 using dradelin.Game.Networking;
 using dradelin.Game.Objects;
 

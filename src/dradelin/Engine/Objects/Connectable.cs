@@ -52,7 +52,7 @@ namespace dradelin.Engine.Objects
 				Grabbable grab = GetComponent<Grabbable>();
 				// Only grabbables that have the Digital flag among their dimensions are switched
 				// along with this device.
-				if(grab != null && (grab.dimension & Grabbable.Dimension.Digital) == Grabbable.Dimension.Digital)
+				if(grab != null && (grab.dimension & GameTypes.GameSpaceEnum.Cyber) == GameTypes.GameSpaceEnum.Cyber)
 				{
 					grab.Enable();
 				}
@@ -67,7 +67,7 @@ namespace dradelin.Engine.Objects
 
 			Grabbable grab = GetComponent<Grabbable>();
 			if(grab != null)
-				if((grab.dimension & Grabbable.Dimension.Digital) == Grabbable.Dimension.Digital)
+				if((grab.dimension & GameTypes.GameSpaceEnum.Cyber) == GameTypes.GameSpaceEnum.Cyber)
 					grab.Disable();
 
 			base.Disable();

@@ -10,7 +10,6 @@ using dradelin.Core;
 using dradelin.Game;
 using dradelin.Game.GUI;
 using dradelin.Game.Audio;
-using dradelin.Game.Minigame;
 using dradelin.Game.Actors.PC;
 using dradelin.Game.Networking;
 using dradelin.Engine.Actors.PC;

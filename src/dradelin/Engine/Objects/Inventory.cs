@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using dradelin.Game;
 using dradelin.Game.Actors.PC;
-using dradelin.Game.Stage;
 using dradelin.Engine;
 using dradelin.Engine.Actors;
 

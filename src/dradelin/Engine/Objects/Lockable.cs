@@ -2,7 +2,6 @@ using UnityEngine;
 using dradelin.Game;
 using dradelin.Game.Actors;
 using dradelin.Game.Actors.PC;
-using dradelin.Game.Actors.PC.Data;
 using dradelin.Engine.Objects;
 using UnityEngine.Networking;
 

@@ -481,7 +481,7 @@ namespace dradelin.Engine.Objects
                 var connectable = node.GetComponent<Connectable>();
                 // Only nodes with the Hardware dimension flag are re-enabled; already enabled ones
                 // are left alone.
-                if (connectable != null && (connectable.dimension & Connectable.NetworkDimension.Hardware) == Connectable.NetworkDimension.Hardware && !connectable.enabled)
+                if (connectable != null && (connectable.dimension & GameTypes.GameSpaceEnum.Real) == GameTypes.GameSpaceEnum.Real && !connectable.enabled)
                 {
                     connectable.Enable();
                 }
@@ -492,7 +492,7 @@ namespace dradelin.Engine.Objects
                 if (neighbor == null)
                     continue;
                 var connectable = neighbor.GetComponent<Connectable>();
-                if (connectable != null && (connectable.dimension & Connectable.NetworkDimension.Hardware) == Connectable.NetworkDimension.Hardware && !connectable.enabled)
+                if (connectable != null && (connectable.dimension & GameTypes.GameSpaceEnum.Real) == GameTypes.GameSpaceEnum.Real && !connectable.enabled)
                 {
                     connectable.Enable();
                 }
@@ -515,7 +515,7 @@ namespace dradelin.Engine.Objects
 				// exists.
 				if (connectable != null && connectable.enabled)
 				{
-				    if (Singleton<DebugManager>.instance.state == DebugManager.EDebugState.eDebug && node.deviceType != NetDeviceType.Hacker)
+				    if (Singleton<DebugManager>.instance.state == DebugManager.EDebugState.eDebug && node.deviceType != NetDeviceType.EntryPoint)
 				    {
 				        connectable.Disable();
 				    }

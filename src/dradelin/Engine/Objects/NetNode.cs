@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using dradelin.Core;
-using dradelin.Modules;
 using dradelin.Engine.Actors.PC;
 using dradelin.Engine.Networking;
 using System;
@@ -17,7 +16,7 @@ namespace dradelin.Engine.Objects
     [ExecuteInEditMode]
     [AddComponentMenu("evlaVex/Objects/NetNode")]
     [RequireComponent(typeof(NetworkIdentity))]
-    public class NetNode : NetBehaviour, dradelin.Modules.INetNode, NetPin
+    public class NetNode : NetBehaviour, INetNode, NetPin
     {
         /// <summary>
         /// The four poles index neighbors, neighborsDot and NeighborDirection alike, so their order

@@ -2,10 +2,8 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using dradelin.Core;
-using dradelin.Engine.Events;
 
 using dradelin.Engine.Urbanize;
-using dradelin.Modules;
 
 namespace dradelin.Engine.Objects
 {
@@ -24,7 +22,7 @@ namespace dradelin.Engine.Objects
 
         // cache
         [UnityEngine.SerializeField] protected NetGrid netGrid;
-        [UnityEngine.SerializeField] protected NetGridGenerator netGridGenerator;
+        [UnityEngine.SerializeField] protected FloorNetGrid netGridGenerator;
         [UnityEngine.SerializeField] protected List<NetLink> connections = new List<NetLink>(2);
 
         #region PIVOT

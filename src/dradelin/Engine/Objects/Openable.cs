@@ -226,6 +226,50 @@ namespace dradelin.Engine.Objects
                 Close(other.gameObject);
             }
         }
-        
+
+        #region UNET Commands
+
+        private static int kRpcRpcSwitchOpen;
+
+        protected static void InvokeRpcRpcSwitchOpen(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcSwitchOpen called on server.");
+            }
+            else
+            {
+                ((Openable)obj).RpcSwitchOpen(reader.ReadGameObject());
+            }
+        }
+
+        public void CallRpcSwitchOpen(GameObject user)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcSwitchOpen called on client.");
+            }
+            else
+            {
+                NetworkWriter networkWriter = new NetworkWriter();
+                networkWriter.Write((short)0);
+                networkWriter.Write((short)2);
+                networkWriter.WritePackedUInt32((uint)Openable.kRpcRpcSwitchOpen);
+                networkWriter.Write(this.GetComponent<NetworkIdentity>().netId);
+                networkWriter.Write(user);
+                this.SendRPCInternal(networkWriter, 0, "RpcSwitchOpen");
+            }
+        }
+
+        /// <summary>
+        /// Registers the RPC handler under a fixed id, the same on every peer.
+        /// </summary>
+        static Openable()
+        {
+            Openable.kRpcRpcSwitchOpen = 1563251417;
+            NetworkBehaviour.RegisterRpcDelegate(typeof(Openable), Openable.kRpcRpcSwitchOpen, new NetworkBehaviour.CmdDelegate(Openable.InvokeRpcRpcSwitchOpen));
+        }
+
+        #endregion
     }
 }

@@ -107,7 +107,7 @@ namespace dradelin.Engine.Objects
 			set;
 		}
 
-		protected GUI.HudPC currentPlayerHUD;
+		protected Game.GUI.HudPC currentPlayerHUD;
 
 		protected IEnumerator coProcessTriggerOn;
 
@@ -139,8 +139,8 @@ namespace dradelin.Engine.Objects
 		{
             base.Start();
 
-            var gm = GUI.GUIManager.instance;
-			var hud = gm != null && gm.HUD != null ? gm.HUD.GetComponent<GUI.HUD>() : null;
+            var gm = Game.GUI.GUIManager.instance;
+			var hud = gm != null && gm.HUD != null ? gm.HUD.GetComponent<Game.GUI.HUD>() : null;
 
 			// The off colour comes from the HUD's normal colour when a HUD exists, and falls back
 			// to gray.
@@ -728,7 +728,7 @@ namespace dradelin.Engine.Objects
 			if (!currentActor)
 				return;
 			
-			if (currentActor == stealthPlayer && ((dradelin.Game.Actors.PC.PCStealthAI)stealthPlayer.Ai).ActionState != GameTypes.EStealthActionState.InAction)
+			if (currentActor == stealthPlayer && ((dradelin.Game.Actors.PC.PCStealthAI)stealthPlayer.Ai).ActionState != dradelin.Game.Actors.PC.PCStealthAI.AIState.Controlled)
 				return;
 			
 			// le stealth player sur le poste vole des données

@@ -51,7 +51,7 @@ namespace dradelin.Engine.PCG
 			return (Vector3)ms_vectorsXZ[(int)dir];
 		}
 
-		public static CellDirection ToClosestDirection(Vector2 dir)
+		public static CellDirection ToClosestDirection(this Vector2 dir)
 		{
 			return ToClosestDirection(new Vector2XZ(dir));
 		}

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using dradelin.Core.Confine;
 using dradelin.Core.Geometry;
 using dradelin.Game;
 

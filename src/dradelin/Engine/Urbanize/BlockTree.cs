@@ -470,7 +470,7 @@ namespace dradelin.Engine.Urbanize
 				if (Mathf.Approximately(0, other))
 					chunkB = null;
 				// first process order
-				if (order <= CellDirection.Down)
+				if (order <= CellDirection.South)
 				{
 					hallway.surface.min = parallel * (minBlockSide + divideWidth) + perpendicular * block.surface.min[axis];
 					hallway.surface.max = parallel * (minBlockSide + divideWidth + selfSize) + perpendicular * block.surface.max[axis];

@@ -177,7 +177,7 @@ namespace dradelin.Engine.Urbanize
         /// Generator of the NetGrid.
         /// </summary>
         [ToolTip("Generator of the NetGrid.")]
-        public NetGridGenerator netGridGenerator;
+        public FloorNetGrid netGridGenerator;
 
         [Range(0f, 1f)]
         public float m_GenerateStepDelay;
@@ -573,16 +573,16 @@ namespace dradelin.Engine.Urbanize
                     }
 
                     Cell hall = edge.otherCell;
-                    Cell block = edge.myCell;
+                    Cell block = edge.cell;
                     // The edge list being scanned includes open cells, which are skipped; only
                     // closed blocks next to the hall get a room cut from a touching sibling.
                     CellRoom prevCellRoom = ((Component)gameZone.SelectRoomFromCell(block)).GetComponent<CellRoom>();
 
-                    List<Cell> cells = new List<Cell>(block.parent.children);
+                    List<Cell> cells = hierarchy.Values.Where(c => c.parent == block.parent).ToList();
                     
                     foreach (Cell sibling in cells)
                     {
-                        if (sibling.isOpen || block.key == sibling.key || !sibling.isPartOfBlockTree)
+                        if (sibling.isOpen || block.Key == sibling.Key || !sibling.isBlock)
                         {
                             continue;
                         }
@@ -597,7 +597,7 @@ namespace dradelin.Engine.Urbanize
                         Rect centerToEdge = Rect.MinMaxRect(block.surface.center.x, block.surface.center.y,
                                                             overlap.center.x, overlap.center.y);
 
-                        int fromCellCoordIndex = 1 - CellDirections.AxisCoord(edge.edgeDir);
+                        int fromCellCoordIndex = 1 - CellDirections.AxisCoord(edge.direction);
                         int roomSplitAxis = 0;
                         if (block.surface.size.y > block.surface.size.x)
                         {
@@ -608,10 +608,10 @@ namespace dradelin.Engine.Urbanize
                         // and is linked to the touching sibling.
                         Cell cellFromHall = Cell.CreateCell(hierarchy, block.parent, "Room", true, false, block.surface, rooms);
 
-                        PutBackDoor(block, prevCellRoom.portalOutKey, edge.edgeDir);
-                        edge.myCell.CopyEdgesFromDirAndSidesTo(cellFromHall, edge.edgeDir, true, true);
+                        PutBackDoor(block, prevCellRoom.portalOutKey, edge.direction);
+                        edge.cell.CopyEdgesFromDirAndSidesTo(cellFromHall, edge.direction, true, true);
 
-                        CellEdge newEdge = CellEdge.CreateOppositeEdges(cellFromHall, sibling, edge.edgeDir);
+                        bool newEdge = CellEdge.CreateOppositeEdges(cellFromHall, sibling, edge.direction);
 
                         yield return StartCoroutine(GenCoroutine(CreateRoomInstance(cellFromHall, stepDelay)));
 
@@ -725,6 +725,8 @@ namespace dradelin.Engine.Urbanize
 
             // Hallways are instanced before rooms.
             yield return StartCoroutine(GenCoroutine(CreateRoomInstances(hallways, roomConstraints, stepDelay)));
+            if (hall != null)
+                yield return StartCoroutine(GenCoroutine(CreateRoomInstance(hall, stepDelay)));
             yield return StartCoroutine(GenCoroutine(CreateRoomInstances(rooms, roomConstraints, stepDelay)));
         }
 
@@ -921,7 +923,7 @@ namespace dradelin.Engine.Urbanize
             // hierarchy, so the zone does not keep a dead room.
             if (cell.instance)
             {
-                zone.UnregisterRoom(cellRoom.GetComponent<RoomGameZone>());
+                gameZone.UnregisterRoom(cellRoom.GetComponent<RoomGameZone>());
                 Destroy(cell.instance);
             }
 
@@ -1378,7 +1380,7 @@ namespace dradelin.Engine.Urbanize
             else
             {
                 Vector2XZ v2DoorDir = new Vector2XZ(portal.surface.size);
-                Vector2 doorDirVec = v2DoorDir.normalized;
+                Vector2 doorDirVec = v2DoorDir.normalized.xz;
                 doorDir = CellDirections.ToClosestDirection(doorDirVec);
 
                 // frontCell is always neighbors[0], so frontDir is flipped when the geometry puts
@@ -2162,7 +2164,7 @@ namespace dradelin.Engine.Urbanize
                 // vector.
                 Vector2 relativeDir = (remainingRect[i].center - newRect.center).normalized;
                 CellDirection hallDir = CellDirections.ToClosestDirection(relativeDir);
-                CellEdge newEdge = CellEdge.CreateOppositeEdges(hall, hallNeighbor, hallDir);
+                bool newEdge = CellEdge.CreateOppositeEdges(hall, hallNeighbor, hallDir);
 
                 for (int edgedir = 0; edgedir < 4; ++edgedir)
                 {
@@ -2178,7 +2180,7 @@ namespace dradelin.Engine.Urbanize
                             continue;
                         }
 
-                        CellEdge newEdge2 = CellEdge.CreateOppositeEdges(hallNeighbor, edge.otherCell, edgeAlongDir);
+                        bool newEdge2 = CellEdge.CreateOppositeEdges(hallNeighbor, edge.otherCell, edgeAlongDir);
                     }
                 }
             }
@@ -2731,7 +2733,7 @@ namespace dradelin.Engine.Urbanize
             // two block to_get a portal, i.e., a door.
             if(blockFinal != blockRemove)
             {
-                CellEdge frontEdge = CellEdge.CreateOppositeEdges(blockFinal, blockRemove, splitAlongDir);
+                bool frontEdge = CellEdge.CreateOppositeEdges(blockFinal, blockRemove, splitAlongDir);
             }
             
             int finalKey = blockFinal.Key;
@@ -2858,7 +2860,7 @@ namespace dradelin.Engine.Urbanize
 
                         tmpCurCell = Cell.CreateCell(hierarchy, curCell.parent, "Hallway", false, true, Rect.MinMaxRect(min2.x, min2.y, max2.x, max2.y), hallways);
                         curCell.CopyEdgesFromDirAndSidesTo(tmpCurCell, CellDirections.ToClosestDirection(splitAlongVec), false, true);
-                        CellEdge newEdge = CellEdge.CreateOppositeEdges(curCell, tmpCurCell, new Vector2XZ(splitAlongVec));
+                        bool newEdge = CellEdge.CreateOppositeEdges(curCell, tmpCurCell, new Vector2XZ(splitAlongVec));
 
                         min2 = min = tmpCurCell.surface.min;
                         max2 = max = tmpCurCell.surface.max;
@@ -2871,7 +2873,7 @@ namespace dradelin.Engine.Urbanize
                         Cell symCurCellRemainder = Cell.CreateCell(hierarchy, curCell.parent, "Hallway", false, true, Rect.MinMaxRect(min2.x, min2.y, max2.x, max2.y), hallways);
 
                         curCell.CopyEdgesFromDirAndSidesTo(symCurCellRemainder, CellDirections.ToClosestDirection(splitAlongVec), false, true);
-                        CellEdge newEdge = CellEdge.CreateOppositeEdges(tmpCurCell, symCurCellRemainder, new Vector2XZ(splitAlongVec));
+                        bool newEdge = CellEdge.CreateOppositeEdges(tmpCurCell, symCurCellRemainder, new Vector2XZ(splitAlongVec));
                     }
                 }
             }

@@ -7,7 +7,6 @@ using dradelin.Core;
 using dradelin.Engine;
 using dradelin.Engine.PCG;
 using dradelin.Game.Level;
-using dradelin.Game.NavGraph;
 
 namespace dradelin.Engine.Urbanize
 {
@@ -191,11 +190,11 @@ namespace dradelin.Engine.Urbanize
 
                     //In/Out portals for game
                     if (roomGameZone && this.room.hasInPortal && room.portalInKey == portalCell.Key)
-                        roomGameZone.inRoom = otherRoom && otherRoom.instance ? otherRoom.instance.GetComponent<RoomGameZone>() : null;
+                        roomGameZone.inRoom = otherRoom != null && otherRoom.instance ? otherRoom.instance.GetComponent<RoomGameZone>() : null;
                     // Links the game zones through the portal marked as this room's in or out
                     // portal; stays null when the far side has no instance.
                     if (roomGameZone && this.room.hasOutPortal && room.portalOutKey == portalCell.Key)
-                        roomGameZone.outRoom = otherRoom && otherRoom.instance ? otherRoom.instance.GetComponent<RoomGameZone>() : null;
+                        roomGameZone.outRoom = otherRoom != null && otherRoom.instance ? otherRoom.instance.GetComponent<RoomGameZone>() : null;
 
                     //populate door handles
                     if (portalCell.surface.OverlapsOrTouches(cell.surface) && otherRoom != null)

@@ -127,7 +127,7 @@ namespace dradelin.Game.Actors {
 	
 	private void HandlePlayerCaught( PCController pcCtrl, ActorController npcCtrl ) {
 	  // Only the non-stealth player's capture, jail and flee affect this sight.
-	  if( pcCtrl == null || pcCtrl.actions.role == PCRoleEnum.Stealth ) {
+	  if( pcCtrl == null || pcCtrl.actions.role == Networking.NetPlayer.PCRole.Stealth ) {
 		return;
 	  }
 	  
@@ -136,7 +136,7 @@ namespace dradelin.Game.Actors {
 	}
 
 	private void HandlePlayerInJail( PCController pcCtrl ) {
-	  if( pcCtrl == null || pcCtrl.actions.role == PCRoleEnum.Stealth ) {
+	  if( pcCtrl == null || pcCtrl.actions.role == Networking.NetPlayer.PCRole.Stealth ) {
 		return;
 	  }
 	  
@@ -151,7 +151,7 @@ namespace dradelin.Game.Actors {
 	}
 
 	private void HandlePlayerFlee( PCController pcCtrl, ActorController actorCtrl ) {
-	  if( pcCtrl == null || pcCtrl.actions.role == PCRoleEnum.Stealth ) {
+	  if( pcCtrl == null || pcCtrl.actions.role == Networking.NetPlayer.PCRole.Stealth ) {
 		return;
 	  }
 	  

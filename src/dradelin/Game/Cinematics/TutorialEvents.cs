@@ -5,7 +5,6 @@ using dradelin.Engine.Actors.PC;
 using dradelin.Engine.Actors;
 using dradelin.Game.Actors.PC;
 using dradelin.Game.Actors;
-using dradelin.Game.Actors.Cameras;
 using dradelin.Game.Objects;
 
 namespace dradelin.Game.Cinematics
@@ -46,12 +45,12 @@ namespace dradelin.Game.Cinematics
 
             // A pending save position takes priority over stealthPos; targets are re-sent only
             // while the agent AI is idle.
-            if (saveNeeded && saveMatePos != Vector3.zero && PlayerData.stealth && PlayerData.stealth.Ai as PCStealthAI && (PlayerData.stealth.Ai as PCStealthAI).ActionState == PCStealthAI.EActionState.Idle)
+            if (saveNeeded && saveMatePos != Vector3.zero && PlayerData.stealth && PlayerData.stealth.Ai as PCStealthAI && (PlayerData.stealth.Ai as PCStealthAI).ActionState == PCStealthAI.AIState.Controlled)
             {
                 // Vector3.zero means no target, so the world origin cannot serve as a destination.
                 PlayerData.stealth.Ai.ChangeTargetPosition(saveMatePos);
             }
-            else if (stealthPos != Vector3.zero && PlayerData.stealth && PlayerData.stealth.Ai as PCStealthAI && (PlayerData.stealth.Ai as PCStealthAI).ActionState == PCStealthAI.EActionState.Idle)
+            else if (stealthPos != Vector3.zero && PlayerData.stealth && PlayerData.stealth.Ai as PCStealthAI && (PlayerData.stealth.Ai as PCStealthAI).ActionState == PCStealthAI.AIState.Controlled)
             {
                 MoveStealth(stealthPos);
             }

@@ -4,7 +4,6 @@ using UnityEngine.Networking;
 using dradelin.Game.Networking;
 using dradelin.Game.ExternalFiles;
 using dradelin.Core;
-using FYFY;
 using UnityEngine.UI;
 using dradelin.Engine.Actors.PC;
 

@@ -34,7 +34,7 @@ public class GUIManager : Singleton<GUIManager>
 
         private GUITexture mainGUITexture;
         /// <summary>
-        /// Starts true so the first frames in the eGame state fade the black overlay out before any
+        /// Starts true so the first frames in the eSplashScreen state fade the black overlay out before any
         /// end-of-scene fade can begin.
         /// </summary>
         private bool sceneStarting = true;
@@ -286,9 +286,9 @@ public class GUIManager : Singleton<GUIManager>
         /// </summary>
         void Update()
         {            
-            // Fades only run in the eGame state: first the fade-in until it finishes, then, from
+            // Fades only run in the eSplashScreen state: first the fade-in until it finishes, then, from
             // the next frame on, the fade-out on every frame.
-            if (GameStateManager.instance.state == GameStateManager.EGameState.eGame)
+            if (GameStateManager.instance.state == GameStateManager.EGameState.eSplashScreen)
             {
                 if (sceneStarting)
                 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using dradelin.Engine.NodeNetwork;
 using dradelin.Engine.Objects;
 using dradelin.Game.Networking;
 
@@ -362,7 +361,7 @@ namespace dradelin.Game.GUI
         /// Marks the panel of currentNode as selected. If the node is not listed, it is shown in
         /// the first empty panel, or in the on-top panel when the stack is full.
         /// </summary>
-        public void NotifyMovement(NetNode oldNode, NetNode currentNode, bool changeCurrentNode)
+        public void NotifyMovement(NetNode oldNode, NetNode currentNode, bool changeCurrentNode = true)
         {
             if (currentNode == null)
             {

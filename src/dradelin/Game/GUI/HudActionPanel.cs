@@ -4,7 +4,7 @@ using dradelin.Engine.Actors.PC;
 using dradelin.Game.Networking;
 using dradelin.Game.Objects;
 using dradelin.Game.ExternalFiles;
-using dradelin.Game.Objects.MinigameSelection;
+using static dradelin.Game.Objects.MinigameSelection;
 
 namespace dradelin.Game.GUI
 {

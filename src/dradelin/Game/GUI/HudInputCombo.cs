@@ -4,7 +4,6 @@ using DG.Tweening;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using dradelin.Game.Objects;
-using dradelin.Game.Data;
 using System;
 
 namespace dradelin.Game.GUI

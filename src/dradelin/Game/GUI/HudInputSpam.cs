@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using dradelin.Game.Objects;
-using Coroutines;
 using UnityEngine.UI;
 using DG.Tweening;
-using dradelin.Game.Data;
 
 namespace dradelin.Game.GUI
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using dradelin.Core;
 using dradelin.Engine.Actors.PC;
-using dradelin.Game.Data;
 using dradelin.Game.Skills;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using dradelin.Core;
 using dradelin.Engine.Actors.PC;
-using dradelin.Engine.Managers;
 using dradelin.Engine.Objects;
 using dradelin.Game.Skills;
 using UnityEngine;

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using dradelin.Core;
 using dradelin.Engine.Actors.PC;
 using dradelin.Game.ExternalFiles;
-using dradelin.Game.GameObjects;
 using dradelin.Game.Networking;
 using dradelin.Game.Inputs;
 

@@ -2,9 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using dradelin.Game.Inputs;
 using dradelin.Core;
-using Rewired;
 using UnityEngine.SceneManagement;
-using RakNetExtensionMethods;
 
 namespace dradelin.Game.GUI
 {

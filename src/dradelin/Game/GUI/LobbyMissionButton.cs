@@ -443,7 +443,7 @@ namespace dradelin.Game.GUI
 				csvMissionId = "1";
 			}
 
-			string n = MainStoryDatabase.SearchForString (MainStoryDatabase.DialogElements.interlocutor, plot, csvMissionId);
+			string n = MainStoryDatabase.SearchForString (MainStoryDatabase.DialogElements.interlocutor, plot, csvMissionId, "0");
 
 			if (string.IsNullOrEmpty (n))
 				return;

@@ -352,7 +352,7 @@ namespace dradelin.Game.GUI
 			if (lobby && lobby.localCoopLobby)
 			{
 
-				if (Singleton<PlayerData>.instance.currentMissionType == PlayerData.MissionType.GenericMission || Singleton<PlayerData>.instance.currentMissionType == PlayerData.MissionType.StoryMissionP2)
+				if (Singleton<PlayerData>.instance.currentMissionType == PlayerData.MissionType.NormalMission || Singleton<PlayerData>.instance.currentMissionType == PlayerData.MissionType.StoryMissionP2)
 				{
 					m_currentPlayer.LobbySelectChatAnswer(id);
 					lobbyAnswerPanel.OnClose();

@@ -6,7 +6,6 @@ using dradelin.Game.Skills;
 using dradelin.Game.Networking;
 using dradelin.Game.ExternalFiles;
 using dradelin.Game.Audio;
-using dradelin.Game.Utils;
 using dradelin.Game.Progression;
 
 namespace dradelin.Game.GUI

@@ -8,7 +8,6 @@ namespace dradelin.Game.GUI
 	using Core;
 	using Game;
 	using Engine.Networking;
-	using Engine.Networking.NetMatch;
 	using Game.Networking;
 	using Engine.Networking.Match;
 	

@@ -348,7 +348,7 @@ namespace dradelin.Game.GUI
 
 				// The 3D menu receives the models before its state changes, so the tutorial or
 				// main state starts with both characters known.
-				mainMenu3D.ChangeMenuState( PlayerAccount.IsTutorial() ? MainMenu3D.Menu3DState.TUTORIAL : MainMenu3D.Menu3DState.MAIN );
+				mainMenu3D.ChangeMenuState( PlayerAccount.IsTutorial() ? MainMenu3D.Menu3DState.LobbyTuto : MainMenu3D.Menu3DState.Lobby );
 			}
 
 			// In the hacker tutorial the hacker role is applied last so it overrides the stealth
@@ -455,7 +455,7 @@ namespace dradelin.Game.GUI
 			if (mainMenu3D)
 			{
 				mainMenu3D.SetPlayersModels(InstantiatedLocalChar, InstantiatedOtherChar);
-				mainMenu3D.ChangeMenuState( PlayerAccount.IsTutorial() ? MainMenu3D.Menu3DState.TUTORIAL : MainMenu3D.Menu3DState.MAIN );
+				mainMenu3D.ChangeMenuState( PlayerAccount.IsTutorial() ? MainMenu3D.Menu3DState.LobbyTuto : MainMenu3D.Menu3DState.Lobby );
 			}
 
 			// The tutorial swap sends both role commands, which relies on both a host and another

@@ -32,7 +32,7 @@ namespace dradelin.Game.GUI
 		{
 			// Only confirmed friends show offline; request and pending entries never appear
 			// offline.
-			if (_state == FriendElementState.fri) 
+			if (_state == FriendElementState.friends) 
 			{
 				animator.SetBool ("Offline", !friend.online);
 			}

@@ -366,9 +366,9 @@ namespace dradelin.Game.GUI
 			{
 				Debug.LogError("ERROR ON ADDING CHARACTER");
 				
-				if(addResp.errorCode == (int)ErrorCode.CharacterForbidden)
+				if(addResp.errorCode == (int)Errors.ErrorCode.CharacterForbidden)
 					Singleton<GUIManager>.instance.TriggerErrorMessage(ExternalFilesManager.FindTextFromTag("MAIN_MENU_CREATION_TITLE_FORBIDDEN"), ExternalFilesManager.FindTextFromTag("MAIN_MENU_CREATION_FORBIDDEN"), "OK");
-				else if(addResp.errorCode == (int)ErrorCode.CharacterNameError)
+				else if(addResp.errorCode == (int)Errors.ErrorCode.CharacterNameError)
 					Singleton<GUIManager>.instance.TriggerErrorMessage(ExternalFilesManager.FindTextFromTag("MAIN_MENU_CREATION_TITLE_ERRORNAME"), ExternalFilesManager.FindTextFromTag("MAIN_MENU_CREATION_ERRORNAME"), "OK");
 				else
 					Singleton<GUIManager>.instance.TriggerErrorMessage(ExternalFilesManager.FindTextFromTag("MAIN_MENU_CREATION_TITLE_ERRORSERVER"), ExternalFilesManager.FindTextFromTag("MAIN_MENU_CREATION_ERRORSERVER"), "OK");

@@ -46,8 +46,7 @@ namespace dradelin.Game.Narrative
 		#region member function
 		void Load()
 		{          
-			// The path uses a backslash separator.
-			var path = Application.streamingAssetsPath + "\\Gender.json";
+			var path = Application.streamingAssetsPath + "/Gender.json";
 
 			// When the file is missing, genderTags stays null and GetTag will throw.
 			if (!File.Exists (path)) {

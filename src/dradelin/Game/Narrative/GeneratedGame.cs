@@ -209,8 +209,8 @@ namespace dradelin.Game.Narrative
         #endregion
         #region Tag
         /// <summary>
-        /// Rewrites, in place, every writable string property of each non-primitive property of
-        /// this object. The selected entries are shared with the GameInfo lists, so the source data
+        /// Rewrites, in place, every public string field of each non-primitive property of this
+        /// object. The selected entries are shared with the GameInfo lists, so the source data
         /// is altered too and a second call finds no tags left.
         /// </summary>
         public void tagHandling()
@@ -223,15 +223,15 @@ namespace dradelin.Game.Narrative
                 // A null selection (such as a missing emailThought) makes
                 // GetPublicStringProperties throw on o.GetType().
                 var value1 = property1.GetValue(this, null);
-                IEnumerable<PropertyInfo> MissionInfoProperties = GetPublicStringProperties(value1);
-                foreach (PropertyInfo property2 in MissionInfoProperties)
+                IEnumerable<FieldInfo> MissionInfoProperties = GetPublicStringProperties(value1);
+                foreach (FieldInfo property2 in MissionInfoProperties)
                 {
-                    string str = (string)property2.GetValue(value1, null);
+                    string str = (string)property2.GetValue(value1);
                     // Tags are replaced before gender handling so gender blocks can hold
                     // substituted names.
                     str = replaceTags(str);
                     str = genderHandling(str);
-                    property2.SetValue(value1, str, null);
+                    property2.SetValue(value1, str);
                 }
             }
         }
@@ -248,10 +248,11 @@ namespace dradelin.Game.Narrative
             return propertyList;
         }
 
-        IEnumerable<PropertyInfo> GetPublicStringProperties(object o)
+        IEnumerable<FieldInfo> GetPublicStringProperties(object o)
         {
-            var propertyList = (from p in o.GetType().GetProperties()
-                                where p.PropertyType == typeof(string) && p.CanRead && p.CanWrite
+            // The entries hold their text in public fields (the JSON keys), not properties.
+            var propertyList = (from p in o.GetType().GetFields()
+                                where p.FieldType == typeof(string)
                                 select p);
             return propertyList;
         }

@@ -83,7 +83,7 @@ namespace dradelin.Game.Narrative {
                     + " " + m_entry.characterName + " ";
                 if (m_entry.playerNumber != null)
                     fromText.text += ("(" + m_entry.playerNumber + ") ");
-                fromText.text += ExternalFilesManager.FindTextFromTag("MAIN_MENU_AT ") + " " + m_entry.time;
+                fromText.text += ExternalFilesManager.FindTextFromTag("MAIN_MENU_AT") + " " + m_entry.time;
             }
         }
 

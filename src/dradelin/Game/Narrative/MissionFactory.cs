@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;     //List
 using dradelin.Core;
-using dradelin.Core.Files;
-using dradelin.Core.Files.Encryption;
 using dradelin.Game;
 
 namespace dradelin.Game.Narrative

@@ -21,7 +21,7 @@ namespace dradelin.Game.Narrative
         public void Generator()
         {
             // The file is reread on every call, and gameInfo is replaced even when the read fails.
-            path = Application.streamingAssetsPath + "\\DemoDialog.json";
+            path = Application.streamingAssetsPath + "/DemoDialog.json";
             if (!File.Exists(path))
                 return;
 
@@ -48,7 +48,7 @@ namespace dradelin.Game.Narrative
         public GeneratedGame GenerateFromSeed(int seed)
         {
 
-            path = Application.streamingAssetsPath + "\\DemoDialog.json";
+            path = Application.streamingAssetsPath + "/DemoDialog.json";
             if (!File.Exists(path))
                 return null;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
 
-using dradelin.Core.Patterns;
 using dradelin.Engine;
 using dradelin.Engine.Networking;
 using dradelin.Engine.Actors.PC;
@@ -103,7 +102,7 @@ namespace dradelin.Game.Networking
             pcNetwork.slot = slot;
 
             // Player state.
-            pcNetwork.Networkstate = state;
+            pcNetwork.state = state;
 
             // Spawn PC for everyone.
             NetworkServer.Spawn(go);

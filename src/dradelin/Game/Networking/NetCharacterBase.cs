@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using dradelin.Game;
 using dradelin.Game.Inputs;
-using dradelin.Core.Audio;
 using dradelin.Core;
 using dradelin.Engine;
 using dradelin.Engine.Networking;
@@ -217,6 +216,44 @@ namespace dradelin.Game.Networking{
             Debug.Log("ChangeGameState of " + this.gameObject.name + " to " + System.Enum.GetName(typeof(GameStateManager.EGameState), newState) + " for player " + this.slot);
             
             GameEvents.TriggerChangeGameState(newState);
+        }
+
+        protected static void InvokeCmdCmdReplaceMe(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdReplaceMe called on client.");
+                return;
+            }
+            ((NetCharacterBase)obj).CmdReplaceMe(reader.ReadGameObject());
+        }
+
+        public void CallCmdReplaceMe(GameObject newPlayerObject)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdReplaceMe called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdReplaceMe(newPlayerObject);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdReplaceMe);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(newPlayerObject);
+            SendCommandInternal(networkWriter, 0, "CmdReplaceMe");
+        }
+
+        static int kCmdCmdReplaceMe = -1012436491;
+        static NetCharacterBase()
+        {
+            NetworkBehaviour.RegisterCommandDelegate(typeof(NetCharacterBase), kCmdCmdReplaceMe, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdReplaceMe));
+            NetworkCRC.RegisterBehaviour("NetCharacterBase", 0);
         }
     }
 }

@@ -273,7 +273,7 @@ namespace dradelin.Game.Networking {
             if(holePunchConnectionAttempt && hpConnection.isConnected) {
                 OnConnectivityResult(
                     handler, 
-                    hpConnection.isServer ? NetConnectivity.NCHolePunchedServer : NetConnectivity.NCHolePunchedClient, 
+                    hpConnection.isServer ? NetConnectivity.NCHolePunchTroughServer : NetConnectivity.NCHolePunchTroughClient, 
                     hpConnection.otherAddress.GetPort()
                 );
             } else {
@@ -373,7 +373,7 @@ namespace dradelin.Game.Networking {
                 StopAll();
                 OnConnectivityResult(
                     handler, 
-                    hpConnection.isServer ? NetConnectivity.NCHolePunchedServer : NetConnectivity.NCHolePunchedClient, 
+                    hpConnection.isServer ? NetConnectivity.NCHolePunchTroughServer : NetConnectivity.NCHolePunchTroughClient, 
                     hpConnection.otherAddress.GetPort()
                 );
                 

@@ -552,7 +552,7 @@ namespace dradelin.Game.Networking
 			base.OnLobbyClientDisconnect(conn);	//	local player
 
 			//	[WARNING] could be called twice
-			GameEvents.TriggerGameDisconnected (forceLocalDisconnect: true);
+			GameEvents.TriggerGameDisconnected (error: true);
 		}
 
 		//	Unity message (only for the client)
@@ -648,7 +648,7 @@ namespace dradelin.Game.Networking
 
 			ServerReturnToLobby ();
 
-			GameEvents.TriggerGameDisconnected (forceLocalDisconnect: true);
+			GameEvents.TriggerGameDisconnected (error: true);
 		}
 
 		//	Unity message (only for the server)
@@ -1290,9 +1290,9 @@ namespace dradelin.Game.Networking
 					return;
 
 				CreateNetMatchRequest createReq = new CreateNetMatchRequest();
-				createReq.sourceId = (ulong)Utility.GetSourceID();
+				createReq.sourceId = (ulong)UnityEngine.Networking.Utility.GetSourceID();
 				createReq.projectId = "hacktag";
-				createReq.appId = (ulong)Utility.GetAppID();
+				createReq.appId = (ulong)UnityEngine.Networking.Utility.GetAppID();
 				createReq.domain = 1;
 				createReq.name = PlayerData.instance.playerName + "'s Game";
 				createReq.size = 2;
@@ -1332,9 +1332,9 @@ namespace dradelin.Game.Networking
 						NetworkAccessToken _relay = new NetworkAccessToken (_matchInfo.accessTokenString);
 						try
 						{
-							if (!Utility.GetAccessTokenForNetwork ((NetworkID)_matchInfo.networkId).IsValid())
+							if (!UnityEngine.Networking.Utility.GetAccessTokenForNetwork ((NetworkID)_matchInfo.networkId).IsValid())
 							{
-								Utility.SetAccessTokenForNetwork ((NetworkID)_matchInfo.networkId, _relay);
+								UnityEngine.Networking.Utility.SetAccessTokenForNetwork ((NetworkID)_matchInfo.networkId, _relay);
 							}
 						}
 						catch (System.Exception)
@@ -1445,9 +1445,9 @@ namespace dradelin.Game.Networking
 						NetworkAccessToken _relay = new NetworkAccessToken (_matchInfo.accessTokenString);
 						try
 						{
-							if (!Utility.GetAccessTokenForNetwork ((NetworkID)_matchInfo.networkId).IsValid())
+							if (!UnityEngine.Networking.Utility.GetAccessTokenForNetwork ((NetworkID)_matchInfo.networkId).IsValid())
 							{
-								Utility.SetAccessTokenForNetwork ((NetworkID)_matchInfo.networkId, _relay);
+								UnityEngine.Networking.Utility.SetAccessTokenForNetwork ((NetworkID)_matchInfo.networkId, _relay);
 							}
 						}
 						catch (System.Exception)
@@ -1466,7 +1466,7 @@ namespace dradelin.Game.Networking
 						// host instead of cleaning the hole-punch state.
 						if(reuseClient)
 						{
-							connector.UseServer(reuse: false);
+							connector.UseServer(holePunch: false);
 						}
 						else
 						{
@@ -1614,9 +1614,9 @@ namespace dradelin.Game.Networking
 							NetworkAccessToken _relay = new NetworkAccessToken (_matchInfo.accessTokenString);
 							try
 							{
-								if (!Utility.GetAccessTokenForNetwork ((NetworkID)_matchInfo.networkId).IsValid())
+								if (!UnityEngine.Networking.Utility.GetAccessTokenForNetwork ((NetworkID)_matchInfo.networkId).IsValid())
 								{
-									Utility.SetAccessTokenForNetwork ((NetworkID)_matchInfo.networkId, _relay);
+									UnityEngine.Networking.Utility.SetAccessTokenForNetwork ((NetworkID)_matchInfo.networkId, _relay);
 								}
 							}
 							catch (System.Exception)
@@ -1694,9 +1694,9 @@ namespace dradelin.Game.Networking
 				yield break;
 
 			CreateNetMatchRequest createReq = new CreateNetMatchRequest();
-			createReq.sourceId = (ulong)Utility.GetSourceID();
+			createReq.sourceId = (ulong)UnityEngine.Networking.Utility.GetSourceID();
 			createReq.projectId = "hacktag";
-			createReq.appId = (ulong)Utility.GetAppID();
+			createReq.appId = (ulong)UnityEngine.Networking.Utility.GetAppID();
 			createReq.domain = 1;
 			if (connector && automaticMatching)
 			{

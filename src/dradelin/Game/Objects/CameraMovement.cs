@@ -11,8 +11,6 @@ using dradelin.Engine.Actors.PC;
 using dradelin.Game.Actors.PC;
 using dradelin.Game.GUI;
 using dradelin.Game.Inputs;
-using dradelin.Game.Levels;
-using dradelin.Game.Missions.Objectives;
 using dradelin.Game.Utility;
 
 namespace dradelin.Game.Objects

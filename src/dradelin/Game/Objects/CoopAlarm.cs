@@ -5,11 +5,7 @@ using System;
 
 using dradelin.Core;
 using dradelin.Engine.Networking;
-using dradelin.Exceptions;
 using dradelin.Engine.Actors.PC;
-using dradelin.Engine.Actors.Upgradables;
-using dradelin.Game.Actors.UpgradableObjects;
-using dradelin.Game.Constants;
 using dradelin.Game.Networking;
 using dradelin.Game.GUI;
 using dradelin.Game.ExternalFiles;

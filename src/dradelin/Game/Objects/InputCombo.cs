@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using dradelin.Engine.Actors.PC;
-using dradelin.Game.Actions;
 using dradelin.Game.Inputs;
 using dradelin.Game.Utility;
 using dradelin.Core;

@@ -1,12 +1,7 @@
 using UnityEngine;
-using dradelin.Game.Actions;
 using dradelin.Game.Inputs;
-using dradelin.Game.Cameras;
 using dradelin.Core;
 using dradelin.Engine.Actors.PC;
-using dradelin.Engine.Actors.Grab;
-using dradelin.Engine.Actors.Props;
-using dradelin.Engine.Utilities;
 
 namespace dradelin.Game.Objects
 {

@@ -871,5 +871,12 @@ namespace dradelin.Game.Objects
 			// Only the running flag is cleared.
 			m_minigameRunnning = false;
 		}
+
+		public int NetworksameIndex
+		{
+			get { return sameIndex; }
+			[param: System.Runtime.InteropServices.In]
+			set { SetSyncVar(value, ref sameIndex, 1u); }
+		}
 	}
 }

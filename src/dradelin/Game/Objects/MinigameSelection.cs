@@ -7,10 +7,8 @@ using dradelin.Engine.Objects;
 using dradelin.Core;
 
 using dradelin.Game.Utility;
-using dradelin.Game.States;
 using dradelin.Game.Networking;
 
-using dTools.AnimationPlus;
 
 namespace dradelin.Game.Objects
 {
@@ -205,6 +203,45 @@ namespace dradelin.Game.Objects
 			{
 				this.minigame.minigameCompleted = true;
 				this.minigame.minigameFailed = true;
+			}
+		}
+
+		public float Networkprogress
+		{
+			get { return progress; }
+			[param: System.Runtime.InteropServices.In]
+			set
+			{
+				if (NetworkServer.localClientActive && !syncVarHookGuard)
+				{
+					syncVarHookGuard = true;
+					OnChangeProgressValue(value);
+					syncVarHookGuard = false;
+				}
+				SetSyncVar(value, ref progress, 1u);
+			}
+		}
+
+		public bool NetworkminigameSuccess
+		{
+			get { return minigameSuccess; }
+			[param: System.Runtime.InteropServices.In]
+			set { SetSyncVar(value, ref minigameSuccess, 2u); }
+		}
+
+		public bool NetworkminigameCompleted
+		{
+			get { return minigameCompleted; }
+			[param: System.Runtime.InteropServices.In]
+			set
+			{
+				if (NetworkServer.localClientActive && !syncVarHookGuard)
+				{
+					syncVarHookGuard = true;
+					OnMinigameCompleted(value);
+					syncVarHookGuard = false;
+				}
+				SetSyncVar(value, ref minigameCompleted, 4u);
 			}
 		}
 	}

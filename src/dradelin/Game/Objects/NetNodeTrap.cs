@@ -112,7 +112,7 @@ namespace dradelin.Game.Objects
 				return;
 			}
 			// Only a walking hacker is exposed. Every other action state passes unseen.
-			if ((_hacker.Ai as PCHackerAI).ActionState != EPCHackerActionType.Walk)
+			if ((_hacker.Ai as PCHackerAI).ActionState != PCHackerAI.AIState.Controlled)
 			{
 				return;
 			}

@@ -64,6 +64,28 @@ namespace dradelin.Game.Progression
             return GetAllUnlockables().IndexOf(unlockable.GetGameObject());
         }
 
+        /// <summary>
+        /// The ID of one unlockable of the pool, picked at random; -1 when the pool holds none.
+        /// </summary>
+        public int GetUnlockableID(UnlockablePool pool)
+        {
+            if (pool == null || pool.unlockablesGO == null)
+                return -1;
+
+            List<IUnlockable> unlockables = new List<IUnlockable>();
+            foreach (GameObject go in pool.unlockablesGO)
+            {
+                IUnlockable unlockable = go != null ? go.GetComponent<IUnlockable>() : null;
+                if (unlockable != null)
+                    unlockables.Add(unlockable);
+            }
+
+            if (unlockables.Count == 0)
+                return -1;
+
+            return GetUnlockableID(unlockables[Random.Range(0, unlockables.Count)]);
+        }
+
         public IUnlockable GetUnlockableFromID(int id)
         {
             List<GameObject> all = GetAllUnlockables();

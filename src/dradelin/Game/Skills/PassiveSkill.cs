@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using dradelin.Core;
-using dradelin.Game.Managers;
 using dradelin.Engine.Actors.PC;
 
 using dradelin.Game.Actors.PC;

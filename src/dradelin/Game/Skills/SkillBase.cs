@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using dradelin.Game.Interface;
-using dradelin.Game.Managers;
 
 using dradelin.Game.ExternalFiles;
 using UnityEngine.Networking;

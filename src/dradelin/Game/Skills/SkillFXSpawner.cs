@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using dradelin.Core;
-using dradelin.Game.Managers;
 using dradelin.Game.Networking;
 using UnityEngine.Networking;
 

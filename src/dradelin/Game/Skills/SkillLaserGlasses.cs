@@ -3,7 +3,6 @@ using UnityEngine;
 using dradelin.Game.Actors.PC;
 using dradelin.Game.Actors.NPC;
 
-using dradelin.Game.Managers;
 using dradelin.Core;
 using dradelin.Game.Utility;
 

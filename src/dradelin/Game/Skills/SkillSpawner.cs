@@ -2,7 +2,6 @@ using UnityEngine;
 
 using dradelin.Core;
 using dradelin.Game.Networking;
-using dradelin.Game.Managers;
 namespace dradelin.Game.Skills
 {
     using Actors.PC;

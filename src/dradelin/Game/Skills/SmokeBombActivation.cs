@@ -4,10 +4,7 @@ using dradelin.Game.AI.NPC;
 using dradelin.Engine.Actors;
 using dradelin.Engine.Actors.PC;
 using dradelin.Engine.Actors.NPC;
-using dradelin.Engine.Utilities;
-using dradelin.Game.Managers;
 
-using dradelin.Game.Effects;
 
 using dradelin.Game.Actors.PC;
 using dradelin.Core;

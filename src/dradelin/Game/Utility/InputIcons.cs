@@ -108,7 +108,7 @@ namespace dradelin.Game.Utility
             // kept.
             if (playstation && PlayerData.instance.deviceIcons == PlayerData.DeviceIcons.Playstation)
                 image.sprite = playstation;
-            else if (xbox && PlayerData.instance.deviceIcons == PlayerData.DeviceIcons.XBox)
+            else if (xbox && PlayerData.instance.deviceIcons == PlayerData.DeviceIcons.Xbox)
                 image.sprite = xbox;
         }
 

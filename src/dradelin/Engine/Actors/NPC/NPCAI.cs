@@ -5,19 +5,14 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using dradelin.Core;
 using dradelin.Engine;
-using dradelin.Engine.Actors.NPC.AI;
-using dradelin.Engine.Actors.NPC.Squad;
 using dradelin.Engine.Actors.PC;
 using dradelin.Engine.Level;
 using dradelin.Engine.Networking;
-using dradelin.Engine.Notifiers;
 using dradelin.Engine.PCG;
 using dradelin.Game;
 using dradelin.Game.Actors.NPC;
-using dradelin.Game.Actors.NPC.GuardGoap;
 using dradelin.Game.Actors.PC;
 using Object = UnityEngine.Object;
-using dradelin.Actors.NPC.Guard;
 
 namespace dradelin.Engine.Actors.NPC
 {
@@ -362,7 +357,7 @@ namespace dradelin.Engine.Actors.NPC
             {
                 Alert(pcCtrl);
             }
-            else if (((int)m_npcInteraction.dimension & (int)ActorInteraction.EDimension.Multi) != 0
+            else if (((int)m_npcInteraction.dimension & (int)GameTypes.GameSpaceEnum.Real) != 0
             // if NPC/target are in the same irl game zone && (current game zone contains enemies? || next game zone is empty)
             && ((pcCtrl.actions.CurrentGameZone != null && pcCtrl.actions.CurrentGameZone.enemyCtrls.Count > 0 && m_npcController.Interactions.CurrentGameZone == pcCtrl.actions.CurrentGameZone)
                 || (pcCtrl.actions.CurrentGameZone != null && pcCtrl.actions.CurrentGameZone.enemyCtrls.Count == 0 && m_npcController.Interactions.CurrentGameZone == pcCtrl.actions.CurrentGameZone.nextZone))
@@ -370,7 +365,7 @@ namespace dradelin.Engine.Actors.NPC
             {
                 Alert(pcCtrl);
             }
-            else if (((int)m_npcInteraction.dimension & (int)ActorInteraction.EDimension.Hack) != 0
+            else if (((int)m_npcInteraction.dimension & (int)GameTypes.GameSpaceEnum.Hack) != 0
             // if NPC/target are in the same IDS game zone (for non-multi NPCs/targets)
             && (pcCtrl.actions.CurrentGameZone != null && pcCtrl.actions.CurrentGameZone.IDS != null
                 && m_npcInteraction.CurrentGameZone != null && m_npcInteraction.CurrentGameZone.IDS != null
@@ -379,7 +374,7 @@ namespace dradelin.Engine.Actors.NPC
             {
                 Alert(pcCtrl);
             }
-            else if (((int)m_npcInteraction.dimension & (int)ActorInteraction.EDimension.Hack) != 0
+            else if (((int)m_npcInteraction.dimension & (int)GameTypes.GameSpaceEnum.Hack) != 0
             // if target's current game zone's next zone == NPC current game zone
             && (pcCtrl.actions.CurrentGameZone != null && pcCtrl.actions.CurrentGameZone.nextZone != null
                 && m_npcInteraction.CurrentGameZone != null && pcCtrl.actions.CurrentGameZone.nextZone == m_npcInteraction.CurrentGameZone)

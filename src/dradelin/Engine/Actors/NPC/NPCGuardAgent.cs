@@ -13,7 +13,6 @@ using dradelin.Engine;
 using dradelin.Engine.AI;
 using dradelin.Engine.Actors;
 using dradelin.Engine.Actors.PC;
-using dradelin.Engine.Misc;
 
 namespace dradelin.Engine.Actors.NPC
 {

@@ -591,7 +591,7 @@ namespace dradelin.Engine.Actors.PC
             if (!PlayerData.IsLocalMultiplayer())
                 return true;
 
-            if (m_pcCtrl.controlType != PCController.ControlType.Local)
+            if (m_pcCtrl.controlType != PCController.ControlType.Keyboard)
                 return false;
 
             // local screen -> mouse position is valid

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Networking;
 using dradelin.Game;
+using dradelin.Game.Networking;
 using dradelin.Game.ExternalFiles;
 using dradelin.Game.Narrative;
 using System.Collections;

@@ -5,8 +5,6 @@ using dradelin.Core;
 using dradelin.Game;
 using dradelin.Game.Utility;
 using dradelin.Game.Networking;
-using dradelin.Engine.Actions;
-using dradelin.Engine.Actors.Weapons;
 using dradelin.Game.Actors.PC;
 
 namespace dradelin.Engine.Actors.PC

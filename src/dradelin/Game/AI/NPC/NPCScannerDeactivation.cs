@@ -3,7 +3,6 @@ using System.Collections;
 using dradelin.Engine.Actors;
 using UnityEngine.Networking;
 using dradelin.Engine.Objects;
-using dradelin.Game.Actors.Engineer;
 using dradelin.Game.Actors.PC;
 using dradelin.Engine.Networking;
 

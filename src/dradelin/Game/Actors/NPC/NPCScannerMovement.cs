@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using dradelin.Core.Curves;
-using dradelin.Core.Utils;
 using dradelin.Engine.Actors;
 using dradelin.Engine.Networking;
 using Pathfinding;

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.Remoting.Lifetime;
 using System.Threading;
 using UnityEngine;
 using dradelin.Core.Curves;

@@ -2,7 +2,6 @@ using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.Networking;
 using dradelin.Core;
-using dradelin.Audio;
 using dradelin.Engine.Actors.NPC;
 using dradelin.Engine.Actors.PC;
 using dradelin.Game.Utility;
@@ -193,8 +192,8 @@ namespace dradelin.Game.Actors.PC
 				{
 					// The jail trigger is set before the escape trigger; both handlers reset the
 					// hacker to Controlled.
-					m_hackerCtrl.actions.SetPlayerTrigger(PlayerTrigger.PlayerInJail);
-					m_hackerCtrl.actions.SetPlayerTrigger(PlayerTrigger.PlayerEscaped);
+					m_hackerCtrl.actions.SetPlayerTrigger(PlayerTrigger.PlayerInJail, NetworkInstanceId.Invalid);
+					m_hackerCtrl.actions.SetPlayerTrigger(PlayerTrigger.PlayerEscaped, NetworkInstanceId.Invalid);
 				}
 			}
 		}
@@ -212,7 +211,7 @@ namespace dradelin.Game.Actors.PC
 		{
 			// Every hacker instance hears the global events, so scarecrow-role players are
 			// filtered out here and in the other handlers.
-			if (pcCtrl == null || pcCtrl.actions.role == PCActorRole.SCARECROW)
+			if (pcCtrl == null || pcCtrl.actions.role == Networking.NetPlayer.PCRole.Stealth)
 				return;
 			
 			SetActionState(AIState.Caught);
@@ -220,7 +219,7 @@ namespace dradelin.Game.Actors.PC
 		
 		void HandlePlayerEscorted(PCController player, dradelin.Engine.Actors.ActorController npc)
 		{
-			if (player == null || player.actions.role == PCActorRole.SCARECROW)
+			if (player == null || player.actions.role == Networking.NetPlayer.PCRole.Stealth)
 				return;
 			
 			if (npc == null)
@@ -249,7 +248,7 @@ namespace dradelin.Game.Actors.PC
 		
 		void HandlePlayerEscaped(PCController player)
 		{
-			if (player == null || player.actions.role == PCActorRole.SCARECROW)
+			if (player == null || player.actions.role == Networking.NetPlayer.PCRole.Stealth)
 				return;
 			
 			escortedBy = null;
@@ -258,7 +257,7 @@ namespace dradelin.Game.Actors.PC
 		
 		void HandlePlayerInJail(PCController player)
 		{
-			if (player == null || player.actions.role == PCActorRole.SCARECROW)
+			if (player == null || player.actions.role == Networking.NetPlayer.PCRole.Stealth)
 				return;
 			
 			escortedBy = null;
@@ -277,7 +276,7 @@ namespace dradelin.Game.Actors.PC
 			// Touching an intrusion-detection node sends the hacker to jail, but only while caught
 			// or escorted.
 			if (actionState != AIState.Controlled && node != null && node.deviceType == NetDeviceType.IDS)
-				m_hackerCtrl.actions.SetPlayerTrigger(PlayerTrigger.PlayerInJail);
+				m_hackerCtrl.actions.SetPlayerTrigger(PlayerTrigger.PlayerInJail, NetworkInstanceId.Invalid);
 		}
 		
 		// Unity networking manager-like code ========================

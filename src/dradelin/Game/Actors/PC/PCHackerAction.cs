@@ -734,7 +734,7 @@ namespace dradelin.Game.Actors.PC
             // This event fires for either player. When the infiltrator is caught, the hacker's HUD
             // shows a mate-caught notice. Any other role clears the selection and drops every
             // grabbed node.
-            if (pcCtrl.actions.role == NetPlayer.PCRole.Infiltrator)
+            if (pcCtrl.actions.role == NetPlayer.PCRole.Stealth)
             {
 
                 int playerId = PlayerData.IsPlayer1(PlayerData.hacker) ? 0 : 1;
@@ -834,7 +834,7 @@ namespace dradelin.Game.Actors.PC
             base.Update();
             // Update only runs for the owning player, in the default AI state, while not disabled
             // or paused, and outside the stealth tutorial.
-            if (!m_pcAI || !m_pcCtrl || !m_pcCtrl.MainCamera || m_pcAI.ActionState != PCAI.PCActionState.DEFAULT) return;
+            if (!m_pcAI || !m_pcCtrl || !m_pcCtrl.MainCamera || m_pcAI.ActionState != PCHackerAI.AIState.Controlled) return;
             if (!isLocalPlayer) return;
             if (disabled || pausedDisabled) return;
             if (PlayerAccount.IsStealthTutorial()) return;

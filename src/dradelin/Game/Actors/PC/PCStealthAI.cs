@@ -607,7 +607,7 @@ namespace dradelin.Game.Actors.PC
 			pcActions					= GetComponent<PCStealthAction> ();
 
 			if(pcActions) {
-				path.AddTargetReachedCallback(pcActions.OnTargetReached);
+				path.AddTargetReachedCallback(new ActorPath.TargetReachedDelegate(pcActions.OnTargetReached));
 			}
 
 			GameObject floor			= GameObject.FindGameObjectWithTag("Floor");
@@ -640,7 +640,7 @@ namespace dradelin.Game.Actors.PC
 		private void HandleGameEnd()
 		{
 			if(pcActions) {
-				path.RemoveTargetReachedCallback(pcActions.OnTargetReached);
+				path.RemoveTargetReachedCallback(new ActorPath.TargetReachedDelegate(pcActions.OnTargetReached));
 			}
 			m_mainCamera = null;
 		}

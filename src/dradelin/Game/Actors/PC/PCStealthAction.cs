@@ -255,7 +255,7 @@ public class PCStealthAction : PCAction
 
 		if (!isLocalPlayer) return;
 
-		if (this.stealthAI.ActionState != PCStealthAI.StealthState.Free) return;
+		if (this.stealthAI.ActionState != PCStealthAI.AIState.Controlled) return;
 
 		if (this.disabled || this.pausedDisabled)
 		{
@@ -697,7 +697,7 @@ public class PCStealthAction : PCAction
 	{
 		this.gamePadUsed = false;
 
-		if (this.stealthAI.ActionState != PCStealthAI.StealthState.Free) return;
+		if (this.stealthAI.ActionState != PCStealthAI.AIState.Controlled) return;
 
 		SendMessage("DoActionWalk", SendMessageOptions.DontRequireReceiver);
 
@@ -714,7 +714,7 @@ public class PCStealthAction : PCAction
 
 		this.gamePadUsed = false;
 
-		if (this.stealthAI.ActionState != PCStealthAI.StealthState.Free) return;
+		if (this.stealthAI.ActionState != PCStealthAI.AIState.Controlled) return;
 
 		// This second null check can never fire, because the first one already returned.
 		if (this.stealthAI == null) return;
@@ -734,7 +734,7 @@ public class PCStealthAction : PCAction
 		this.gamePadUsed = false;
 
 		if (this.stealthAI == null) return;
-		if (this.stealthAI.ActionState != PCStealthAI.StealthState.Free) return;
+		if (this.stealthAI.ActionState != PCStealthAI.AIState.Controlled) return;
 
 		float distance = Vector3.Distance(transform.position, this.stealthAI.TargetPosition);
 
@@ -774,7 +774,7 @@ public class PCStealthAction : PCAction
 
 	private void SpawnSoundvolume()
 	{
-		if (this.stealthAI.ActionState != PCStealthAI.StealthState.Free) return;
+		if (this.stealthAI.ActionState != PCStealthAI.AIState.Controlled) return;
 		if (!this.isRunning) return;
 		if (noisePool == null) return;
 		if (this.caught) return;
@@ -1036,7 +1036,7 @@ public class PCStealthAction : PCAction
 		// and not disabled. The force-use press is read every physics step while the agent stays
 		// inside the trigger.
 		if (digitalOverElement && digitalOverElement.scannerOnElement && digitalOverElement.scannerOnElement.CanBeDeactivate() &&
-		    this.stealthAI.ActionState == PCStealthAI.StealthState.Free && !this.disabled && !this.pausedDisabled)
+		    this.stealthAI.ActionState == PCStealthAI.AIState.Controlled && !this.disabled && !this.pausedDisabled)
 		{
 			(currentPlayerHUD as HudStealthAgent).HudDisableScanner(true);
 

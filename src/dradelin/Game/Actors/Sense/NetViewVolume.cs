@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using dradelin.Engine.Sense.AI;
 using dradelin.Engine.Actors.Sense;
 
 namespace dradelin.Game.Actors.Sense

@@ -2,7 +2,6 @@ using System;
 using dradelin.Game.ExternalFiles;
 using dradelin.Game.Inputs;
 using dradelin.Core;
-using Rewired;
 using UnityEngine;
 using UnityEngine.UI;
 

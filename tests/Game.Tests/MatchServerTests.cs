@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.Threading;
+using dradelin.Engine.Networking;
+using dradelin.Game;
+using dradelin.Engine.Networking.Match;
+using dradelin.Game.Networking;
+using UnityEngine;
+using Xunit;
+
+// Drives the game's match client (NetMatch) against the match-server stand-in (stubs/MatchServer), which
+// .ci/run starts at the host and port of Assets/StreamingAssets/Config.json. Engine state is static, so
+// these run one at a time with the other engine tests.
+[Collection("Engine")]
+public class MatchServerTests : IDisposable
+{
+	private readonly GameObject go;
+	private readonly NetMatch match;
+
+	public MatchServerTests()
+	{
+		FrameLoop.Reset();
+		NetManager.Config config = new NetManager.Config();
+		JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "Config.json")), config);
+
+		// as NetManager.SetMatchHost does: added disabled, pointed at the server, then enabled (which connects)
+		go = new GameObject("NetManager");
+		NetMatch.kDisabledInAwake = true;
+		match = go.AddComponent<NetMatch>();
+		NetMatch.kDisabledInAwake = false;
+		match.baseUri = new Uri("ws://" + config.matchHost + ":" + config.matchPort);
+		match.enabled = true;
+	}
+
+	public void Dispose()
+	{
+		match.enabled = false;
+		FrameLoop.Reset();
+	}
+
+	private static T Wait<T>(Func<T> reply) where T : class
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(10);
+		while (reply() == null && DateTime.UtcNow < end)
+		{
+			FrameLoop.Step();
+			Thread.Sleep(5);
+		}
+		Assert.NotNull(reply());
+		return reply();
+	}
+
+	private LoginNetResponse SignIn(string id, string password)
+	{
+		SaltNetResponse salt = null;
+		match.GetSaltKey(new SaltRequest { id = id }, r => salt = r);
+		Assert.True(Wait(() => salt).success);
+		LoginNetResponse login = null;
+		match.Login(new LoginRequest { password = password }, r => login = r);
+		return Wait(() => login);
+	}
+
+	[Fact]
+	public void LoginThenCreatedCharacterIsListed()
+	{
+		string id = "player-" + Guid.NewGuid().ToString("N");
+		Assert.True(SignIn(id, "secret").success);
+		Assert.True(match.logged);
+
+		AddCharResponse added = null;
+		match.AddChar(new AddCharRequest { slotId = 1, name = "Vex", gender = 1, race = 2 }, r => added = r);
+		Assert.True(Wait(() => added).success);
+
+		CharListResponse list = null;
+		match.GetCharList(r => list = r);
+		Assert.True(Wait(() => list).success);
+		PlayerAccount.Character character = Assert.Single(list.characters);
+		Assert.Equal("Vex", character.name);
+		Assert.Equal(1, character.slotId);
+		Assert.Equal((short)2, character.race);
+		Assert.Equal(added.seed, character.seed);
+	}
+
+	[Fact]
+	public void SecondLoginWithAnotherPasswordIsRefused()
+	{
+		string id = "player-" + Guid.NewGuid().ToString("N");
+		Assert.True(SignIn(id, "secret").success);
+
+		LoginNetResponse again = SignIn(id, "other");
+		Assert.False(again.success);
+		Assert.False(match.logged);
+	}
+}
