@@ -1,27 +1,87 @@
-// The start: what the engine does at launch. It registers the boot scene (build index 0), whose objects are the
-// managers that the game's code finds through Singleton<T>.instance and FindObjectOfType, loads it, and runs
-// frames until Application.Quit.
+// The start: what the engine does at launch. It registers the game's scenes (the boot scene at build index 0,
+// whose objects are the managers that the game's code finds through Singleton<T>.instance and FindObjectOfType,
+// then the lobby), loads the boot scene, and runs frames until Application.Quit. Scenes hold no art here: the
+// lobby scene is empty, as the menus live under the boot scene's GUI root.
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using dradelin.Engine;
+using dradelin.Engine.Audio;
+using dradelin.Engine.Scene;
+using dradelin.Game;
+using dradelin.Game.ExternalFiles;
+using dradelin.Game.GUI;
+using dradelin.Game.Inputs;
+using dradelin.Game.Narrative;
+using dradelin.Game.Networking;
+using dradelin.Game.Skills;
+using dradelin.Game.Utility;
 
 static class Program
 {
 	static void Main(string[] args)
 	{
 		FrameLoop.AddScene("boot", BuildBoot);
+		FrameLoop.AddScene("_lobby", () => { });
 		SceneManager.LoadScene(0);
 		FrameLoop.Run();
 	}
 
-	// the boot scene's objects
+	// the boot scene's objects, built inactive so that the fields the scene sets are in place before Awake and OnEnable
 	static void BuildBoot()
 	{
-		// built inactive, so that the fields the scene sets are in place before Awake and OnEnable
 		GameObject managers = new GameObject("Managers");
 		managers.SetActive(false);
-		managers.AddComponent<dradelin.Game.Inputs.InputMap>().fileName = "InputManager";
-		managers.AddComponent<dradelin.Game.Inputs.XInputInterface>();
+		managers.AddComponent<GameStateManager>();
+		managers.AddComponent<InputMap>().fileName = "InputManager";
+		managers.AddComponent<XInputInterface>();
+		managers.AddComponent<Layers>();
+		managers.AddComponent<SpawnManager>();
+		managers.AddComponent<PlayerData>();
+		managers.AddComponent<dradelin.Game.Progression.ProgressionSettings>();
+		managers.AddComponent<CharacterSaveAndLoad>();
+		managers.AddComponent<PlayerAccount>().progressionGO = managers;
+		managers.AddComponent<ExternalFilesManager>();
+		managers.AddComponent<LocalizationKey>();
+		managers.AddComponent<CommunicationBubbleFile>();
+		managers.AddComponent<MainStoryDatabase>();
+		managers.AddComponent<NarrativeCharacterHandler>();
+		managers.AddComponent<RandomNameGenerator>();
+		managers.AddComponent<AudioManager>();
+		managers.AddComponent<DebugManager>();
+		managers.AddComponent<ScoreManager>();
+		managers.AddComponent<ObjectiveManager>();
+		managers.AddComponent<CommunicationManager>();
+		managers.AddComponent<EmailItemManager>();
+		managers.AddComponent<NoiseVolumeSpawner>();
+		managers.AddComponent<ImprintVolumeSpawer>();
+		managers.AddComponent<SkillFXSpawner>();
+		managers.AddComponent<PortalSceneManager>();
 		managers.AddComponent<Platform>();
+		managers.AddComponent<NetDiscovery>();
+		managers.AddComponent<NetConnector>();
+		managers.AddComponent<SocketIO.SocketIOComponent>();
+		managers.AddComponent<dradelin.Engine.Networking.NetMatch>();
+		NetManager net = managers.AddComponent<NetManager>();
+		net.lobbyScene = "_lobby";
+
+		GameObject gui = new GameObject("GUI");
+		gui.SetActive(false);
+		GUIManager guiManager = gui.AddComponent<GUIManager>();
+		Transform guiCamera = Child(gui, "GUICamera");
+		guiCamera.tag = "GUICamera";
+		guiManager.guiCamera = guiCamera.gameObject.AddComponent<Camera>();
+		guiManager.splashScreen = Child(gui, "Splash");
+		guiManager.mainMenu = Child(gui, "MainMenu");
+		guiManager.HUD = Child(gui, "HUD");
+
 		managers.SetActive(true);
+		gui.SetActive(true);
+	}
+
+	static Transform Child(GameObject parent, string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		return go.transform;
 	}
 }

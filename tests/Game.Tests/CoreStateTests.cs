@@ -111,7 +111,7 @@ namespace Game.Tests
             modules.parent = cell.transform;
 
             Transform lamp = dradelin.Engine.InstanceManager.Spawn(prefab.transform, new Vector3(1f, 0f, 2f), Quaternion.identity,
-                                                                  new Vector3(2f, 2f, 2f), 7, "Modules".GetHashCode(), "Lamp 1");
+                                                                  new Vector3(2f, 2f, 2f), 7, "Modules".GetStableHashCode(), "Lamp 1");
 
             Assert.Equal("Lamp 1", lamp.name);
             Assert.Equal(new Vector3(1f, 0f, 2f), lamp.position);

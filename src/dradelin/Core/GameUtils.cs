@@ -47,5 +47,17 @@ namespace dradelin.Core
 			}
 			return null;
 		}
+
+		/// <summary>
+		/// A hash of s's characters (32-bit FNV-1a) that is the same in every process, unlike
+		/// string.GetHashCode() on .NET; used for the keys, ids and seeds made from names.
+		/// </summary>
+		public static int GetStableHashCode(this string s)
+		{
+			uint h = 2166136261;
+			for (int i = 0; i < s.Length; i++)
+				h = (h ^ s[i]) * 16777619;
+			return (int)h;
+		}
 	}
 }

@@ -75,7 +75,7 @@ namespace dradelin.Game
                 // Setting the name also overwrites the stored "TempSeed" with the name's hash, so
                 // renaming changes that seed; a null value throws here after the first two lines
                 // have run.
-                PlayerPrefs.SetInt("TempSeed", _playerName.GetHashCode()); // Reset procedural seed with char name
+                PlayerPrefs.SetInt("TempSeed", _playerName.GetStableHashCode()); // Reset procedural seed with char name
             }
         }
         public string email

@@ -508,7 +508,7 @@ namespace dradelin.Engine.Level
 						Quaternion spawnRotation = Quaternion.LookRotation((Vector3)new Vector2XZ(spawnDir), Vector3.up);
 						hackerSpawn = InstanceManager.Spawn(hackerSpawnPrefab.transform, hackerSpawnPrefab.transform.localPosition + (Vector3)new Vector2XZ(spawnPos),
 																spawnRotation,
-																hackerSpawnPrefab.transform.localScale, cellRoomHall.key, "Modules".GetHashCode());
+																hackerSpawnPrefab.transform.localScale, cellRoomHall.key, "Modules".GetStableHashCode());
 					}
 
 					spawnPos[spawnAxis] = spawnPos[spawnAxis] - 1.0f;
@@ -516,7 +516,7 @@ namespace dradelin.Engine.Level
 					{
 						stealthSpawn = InstanceManager.Spawn(stealthSpawnPrefab.transform, stealthSpawnPrefab.transform.localPosition + (Vector3)new Vector2XZ(spawnPos), 
 						                                     stealthSpawnPrefab.transform.rotation, stealthSpawnPrefab.transform.localScale, 
-						                                     cellRoomHall.key, "Modules".GetHashCode());
+						                                     cellRoomHall.key, "Modules".GetStableHashCode());
 					}
 				}
 			}

@@ -407,7 +407,7 @@ namespace dradelin.Engine.Objects
 			// spawn firewall
 			var firewall = InstanceManager.Spawn(
 				prefabFirewall.transform, prefabFirewall.transform.localPosition + position, quat,
-				prefabFirewall.transform.localScale, prevRoom.key, "Modules".GetHashCode(), null);
+				prefabFirewall.transform.localScale, prevRoom.key, "Modules".GetStableHashCode(), null);
 			if(firewall)
 			{
 				var gen = prevRoom.GetComponent<RoomGenerator>();

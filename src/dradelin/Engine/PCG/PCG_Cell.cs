@@ -231,7 +231,7 @@ namespace dradelin.Engine.PCG
 		{ 
 			// For generated cells the key is the hash of the name, so it can collide; CreateCell
 			// then fails on Dictionary.Add with a duplicate key.
-			get { return prebuilt ? id : name.GetHashCode(); }
+			get { return prebuilt ? id : name.GetStableHashCode(); }
 		}
 
 		// Instance

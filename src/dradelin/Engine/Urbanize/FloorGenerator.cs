@@ -1479,7 +1479,7 @@ namespace dradelin.Engine.Urbanize
                         RoomGenerator.InstantiateWallTile(
                             prefabDoorWay.name, prefabDoorWay, portal.surface.center, Vector2.one,
                             doorDir, unitMeter, neighbourGenerator.transform.Find("Walls"),
-                            neighbourGenerator.room.key, "Walls".GetHashCode());
+                            neighbourGenerator.room.key, "Walls".GetStableHashCode());
                     }
                 }
 
@@ -1739,12 +1739,12 @@ namespace dradelin.Engine.Urbanize
                 if (dotfrontUsedToCenter < dotbacckUsedFromCenter)
                 {
                     CellDirection doorOrthoDir = CellDirections.ToClosestDirection(-portalNormal);
-                    RoomGenerator.InstantiateWallTile("GenOuterCorner", OuterCorner, min.xz, Vector2.zero, doorOrthoDir, unitMeter, frontCell.instance.transform, frontCell.Key, "Walls".GetHashCode());
+                    RoomGenerator.InstantiateWallTile("GenOuterCorner", OuterCorner, min.xz, Vector2.zero, doorOrthoDir, unitMeter, frontCell.instance.transform, frontCell.Key, "Walls".GetStableHashCode());
                 }
                 else if (dotfrontUsedToCenter > dotbacckUsedFromCenter)
                 {
                     CellDirection doorOrthoDir = CellDirections.Side(CellDirections.ToClosestDirection(-portalNormal));
-                    RoomGenerator.InstantiateWallTile("GenOuterCorner", OuterCorner, min.xz, Vector2.zero, doorOrthoDir, unitMeter, frontCell.instance.transform, frontCell.Key, "Walls".GetHashCode());
+                    RoomGenerator.InstantiateWallTile("GenOuterCorner", OuterCorner, min.xz, Vector2.zero, doorOrthoDir, unitMeter, frontCell.instance.transform, frontCell.Key, "Walls".GetStableHashCode());
                 }
             }
 
@@ -1756,12 +1756,12 @@ namespace dradelin.Engine.Urbanize
                 if (dotfrontUsedToCenterMax > dotbackUsedFromCenterMax)
                 {
                     CellDirection doorOrthoDir = CellDirections.Side(CellDirections.ToClosestDirection(portalNormal));
-                    RoomGenerator.InstantiateWallTile("GenOuterCorner", OuterCorner, max.xz, Vector2.zero, doorOrthoDir, unitMeter, frontCell.instance.transform, frontCell.Key, "Walls".GetHashCode());
+                    RoomGenerator.InstantiateWallTile("GenOuterCorner", OuterCorner, max.xz, Vector2.zero, doorOrthoDir, unitMeter, frontCell.instance.transform, frontCell.Key, "Walls".GetStableHashCode());
                 }
                 else if (dotfrontUsedToCenterMax < dotbackUsedFromCenterMax)
                 {
                     CellDirection doorOrthoDir = CellDirections.ToClosestDirection(portalNormal);
-                    RoomGenerator.InstantiateWallTile("GenOuterCorner", OuterCorner, max.xz, Vector2.zero, doorOrthoDir, unitMeter, frontCell.instance.transform, frontCell.Key, "Walls".GetHashCode());
+                    RoomGenerator.InstantiateWallTile("GenOuterCorner", OuterCorner, max.xz, Vector2.zero, doorOrthoDir, unitMeter, frontCell.instance.transform, frontCell.Key, "Walls".GetStableHashCode());
                 }
             }
 
@@ -1784,7 +1784,7 @@ namespace dradelin.Engine.Urbanize
                             unitMeter,
                             frontCell.instance.transform,
                             frontCell.Key,
-                            "Walls".GetHashCode());
+                            "Walls".GetStableHashCode());
                     }
                 }
             }
@@ -1806,7 +1806,7 @@ namespace dradelin.Engine.Urbanize
                             unitMeter,
                             frontCell.instance.transform,
                             frontCell.Key,
-                            "Walls".GetHashCode());
+                            "Walls".GetStableHashCode());
                     }
                 }
             }

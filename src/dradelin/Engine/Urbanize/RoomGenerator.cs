@@ -561,7 +561,7 @@ namespace dradelin.Engine.Urbanize
                 if (corners[i].size.x == 0) {
                     CellDirection dir = (CellDirection)i;
                     InstantiateWallTile("GenOuterCorner", prefabInnerCorner, corners[i].center, Vector2.zero, dir, unitMeter,
-                         this.transform.Find(wallGroupName), roomKey, wallGroupName.GetHashCode());
+                         this.transform.Find(wallGroupName), roomKey, wallGroupName.GetStableHashCode());
                 }
             }
         }

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Collections.Generic;
 
 using UnityEngine;
+using dradelin.Core;
 
 namespace dradelin.Engine.Utility
 {
@@ -335,12 +336,12 @@ namespace dradelin.Engine.Utility
             }
 
             Name = _name.ToLower(CultureInfo.CurrentCulture);
-            ID = Name.GetHashCode();
+            ID = Name.GetStableHashCode();
         }
 
         public static int GetHashValue(string name)
         {
-            return name.ToLower(CultureInfo.CurrentCulture).GetHashCode();
+            return name.ToLower(CultureInfo.CurrentCulture).GetStableHashCode();
         }
     }
 }
