@@ -91,4 +91,26 @@ public class MatchServerTests : IDisposable
 		Assert.False(again.success);
 		Assert.False(match.logged);
 	}
+
+	// The server browser's two calls: a match created with its game address is advertised, and the
+	// list (sent with the browser's empty request) returns it under the id the creator got.
+	[Fact]
+	public void CreatedMatchIsListedForTheBrowser()
+	{
+		Assert.True(SignIn("player-" + Guid.NewGuid().ToString("N"), "secret").success);
+
+		string name = "Vex|" + Guid.NewGuid().ToString("N");
+		CreateNetMatchResponse created = null;
+		match.CreateMatch(new CreateNetMatchRequest { name = name, size = 2, advertise = true, password = string.Empty,
+			publicAddress = "127.0.0.1:27015", privateAddress = "127.0.0.1:27015", eloScore = 10 }, r => created = r);
+		Assert.True(Wait(() => created).success);
+		Assert.Equal(27015, created.port);
+
+		ListNetMatchResponse list = null;
+		match.ListMatches(new ListNetMatchRequest(), r => list = r);
+		Assert.True(Wait(() => list).success);
+		NetMatchDesc listed = Assert.Single(list.matches, m => m.name == name);
+		Assert.Equal(created.networkId, listed.networkId);
+		Assert.Equal(1, listed.currentSize);
+	}
 }

@@ -180,7 +180,9 @@ namespace UnityEngine.Networking
 				Array.Copy(m_Recv, pos + 5, frame, 0, length);
 				int channel = m_Recv[pos + 4];
 				pos += 5 + length;
-				onFrame(frame, length, channel);
+				// a handler that throws loses its message, as in the engine, and the link goes on
+				try { onFrame(frame, length, channel); }
+				catch (Exception e) { Debug.LogException(e); }
 			}
 			if (pos > 0)
 			{
