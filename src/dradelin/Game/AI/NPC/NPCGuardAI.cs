@@ -2,14 +2,17 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Pathfinding;
 using dradelin.Engine.Actors.NPC;
+using dradelin.Game.Actors.NPC.GuardGoap;
 
 namespace dradelin.Game.AI.NPC
 {
 	/// <summary>
 	/// The guard's AI. Its paths are searched on the server: the peer steering the guard
-	/// (NetActorPath) sends the request through CallCmdSearchPath.
+	/// (NetActorPath) sends the request through CallCmdSearchPath. It brings the guard's GOAP action,
+	/// which NPCGuardAgent gathers from the guard when no brainActions object is set.
 	/// </summary>
 	[AddComponentMenu("xlDev/Actors/NPC/NPC Guard AI")]
+	[RequireComponent(typeof(CatchIntruderAction))]
 	public class NPCGuardAI : NPCAI
 	{
 		/// <summary>
