@@ -40,7 +40,6 @@ static class Program
 		managers.AddComponent<dradelin.Game.Progression.ProgressionSettings>();
 		managers.AddComponent<CharacterSaveAndLoad>();
 		managers.AddComponent<PlayerAccount>().progressionGO = managers;
-		managers.AddComponent<ExternalFilesManager>();
 		managers.AddComponent<LocalizationKey>();
 		managers.AddComponent<CommunicationBubbleFile>();
 		managers.AddComponent<MainStoryDatabase>();
@@ -74,8 +73,27 @@ static class Program
 		guiManager.mainMenu = Child(gui, "MainMenu");
 		guiManager.HUD = Child(gui, "HUD");
 
+		// the text files of the chosen language, read by the manager beside them
+		GameObject texts = new GameObject("ExternalFiles");
+		texts.SetActive(false);
+		ExternalFilesManager files = texts.AddComponent<ExternalFilesManager>();
+		files.languages = new[] { Language("english", "en_US"), Language("french", "fr_FR") };
+		files.chosenLanguage = "english";
+		files.fileFolder = "en_US";
+		texts.AddComponent<ExternalFile>().fileName = "IngameActions";
+		texts.AddComponent<ExternalFile>().fileName = "Narrative";
+
+		texts.SetActive(true);
 		managers.SetActive(true);
 		gui.SetActive(true);
+	}
+
+	static ExternalFilesManager.Language Language(string name, string folder)
+	{
+		ExternalFilesManager.Language language = new ExternalFilesManager.Language();
+		language.name = name;
+		language.folder = folder;
+		return language;
 	}
 
 	static Transform Child(GameObject parent, string name)
