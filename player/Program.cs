@@ -1,7 +1,7 @@
 // The start: what the engine does at launch. It registers the game's scenes (the boot scene at build index 0,
 // whose objects are the managers that the game's code finds through Singleton<T>.instance and FindObjectOfType,
 // then the lobby), loads the boot scene, and runs frames until Application.Quit. Scenes hold no art here: the
-// lobby scene is empty, as the menus live under the boot scene's GUI root.
+// lobby scene holds only the layer table, as the menus live under the boot scene's GUI root.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using dradelin.Engine;
@@ -21,7 +21,7 @@ static class Program
 	static void Main(string[] args)
 	{
 		FrameLoop.AddScene("boot", BuildBoot);
-		FrameLoop.AddScene("_lobby", () => { });
+		FrameLoop.AddScene("_lobby", () => new GameObject("Layers").AddComponent<Layers>());	// Layers goes when a game unloads
 		SceneManager.LoadScene(0);
 		FrameLoop.Run();
 	}
@@ -33,8 +33,7 @@ static class Program
 		managers.SetActive(false);
 		managers.AddComponent<GameStateManager>();
 		managers.AddComponent<InputMap>().fileName = "InputManager";
-		managers.AddComponent<XInputInterface>();
-		managers.AddComponent<Layers>();
+		managers.AddComponent<InputInterface>();		// the keyboard's; no pad answers here for XInputInterface
 		managers.AddComponent<SpawnManager>();
 		managers.AddComponent<PlayerData>();
 		managers.AddComponent<dradelin.Game.Progression.ProgressionSettings>();
@@ -82,6 +81,7 @@ static class Program
 		files.fileFolder = "en_US";
 		texts.AddComponent<ExternalFile>().fileName = "IngameActions";
 		texts.AddComponent<ExternalFile>().fileName = "Narrative";
+		texts.AddComponent<TxtFile_MainMenu>().fileName = "MainMenu";
 
 		texts.SetActive(true);
 		managers.SetActive(true);

@@ -39,6 +39,10 @@ namespace dradelin.Engine.Effects
         yield return null;
       }
 
+      foreach(Renderer rdr in renderers) {
+        Color currentColor = rdr.material.GetColor("_Color");
+        rdr.material.SetColor("_Color", new Color(currentColor.r, currentColor.g, currentColor.b, targetAlphaValue));
+      }
       m_coTimedFadeIn = null;
     }
   }
