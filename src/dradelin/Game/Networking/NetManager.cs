@@ -1400,6 +1400,7 @@ namespace dradelin.Game.Networking
 
 			if(_matchInfo.success)
 			{
+				matchInfo = _matchInfo;	// DestroyMatch names the match by matchInfo.networkId
 				// The player and character arrays are reset for the new match before any
 				// connection starts.
 				NetworkServer.Reset();
@@ -1571,6 +1572,7 @@ namespace dradelin.Game.Networking
 
 			if(_matchInfo.success)
 			{
+				matchInfo = _matchInfo;
 				// Connection through relay server
 				if (_matchInfo.usingRelay)
 				{
