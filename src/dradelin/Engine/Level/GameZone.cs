@@ -335,9 +335,9 @@ namespace dradelin.Engine.Level
                 {
                     otherRoom = (CellRoom)roomGameZone.inRoom.room;
                 }
-                else if (roomGameZone.room == roomGameZone.subnet.inRoom && roomGameZone && roomGameZone.inRoom)
+                else if (roomGameZone.room == roomGameZone.subnet.inRoom && roomGameZone && roomGameZone.outRoom)
                 {
-                    otherRoom = (CellRoom)roomGameZone.inRoom.room;
+                    otherRoom = (CellRoom)roomGameZone.outRoom.room;
                 }
                 // Only logged; the guard then patrols its own room alone.
                 if(!otherRoom)

@@ -85,9 +85,10 @@ namespace dradelin.Engine.Objects
 			}
 			else if(isServer)
 			{
-				// The server applies the change itself before broadcasting, so the host also sees
-				// it.
-				_Connect(user);
+				// A server without a client applies the change itself; a host gets it through the
+				// RPC, like every client.
+				if(!isClient)
+					_Connect(user);
 				CallRpcConnect(user);
 			}
 		}
@@ -100,7 +101,8 @@ namespace dradelin.Engine.Objects
 			}
 			else if(isServer)
 			{
-				_Disconnect(user);
+				if(!isClient)
+					_Disconnect(user);
 				CallRpcDisconnect(user);
 			}
 		}

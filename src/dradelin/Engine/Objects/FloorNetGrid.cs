@@ -59,6 +59,13 @@ namespace dradelin.Engine.Objects
 
 				prevZone = zone;
 			}
+
+			// The subnet still open after the last zone is closed like the others.
+			if(subnet != null)
+			{
+				subnet.outRoom = prevRoom ? prevRoom.room : null;
+				subnet.zone.RegisterSubSpace(subnet);
+			}
 		}
 
 		/// <summary>

@@ -240,11 +240,11 @@ namespace dradelin.Engine.Objects
 					child.gameObject.SetActive(true);
 
 				//change HUD link / icon
-				if (objHudLink != null) {
-					var target = objHudLink.GetComponent<HudTarget>();
+				if (objHudLink != null && objHudLink.icon != null) {
+					var target = objHudLink.icon.GetComponent<HudTarget>();
 					if (target != null)
 						target.enabled = true;
-					objHudLink.transform.parent = Singleton<GUIManager>.instance.HUD;
+					objHudLink.icon.transform.parent = Singleton<GUIManager>.instance.HUD;
 					objHudLink.Show();
 				}
 			}
