@@ -16,12 +16,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class CoreTests : IDisposable
     {
-        static CoreTests()
-        {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_PERSISTENT_DATA")))
-                Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
-        }
-
         public CoreTests() { FrameLoop.Reset(); }
 
         public void Dispose() { FrameLoop.Reset(); }

@@ -12,12 +12,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class EngineLoopTests : IDisposable
     {
-        static EngineLoopTests()
-        {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_PERSISTENT_DATA")))
-                Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
-        }
-
         public EngineLoopTests() { FrameLoop.Reset(); }
 
         public void Dispose() { FrameLoop.Reset(); }

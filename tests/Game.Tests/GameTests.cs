@@ -18,12 +18,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class GameTests : IDisposable
     {
-        static GameTests()
-        {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_PERSISTENT_DATA")))
-                Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
-        }
-
         public GameTests() { FrameLoop.Reset(); }
 
         UnityEngine.Networking.NetworkManager m_host;
