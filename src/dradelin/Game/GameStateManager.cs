@@ -160,10 +160,6 @@ namespace dradelin.Game
 				case EGameState.eGameStart:
 				    if (state != EGameState.eGameInitialize)
                         return false;
-                    // The state is stored here and again after the switch, so PostGameStateChange
-                    // receives eGameStart instead of eGameInitialize and the GamePostInit event
-                    // does not fire for this transition.
-                    state = newState;
                     break;
 				
 				case EGameState.eGameEnd:
@@ -171,9 +167,6 @@ namespace dradelin.Game
 						return false;
 
                     Debug.Log("state transition, from " + state + " to " + newState);
-                    // Stored early as well, so PostGameStateChange sees eGameEnd and raises
-                    // GamePostEnd rather than GamePostStart when the game ends.
-                    state = newState;
 
 					break;
 				

@@ -277,14 +277,13 @@ namespace dradelin.Game
 
         public static PCController GetLocalPlayerControllerByRole(NetPlayer.PCRole role)
         {
-            // The role only gates the call; the result is the first local controller in slot
-            // order, not one matched to that role.
+            // The first local controller in slot order that plays that role.
             if (role != NetPlayer.PCRole.Stealth && role != NetPlayer.PCRole.Hacker){ return null; }
-            if (ms_playersCharacters[0] != null && ms_playersCharacters[0].actions.isLocalPlayer == true)
+            if (ms_playersCharacters[0] != null && ms_playersCharacters[0].actions.isLocalPlayer == true && ms_playersCharacters[0].actions.role == role)
             {
                 return ms_playersCharacters[0];
             }
-            if (ms_playersCharacters[1] != null && ms_playersCharacters[1].actions.isLocalPlayer == true)
+            if (ms_playersCharacters[1] != null && ms_playersCharacters[1].actions.isLocalPlayer == true && ms_playersCharacters[1].actions.role == role)
             {
                 return ms_playersCharacters[1];
             }

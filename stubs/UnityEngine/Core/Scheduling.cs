@@ -37,7 +37,8 @@ namespace UnityEngine.StandIn
 			r.handle = new Coroutine { m_routine = r };
 			s_all.Add(r);
 			Advance(r);
-			return r.handle;
+			// as the engine does, a routine that ended within its first step gives no handle
+			return r.done ? null : r.handle;
 		}
 
 		static void Advance(Routine r)

@@ -23,6 +23,9 @@ namespace dradelin.Game.Cinematics
         [Header("Boss Office Camera")]
         public Camera bossOfficeCamera;
         public GameObject bossOfficeCameraGO;
+
+        // The shared HUD hidden by DisablePlayerCamera; once inactive, Find no longer sees it.
+        GameObject sharedHUD;
         
         //==========
         //   METHODS 
@@ -75,7 +78,7 @@ namespace dradelin.Game.Cinematics
                 PlayerData.hacker.HudCamera.enabled = false;
             }
             // The shared HUD is looked up by the exact name "HUD Shared" and skipped if not found.
-            GameObject sharedHUD = GameObject.Find("HUD Shared");
+            sharedHUD = GameObject.Find("HUD Shared");
             if (sharedHUD)
             {
                 sharedHUD.SetActive(false);
@@ -98,7 +101,6 @@ namespace dradelin.Game.Cinematics
                 PlayerData.hacker.MainCamera.enabled = true;
                 PlayerData.hacker.HudCamera.enabled = true;
             }
-            GameObject sharedHUD = GameObject.Find("HUD Shared");
             if (sharedHUD)
             {
                 sharedHUD.SetActive(true);
