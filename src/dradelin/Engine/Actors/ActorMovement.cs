@@ -57,9 +57,8 @@ namespace dradelin.Engine.Actors {
 		#region private ActorToActor calls
 
 		protected virtual void DoActionMove(MoveActionParams moveParams) {
-			// Returns only when both disabled and without authority, so either condition alone is
-			// enough for the move to run.
-			if (!enabled && !hasAuthority) {
+			// A disabled movement (taken-down scanner, game end, remote copy) does not move.
+			if (!enabled) {
 				return;
 			}
 			m_moveParams.goToPos = moveParams.goToPos;

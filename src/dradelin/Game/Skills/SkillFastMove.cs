@@ -19,10 +19,8 @@ namespace dradelin.Game.Skills{
         {
             if (!m_pcAction || m_pcAction.passiveSkillUpgrade == null) return;
 
-            // Adds a share of dataDownloadBonus to the current move bonus. For example, bonus 0,
-            // dataDownloadBonus 2 and 50 percent give 1. The result depends on whether
-            // SkillHackingBonus has already changed dataDownloadBonus.
-            float speed = m_pcAction.passiveSkillUpgrade.GetMoveSpeedBonus() + m_pcAction.passiveSkillUpgrade.dataDownloadBonus * moveSpeedPercent / 100f;
+            // Adds the percent to the current move bonus: bonus 1 and 50 percent give 1.5.
+            float speed = m_pcAction.passiveSkillUpgrade.GetMoveSpeedBonus() + m_pcAction.passiveSkillUpgrade.GetMoveSpeedBonus() * moveSpeedPercent / 100f;
 
             m_pcAction.passiveSkillUpgrade.SetMoveSpeedBonus(m_pcCtrl, speed);
         }

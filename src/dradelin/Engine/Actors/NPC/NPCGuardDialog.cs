@@ -104,7 +104,7 @@ namespace dradelin.Engine.Actors.NPC
 			{
 				// Only the instance with local authority sends the command, so one alert goes
 				// through the server to every client instead of one per client.
-				if( !isLocalPlayer )
+				if( !hasAuthority )
 					return;
 
 				// NETWORK

@@ -23,8 +23,7 @@ namespace dradelin.Game.AI.NPC
 		public Transform[] goToDisable;
 
 		/// <summary>
-		/// Object shown for the whole disabled period; hidden again when the visuals are turned off
-		/// at the start.
+		/// Object shown for the whole disabled period; hidden again when the visuals come back.
 		/// </summary>
 		public Transform onVisualRespawnDelay;
 
@@ -218,7 +217,7 @@ namespace dradelin.Game.AI.NPC
 		/// <param name="active">Activation flag</param>
 		private void VisualActivation(bool active)
 		{
-			if (!active && onVisualRespawnDelay)
+			if (active && onVisualRespawnDelay)
 			{
 				onVisualRespawnDelay.gameObject.SetActive(false);
 			}

@@ -445,7 +445,7 @@ namespace dradelin.Game.Actors.PC
 			RaycastHit[] wallHits		= Physics.RaycastAll(	m_stealthCtrl.MainCamera.ScreenPointToRay(Input.mousePosition),
 																Mathf.Infinity, raycastMask);
 
-			Vector3 currentPointHit 	= Vector3.zero;
+			Vector3 currentPointHit 	= TargetPosition;
 			foreach(var wHit in wallHits)
 			{
 				if(!wHit.transform) {

@@ -535,9 +535,7 @@ public class PCStealthAction : PCAction
 		// Any stealth-role player being spotted re-enables this component, not just this one.
 		if (pcCtrl.actions != null && pcCtrl.actions.role == NetPlayer.PCRole.Stealth) this.disabled = false;
 
-		// This compares a PCController with this action component, so the alarm depends on how
-		// that comparison resolves between the two types.
-		if (pcCtrl == this)
+		if (pcCtrl.actions == this)
 		{
 			int pIdx = PlayerData.IsPlayer1 (PlayerData.stealth) ? 0 : 1;
 			if (this.m_Hud && this.m_Hud.hudAlert != null && this.m_Hud.hudAlert [pIdx] != null) 
