@@ -1,18 +1,12 @@
 // Stand-in for the A* Pathfinding Project (AIPath, global namespace as in A* 3.x): the movement script that asks its Seeker for a path
 // to target every repathRate seconds and steers along the returned waypoints.
-using System.Collections;
 using UnityEngine;
 using Pathfinding.RVO;
 using Pathfinding;
 
 [RequireComponent(typeof(Seeker))]
-public class AIPath : MonoBehaviour
+public class AIPath : AIBase
 {
-	public float repathRate = 0.5f;
-	public Transform target;
-	public bool canSearch = true;
-	public bool canMove = true;
-	public float speed = 3f;
 	public float turningSpeed = 5f;
 	// Within this distance of the end the agent slows down.
 	public float slowdownDistance = 0.6f;
@@ -20,111 +14,20 @@ public class AIPath : MonoBehaviour
 	public float pickNextWaypointDist = 2f;
 	public float endReachedDistance = 0.2f;
 
-	protected Seeker seeker;
-	protected Transform tr;
 	protected CharacterController controller;
 	protected RVOController rvoController;
-	protected Path path;
-	protected int currentWaypointIndex;
-	protected bool targetReached;
-	protected bool canSearchAgain = true;
-	protected float lastRepath = -9999f;
 	// Filled in by CalculateVelocity: the waypoint steered to and the way to it.
 	protected Vector3 targetPoint;
 	protected Vector3 targetDirection;
 
-	bool startHasRun;
-	Coroutine repeatSearch;
-
-	public bool TargetReached
+	protected override void Awake()
 	{
-		get { return targetReached; }
-	}
-
-	protected virtual void Awake()
-	{
-		seeker = GetComponent<Seeker>();
-		tr = transform;
+		base.Awake();
 		controller = GetComponent<CharacterController>();
 		rvoController = GetComponent<RVOController>();
 	}
 
-	protected virtual void Start()
-	{
-		startHasRun = true;
-		OnEnable();
-	}
-
-	protected virtual void OnEnable()
-	{
-		lastRepath = -9999f;
-		canSearchAgain = true;
-		if (startHasRun)
-		{
-			seeker.pathCallback += OnPathComplete;
-			repeatSearch = StartCoroutine(RepeatTrySearchPath());
-		}
-	}
-
-	public void OnDisable()
-	{
-		if (repeatSearch != null)
-		{
-			StopCoroutine(repeatSearch);
-			repeatSearch = null;
-		}
-		if (seeker != null)
-		{
-			if (!seeker.IsDone())
-				seeker.GetCurrentPath().Error();
-			seeker.pathCallback -= OnPathComplete;
-		}
-		path = null;
-	}
-
-	IEnumerator RepeatTrySearchPath()
-	{
-		while (true)
-			yield return new WaitForSeconds(TrySearchPath());
-	}
-
-	// Searches when repathRate has passed since the last search and no search is running; returns the wait until the next try.
-	public float TrySearchPath()
-	{
-		float since = Time.time - lastRepath;
-		if (since >= repathRate && canSearchAgain && canSearch && target != null)
-		{
-			SearchPath();
-			return repathRate;
-		}
-		return Mathf.Max(0f, repathRate - since);
-	}
-
-	public virtual void SearchPath()
-	{
-		if (target == null)
-			throw new System.InvalidOperationException("Target is null");
-		lastRepath = Time.time;
-		canSearchAgain = false;
-		seeker.StartPath(GetFeetPosition(), target.position);
-	}
-
-	// Called once when the end of the path is reached.
-	public virtual void OnTargetReached()
-	{
-	}
-
-	public virtual void OnPathComplete(Path p)
-	{
-		canSearchAgain = true;
-		if (p.error)
-			return;
-		path = p;
-		currentWaypointIndex = 1;
-		targetReached = false;
-	}
-
-	public virtual Vector3 GetFeetPosition()
+	public override Vector3 GetFeetPosition()
 	{
 		if (rvoController != null)
 			return tr.position - Vector3.up * rvoController.height * 0.5f;
