@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine core): Input — keys, buttons, axes and mouse fed by the start or a test (Set… members); nothing pressed by default.
+// Stand-in for the Unity engine (UnityEngine core): Input — keys, buttons, axes, mouse and pads fed by the start or a test (Set… members); nothing pressed by default.
 using System;
 using System.Collections.Generic;
 
@@ -31,6 +31,7 @@ namespace UnityEngine
 		static readonly HashSet<string> s_buttonsPrev = new HashSet<string>();
 		static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
 		static Vector3 s_mousePosition;
+		static string[] s_joysticks = new string[0];
 
 		// --- feeding (stand-in only) ------------------------------------------------------------
 		public static void SetKey(KeyCode key, bool pressed)
@@ -47,6 +48,8 @@ namespace UnityEngine
 
 		public static void SetAxis(string axisName, float value) { s_axes[axisName] = Mathf.Clamp(value, -1f, 1f); }
 
+		// names of the connected pads, as the engine reports them
+		public static void SetJoystickNames(params string[] names) { s_joysticks = names ?? new string[0]; }
 
 		// --- reading ----------------------------------------------------------------------------
 		public static Vector3 mousePosition
@@ -85,8 +88,8 @@ namespace UnityEngine
 			return v > 0f ? 1f : v < 0f ? -1f : 0f;
 		}
 
-		// no joystick is plugged in
-		public static string[] GetJoystickNames() { return new string[0]; }
+		// the pads plugged in: none unless set
+		public static string[] GetJoystickNames() { return (string[])s_joysticks.Clone(); }
 
 		// no touch screen
 		public static int touchCount { get { return 0; } }
@@ -134,6 +137,7 @@ namespace UnityEngine
 		{
 			s_keys.Clear(); s_keysPrev.Clear(); s_buttons.Clear(); s_buttonsPrev.Clear(); s_axes.Clear();
 			s_mousePosition = Vector3.zero;
+			s_joysticks = new string[0];
 		}
 	}
 }

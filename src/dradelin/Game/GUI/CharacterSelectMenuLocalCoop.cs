@@ -719,7 +719,7 @@ namespace dradelin.Game.GUI
 				{
 					// This branch runs once player 2 is ready. A back press on player 2's device
 					// clears the flag.
-					if (P1Inputs != PlayerData.InputType.None)
+					if (P2Inputs != PlayerData.InputType.None)
 					{
 						P2Ready = CheckPlayerNotReady(P2Inputs, p2Anim);
 					}
@@ -1397,7 +1397,7 @@ namespace dradelin.Game.GUI
 				player1CharacterLevelObj.SetActive(true);
 				if (char1Selected != null)
 				{
-					player1CharacterLevel.text = string.Format(originalPlayer2CharacterLevel, char1Selected.level);
+					player1CharacterLevel.text = string.Format(originalPlayer1CharacterLevel, char1Selected.level);
 				}
 				else
 				{

@@ -1114,7 +1114,7 @@ namespace dradelin.Game.GUI
             // animator is not used as a fallback.
             if (isLocal && localPlayerAnim)
                 localPlayerAnim.SetBool("Level Up", active);
-            else if (otherPlayerAnim)
+            else if (!isLocal && otherPlayerAnim)
                 otherPlayerAnim.SetBool("Level Up", active);
         }
 

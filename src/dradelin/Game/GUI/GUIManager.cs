@@ -533,7 +533,7 @@ public class GUIManager : Singleton<GUIManager>
 
         public void TriggerChangeRole(NetPlayer.PCRole role)
         {
-            GUIEvents.TriggerChangeRole(role);
+            GameEvents.TriggerChangeRole(role);
         }
 
         /// <summary>
@@ -543,13 +543,13 @@ public class GUIManager : Singleton<GUIManager>
         public void TriggerChangeStealthRoleValue(bool state)
         {
             if (state)
-                GUIEvents.TriggerChangeRole(NetPlayer.PCRole.Stealth);
+                GameEvents.TriggerChangeRole(NetPlayer.PCRole.Stealth);
         }
 
         public void TriggerChangeHackerRoleValue(bool state)
         {
             if (state)
-                GUIEvents.TriggerChangeRole(NetPlayer.PCRole.Hacker);
+                GameEvents.TriggerChangeRole(NetPlayer.PCRole.Hacker);
         }
 
         public void TriggerChangeMissionSelected(int missionIndex)

@@ -157,7 +157,8 @@ namespace dradelin.Game.GUI
 
         /// <summary>
         /// When the removed action is the current one, the slot falls back to the second-to-last
-        /// history entry, assuming the last entry is the current action.
+        /// history entry, assuming the last entry is the current action; another action is only
+        /// dropped from the history.
         /// </summary>
         private void RemoveAction(ref Button button,ref Text label, TriggerAction oldAction, ref TriggerAction memberAction, ref List<TriggerAction> actionHistory)
         {
@@ -166,6 +167,12 @@ namespace dradelin.Game.GUI
 
             if (oldAction != null)
             {
+                if (oldAction != memberAction)
+                {
+                    actionHistory.Remove(oldAction);
+                    return;
+                }
+
                 if (oldAction.action != null)
                 {
                     button.onClick.RemoveListener(oldAction.action);
@@ -186,8 +193,6 @@ namespace dradelin.Game.GUI
 
                 if (oldAction != null)
                 {
-                    // Removes the current action's first match from the history, not oldAction's,
-                    // even when oldAction is not the current one.
                     actionHistory.Remove(memberAction);
                 }
                 memberAction = previous;

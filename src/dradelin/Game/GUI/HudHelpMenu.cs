@@ -68,9 +68,7 @@ namespace dradelin.Game.GUI
             if (!akp || !akp.inputHandler)
                 return;
 
-            // Stays empty here, so the toggle branch below does not run and m_inputHelp stays
-            // false.
-            string inputNameUsed = string.Empty;
+            string inputNameUsed = akp.inputHandler.helpController;
 
             if (!string.IsNullOrEmpty(inputNameUsed) && dradelin.Core.Singleton<Game.Inputs.InputInterface>.instance.GetButtonDown(inputNameUsed))
             {

@@ -365,9 +365,10 @@ namespace dradelin.Game.GUI
             }
             else
             {
-                // In game the slot follows the role and not the sender: a stealth player's own
-                // line uses the current slot, and a hacker's own line the other slot.
-                if (m_networkPlayer.isServer == isServ)
+                // In game the flag tells whether the stealth player sent it, and the slot follows
+                // the role: a stealth player's own line uses the current slot, and a hacker's own
+                // line the other slot.
+                if ((PlayerData.player == PlayerData.stealth) == isServ)
                 {
                     if (PlayerData.player == PlayerData.stealth)
                     {

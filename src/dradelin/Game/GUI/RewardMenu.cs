@@ -139,7 +139,7 @@ namespace dradelin.Game.GUI
         }
 
 		/// <summary>
-		/// P2 is shown only when P1 has something, and never in the tutorial.
+		/// P2 is shown in local multiplayer only, and never in the tutorial.
 		/// </summary>
 		public void ShowUnlockables()
 		{
@@ -147,10 +147,10 @@ namespace dradelin.Game.GUI
 			{
 
 				ShowUnlockablesP1(toUnlockP1);
-				if (PlayerData.IsLocalMultiplayer() && !PlayerAccount.IsTutorial())
-				{
-					ShowUnlockablesP2(toUnlockP2);
-				}
+			}
+			if (PlayerData.IsLocalMultiplayer() && !PlayerAccount.IsTutorial())
+			{
+				ShowUnlockablesP2(toUnlockP2);
 			}
 
 

@@ -112,6 +112,7 @@ namespace dradelin.Game.GUI
 		public void SetSlotIDFromOnline()
 		{
 			slotID = (int)transform.parent.GetComponentInChildren<UIMenuCharacterSelection>(true).SelectedSlot;
+			previousScreen = transform.parent.GetComponentInChildren<UIMenuCharacterSelection>(true).transform;
 		}
 
 		public void SetSlotIDFromLocalCoop(int value, Transform prevScreen)
@@ -257,9 +258,10 @@ namespace dradelin.Game.GUI
 			
 			//Update attributes
 			createdCharacter.slotId 	= slotID-1;
+			createdCharacter.name 			= characterName.text;
 			
-			// When offline, the character is stored locally straight away without a name and the
-			// menu goes back; no tutorial is offered.
+			// When offline, the character is stored locally straight away and the menu goes back;
+			// no tutorial is offered.
 			if(NetManager.instance.offline)
 			{
 				PlayerAccount.CreateAndAddCharacterAtID(createdCharacter);
@@ -272,7 +274,6 @@ namespace dradelin.Game.GUI
 			
 			AddCharRequest addcharrequest = new AddCharRequest();
 			
-			createdCharacter.name 			= characterName.text;
 			addcharrequest.slotId = createdCharacter.slotId;
 			// An empty name is sent as an empty string, never null.
 			addcharrequest.name = (!string.IsNullOrEmpty(createdCharacter.name)) ? createdCharacter.name : string.Empty;

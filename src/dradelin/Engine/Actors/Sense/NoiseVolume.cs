@@ -125,6 +125,24 @@ public class NoiseVolume : dradelin.Engine.Networking.NetBehaviour, IPCImprint {
 		if(pool)
 			m_pool = pool.GetComponent<NoiseVolumePool>();
 	}
+
+	private NetworkInstanceId ___poolNetId;
+
+	public GameObject Networkpool
+	{
+		get { return pool; }
+		[param: System.Runtime.InteropServices.In]
+		set
+		{
+			if (NetworkServer.localClientActive && !syncVarHookGuard)
+			{
+				syncVarHookGuard = true;
+				OnChangePool(value);
+				syncVarHookGuard = false;
+			}
+			SetSyncVarGameObject(value, ref pool, 1u, ref ___poolNetId);
+		}
+	}
 	#endregion
 
 

@@ -126,7 +126,7 @@ public class NoiseVolumePool : dradelin.Engine.Networking.NetBehaviour {
 				if(impNoiseVolume != null) {
 					// Set before Spawn so clients receive the owning pool together with the
 					// spawned object.
-					impNoiseVolume.pool = gameObject;
+					impNoiseVolume.Networkpool = gameObject;
 
 					if(withClientAuthority) {
 						NetworkServer.SpawnWithClientAuthority(goNoiseVolume, this.connectionToClient);
