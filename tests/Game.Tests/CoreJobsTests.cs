@@ -27,7 +27,7 @@ using Xunit;
 namespace Game.Tests
 {
     // The shared core's remaining jobs (gaps/A.md section 1): solo debug mode, camera zoom and shake, VR cameras,
-    // effects, audio, menus, tutorial zones, the dev page and server error texts. Engine state is static, so
+    // effects, audio, menus, tutorial zones and server error texts. Engine state is static, so
     // these run one at a time.
     [Collection("Engine")]
     public class CoreJobsTests : IDisposable

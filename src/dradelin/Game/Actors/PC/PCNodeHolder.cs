@@ -1,6 +1,4 @@
 using UnityEngine;
-using dradelin.Engine.Networking;
-using dradelin.Engine.Objects;
 
 namespace dradelin.Game.Actors.PC
 {
@@ -10,7 +8,7 @@ namespace dradelin.Game.Actors.PC
 	/// until a node is grabbed.
 	/// </summary>
 	[AddComponentMenu("evlaVex/Actors/PC/PC Node Holder")]
-	public class PCNodeHolder : NetBehaviour
+	public class PCNodeHolder : PCNodeMarker
 	{
 		private bool m_registered = false;
 
@@ -26,36 +24,6 @@ namespace dradelin.Game.Actors.PC
 			Deactivate();
 			hackerAction.RegisterNodeHolder(this);
 			m_registered = true;
-		}
-
-		/// <summary>
-		/// Places the marker on the node's pin; a null node leaves it where it is.
-		/// </summary>
-		public void MoveTo(NetNode node)
-		{
-			if (node == null)
-			{
-				return;
-			}
-			transform.position = node.GetNetGridPosition();
-		}
-
-		public void Activate()
-		{
-			SetVisible(true);
-		}
-
-		public void Deactivate()
-		{
-			SetVisible(false);
-		}
-
-		private void SetVisible(bool visible)
-		{
-			foreach (Renderer rdr in GetComponentsInChildren<Renderer>(true))
-			{
-				rdr.enabled = visible;
-			}
 		}
 	}
 }

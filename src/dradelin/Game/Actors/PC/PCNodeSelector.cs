@@ -1,6 +1,4 @@
 using UnityEngine;
-using dradelin.Engine.Networking;
-using dradelin.Engine.Objects;
 
 namespace dradelin.Game.Actors.PC
 {
@@ -10,7 +8,7 @@ namespace dradelin.Game.Actors.PC
 	/// hacker has one too, and stays hidden until a node is selected.
 	/// </summary>
 	[AddComponentMenu("evlaVex/Actors/PC/PC Node Selector")]
-	public class PCNodeSelector : NetBehaviour
+	public class PCNodeSelector : PCNodeMarker
 	{
 		public override void OnStartAuthority()
 		{
@@ -23,36 +21,6 @@ namespace dradelin.Game.Actors.PC
 			}
 			Deactivate();
 			hackerAction.NodeSelector = this;
-		}
-
-		/// <summary>
-		/// Places the highlight on the node's pin; a null node leaves it where it is.
-		/// </summary>
-		public void MoveTo(NetNode node)
-		{
-			if (node == null)
-			{
-				return;
-			}
-			transform.position = node.GetNetGridPosition();
-		}
-
-		public void Activate()
-		{
-			SetVisible(true);
-		}
-
-		public void Deactivate()
-		{
-			SetVisible(false);
-		}
-
-		private void SetVisible(bool visible)
-		{
-			foreach (Renderer rdr in GetComponentsInChildren<Renderer>(true))
-			{
-				rdr.enabled = visible;
-			}
 		}
 	}
 }
