@@ -968,6 +968,33 @@ namespace Game.Tests
             Assert.Empty(Sounding());
         }
 
+        // A noise wave that has died away goes back to its pool, so a phone ringing for more pulses
+        // than the pool (8) holds keeps sounding to the end.
+        [Fact]
+        public void PhoneRingingLongerThanThePoolHoldsKeepsSounding()
+        {
+            Managers();
+            NoiseSpawner();
+            var phoneGo = new GameObject("Phone");
+            phoneGo.AddComponent<NetworkIdentity>();
+            phoneGo.AddComponent<dradelin.Engine.Objects.NetNode>();
+            var phone = phoneGo.AddComponent<dradelin.Game.Objects.PhoneRing>();
+            phone.ringInterval = 1f;
+            phone.duration = 15f;
+            NetworkServer.Spawn(phoneGo);
+            StartGame();
+
+            phone.RingPhone(4f);
+            for (int i = 0; i < 120; i++) FrameLoop.Step(0.1f);
+            int heard = 0;
+            for (int i = 0; i < 20; i++)
+            {
+                FrameLoop.Step(0.1f);
+                heard += Sounding().Count;
+            }
+            Assert.True(heard > 10, "frames heard in the last 2 s: " + heard);
+        }
+
         // Data the agent picks up (an item dropped at (2, 0, 3)) counts toward the mission's data
         // objective and scores for him.
         [Fact]
