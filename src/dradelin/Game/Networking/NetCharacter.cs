@@ -102,7 +102,7 @@ namespace dradelin.Game.Networking
             pcNetwork.slot = slot;
 
             // Player state.
-            pcNetwork.state = state;
+            pcNetwork.Networkstate = state;
 
             // Spawn PC for everyone.
             NetworkServer.Spawn(go);

@@ -154,7 +154,7 @@ namespace dradelin.Game.Networking{
 		[Command]
 		// called by client to server to try to sync game state for all players
 		protected void CmdTryToSyncGameState(ECharacterState newState){
-            this.state = newState;
+            this.Networkstate = newState;
 			
             Debug.Log("<color=green>state changed for " + this.name + "(" + this.slot + ") to " + System.Enum.GetName(typeof(ECharacterState), this.state) + "</color>");
 			if(this.netmgr != null){
@@ -188,13 +188,13 @@ namespace dradelin.Game.Networking{
 		}
 
         void OnChangeCharacterState(ECharacterState newState){
-            this.state = newState;
+            this.Networkstate = newState;
 			
 			Debug.Log("<color=green>state changed for " + this.name + "(" + this.slot + ") to " + System.Enum.GetName(typeof(ECharacterState), this.state) + "</color>");
         }
 
         void OnChangeGameState(GameStateManager.EGameState newState){
-            this.m_eGameState = newState;
+            this.Networkm_eGameState = newState;
             
 			Debug.Log("<color=green>game state changed for " + this.name + "(" + this.slot + ") to " + System.Enum.GetName(typeof(GameStateManager.EGameState), this.m_eGameState) + "</color>");
 
@@ -206,7 +206,7 @@ namespace dradelin.Game.Networking{
         [Server]
         public void SetGameState(GameStateManager.EGameState newState)
         {
-            this.m_eGameState = newState;
+            this.Networkm_eGameState = newState;
             
 			Debug.Log("<color=green>game state changed for " + this.name + "(" + this.slot + ") to " + System.Enum.GetName(typeof(GameStateManager.EGameState), this.m_eGameState) + "</color>");
         }
@@ -216,6 +216,93 @@ namespace dradelin.Game.Networking{
             Debug.Log("ChangeGameState of " + this.gameObject.name + " to " + System.Enum.GetName(typeof(GameStateManager.EGameState), newState) + " for player " + this.slot);
             
             GameEvents.TriggerChangeGameState(newState);
+        }
+
+        public ECharacterState Networkstate
+        {
+            get { return state; }
+            [param: System.Runtime.InteropServices.In]
+            set
+            {
+                if (NetworkServer.localClientActive && !syncVarHookGuard)
+                {
+                    syncVarHookGuard = true;
+                    OnChangeCharacterState(value);
+                    syncVarHookGuard = false;
+                }
+                SetSyncVar(value, ref state, 1u);
+            }
+        }
+
+        public GameStateManager.EGameState Networkm_eGameState
+        {
+            get { return m_eGameState; }
+            [param: System.Runtime.InteropServices.In]
+            set
+            {
+                if (NetworkServer.localClientActive && !syncVarHookGuard)
+                {
+                    syncVarHookGuard = true;
+                    OnChangeGameState(value);
+                    syncVarHookGuard = false;
+                }
+                SetSyncVar(value, ref m_eGameState, 2u);
+            }
+        }
+
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            bool wroteBase = base.OnSerialize(writer, forceAll);
+            if (forceAll)
+            {
+                writer.Write((int)this.state);
+                writer.Write((int)this.m_eGameState);
+                return true;
+            }
+            bool wroteSyncVar = false;
+            if ((base.syncVarDirtyBits & 1u) != 0u)
+            {
+                if (!wroteSyncVar)
+                {
+                    writer.WritePackedUInt32(base.syncVarDirtyBits);
+                    wroteSyncVar = true;
+                }
+                writer.Write((int)this.state);
+            }
+            if ((base.syncVarDirtyBits & 2u) != 0u)
+            {
+                if (!wroteSyncVar)
+                {
+                    writer.WritePackedUInt32(base.syncVarDirtyBits);
+                    wroteSyncVar = true;
+                }
+                writer.Write((int)this.m_eGameState);
+            }
+            if (!wroteSyncVar)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+            }
+            return wroteSyncVar || wroteBase;
+        }
+
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            base.OnDeserialize(reader, initialState);
+            if (initialState)
+            {
+                this.state = (ECharacterState)reader.ReadInt32();
+                this.m_eGameState = (GameStateManager.EGameState)reader.ReadInt32();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 1) != 0)
+            {
+                this.OnChangeCharacterState((ECharacterState)reader.ReadInt32());
+            }
+            if ((num & 2) != 0)
+            {
+                this.OnChangeGameState((GameStateManager.EGameState)reader.ReadInt32());
+            }
         }
 
         protected static void InvokeCmdCmdReplaceMe(NetworkBehaviour obj, NetworkReader reader)

@@ -878,5 +878,45 @@ namespace dradelin.Game.Objects
 			[param: System.Runtime.InteropServices.In]
 			set { SetSyncVar(value, ref sameIndex, 1u); }
 		}
+
+		public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+		{
+			bool wroteBase = base.OnSerialize(writer, forceAll);
+			if (forceAll)
+			{
+				writer.WritePackedUInt32((uint)sameIndex);
+				return true;
+			}
+			bool wroteSyncVar = false;
+			if ((base.syncVarDirtyBits & 1u) != 0u)
+			{
+				if (!wroteSyncVar)
+				{
+					writer.WritePackedUInt32(base.syncVarDirtyBits);
+					wroteSyncVar = true;
+				}
+				writer.WritePackedUInt32((uint)sameIndex);
+			}
+			if (!wroteSyncVar)
+			{
+				writer.WritePackedUInt32(base.syncVarDirtyBits);
+			}
+			return wroteSyncVar || wroteBase;
+		}
+
+		public override void OnDeserialize(NetworkReader reader, bool initialState)
+		{
+			base.OnDeserialize(reader, initialState);
+			if (initialState)
+			{
+				sameIndex = (int)reader.ReadPackedUInt32();
+				return;
+			}
+			int num = (int)reader.ReadPackedUInt32();
+			if ((num & 1) != 0)
+			{
+				sameIndex = (int)reader.ReadPackedUInt32();
+			}
+		}
 	}
 }

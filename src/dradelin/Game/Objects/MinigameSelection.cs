@@ -61,7 +61,7 @@ namespace dradelin.Game.Objects
         void OnChangeProgressValue(float value)
         {
             if (this.progress != value)
-                this.progress = value;
+                this.Networkprogress = value;
 
             // The animators are looked up lazily, since this hook can run before any other lookup
             // has happened.
@@ -113,7 +113,7 @@ namespace dradelin.Game.Objects
         void OnMinigameCompleted(bool value)
         {
             if (this.minigameCompleted != value)
-                this.minigameCompleted = value;
+                this.NetworkminigameCompleted = value;
 
             if (minigameCompleted && doorAnim)
             {
@@ -242,6 +242,76 @@ namespace dradelin.Game.Objects
 					syncVarHookGuard = false;
 				}
 				SetSyncVar(value, ref minigameCompleted, 4u);
+			}
+		}
+
+		public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+		{
+			bool wroteBase = base.OnSerialize(writer, forceAll);
+			if (forceAll)
+			{
+				writer.Write(progress);
+				writer.Write(minigameSuccess);
+				writer.Write(minigameCompleted);
+				return true;
+			}
+			bool wroteSyncVar = false;
+			if ((base.syncVarDirtyBits & 1u) != 0u)
+			{
+				if (!wroteSyncVar)
+				{
+					writer.WritePackedUInt32(base.syncVarDirtyBits);
+					wroteSyncVar = true;
+				}
+				writer.Write(progress);
+			}
+			if ((base.syncVarDirtyBits & 2u) != 0u)
+			{
+				if (!wroteSyncVar)
+				{
+					writer.WritePackedUInt32(base.syncVarDirtyBits);
+					wroteSyncVar = true;
+				}
+				writer.Write(minigameSuccess);
+			}
+			if ((base.syncVarDirtyBits & 4u) != 0u)
+			{
+				if (!wroteSyncVar)
+				{
+					writer.WritePackedUInt32(base.syncVarDirtyBits);
+					wroteSyncVar = true;
+				}
+				writer.Write(minigameCompleted);
+			}
+			if (!wroteSyncVar)
+			{
+				writer.WritePackedUInt32(base.syncVarDirtyBits);
+			}
+			return wroteSyncVar || wroteBase;
+		}
+
+		public override void OnDeserialize(NetworkReader reader, bool initialState)
+		{
+			base.OnDeserialize(reader, initialState);
+			if (initialState)
+			{
+				progress = reader.ReadSingle();
+				minigameSuccess = reader.ReadBoolean();
+				minigameCompleted = reader.ReadBoolean();
+				return;
+			}
+			int num = (int)reader.ReadPackedUInt32();
+			if ((num & 1) != 0)
+			{
+				OnChangeProgressValue(reader.ReadSingle());
+			}
+			if ((num & 2) != 0)
+			{
+				minigameSuccess = reader.ReadBoolean();
+			}
+			if ((num & 4) != 0)
+			{
+				OnMinigameCompleted(reader.ReadBoolean());
 			}
 		}
 	}

@@ -82,6 +82,53 @@ namespace dradelin.Engine.Actors.PC
             Destroy(comInst, 5.0f);
             NetworkServer.Spawn(comInst);
         }
+
+        public NetworkInstanceId NetworkparentNetId
+        {
+            get { return parentNetId; }
+            [param: System.Runtime.InteropServices.In]
+            set { SetSyncVar(value, ref parentNetId, 4u); }
+        }
+
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            bool wroteBase = base.OnSerialize(writer, forceAll);
+            if (forceAll)
+            {
+                writer.Write(this.parentNetId);
+                return true;
+            }
+            bool wroteSyncVar = false;
+            if ((base.syncVarDirtyBits & 4u) != 0u)
+            {
+                if (!wroteSyncVar)
+                {
+                    writer.WritePackedUInt32(base.syncVarDirtyBits);
+                    wroteSyncVar = true;
+                }
+                writer.Write(this.parentNetId);
+            }
+            if (!wroteSyncVar)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+            }
+            return wroteSyncVar || wroteBase;
+        }
+
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            base.OnDeserialize(reader, initialState);
+            if (initialState)
+            {
+                this.parentNetId = reader.ReadNetworkId();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 4) != 0)
+            {
+                this.parentNetId = reader.ReadNetworkId();
+            }
+        }
         #endregion
         #endregion
 
@@ -101,7 +148,7 @@ namespace dradelin.Engine.Actors.PC
             {
                 // Must be assigned before base.OnStartServer so the synced id is ready when the
                 // object spawns to clients.
-                parentNetId = m_netCharacter.netId;
+                NetworkparentNetId = m_netCharacter.netId;
             }
             base.OnStartServer();
         }

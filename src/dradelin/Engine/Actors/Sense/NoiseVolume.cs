@@ -143,6 +143,41 @@ public class NoiseVolume : dradelin.Engine.Networking.NetBehaviour, IPCImprint {
 			SetSyncVarGameObject(value, ref pool, 1u, ref ___poolNetId);
 		}
 	}
+
+	public override bool OnSerialize(NetworkWriter writer, bool forceAll) {
+		bool wroteBase = base.OnSerialize(writer, forceAll);
+		if(forceAll) {
+			writer.Write(pool);
+			return true;
+		}
+		bool wroteSyncVar = false;
+		if((base.syncVarDirtyBits & 1u) != 0u) {
+			if(!wroteSyncVar) {
+				writer.WritePackedUInt32(base.syncVarDirtyBits);
+				wroteSyncVar = true;
+			}
+			writer.Write(pool);
+		}
+		if(!wroteSyncVar)
+			writer.WritePackedUInt32(base.syncVarDirtyBits);
+		return wroteSyncVar || wroteBase;
+	}
+
+	public override void OnDeserialize(NetworkReader reader, bool initialState) {
+		base.OnDeserialize(reader, initialState);
+		if(initialState) {
+			___poolNetId = reader.ReadNetworkId();
+			return;
+		}
+		int num = (int)reader.ReadPackedUInt32();
+		if((num & 1) != 0)
+			OnChangePool(reader.ReadGameObject());
+	}
+
+	public override void PreStartClient() {
+		if(!___poolNetId.IsEmpty())
+			Networkpool = ClientScene.FindLocalObject(___poolNetId);
+	}
 	#endregion
 
 
