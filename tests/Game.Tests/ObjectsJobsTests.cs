@@ -1,0 +1,210 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+using dradelin.Core;
+using dradelin.Engine.Actors.PC;
+using dradelin.Engine.Level;
+using dradelin.Engine.Objects;
+using dradelin.Engine.PCG;
+using dradelin.Engine.Urbanize;
+using dradelin.Engine.Utility;
+using dradelin.Game;
+using dradelin.Game.Level;
+using dradelin.Game.Actors.PC;
+using dradelin.Game.Networking;
+
+namespace Game.Tests
+{
+    // What the level's objects (src/dradelin/Engine/Objects) do on a generated floor and on the HUD:
+    // doors and firewalls, scanners on the net grid, doors switched by the server, the 3D icons and
+    // medals. Engine state is static.
+    [Collection("Engine")]
+    public class ObjectsJobsTests : IDisposable
+    {
+        public ObjectsJobsTests() { FrameLoop.Reset(); NetworkServer.Reset(); }
+
+        public void Dispose()
+        {
+            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
+            PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, null);
+            NetworkClient.ShutdownAll();
+            NetworkServer.Shutdown();
+            FrameLoop.Reset();
+        }
+
+        // A host whose local player is the agent, with the InstanceManager the networked level
+        // objects are spawned through.
+        static PCController Host()
+        {
+            var net = new GameObject("Net").AddComponent<NetworkManager>();
+            net.autoCreatePlayer = false;
+            Assert.NotNull(net.StartHost());
+            var agent = new GameObject("Stealth");
+            agent.AddComponent<NetworkIdentity>();
+            agent.AddComponent<PCStealthAction>().role = NetPlayer.PCRole.Stealth;
+            agent.AddComponent<PCNetwork>();
+            agent.AddComponent<dradelin.Engine.InstanceManager>();
+            var ctrl = agent.AddComponent<PCController>();
+            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, ctrl);
+            Assert.True(NetworkServer.AddPlayerForConnection(NetworkServer.connections[0], agent, 0));
+            return ctrl;
+        }
+
+        static void ToState(params GameStateManager.EGameState[] states)
+        {
+            foreach (var state in states)
+                Assert.True(GameEvents.TriggerChangeGameState(state));
+        }
+
+        static RoomGenerator RoomPrefab(string name)
+        {
+            var go = new GameObject(name);
+            var gen = go.AddComponent<RoomGenerator>();
+            go.AddComponent<RoomGrid>();
+            go.AddComponent<RoomGameZone>();
+            gen.generateCeiling = false;
+            return gen;
+        }
+
+        // A labelled prefab of the theme, with the given components (prefabs sit under an inactive
+        // holder, so they never run).
+        static ModuleAsset Module(Transform prefabs, string name, string[] labels, params Type[] components)
+        {
+            var go = new GameObject(name);
+            go.transform.parent = prefabs;
+            var tags = go.AddComponent<Labels>();
+            foreach (var label in labels)
+                tags.labelList.Add(new Label(label));
+            foreach (var component in components)
+                go.AddComponent(component);
+            return go.AddComponent<ModuleAsset>();
+        }
+
+        // The mission scene with a 40x40 floor generated from the seed under a building whose generic
+        // theme holds the given modules, with that many scanners per zone; the game loads the level.
+        static FloorGameZone LoadFloor(int seed, int scannersPerZone, params ModuleAsset[] modules)
+        {
+            var managers = new GameObject("Managers");
+            managers.AddComponent<GameStateManager>();
+            managers.AddComponent<dradelin.Game.Utility.Layers>();
+            managers.AddComponent<dradelin.Engine.Scene.PortalSceneManager>();
+            new GameObject("AStar").AddComponent<AstarPath>();
+            var building = new GameObject("Building").AddComponent<Building>();
+            building.genericTheme = ScriptableObject.CreateInstance<ModuleAssetDb>();
+            building.genericTheme.labelList.Add(new Label("generic"));
+            foreach (var module in modules)
+                Assert.True(building.genericTheme.AddAsset(module));
+            var floor = new GameObject("Floor");
+            floor.tag = "Floor";
+            floor.transform.parent = building.transform;
+            var zones = floor.AddComponent<FloorGameZone>();
+            zones.waypointPrefab = new GameObject("Waypoint");
+            zones.hackerSpawnPrefab = new GameObject("HackerSpawn");
+            zones.stealthSpawnPrefab = new GameObject("StealthSpawn");
+            var tileDesc = ScriptableObject.CreateInstance<FloorGameTileDesc>();
+            tileDesc.tilesDesc = Enumerable.Range(0, 16).Select(i =>
+            {
+                var tile = ScriptableObject.CreateInstance<HacktagGameTileDesc>();
+                tile.roleTileDesc = new[] { new HacktagGameTileDesc.RoleGameTileDesc(), new HacktagGameTileDesc.RoleGameTileDesc { enemyCount = scannersPerZone } };
+                return (GameTileDesc)tile;
+            }).ToArray();
+            zones.floorTilesArray = ScriptableObject.CreateInstance<FloorGameTiles>();
+            zones.floorTilesArray.floorTilesDesc = new[] { tileDesc };
+            var gen = floor.AddComponent<FloorGenerator>();
+            gen.seed = seed;
+            gen.surfaceRect = new Rect(0, 0, 40, 40);
+            gen.roomGenerator = RoomPrefab("RoomPrefab");
+            gen.hallwayGenerator = RoomPrefab("HallwayPrefab");
+            gen.hallGenerator = RoomPrefab("HallPrefab");
+
+            ToState(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
+                    GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad);
+            for (int i = 0; i < 600 && !gen.IsGenerated; i++)
+                FrameLoop.Step();
+            Assert.True(gen.IsGenerated);
+            return zones;
+        }
+
+        // Generating a floor whose theme has doors, a firewall door and a firewall device: the server
+        // spawns the doors in the doorways; where the hacker's net goes from one subgrid to the next,
+        // the border is a firewall door or a plain door with a firewall device, which joins the grid
+        // of the room before the border.
+        [Fact]
+        public void GeneratedFloorGetsItsDoorsAndAFirewallAtEachNetSubgridBorder()
+        {
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var door = Module(prefabs.transform, "Door", new[] { "generic", "door" }, typeof(NetworkIdentity), typeof(Lockable));
+            var firewallDoor = Module(prefabs.transform, "FirewallDoor", new[] { "generic", "door", "firewall" }, typeof(NetworkIdentity), typeof(Lockable));
+            var firewall = Module(prefabs.transform, "Firewall", new[] { "generic", "device", "firewall" }, typeof(NetworkIdentity), typeof(NetNode));
+            firewall.GetComponent<NetNode>().deviceType = NetDeviceType.Firewall;
+            Host();
+            FloorGameZone zones = LoadFloor(7, 0, door, firewallDoor, firewall);
+
+            // the doors are networked: the server spawns them, each at the middle of its own doorway
+            var doors = UnityEngine.Object.FindObjectsOfType<Lockable>();
+            Assert.NotEmpty(doors);
+            Assert.All(doors, d => Assert.True(d.isServer));
+            var doorways = zones.GetComponentsInChildren<dradelin.Engine.Scene.SimplePortal>()
+                .Select(p => new Vector2(p.transform.position.x, p.transform.position.z)).ToList();
+            var placed = doors.Select(d => new Vector2(d.transform.position.x, d.transform.position.z)).ToList();
+            Assert.All(placed, p => Assert.Contains(p, doorways));
+            Assert.True(doors.Length <= doorways.Count);
+            int borders = zones.zones.Where(z => z.isMainPath).Sum(z => z.subSpaces.Count) - 1;
+            var firewalls = UnityEngine.Object.FindObjectsOfType<NetNode>().Where(n => n.deviceType == NetDeviceType.Firewall).ToList();
+            int firewallDoors = doors.Count(d => d.GetComponent<Labels>().HasLabel("firewall"));
+            Assert.Equal(borders, firewalls.Count + firewallDoors);
+            Assert.All(firewalls, f => Assert.Contains(f, f.GetComponentInParent<RoomGrid>().nodes));
+        }
+
+        // Generating a floor whose theme has a scanner (labels enemy and virtuality) and whose tiles
+        // ask for one scanner per zone: each zone of the main path with a net grid gets it, spawned by
+        // the server in the out room of its last subgrid, and joins the floor's enemies.
+        [Fact]
+        public void ScannersAreSpawnedOnEachZonesNetGrid()
+        {
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var scanner = Module(prefabs.transform, "Scanner", new[] { "generic", "enemy", "virtuality" },
+                typeof(NetworkIdentity), typeof(dradelin.Engine.Actors.ActorInteraction), typeof(dradelin.Game.AI.NPC.NPCScannerAI), typeof(dradelin.Engine.Actors.ActorController));
+            scanner.GetComponent<dradelin.Engine.Actors.ActorInteraction>().dimension = GameTypes.GameSpaceEnum.Cyber;
+            Host();
+            FloorGameZone zones = LoadFloor(7, 1, scanner);
+
+            var scanners = UnityEngine.Object.FindObjectsOfType<dradelin.Game.AI.NPC.NPCScannerAI>();
+            var gridZones = zones.zones.Where(z => z.isMainPath && z.m_netGrid && z.subSpaces.Count > 0).ToList();
+            Assert.NotEmpty(gridZones);
+            Assert.Equal(gridZones.Count, scanners.Length);
+            Assert.All(scanners, s => Assert.Contains(s.transform.parent.GetComponent<CellRoom>(), gridZones.Select(z => z.subSpaces[z.subSpaces.Count - 1].outRoom)));
+            Assert.Equal(scanners.OrderBy(s => s.name), zones.enemies.OfType<dradelin.Game.AI.NPC.NPCScannerAI>().OrderBy(s => s.name));
+        }
+
+        // A door switched by the server (as a scene's event list does) opens on every peer through
+        // the RPC; switched again, it shuts.
+        [Fact]
+        public void TheServerSwitchesADoorOpenAndShut()
+        {
+            PCController agent = Host();
+            new GameObject("Managers").AddComponent<GameStateManager>();
+            var go = new GameObject("Door");
+            go.AddComponent<NetworkIdentity>();
+            var door = go.AddComponent<Openable>();
+            door.dimension = GameTypes.GameSpaceEnum.Real;
+            NetworkServer.Spawn(go);
+            FrameLoop.Step();
+            ToState(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart, GameStateManager.EGameState.eLobbyEnd,
+                    GameStateManager.EGameState.eGameLoad, GameStateManager.EGameState.eGameInitialize);
+            Assert.True(door.closed);
+
+            door.SwitchOpen(agent.gameObject);
+            for (int i = 0; i < 3; i++) FrameLoop.Step();
+            Assert.True(door.opened);
+
+            door.SwitchOpen(agent.gameObject);
+            for (int i = 0; i < 3; i++) FrameLoop.Step();
+            Assert.True(door.closed);
+        }
+    }
+}
