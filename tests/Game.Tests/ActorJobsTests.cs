@@ -10,6 +10,7 @@ using dradelin.Game.Actors.PC;
 using dradelin.Game.Inputs;
 using dradelin.Game.Networking;
 using dradelin.Game.Utility;
+using static Game.Tests.PlayerActorsTests;
 
 namespace Game.Tests
 {
@@ -36,13 +37,6 @@ namespace Game.Tests
             FrameLoop.Reset();
         }
 
-        static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.parent = parent.transform;
-            return go;
-        }
-
         // The scene managers the actors look up, and a host without a socket.
         static GameObject Managers()
         {
@@ -60,23 +54,10 @@ namespace Game.Tests
             return managers;
         }
 
-        // The objects have lived a frame (as in the lobby) before the states change.
-        static void GameStates(params GameStateManager.EGameState[] states)
-        {
-            FrameLoop.Step();
-            foreach (var state in states)
-                Assert.True(GameEvents.TriggerChangeGameState(state));
-        }
-
         static readonly GameStateManager.EGameState[] ToGameStart = {
             GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
             GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad,
             GameStateManager.EGameState.eGameInitialize, GameStateManager.EGameState.eGameStart };
-
-        static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
-        {
-            Assert.True(Vector3.Distance(expected, actual) <= tolerance, "expected " + expected + ", got " + actual);
-        }
 
         // A character of the given role as the host's player (controller id 0 or 1 on the host's
         // connection); addParts adds his parts before he wakes.
@@ -164,28 +145,6 @@ namespace Game.Tests
             agent.transform.position = Vector3.zero;
             for (int i = 0; i < 20; i++) FrameLoop.Step(0.1f);
             Near(new Vector3(5f, 10f, -7f), camGo.transform.position, 0.05f);
-        }
-
-        // A device on the net grid, with its trigger on the netgrid layer.
-        static dradelin.Engine.Objects.NetNode GridNode(string name, Vector3 position, dradelin.Engine.Objects.NetGrid grid,
-                                                        Action<GameObject> addParts = null)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            go.layer = Layers.instance.netgrid;
-            go.transform.position = position;
-            go.AddComponent<NetworkIdentity>();
-            var node = go.AddComponent<dradelin.Engine.Objects.NetNode>();
-            node.deviceType = dradelin.Engine.Objects.NetDeviceType.PC;
-            var trigger = go.AddComponent<SphereCollider>();
-            trigger.isTrigger = true;
-            trigger.radius = 0.5f;
-            go.AddComponent<dradelin.Engine.Objects.Connectable>().dimension = GameTypes.GameSpaceEnum.All;
-            if (addParts != null) addParts(go);
-            go.SetActive(true);
-            grid.Register(node);
-            NetworkServer.Spawn(go);
-            return node;
         }
 
         // The hacker as the host's player, on a floor's net grid of two linked computers (at the

@@ -37,7 +37,7 @@ namespace Game.Tests
             FrameLoop.Reset();
         }
 
-        static GameObject Child(GameObject parent, string name)
+        internal static GameObject Child(GameObject parent, string name)
         {
             var go = new GameObject(name);
             go.transform.parent = parent.transform;
@@ -61,7 +61,7 @@ namespace Game.Tests
         }
 
         // The objects have lived a frame (as in the lobby) before the states change.
-        static void GameStates(params GameStateManager.EGameState[] states)
+        internal static void GameStates(params GameStateManager.EGameState[] states)
         {
             FrameLoop.Step();
             foreach (var state in states)
@@ -112,7 +112,7 @@ namespace Game.Tests
             return ctrl;
         }
 
-        static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
+        internal static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
         {
             Assert.True(Vector3.Distance(expected, actual) <= tolerance, "expected " + expected + ", got " + actual);
         }
@@ -628,7 +628,7 @@ namespace Game.Tests
         }
 
         // A device on the net grid, with its trigger on the netgrid layer.
-        static dradelin.Engine.Objects.NetNode GridNode(string name, Vector3 position, dradelin.Engine.Objects.NetGrid grid,
+        internal static dradelin.Engine.Objects.NetNode GridNode(string name, Vector3 position, dradelin.Engine.Objects.NetGrid grid,
                                                         Action<GameObject> addParts = null)
         {
             var go = new GameObject(name);
