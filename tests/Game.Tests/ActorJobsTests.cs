@@ -79,14 +79,6 @@ namespace Game.Tests
             return ctrl;
         }
 
-        // A material as a scene's asset holds it (no script makes one from scratch).
-        static Material NewMaterial(string name)
-        {
-            var material = (Material)Activator.CreateInstance(typeof(Material), true);
-            material.name = name;
-            return material;
-        }
-
         // A guard's path, brain and movement run from the game's load; at its end they stop while he
         // stays in view, and when the game is terminated he is hidden too.
         [Fact]
@@ -174,7 +166,7 @@ namespace Game.Tests
                 action.movementType = PCHackerAction.MovementType.Assisted;
                 var arrowGo = Child(go, "Arrow");
                 var rend = arrowGo.AddComponent<MeshRenderer>();
-                Material mat = NewMaterial("Arrow");
+                Material mat = Scenes.NewMaterial("Arrow");
                 mat.SetFloat("_SlideArrow", 0f);
                 rend.sharedMaterials = new[] { mat };
                 action.moveFeedback = arrowGo.AddComponent<dradelin.Game.FX.HackerMovementFeedback>();

@@ -23,6 +23,7 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -44,13 +45,6 @@ namespace Game.Tests
             FrameLoop.Reset();
         }
 
-        static GameObject Child(GameObject parent, string name)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
         // The managers object of the boot scene, with the components these jobs read.
         static GameObject Managers()
         {
@@ -59,12 +53,6 @@ namespace Game.Tests
             managers.AddComponent<SpawnManager>();
             managers.AddComponent<PlayerData>();
             return managers;
-        }
-
-        static void ChangeState(params GameStateManager.EGameState[] states)
-        {
-            foreach (GameStateManager.EGameState state in states)
-                Assert.True(GameEvents.TriggerChangeGameState(state));
         }
 
         static readonly GameStateManager.EGameState[] ToGameStart =
@@ -158,7 +146,7 @@ namespace Game.Tests
             Managers();
             LocalAgent(NetPlayer.PCRole.Stealth, go => go.AddComponent<InstanceManager>());
             FrameLoop.Step();
-            ChangeState(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
+            GameStates(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
                         GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad);
             GameObject prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
@@ -195,7 +183,7 @@ namespace Game.Tests
                 camGo.AddComponent<CameraControl>();
             });
             FrameLoop.Step();
-            ChangeState(ToGameStart);
+            GameStates(ToGameStart);
             Seconds(1f);
             float normal = Vector3.Distance(cam.transform.position, agent.transform.position);
 
@@ -224,7 +212,7 @@ namespace Game.Tests
                 cam = camGo.AddComponent<Camera>();
                 camGo.AddComponent<ScreenShake>();
             });
-            ChangeState(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
+            GameStates(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
                         GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad, GameStateManager.EGameState.eGameInitialize);
             Vector3 rest = cam.transform.localPosition;
 
@@ -270,7 +258,7 @@ namespace Game.Tests
             FrameLoop.Step();
             Assert.Same(ui.VRRenderTexture, ui.uiCam.targetTexture);
 
-            ChangeState(ToGameStart);
+            GameStates(ToGameStart);
 
             Assert.False(vrCam.activeSelf);
             Assert.Null(ui.uiCam.targetTexture);
@@ -294,7 +282,7 @@ namespace Game.Tests
             camGo.transform.position = new Vector3(10f, 0f, 0f);
             camGo.AddComponent<Camera>();
             PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, hacker.AddComponent<PCController>());
-            ChangeState(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
+            GameStates(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
                         GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad);
             GameObject sign = new GameObject("Sign");
             sign.AddComponent<CameraLookAtPlayer>().playerToFollow = CameraLookAtPlayer.PlayerToFollow.Hacker;
@@ -323,7 +311,7 @@ namespace Game.Tests
             fadeOut.m_time = 0.5f;
             MaterialAlphaModifier half = glass.AddComponent<MaterialAlphaModifier>();
             half.targetAlphaValue = 0.5f;
-            ChangeState(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
+            GameStates(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
                         GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad, GameStateManager.EGameState.eGameInitialize);
             Assert.True(pane.material.IsKeywordEnabled("_ALPHABLEND_ON"));
 
@@ -464,7 +452,7 @@ namespace Game.Tests
             randomizer.onStartChoices = new[] { new GameObject("MusicA").AddComponent<TriggerOnStart>(), new GameObject("MusicB").AddComponent<TriggerOnStart>() };
             FrameLoop.Step();
 
-            ChangeState(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
+            GameStates(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
                         GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad, GameStateManager.EGameState.eGameInitialize);
             Assert.Contains(audio.triggerOnStart, randomizer.onStartChoices);
 
@@ -562,7 +550,7 @@ namespace Game.Tests
             tuto.TutoDisplay = "Hold Run to sprint.";
             tuto.ShowTime = 2f;
             FrameLoop.Step();
-            ChangeState(ToGameStart);
+            GameStates(ToGameStart);
             FrameLoop.Step();
 
             Transform shown = guiManager.HUD.Find("TutoPanel(Clone)");

@@ -6,6 +6,7 @@ using dradelin.Game.Inputs;
 using dradelin.Game.Utility;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -17,13 +18,6 @@ namespace Game.Tests
         public CoreStateTests() { FrameLoop.Reset(); }
 
         public void Dispose() { FrameLoop.Reset(); }
-
-        // Walks the game state machine (GameStateManager on the managers object) through states.
-        static void ChangeState(params GameStateManager.EGameState[] states)
-        {
-            foreach (GameStateManager.EGameState state in states)
-                Assert.True(GameEvents.TriggerChangeGameState(state));
-        }
 
         static readonly GameStateManager.EGameState[] ToGameInitialize =
         {
@@ -43,8 +37,8 @@ namespace Game.Tests
             Assert.Equal(LayerMask.NameToLayer("player"), layers.player);
 
             // Layers drops itself when the game unloads.
-            ChangeState(ToGameInitialize);
-            ChangeState(GameStateManager.EGameState.eGameStart, GameStateManager.EGameState.eGameEnd,
+            GameStates(ToGameInitialize);
+            GameStates(GameStateManager.EGameState.eGameStart, GameStateManager.EGameState.eGameEnd,
                         GameStateManager.EGameState.eGameTerminate, GameStateManager.EGameState.eGameUnload);
             FrameLoop.Step();
 
@@ -146,7 +140,7 @@ namespace Game.Tests
             GameObject managers = new GameObject("Managers");
             managers.AddComponent<GameStateManager>();
             SpawnManager spawns = managers.AddComponent<SpawnManager>();
-            ChangeState(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
+            GameStates(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
                         GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad);
 
             SpawnPoint first = AddSpawnPoint("HackerStart", "Hacker");
@@ -202,7 +196,7 @@ namespace Game.Tests
             Camera cam = eye.AddComponent<Camera>();
             PortalCulling culling = eye.AddComponent<PortalCulling>();
             culling.cam = cam;
-            ChangeState(ToGameInitialize);
+            GameStates(ToGameInitialize);
             FrameLoop.Step();
 
             Assert.Same(roomA, culling.currentSector);

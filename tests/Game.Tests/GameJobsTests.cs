@@ -25,6 +25,7 @@ using dradelin.Game.Networking;
 using dradelin.Game.Progression;
 using dradelin.Game.Skills;
 using dradelin.Game.Utility;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -55,12 +56,6 @@ namespace Game.Tests
             GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart, GameStateManager.EGameState.eLobbyEnd,
             GameStateManager.EGameState.eGameLoad, GameStateManager.EGameState.eGameInitialize, GameStateManager.EGameState.eGameStart,
         };
-
-        static void GameStates(params GameStateManager.EGameState[] states)
-        {
-            foreach (GameStateManager.EGameState state in states)
-                Assert.True(GameEvents.TriggerChangeGameState(state));
-        }
 
         // A host (no socket) with the game state machine, and its local player of the given role.
         static PCController HostWithLocalPlayer(NetPlayer.PCRole role)

@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -53,13 +54,6 @@ namespace Game.Tests
 
             go.SetActive(true);
             return gui;
-        }
-
-        static GameObject Child(GameObject parent, string name)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
         }
 
         [Fact]

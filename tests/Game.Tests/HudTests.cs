@@ -11,6 +11,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -28,18 +29,6 @@ namespace Game.Tests
             NetworkClient.ShutdownAll();
             NetworkServer.Shutdown();
             FrameLoop.Reset();
-        }
-
-        static GameObject Child(GameObject parent, string name)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
-        static T Add<T>(GameObject parent, string name) where T : Component
-        {
-            return Child(parent, name).AddComponent<T>();
         }
 
         // GUIManager with its dialog (the creation screen turns it off when it closes).
@@ -184,14 +173,6 @@ namespace Game.Tests
             T bloc = Add<T>(panel, name);
             bloc.mainLabel = Add<Text>(bloc.gameObject, "Label");
             return bloc;
-        }
-
-        static GameObject Panel<T>(GameObject holder) where T : Component
-        {
-            GameObject go = Child(holder, typeof(T).Name);
-            go.AddComponent<RectTransform>();
-            go.AddComponent<T>();
-            return go;
         }
 
         // The game's GUI with a HUD that builds player 1's panels (the action panel among them) when the game starts.

@@ -10,6 +10,7 @@ using dradelin.Engine.Scene;
 using dradelin.Engine.Urbanize;
 using dradelin.Game;
 using dradelin.Game.Level;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -23,27 +24,11 @@ namespace Game.Tests
 
         public void Dispose() { FrameLoop.Reset(); }
 
-        static void ToState(params GameStateManager.EGameState[] states)
-        {
-            foreach (var state in states)
-                Assert.True(GameEvents.TriggerChangeGameState(state));
-        }
-
         static readonly GameStateManager.EGameState[] ToGameLoad =
         {
             GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
             GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad,
         };
-
-        static RoomGenerator RoomPrefab(string name)
-        {
-            var go = new GameObject(name);
-            var gen = go.AddComponent<RoomGenerator>();
-            go.AddComponent<RoomGrid>();
-            go.AddComponent<RoomGameZone>();
-            gen.generateCeiling = false;
-            return gen;
-        }
 
         // The mission scene: the managers, the path finder and the portal culling manager, and a
         // 40x40 floor to generate from the seed under its building (with the generic theme given and
@@ -79,7 +64,7 @@ namespace Game.Tests
             gen.hallwayGenerator = RoomPrefab("HallwayPrefab");
             gen.hallGenerator = RoomPrefab("HallPrefab");
 
-            ToState(ToGameLoad);
+            GameStates(ToGameLoad);
             for (int i = 0; i < 600 && !gen.IsGenerated; i++)
                 FrameLoop.Step();
             Assert.True(gen.IsGenerated);
@@ -103,7 +88,7 @@ namespace Game.Tests
             GameEvents.LevelIsInit += onInit;
             try
             {
-                ToState(GameStateManager.EGameState.eGameInitialize);
+                GameStates(GameStateManager.EGameState.eGameInitialize);
                 FrameLoop.Step();
             }
             finally
@@ -161,8 +146,8 @@ namespace Game.Tests
             zones.enemies.Add(guard);
             FrameLoop.Step();
 
-            ToState(ToGameLoad);
-            ToState(GameStateManager.EGameState.eGameInitialize);
+            GameStates(ToGameLoad);
+            GameStates(GameStateManager.EGameState.eGameInitialize);
 
             Assert.Equal(new[] { "First-1", "First1", "Next-1", "Next1" }, guard.patrolWayPoints.Select(w => w.name));
             Assert.Equal(first.waypoints[0].position, guard.transform.position);
@@ -200,7 +185,7 @@ namespace Game.Tests
             GameEvents.LevelIsLoaded += onLoaded;
             try
             {
-                ToState(ToGameLoad);
+                GameStates(ToGameLoad);
             }
             finally
             {
@@ -255,11 +240,11 @@ namespace Game.Tests
 
             JailIn(path[5]);
             dradelin.Game.Objects.Jail first = JailIn(path[2]);
-            ToState(ToGameLoad);
-            ToState(GameStateManager.EGameState.eGameInitialize, GameStateManager.EGameState.eGameStart);
+            GameStates(ToGameLoad);
+            GameStates(GameStateManager.EGameState.eGameInitialize, GameStateManager.EGameState.eGameStart);
             Assert.Same(first, zones.GetJail(path[0].bounds.center));
 
-            ToState(GameStateManager.EGameState.eGameEnd, GameStateManager.EGameState.eGameTerminate, GameStateManager.EGameState.eGameUnload);
+            GameStates(GameStateManager.EGameState.eGameEnd, GameStateManager.EGameState.eGameTerminate, GameStateManager.EGameState.eGameUnload);
             Assert.Empty(zones.zones);
         }
 

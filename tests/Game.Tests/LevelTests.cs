@@ -8,6 +8,7 @@ using dradelin.Engine.Urbanize;
 using dradelin.Game;
 using dradelin.Game.Level;
 using dradelin.Game.Objects;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -15,17 +16,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class LevelTests
     {
-        // A room prefab as the generator copies it: RoomGenerator with its RoomGrid and RoomGameZone.
-        static RoomGenerator RoomPrefab(string name)
-        {
-            var go = new GameObject(name);
-            var gen = go.AddComponent<RoomGenerator>();
-            go.AddComponent<RoomGrid>();
-            go.AddComponent<RoomGameZone>();
-            gen.generateCeiling = false;
-            return gen;
-        }
-
         // Generates a 40x40 floor from seed and returns its rooms (name and floor rect) and doorways
         // (the rooms on both sides), in tree order.
         static string[] GenerateFloor(int seed)

@@ -11,6 +11,7 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -22,22 +23,6 @@ namespace Game.Tests
         public LobbyTests() { FrameLoop.Reset(); NetworkServer.Reset(); }
 
         public void Dispose() { NetworkServer.Shutdown(); NetworkClient.ShutdownAll(); FrameLoop.Reset(); }
-
-        static GameObject Child(GameObject parent, string name)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
-        static void StepUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 500 && !done(); i++)
-            {
-                FrameLoop.Step();
-                Thread.Sleep(2);
-            }
-        }
 
         // A local co-op lobby hosted on this machine with its two lobby players; the first is the lobby host.
         static NetManager LocalLobbyOfTwo()

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -109,14 +110,6 @@ namespace Game.Tests
             Assert.False(buttons[0].GetComponent<Animator>().GetBool("Guest"));
             Assert.True(host.isLobbyHost);
             Assert.Equal(0, host.lobbyPanelSelected);
-        }
-
-        static void Press(string button)
-        {
-            Input.SetButton(button, true);
-            FrameLoop.Step();
-            Input.SetButton(button, false);
-            FrameLoop.Step();
         }
 
         // The lobby tutorial's last panel: while shown, menu input reaches only its continue button

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -18,15 +19,6 @@ namespace Game.Tests
         public NetGameTests() { FrameLoop.Reset(); }
 
         public void Dispose() { FrameLoop.Reset(); }
-
-        static void StepUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 500 && !done(); i++)
-            {
-                FrameLoop.Step();
-                Thread.Sleep(2);
-            }
-        }
 
         static NetManager LobbyManager(NetPlayer lobbyPlayer)
         {

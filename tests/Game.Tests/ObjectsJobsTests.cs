@@ -14,6 +14,7 @@ using dradelin.Game;
 using dradelin.Game.Level;
 using dradelin.Game.Actors.PC;
 using dradelin.Game.Networking;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -50,22 +51,6 @@ namespace Game.Tests
             PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, ctrl);
             Assert.True(NetworkServer.AddPlayerForConnection(NetworkServer.connections[0], agent, 0));
             return ctrl;
-        }
-
-        static void ToState(params GameStateManager.EGameState[] states)
-        {
-            foreach (var state in states)
-                Assert.True(GameEvents.TriggerChangeGameState(state));
-        }
-
-        static RoomGenerator RoomPrefab(string name)
-        {
-            var go = new GameObject(name);
-            var gen = go.AddComponent<RoomGenerator>();
-            go.AddComponent<RoomGrid>();
-            go.AddComponent<RoomGameZone>();
-            gen.generateCeiling = false;
-            return gen;
         }
 
         // A labelled prefab of the theme, with the given components (prefabs sit under an inactive
@@ -119,7 +104,7 @@ namespace Game.Tests
             gen.hallwayGenerator = RoomPrefab("HallwayPrefab");
             gen.hallGenerator = RoomPrefab("HallPrefab");
 
-            ToState(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
+            GameStates(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
                     GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad);
             for (int i = 0; i < 600 && !gen.IsGenerated; i++)
                 FrameLoop.Step();
@@ -194,7 +179,7 @@ namespace Game.Tests
             door.dimension = GameTypes.GameSpaceEnum.Real;
             NetworkServer.Spawn(go);
             FrameLoop.Step();
-            ToState(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart, GameStateManager.EGameState.eLobbyEnd,
+            GameStates(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart, GameStateManager.EGameState.eLobbyEnd,
                     GameStateManager.EGameState.eGameLoad, GameStateManager.EGameState.eGameInitialize);
             Assert.True(door.closed);
 

@@ -12,6 +12,7 @@ using dradelin.Game.Actors.PC;
 using dradelin.Game.Inputs;
 using dradelin.Game.Networking;
 using dradelin.Game.Utility;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -274,14 +275,6 @@ namespace Game.Tests
             return controller.AddComponent<dradelin.Game.JailManager>();
         }
 
-        static GameObject Panel<T>(GameObject holder) where T : Component
-        {
-            GameObject go = Child(holder, typeof(T).Name);
-            go.AddComponent<RectTransform>();
-            go.AddComponent<T>();
-            return go;
-        }
-
         static T Bloc<T>(GameObject panel, string name) where T : dradelin.Game.GUI.HudPanelBloc
         {
             var bloc = Child(panel, name).AddComponent<T>();
@@ -490,14 +483,6 @@ namespace Game.Tests
             NetworkServer.Spawn(go);
             FrameLoop.Step();
             return terminal;
-        }
-
-        static void Press(string button)
-        {
-            Input.SetButton(button, true);
-            FrameLoop.Step();
-            Input.SetButton(button, false);
-            FrameLoop.Step();
         }
 
         // A terminal's combo: the agent's controls are taken while it runs; three Ups win it, and the

@@ -15,6 +15,7 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -34,32 +35,6 @@ namespace Game.Tests
             NetworkServer.Shutdown();
             NetworkClient.ShutdownAll();
             FrameLoop.Reset();
-        }
-
-        static GameObject Child(GameObject parent, string name)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
-        static T Add<T>(GameObject parent, string name) where T : Component
-        {
-            return Child(parent, name).AddComponent<T>();
-        }
-
-        static void Press(string button)
-        {
-            Input.SetButton(button, true);
-            FrameLoop.Step();
-            Input.SetButton(button, false);
-            FrameLoop.Step();
-        }
-
-        static void GameStates(params GameStateManager.EGameState[] states)
-        {
-            foreach (GameStateManager.EGameState state in states)
-                Assert.True(GameEvents.TriggerChangeGameState(state));
         }
 
         static readonly GameStateManager.EGameState[] ToGameStart =
@@ -286,15 +261,6 @@ namespace Game.Tests
             FrameLoop.Step();
 
             Assert.True(marker.anim.GetBool("ON"));
-        }
-
-        static void StepUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 500 && !done(); i++)
-            {
-                FrameLoop.Step();
-                Thread.Sleep(2);
-            }
         }
 
         // Presses a menu button as the event system's submit does: nothing happens if it is not

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -17,15 +18,6 @@ namespace Game.Tests
         public SyncVarTests() { FrameLoop.Reset(); }
 
         public void Dispose() { FrameLoop.Reset(); }
-
-        static void StepUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 500 && !done(); i++)
-            {
-                FrameLoop.Step();
-                Thread.Sleep(2);
-            }
-        }
 
         // The server spawns a minigame station; a joined client gets its own copy. A progress change made
         // on the server through the synced setter reaches the client's copy as a delta.

@@ -1,0 +1,76 @@
+using System;
+using System.Threading;
+using dradelin.Engine.Objects;
+using dradelin.Engine.Urbanize;
+using dradelin.Game;
+using dradelin.Game.Level;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Small scene-building and stepping helpers shared by the test classes.
+    static class Scenes
+    {
+        internal static GameObject Child(GameObject parent, string name)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        internal static T Add<T>(GameObject parent, string name) where T : Component
+        {
+            return Child(parent, name).AddComponent<T>();
+        }
+
+        internal static GameObject Panel<T>(GameObject holder) where T : Component
+        {
+            GameObject go = Child(holder, typeof(T).Name);
+            go.AddComponent<RectTransform>();
+            go.AddComponent<T>();
+            return go;
+        }
+
+        // A material as a scene's asset holds it (no script makes one from scratch).
+        internal static Material NewMaterial(string name)
+        {
+            var material = (Material)Activator.CreateInstance(typeof(Material), true);
+            material.name = name;
+            return material;
+        }
+
+        internal static RoomGenerator RoomPrefab(string name)
+        {
+            var go = new GameObject(name);
+            var gen = go.AddComponent<RoomGenerator>();
+            go.AddComponent<RoomGrid>();
+            go.AddComponent<RoomGameZone>();
+            gen.generateCeiling = false;
+            return gen;
+        }
+
+        internal static void GameStates(params GameStateManager.EGameState[] states)
+        {
+            foreach (GameStateManager.EGameState state in states)
+                Assert.True(GameEvents.TriggerChangeGameState(state));
+        }
+
+        internal static void Press(string button)
+        {
+            Input.SetButton(button, true);
+            FrameLoop.Step();
+            Input.SetButton(button, false);
+            FrameLoop.Step();
+        }
+
+        internal static void StepUntil(Func<bool> done)
+        {
+            for (int i = 0; i < 500 && !done(); i++)
+            {
+                FrameLoop.Step();
+                Thread.Sleep(2);
+            }
+        }
+    }
+}
