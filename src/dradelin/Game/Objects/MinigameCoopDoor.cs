@@ -375,8 +375,9 @@ namespace dradelin.Game.Objects
 				sameValue = UnityEngine.Random.Range(0, this.m_panelNumber);
 			}
 
+			int answer = (this.sameIndex == -1) ? sameValue : this.sameIndex;
 			int stealthValue = UnityEngine.Random.Range(0, this.m_panelNumber);
-			while(stealthValue == this.sameIndex)
+			while(stealthValue == answer)
 			{
 				stealthValue = UnityEngine.Random.Range(0, this.m_panelNumber);
 			}
@@ -385,7 +386,7 @@ namespace dradelin.Game.Objects
 			// The two starting codes must differ from the answer and from each other, which needs
 			// at least 3 panels. For example, with 3 panels and answer 1, Stealth and Hacker get 0
 			// and 2 in some order.
-			while(hackerValue == this.sameIndex || hackerValue == stealthValue)
+			while(hackerValue == answer || hackerValue == stealthValue)
 			{
 				hackerValue = UnityEngine.Random.Range(0, this.m_panelNumber);
 			}
