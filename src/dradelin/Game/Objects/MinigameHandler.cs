@@ -285,6 +285,7 @@ namespace dradelin.Game.Objects
                 m_actionPanel.SetPanelText(HudActionPanel.LabelledPanel.MinigameInstruction, minigame.GetMinigameInstruction());
             }
 
+            CoopInitMinigame(minigame.minigameType, messageParameter.minigameDifficulty);
             CoopJoinMinigame((int)m_pcAction.role, minigame.minigameType);
             minigame.GetCoopGameInteraction((int)m_pcAction.role).left = false;
 
