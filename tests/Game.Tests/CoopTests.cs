@@ -15,7 +15,7 @@ using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
-    // The co-op minigames (src/dradelin/Game/Objects/MinigameCoopDoor.cs, CoopMinigame.cs) played by
+    // The co-op minigames (src/dradelin/Game/Objects/MinigameCoopDoor.cs, CoopAlarm.cs, CoopMinigame.cs) played by
     // both players of a local co-op host, each with his own HUD panel.
     [Collection("Engine")]
     public class CoopTests : IDisposable
@@ -36,8 +36,8 @@ namespace Game.Tests
             FrameLoop.Reset();
         }
 
-        // A door whose switch any player may try, as the game's triggers are used.
-        public class CoopDoorSwitch : dradelin.Engine.Objects.Trigger
+        // A co-op minigame's switch that any player may try, as the game's triggers are used.
+        public class CoopSwitch : dradelin.Engine.Objects.Trigger
         {
             public void Use(GameObject user) { StartCoroutine(TriggerOn(user)); }
         }
@@ -78,12 +78,31 @@ namespace Game.Tests
             return hud;
         }
 
-        // The agent (player 1) opens a co-op door and waits; the hacker (player 2) joins. Each turns
-        // his wheel of codes (which never starts on the answer) until both show the one code they
-        // share: both HUDs show it, the door's switch turns on, the co-op score is counted, and both
-        // players have their controls back.
-        [Fact]
-        public void CoopDoorOpensWhenBothPlayersDialTheSameCode()
+        // The wire panel: three circles a side (Easy) and a line per wire.
+        static HudCoopAlarmV2 AlarmHud(Transform parent)
+        {
+            var hud = Child(parent.gameObject, "HudCoopAlarmV2").AddComponent<HudCoopAlarmV2>();
+            hud.localPlayerCircles = new RectTransform[3];
+            hud.otherPlayerCircles = new RectTransform[3];
+            hud.lines = new LineRenderer[6];
+            for (int i = 0; i < 3; i++)
+            {
+                hud.localPlayerCircles[i] = Add<RectTransform>(hud.gameObject, "Local" + i);
+                hud.otherPlayerCircles[i] = Add<RectTransform>(hud.gameObject, "Other" + i);
+            }
+            for (int i = 0; i < 6; i++) hud.lines[i] = Add<LineRenderer>(hud.gameObject, "Line" + i);
+            hud.cutLines = new GameObject[0];
+            hud.secondCutLines = new GameObject[0];
+            hud.localCut = Child(hud.gameObject, "LocalCut");
+            hud.otherCut = Child(hud.gameObject, "OtherCut");
+            return hud;
+        }
+
+        // A local co-op host with both players, the game's GUI with each player's minigame panel (addHud, under
+        // his HUD parent), the minigame holder (addMinigame) and a switch of the given minigame type; the
+        // game is then started.
+        static (PCController agent, PCController hacker, T agentHud, T hackerHud, CoopSwitch coopSwitch) CoopGame<T>(
+            Action<GameObject> addMinigame, Func<Transform, T> addHud, MinigameSelection.MinigameType type)
         {
             var managers = new GameObject("Managers");
             managers.AddComponent<GameStateManager>();
@@ -110,8 +129,7 @@ namespace Game.Tests
             var holder = new GameObject("Minigames");
             holder.tag = "Minigame";
             holder.AddComponent<NetworkIdentity>();
-            MinigameCoopDoor door = holder.AddComponent<MinigameCoopDoor>();
-            door.easyPanelNumber = 5;
+            addMinigame(holder);
             NetworkServer.Spawn(holder);
 
             PCController agent = LocalPlayer("Stealth", NetPlayer.PCRole.Stealth, 0, go =>
@@ -174,21 +192,21 @@ namespace Game.Tests
             hud.HudPlayer1Parent = Child(hudGo, "Player1").AddComponent<RectTransform>();
             hud.HudPlayer2Parent = Child(hudGo, "Player2").AddComponent<RectTransform>();
             hud.UIElementsParent = Child(hudGo, "UIElements").AddComponent<RectTransform>();
-            HudMGCoopDoor agentHud = DoorHud(hud.HudPlayer1Parent);
-            HudMGCoopDoor hackerHud = DoorHud(hud.HudPlayer2Parent);
+            T agentHud = addHud(hud.HudPlayer1Parent);
+            T hackerHud = addHud(hud.HudPlayer2Parent);
             gui.SetActive(true);
 
-            var doorGo = new GameObject("Door");
-            doorGo.AddComponent<NetworkIdentity>();
-            doorGo.AddComponent<SphereCollider>().isTrigger = true;
-            var selection = doorGo.AddComponent<MinigameSelection>();
-            selection.minigameType = MinigameSelection.MinigameType.CoopDoor;
+            var switchGo = new GameObject("Switch");
+            switchGo.AddComponent<NetworkIdentity>();
+            switchGo.AddComponent<SphereCollider>().isTrigger = true;
+            var selection = switchGo.AddComponent<MinigameSelection>();
+            selection.minigameType = type;
             selection.minigameDifficulty = MinigameSelection.MinigameDifficulty.Easy;
             selection.minigameDuration = 20f;
             selection.syncMinigame = true;
-            var doorSwitch = doorGo.AddComponent<CoopDoorSwitch>();
-            doorSwitch.minigame = selection;
-            NetworkServer.Spawn(doorGo);
+            var coopSwitch = switchGo.AddComponent<CoopSwitch>();
+            coopSwitch.minigame = selection;
+            NetworkServer.Spawn(switchGo);
 
             FrameLoop.Step();
             foreach (var state in new[] {
@@ -197,6 +215,22 @@ namespace Game.Tests
                 GameStateManager.EGameState.eGameInitialize, GameStateManager.EGameState.eGameStart })
                 Assert.True(GameEvents.TriggerChangeGameState(state));
             StepUntil(() => PlayerData.IsLocalMultiplayer() && !agent.actions.disabled);
+            return (agent, hacker, agentHud, hackerHud, coopSwitch);
+        }
+
+        // The agent (player 1) opens a co-op door and waits; the hacker (player 2) joins. Each turns
+        // his wheel of codes (which never starts on the answer) until both show the one code they
+        // share: both HUDs show it, the door's switch turns on, the co-op score is counted, and both
+        // players have their controls back.
+        [Fact]
+        public void CoopDoorOpensWhenBothPlayersDialTheSameCode()
+        {
+            MinigameCoopDoor door = null;
+            var (agent, hacker, agentHud, hackerHud, doorSwitch) = CoopGame(holder =>
+            {
+                door = holder.AddComponent<MinigameCoopDoor>();
+                door.easyPanelNumber = 5;
+            }, DoorHud, MinigameSelection.MinigameType.CoopDoor);
             Assert.Same(agent, PlayerData.GetPlayer1());
             Assert.Same(hacker, PlayerData.GetPlayer2());
 
@@ -220,6 +254,44 @@ namespace Game.Tests
 
             Assert.True(doorSwitch.IsTriggeredOn());
             Assert.True(ScoreManager.instance.StealthScore + ScoreManager.instance.HackerScore > 0);
+            Assert.False(agent.actions.disabled);
+            Assert.False(hacker.actions.disabled);
+        }
+
+        // The agent (player 1) and the hacker (player 2) both open the alarm box: the wire minigame
+        // starts on both HUD panels. Each moves to his own right wire and cuts it; once both have cut,
+        // the alarm stops, the box's switch turns on and both players have their controls back.
+        [Fact]
+        public void AlarmStopsWhenBothPlayersCutTheirRightWire()
+        {
+            CoopAlarm alarm = null;
+            var (agent, hacker, agentHud, hackerHud, alarmSwitch) = CoopGame(holder =>
+            {
+                alarm = holder.AddComponent<CoopAlarm>();
+                alarm.minigameType = CoopMinigame.MinigameType.CoopAlarm;
+            }, AlarmHud, MinigameSelection.MinigameType.CoopAlarm);
+
+            alarmSwitch.Use(agent.gameObject);
+            alarmSwitch.Use(hacker.gameObject);
+            var agentWires = (CoopAlarm.CoopAlarmInteraction)alarm.GetCoopGameInteraction(0);
+            var hackerWires = (CoopAlarm.CoopAlarmInteraction)alarm.GetCoopGameInteraction(1);
+            StepUntil(() => alarm.minigameRunning && agentWires.ready && hackerWires.ready);
+            Assert.True(alarm.minigameRunning);
+            Assert.Same(agentHud, agentWires.hud);
+            Assert.Same(hackerHud, hackerWires.hud);
+            Assert.Equal(3, agentWires.lineNumber);
+
+            while (agentWires.selection != agentWires.valueToFind) Press(agent.inputHandler.MinigameDown);
+            while (hackerWires.selection != hackerWires.valueToFind) Press(hacker.inputHandler.MinigameDown);
+            Press(agent.inputHandler.forceUse);
+            Assert.True(alarm.minigameRunning);
+            Assert.True(agentHud.localCut.activeSelf);
+            Press(hacker.inputHandler.forceUse);
+            StepUntil(() => alarmSwitch.IsTriggeredOn());
+
+            Assert.False(alarm.minigameRunning);
+            Assert.True(alarm.minigameSuccess);
+            Assert.True(alarmSwitch.IsTriggeredOn());
             Assert.False(agent.actions.disabled);
             Assert.False(hacker.actions.disabled);
         }
