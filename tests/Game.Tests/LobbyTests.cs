@@ -41,26 +41,7 @@ namespace Game.Tests
             guiManager.enabled = false; // no scene fading
             gui.SetActive(true);
             Assert.True(GameEvents.TriggerChangeGameState(GameStateManager.EGameState.eMainMenu));
-            FrameLoop.AddScene("_lobby", () => { });
-            FrameLoop.AddScene("lobby", () => { });
-            SceneManager.LoadScene("lobby");
-            FrameLoop.Step();
-            GameObject prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            GameObject prefab = Child(prefabs, "NetPlayer");
-            prefab.AddComponent<NetworkIdentity>();
-            prefab.AddComponent<GUIPlayer>();
-            GameObject go = new GameObject("NetManager");
-            go.AddComponent<NetConnector>();
-            NetManager manager = go.AddComponent<NetManager>();
-            manager.lobbyScene = "lobby";
-            manager.playScene = "mission";
-            manager.lobbyPlayerPrefab = prefab.AddComponent<NetPlayer>();
-            FrameLoop.Step();
-            manager.offline = true;
-            manager.maxPlayersPerConnection = 2;
-            manager.CreateLocalLobby();
-            StepUntil(() => ClientScene.localPlayers.Count == 1);
+            NetManager manager = LocalLobby();
             manager.TryToAddLocalPlayer();
             StepUntil(() => ClientScene.localPlayers.Count == 2);
             manager.players[0].GetComponent<GUIPlayer>().UpdatePlayerInfos(true, 1234, "MainPlot", 0, 99);

@@ -3,8 +3,12 @@ using System.Threading;
 using dradelin.Engine.Objects;
 using dradelin.Engine.Urbanize;
 using dradelin.Game;
+using dradelin.Game.GUI;
 using dradelin.Game.Level;
+using dradelin.Game.Networking;
 using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -62,6 +66,32 @@ namespace Game.Tests
             FrameLoop.Step();
             Input.SetButton(button, false);
             FrameLoop.Step();
+        }
+
+        // The lobby of a local game: hosted on this machine, its first lobby player is players[0].
+        internal static NetManager LocalLobby()
+        {
+            FrameLoop.AddScene("_lobby", () => { });
+            FrameLoop.AddScene("lobby", () => { });
+            SceneManager.LoadScene("lobby");
+            FrameLoop.Step();
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            GameObject prefab = Child(prefabs, "NetPlayer");
+            prefab.AddComponent<NetworkIdentity>();
+            prefab.AddComponent<GUIPlayer>();
+            GameObject go = new GameObject("NetManager");
+            go.AddComponent<NetConnector>();
+            NetManager manager = go.AddComponent<NetManager>();
+            manager.lobbyScene = "lobby";
+            manager.playScene = "mission";
+            manager.lobbyPlayerPrefab = prefab.AddComponent<NetPlayer>();
+            FrameLoop.Step();
+            manager.offline = true;
+            manager.maxPlayersPerConnection = 2;
+            manager.CreateLocalLobby();
+            StepUntil(() => ClientScene.localPlayers.Count == 1);
+            return manager;
         }
 
         internal static void StepUntil(Func<bool> done)

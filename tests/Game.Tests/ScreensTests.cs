@@ -328,32 +328,6 @@ namespace Game.Tests
             return settings;
         }
 
-        // The lobby of a local game: hosted on this machine, its first lobby player is players[0].
-        static NetManager LocalLobby()
-        {
-            FrameLoop.AddScene("_lobby", () => { });
-            FrameLoop.AddScene("lobby", () => { });
-            SceneManager.LoadScene("lobby");
-            FrameLoop.Step();
-            GameObject prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            GameObject prefab = Child(prefabs, "NetPlayer");
-            prefab.AddComponent<NetworkIdentity>();
-            prefab.AddComponent<GUIPlayer>();
-            GameObject go = new GameObject("NetManager");
-            go.AddComponent<NetConnector>();
-            NetManager manager = go.AddComponent<NetManager>();
-            manager.lobbyScene = "lobby";
-            manager.playScene = "mission";
-            manager.lobbyPlayerPrefab = prefab.AddComponent<NetPlayer>();
-            FrameLoop.Step();
-            manager.offline = true;
-            manager.maxPlayersPerConnection = 2;
-            manager.CreateLocalLobby();
-            StepUntil(() => ClientScene.localPlayers.Count == 1);
-            return manager;
-        }
-
         static UIXPBar XPBar(GameObject parent, string name, ProgressionSettings settings, GameObject notify)
         {
             UIXPBar bar = Add<UIXPBar>(parent, name);
