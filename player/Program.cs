@@ -16,7 +16,7 @@ using dradelin.Game.Networking;
 using dradelin.Game.Skills;
 using dradelin.Game.Utility;
 
-static class Program
+public static class Program
 {
 	static void Main(string[] args)
 	{
@@ -27,7 +27,7 @@ static class Program
 	}
 
 	// the boot scene's objects, built inactive so that the fields the scene sets are in place before Awake and OnEnable
-	static void BuildBoot()
+	public static void BuildBoot()
 	{
 		GameObject managers = new GameObject("Managers");
 		managers.SetActive(false);

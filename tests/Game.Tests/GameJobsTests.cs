@@ -730,6 +730,23 @@ namespace Game.Tests
             Assert.Equal("French", PlayerPrefs.GetString("Language"));
         }
 
+        // The boot scene's text files: switching to French reads the menu and narrative texts from fr_FR.
+        [Fact]
+        public void Language_switch_puts_the_boot_scenes_menu_and_narrative_texts_in_French()
+        {
+            Program.BuildBoot();
+            Dropdown dropdown = new GameObject("Language").AddComponent<Dropdown>();
+            LanguageChanger changer = dropdown.gameObject.AddComponent<LanguageChanger>();
+            changer.languages = new[] { new LanguageChanger.LangugageID { languageID = 1, languageName = "french" } };
+            Assert.Equal("Yes", ExternalFilesManager.FindTextFromTag("MAIN_MENU_YES"));
+
+            dropdown.value = 1;
+            changer.OnLanguageChange();
+
+            Assert.Equal("Oui", ExternalFilesManager.FindTextFromTag("MAIN_MENU_YES"));
+            Assert.Equal("Ne vous faites pas prendre, %PlayerName.", ExternalFilesManager.FindTextFromTag("GM_OUTRO_1"));
+        }
+
         // A lobby mission's card: the client's pseudo, age and corporations, the mission type, and the
         // backdrop of the target corporation.
         [Fact]
