@@ -16,7 +16,7 @@ using dradelin.Game.Networking;
 using dradelin.Game.Skills;
 using dradelin.Game.Utility;
 
-static class Program
+public static class Program
 {
 	static void Main(string[] args)
 	{
@@ -27,7 +27,7 @@ static class Program
 	}
 
 	// the boot scene's objects, built inactive so that the fields the scene sets are in place before Awake and OnEnable
-	static void BuildBoot()
+	public static void BuildBoot()
 	{
 		GameObject managers = new GameObject("Managers");
 		managers.SetActive(false);
@@ -43,7 +43,7 @@ static class Program
 		managers.AddComponent<CommunicationBubbleFile>();
 		managers.AddComponent<MainStoryDatabase>();
 		managers.AddComponent<NarrativeCharacterHandler>();
-		managers.AddComponent<RandomNameGenerator>();
+		managers.AddComponent<RandomNameGenerator>().generationData = SpeciesNames();
 		managers.AddComponent<AudioManager>();
 		managers.AddComponent<DebugManager>();
 		managers.AddComponent<ScoreManager>();
@@ -58,7 +58,6 @@ static class Program
 		managers.AddComponent<NetDiscovery>();
 		managers.AddComponent<NetConnector>();
 		managers.AddComponent<SocketIO.SocketIOComponent>();
-		managers.AddComponent<dradelin.Engine.Networking.NetMatch>();
 		NetManager net = managers.AddComponent<NetManager>();
 		net.lobbyScene = "_lobby";
 
@@ -86,6 +85,22 @@ static class Program
 		texts.SetActive(true);
 		managers.SetActive(true);
 		gui.SetActive(true);
+	}
+
+	// every species draws from the name lists of Resources/Names
+	static RandomNameGenerator.Names SpeciesNames()
+	{
+		RandomNameGenerator.Names names = new RandomNameGenerator.Names();
+		names.species = new System.Collections.Generic.List<RandomNameGenerator.SpeciesName>();
+		foreach (NarrativeNPC.RaceEnum race in System.Enum.GetValues(typeof(NarrativeNPC.RaceEnum)))
+		{
+			RandomNameGenerator.SpeciesName species = new RandomNameGenerator.SpeciesName();
+			species.race = race;
+			species.prefixes = Resources.Load<TextAsset>("Names/NameStart");
+			species.suffixes = Resources.Load<TextAsset>("Names/NameExt");
+			names.species.Add(species);
+		}
+		return names;
 	}
 
 	static ExternalFilesManager.Language Language(string name, string folder)

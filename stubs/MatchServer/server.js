@@ -243,7 +243,7 @@ io.on('connection', (socket) => {
 		const name = String(d.name || '').trim();
 		if (!Number.isInteger(slotId) || slotId < 0) return fail(socket, 'charadd', 'bad slot');
 		if (a.characters.has(slotId)) return fail(socket, 'charadd', 'slot already used');
-		if (!name) return fail(socket, 'charadd', 'no name');
+		if (!name) return fail(socket, 'charadd', 'no name', 7);
 		const c = { name: name, slotId: slotId, level: 0, xp: 0, seed: randomInt() };
 		for (const k of ['gender', 'race', 'furStyle', 'furColor', 'clothStyle', 'clothColor', 'accessory1', 'accessory2', 'accessory3'])
 			c[k] = Number(d[k]) || 0;

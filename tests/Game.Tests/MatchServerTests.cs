@@ -67,6 +67,10 @@ public class MatchServerTests : IDisposable
 		Assert.True(SignIn(id, "secret").success);
 		Assert.True(match.logged);
 
+		AddCharResponse nameless = null;
+		match.AddChar(new AddCharRequest { slotId = 1, name = "" }, r => nameless = r);
+		Assert.Equal((int)Errors.ErrorCode.CharacterNameError, Wait(() => nameless).errorCode);
+
 		AddCharResponse added = null;
 		match.AddChar(new AddCharRequest { slotId = 1, name = "Vex", gender = 1, race = 2 }, r => added = r);
 		Assert.True(Wait(() => added).success);

@@ -281,17 +281,24 @@ namespace Game.Tests
             manager.mainMenu = Child(gui, "MainMenu").transform;
             manager.HUD = Child(gui, "HUD").transform;
             manager.HUD.gameObject.AddComponent<HUD>();
+            manager.errorWindow = Dialog(gui);
+            manager.enabled = false;
+            gui.SetActive(true);
+            return manager;
+        }
+
+        // GUIManager's yes/no dialog under the GUI root.
+        static UIErrorWindow Dialog(GameObject gui)
+        {
             UIErrorWindow dialog = Add<UIErrorWindow>(gui, "Dialog");
             dialog.enabled = false;
             dialog.window = Child(dialog.gameObject, "Window");
+            dialog.titleLabel = Add<Text>(dialog.window, "Title");
             dialog.messageLabel = Add<Text>(dialog.window, "Message");
             dialog.validateButton = Add<Button>(dialog.window, "Yes");
             dialog.cancelButton = Add<Button>(dialog.window, "No");
             dialog.window.SetActive(false);
-            manager.errorWindow = dialog;
-            manager.enabled = false;
-            gui.SetActive(true);
-            return manager;
+            return dialog;
         }
 
         // The HUD's anchors, which it empties when the game unloads (its panels are not under test).
@@ -1014,22 +1021,12 @@ namespace Game.Tests
             return tab;
         }
 
-        // A team's finished mission is on the leaderboard: the map tab (the current mission's seed)
-        // lists it with its score and two names; the next tab is the player's own results.
-        [Fact]
-        public void Leaderboard_lists_a_finished_mission_on_its_map_and_in_the_players_own_results()
+        // The leaderboard screen (held inactive) with its map and personal tabs, as the main menu holds it.
+        static LeaderBoard LeaderboardScreen(GameObject screen)
         {
-            NetManager net = SignedIn("player-" + Guid.NewGuid().ToString("N"));
-            int seed = new System.Random().Next(1, int.MaxValue);
-            net.netMatchMaker.StartMatch(new dradelin.Engine.Networking.Match.StartNetMatchRequest { seed = seed, hostCharName = "Vex", guestCharName = "Kat", difficulty = 2, corpo = "LEXYK" }, null);
-            dradelin.Engine.Networking.Match.StopNetMatchResponse stopped = null;
-            net.netMatchMaker.StopMatch(new dradelin.Engine.Networking.Match.StopNetMatchRequest { win = true, score = 1234, time = 300 }, r => stopped = r);
-            Wait(() => stopped);
-            PlayerData.instance.currentProceduralSeed = seed;
             GameObject prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
-            GameObject screen = new GameObject("Leaderboard");
-            screen.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(prefabs); // assets outlive the scene loads
             LeaderBoard board = screen.AddComponent<LeaderBoard>();
             board.mapScores = board.personalScores = true;
             board.worldPage = LeaderboardTab(screen, "WorldTab");
@@ -1048,8 +1045,27 @@ namespace Game.Tests
             board.r1 = Child(screen, "R1");
             board.refresher = Child(screen, "Refreshing");
             board.contentGO = Child(screen, "Content");
+            board.WorldEntryLinePrefab = LeaderboardLine(prefabs, "WorldLine");
             board.MapEntryLinePrefab = LeaderboardLine(prefabs, "MapLine");
             board.personalEntryLinePrefab = LeaderboardLine(prefabs, "PersonalLine");
+            return board;
+        }
+
+        // A team's finished mission is on the leaderboard: the map tab (the current mission's seed)
+        // lists it with its score and two names; the next tab is the player's own results.
+        [Fact]
+        public void Leaderboard_lists_a_finished_mission_on_its_map_and_in_the_players_own_results()
+        {
+            NetManager net = SignedIn("player-" + Guid.NewGuid().ToString("N"));
+            int seed = new System.Random().Next(1, int.MaxValue);
+            net.netMatchMaker.StartMatch(new dradelin.Engine.Networking.Match.StartNetMatchRequest { seed = seed, hostCharName = "Vex", guestCharName = "Kat", difficulty = 2, corpo = "LEXYK" }, null);
+            dradelin.Engine.Networking.Match.StopNetMatchResponse stopped = null;
+            net.netMatchMaker.StopMatch(new dradelin.Engine.Networking.Match.StopNetMatchRequest { win = true, score = 1234, time = 300 }, r => stopped = r);
+            Wait(() => stopped);
+            PlayerData.instance.currentProceduralSeed = seed;
+            GameObject screen = new GameObject("Leaderboard");
+            screen.SetActive(false);
+            LeaderBoard board = LeaderboardScreen(screen);
             Button next = Add<Button>(screen, "NextTab");
             next.onClick.AddListener(board.NextBoard);
 
@@ -1068,6 +1084,116 @@ namespace Game.Tests
             row = Assert.Single(board.contentGO.GetComponentsInChildren<LeaderBoardEntryUI>());
             Assert.Equal("1234", row.labelScore.text);
             Assert.Equal("#" + seed.ToString("X8"), row.labelSeed.text);
+        }
+
+        // --- Sign-in -----------------------------------------------------------------------------
+
+        // The boot scene as the start builds it, past the splash to the main menu, whose screens sit
+        // under the GUI root as the scene holds them (inactive until shown): the login screen, the game
+        // choice screen and the leaderboard, with their buttons' wiring, and the dialog.
+        static MainMenu BootMenu(out UIMenuLogin login, out UIMenuChooseGame choose, out LeaderBoard board)
+        {
+            FrameLoop.AddScene("boot", Program.BuildBoot);
+            FrameLoop.AddScene("_lobby", () => { });
+            SceneManager.LoadScene("boot");
+            FrameLoop.Step();
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            GUIManager.instance.errorWindow = Dialog(GUIManager.instance.gameObject);
+            GameObject menuGo = GUIManager.instance.mainMenu.gameObject;
+            MainMenu menu = menuGo.AddComponent<MainMenu>();
+            menu.menuPressStart = Child(menuGo, "PressStart").transform;
+            GameObject loginGo = Child(menuGo, "Login");
+            loginGo.SetActive(false);
+            menu.menuLogin = loginGo.transform;
+            login = loginGo.AddComponent<UIMenuLogin>();
+            login.mainMenu = menu;
+            login.email = Add<InputField>(loginGo, "Email");
+            login.password = Add<InputField>(loginGo, "Password");
+            Add<Button>(loginGo, "SignIn").onClick.AddListener(login.OnLoginButton);
+            Add<Button>(loginGo, "Offline").onClick.AddListener(login.OnOfflineButton);
+            GameObject chooseGo = Child(menuGo, "ChooseGame");
+            chooseGo.SetActive(false);
+            menu.menuSelection = chooseGo.transform;
+            MenuButtonListNavigation buttons = chooseGo.AddComponent<MenuButtonListNavigation>();
+            buttons.buttonList = new List<Button> { Add<Button>(chooseGo, "PlayOnline"), Add<Button>(chooseGo, "Leaderboard") };
+            choose = chooseGo.AddComponent<UIMenuChooseGame>();
+            choose.mainMenu = menu;
+            choose.playOnlineButton = buttons.buttonList[0];
+            Add<Button>(chooseGo, "Back").onClick.AddListener(choose.OnBackButton);
+            GameObject boardGo = Child(menuGo, "Leaderboard");
+            boardGo.SetActive(false);
+            menu.menuLeaderboard = boardGo.transform;
+            board = LeaderboardScreen(boardGo);
+            buttons.buttonList[1].onClick.AddListener(() => menu.EnableScreen(menu.menuLeaderboard));
+            WaitFor(() => menuGo.activeSelf);
+            menu.EnableScreen(menu.menuLogin); // past the press-start screen
+            return menu;
+        }
+
+        // A new id signs in and reaches the game choice signed in; back on the login screen, a wrong
+        // password for that id is refused with the server's reason and the login screen stays.
+        [Fact]
+        public void Sign_in_reaches_the_game_choice_and_a_wrong_password_stays_on_the_login_screen()
+        {
+            UIMenuLogin login;
+            UIMenuChooseGame choose;
+            LeaderBoard board;
+            MainMenu menu = BootMenu(out login, out choose, out board);
+            string id = "player-" + Guid.NewGuid().ToString("N");
+            login.email.text = id;
+            login.password.text = "secret";
+            Submit(login.transform.Find("SignIn").GetComponent<Button>());
+            WaitFor(() => menu.menuSelection.gameObject.activeSelf);
+
+            Assert.Equal(id, PlayerAccount.instance.localUsername);
+            Assert.Equal(id, PlayerAccount.instance.accountName);
+            Assert.Equal(id, PlayerData.instance.email);
+            dradelin.Engine.Networking.Match.CharListResponse list = null;
+            NetManager.instance.netMatchMaker.GetCharList(r => list = r);
+            Assert.True(Wait(() => list).success);
+            Assert.Empty(list.characters);
+            FrameLoop.Step();
+            Assert.True(choose.playOnlineButton.interactable);
+
+            Submit(choose.transform.Find("Back").GetComponent<Button>());
+            login.password.text = "not the secret";
+            Submit(login.transform.Find("SignIn").GetComponent<Button>());
+            UIErrorWindow dialog = GUIManager.instance.errorWindow;
+            WaitFor(() => dialog.window.activeSelf);
+            Assert.Equal("Sign-in failed", dialog.titleLabel.text);
+            Assert.Equal("wrong password", dialog.messageLabel.text);
+            Assert.True(menu.menuLogin.gameObject.activeSelf);
+            Assert.False(menu.menuSelection.gameObject.activeSelf);
+        }
+
+        // Offline play opens the game choice with Play Online disabled; the leaderboard then shows the
+        // scores kept on this machine, best first, without asking a server.
+        [Fact]
+        public void Offline_play_disables_play_online_and_the_leaderboard_shows_the_local_scores()
+        {
+            LeaderBoard.LeaderBoardEntries kept = new LeaderBoard.LeaderBoardEntries();
+            kept.ScoreEntry.Add(new LeaderBoard.ScoreEntry("800", "Vex", "Kat"));
+            kept.ScoreEntry.Add(new LeaderBoard.ScoreEntry("1200", "Kit", "Nova"));
+            PlayerPrefs.SetString("LeaderBoard", JsonUtility.ToJson(kept));
+            UIMenuLogin login;
+            UIMenuChooseGame choose;
+            LeaderBoard board;
+            MainMenu menu = BootMenu(out login, out choose, out board);
+
+            Submit(login.transform.Find("Offline").GetComponent<Button>());
+            Assert.True(menu.menuSelection.gameObject.activeSelf);
+            FrameLoop.Step();
+            Assert.False(choose.playOnlineButton.interactable);
+            Submit(choose.transform.Find("Leaderboard").GetComponent<Button>());
+            FrameLoop.Step();
+
+            Assert.False(board.refresher.activeSelf);
+            LeaderBoardEntryUI[] rows = board.contentGO.GetComponentsInChildren<LeaderBoardEntryUI>();
+            Assert.Equal(2, rows.Length);
+            Assert.Equal("1200", rows[0].labelScore.text);
+            Assert.Equal("Kit", rows[0].labelLocalPlayerName.text);
+            Assert.Equal("800", rows[1].labelScore.text);
+            Assert.Null(NetManager.instance.netMatchMaker);
         }
 
         // --- Dialogs -----------------------------------------------------------------------------

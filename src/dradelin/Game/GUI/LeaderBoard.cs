@@ -230,6 +230,17 @@ namespace dradelin.Game.GUI
             if (refresher)
                 refresher.SetActive(true);
             RemoveEntries();
+            // Offline there is no match server to ask: every board shows the scores kept on this
+            // machine, on one page.
+            if (dradelin.Game.Networking.NetManager.instance.offline)
+            {
+                LoadEntries();
+                PrintEntries();
+                _lastPage = true;
+                if (refresher)
+                    refresher.SetActive(false);
+                return;
+            }
             switch (board)
             {
                 case Board.World:
@@ -473,10 +484,7 @@ namespace dradelin.Game.GUI
         {
             if( dradelin.Game.Networking.NetManager.instance.offline )
             {
-                if (PlayerPrefs.HasKey("LeaderBoard"))
-                {
-                    leaderBoardEntries = JsonUtility.FromJson<LeaderBoardEntries>(PlayerPrefs.GetString("LeaderBoard"));
-                }
+                LoadEntries();
             }
 
             m_currentIndex = -1;
@@ -497,6 +505,14 @@ namespace dradelin.Game.GUI
             // Saved only in offline mode; online, the list lives only in memory.
             if( dradelin.Game.Networking.NetManager.instance.offline )
                 PlayerPrefs.SetString("LeaderBoard", JsonUtility.ToJson(leaderBoardEntries));
+        }
+
+        void LoadEntries()
+        {
+            if (PlayerPrefs.HasKey("LeaderBoard"))
+            {
+                leaderBoardEntries = JsonUtility.FromJson<LeaderBoardEntries>(PlayerPrefs.GetString("LeaderBoard"));
+            }
         }
 
         public void AddUIEntry(ScoreEntry scoreEntry, int index)
