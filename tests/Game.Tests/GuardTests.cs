@@ -39,8 +39,8 @@ namespace Game.Tests
 
         void RecordCaught(PCController player, ActorController guard) { m_caught.Add((player, guard)); }
 
-        // A host whose local player is the stealth agent, standing z units in front of a guard set up as
-        // the game's guard (AI, brain, path, movement, and a sight volume of radius 10), after game init.
+        // A host whose local player is the stealth agent, standing z units in front of the game's guard, after
+        // game init.
         static (PCController agent, NPCGuardAI guard) AgentInFrontOfAGuard(float z)
         {
             new GameObject("Managers").AddComponent<GameStateManager>();
@@ -61,6 +61,18 @@ namespace Game.Tests
             PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, agentCtrl);
             Assert.True(NetworkServer.AddPlayerForConnection(NetworkServer.connections[0], agent, 0));
 
+            var ai = Guard();
+            foreach (var state in new[] { GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
+                                          GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad,
+                                          GameStateManager.EGameState.eGameInitialize })
+                Assert.True(GameEvents.TriggerChangeGameState(state));
+            return (agentCtrl, ai);
+        }
+
+        // A guard at the origin looking along +z, set up as the game's guard: AI, brain, path, movement, and a
+        // sight volume of radius 10.
+        internal static NPCGuardAI Guard()
+        {
             var go = new GameObject("Guard");
             go.AddComponent<NetworkIdentity>();
             go.AddComponent<ActorInteraction>();
@@ -78,11 +90,7 @@ namespace Game.Tests
             eyesCollider.radius = 10f;
             eyes.AddComponent<SenseVolume>().Sensor = sight;
             NetworkServer.Spawn(go);
-            foreach (var state in new[] { GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
-                                          GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad,
-                                          GameStateManager.EGameState.eGameInitialize })
-                Assert.True(GameEvents.TriggerChangeGameState(state));
-            return (agentCtrl, ai);
+            return ai;
         }
 
         // Seen 8 units away, out of aiming range (4), the agent is acquired: the guard plans to catchIntruder

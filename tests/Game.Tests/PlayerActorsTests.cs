@@ -345,6 +345,26 @@ namespace Game.Tests
             FrameLoop.Step();
         }
 
+        // A room of a zone whose jail fills x 4..8, z 0..4 (its waypoint at (6, 0, 2)).
+        static dradelin.Game.Level.RoomGameZone RoomOfAZoneWithAJail()
+        {
+            var zone = new GameObject("Zone").AddComponent<dradelin.Engine.Level.GameZone>();
+            zone.jail = new GameObject("Jail").AddComponent<dradelin.Game.Objects.Jail>();
+            zone.jail.bounds = new Bounds(new Vector3(6f, 1.5f, 2f), new Vector3(4f, 3f, 4f));
+            var room = new GameObject("Room").AddComponent<dradelin.Game.Level.RoomGameZone>();
+            room.zone = zone;
+            return room;
+        }
+
+        // The agent's body, 2 units high, as guards and cameras see it.
+        static void SeenBody(GameObject agent)
+        {
+            var body = agent.AddComponent<BoxCollider>();
+            body.center = new Vector3(0f, 1f, 0f);
+            body.size = new Vector3(1f, 2f, 1f);
+            agent.AddComponent<LastPlayerSighting>();
+        }
+
         // Caught by a guard, the agent stops and an alert is scored against him; escorted, he is led to
         // the middle of his zone's jail; jailed, his jail timer runs and he is given back his controls
         // after timeBeforeControlInJail; once he escapes, the whole seconds he spent in jail are scored.
@@ -356,11 +376,7 @@ namespace Game.Tests
             Jail();
             PCController agent = StealthAgent(go => go.AddComponent<PCNetwork>());
             GameHud();
-            var zone = new GameObject("Zone").AddComponent<dradelin.Engine.Level.GameZone>();
-            zone.jail = new GameObject("Jail").AddComponent<dradelin.Game.Objects.Jail>();
-            zone.jail.bounds = new Bounds(new Vector3(6f, 1.5f, 2f), new Vector3(4f, 3f, 4f));
-            var room = new GameObject("Room").AddComponent<dradelin.Game.Level.RoomGameZone>();
-            room.zone = zone;
+            var room = RoomOfAZoneWithAJail();
             StartGame();
             Scores(managers);
             agent.actions.EnterRoomZone(room);
@@ -387,6 +403,62 @@ namespace Game.Tests
             Assert.Equal(10 + 3 * 10, ScoreManager.instance.StealthScore);
         }
 
+        // A guard catches the agent in front of him and escorts him to his zone's jail: he is jailed once, on
+        // arriving at the jail waypoint, and given back his controls; walking out of the jail he has escaped,
+        // once, and the mission goes on past the jail time.
+        [Fact]
+        public void EscortedAgentIsJailedOnArrivalAndEscapesByWalkingOut()
+        {
+            GameObject managers = Managers();
+            managers.AddComponent<SpawnManager>();
+            Jail().timeBeforeGameOver = 4f;
+            PCController agent = StealthAgent(go =>
+            {
+                go.AddComponent<PCNetwork>();
+                SeenBody(go);
+            });
+            GameHud();
+            var room = RoomOfAZoneWithAJail();
+            var guard = GuardTests.Guard();
+            var jailed = new List<(int frame, Vector3 at)>();
+            var escaped = new List<int>();
+            GameEvents.GamePlayerEvent recordJailed = pc => { if (pc == agent) jailed.Add((Time.frameCount, agent.transform.position)); };
+            GameEvents.GamePlayerEvent recordEscaped = pc => { if (pc == agent) escaped.Add(Time.frameCount); };
+            GameEvents.PlayerInJail += recordJailed;
+            GameEvents.PlayerEscaped += recordEscaped;
+            try
+            {
+                StartGame();
+                Scores(managers);
+                agent.MainCamera.transform.parent = null;
+                agent.transform.position = new Vector3(0f, 0f, 3f); // in front of the guard
+                agent.actions.EnterRoomZone(room);
+                var ai = (PCStealthAI)agent.Ai;
+                for (int i = 0; i < 400 && jailed.Count == 0; i++) FrameLoop.Step(0.05f);
+                Near(new Vector3(6f, 0f, 2f), jailed[0].at, 0.5f);
+                guard.gameObject.SetActive(false); // the guard goes back to his round, away from the jail
+                for (int i = 0; i < 40; i++) FrameLoop.Step(0.05f);
+                Assert.Equal(PCStealthAI.AIState.Controlled, ai.ActionState);
+                Assert.Empty(escaped);
+
+                Input.mousePosition = new Vector3(660f, 540f, 0f); // the floor west of the jail
+                Click();
+                for (int i = 0; i < 120; i++) FrameLoop.Step(0.05f); // past the jail time
+            }
+            finally
+            {
+                GameEvents.PlayerEscaped -= recordEscaped;
+                GameEvents.PlayerInJail -= recordJailed;
+            }
+
+            Assert.False(room.zone.jail.bounds.Contains(agent.transform.position));
+            // one trigger each (on a host, its command and its RPC both raise the event, in the same frame)
+            Assert.Single(escaped.Distinct());
+            Assert.Single(jailed.Select(j => j.frame).Distinct());
+            Assert.False(agent.actions.caught);
+            Assert.Equal(GameStateManager.EGameState.eGameStart, GameStateManager.instance.state);
+        }
+
         // A security camera looking along +z from the origin, its sight volume 6 units around.
         static dradelin.Engine.Actors.Obstacle.ObstacleSight SecurityCamera()
         {
@@ -410,10 +482,7 @@ namespace Game.Tests
             PCController agent = StealthAgent(go =>
             {
                 go.AddComponent<PCNetwork>();
-                var body = go.AddComponent<BoxCollider>();
-                body.center = new Vector3(0f, 1f, 0f);
-                body.size = new Vector3(1f, 2f, 1f);
-                go.AddComponent<LastPlayerSighting>();
+                SeenBody(go);
             });
             dradelin.Game.GUI.HUD hud = GameHud();
             SecurityCamera();

@@ -83,6 +83,8 @@ namespace dradelin.Game.Actors.PC
 		}
 
 		public	float		timeBeforeControlInJail	= 1.5f;
+		public	float		jailReachedDistance		= 0.5f;
+		protected	bool	inJail					= false;
 
 		private void OnCaught()
 		{
@@ -119,7 +121,8 @@ namespace dradelin.Game.Actors.PC
 
 			GameZone gameZone = (pcActions.CurrentGameZone) ? pcActions.CurrentGameZone : null;
 
-			Jail jail = (gameZone) ? gameZone.jail : null;
+			jail = (gameZone) ? gameZone.jail : null;
+			inJail = false;
 			if(jail == null && floorZone != null) {
 				jail = floorZone.GetJail(transform.position);
 			}
@@ -553,6 +556,17 @@ namespace dradelin.Game.Actors.PC
 				lastEscortPosition = GetFeetPosition();
 			}
 
+			// Jailed once led to the jail waypoint; escaped once back in control out of the jail.
+			if(jail != null) {
+				if(actionState == AIState.Escorted && !inJail && (jail.GetWaypointPosition() - GetFeetPosition()).sqrMagnitude < jailReachedDistance * jailReachedDistance) {
+					inJail = true;
+					m_stealthCtrl.actions.SetPlayerTrigger(PlayerTrigger.PlayerInJail, NetworkInstanceId.Invalid);
+				}
+				else if(actionState == AIState.Controlled && inJail && m_stealthCtrl.actions.caught && !jail.bounds.Contains(GetFeetPosition())) {
+					inJail = false;
+					m_stealthCtrl.actions.SetPlayerTrigger(PlayerTrigger.PlayerEscaped, NetworkInstanceId.Invalid);
+				}
+			}
 		}
 
 		public void AttachGPTargetToChar()
