@@ -325,6 +325,9 @@ namespace Game.Tests
             hud.hudInteractionWindowPrefab = Panel<dradelin.Game.GUI.HudIngameInteractionMessage>(prefabs);
             hud.hudActionPanelPrefab = ActionPanel(prefabs);
             hud.hudSkillsPrefab = Panel<dradelin.Game.GUI.HudSkillBar>(prefabs);
+            var skillIcon = Child(hud.hudSkillsPrefab, "ActiveSkill").AddComponent<dradelin.Game.Skills.IngameSkillIcon>();
+            skillIcon.iconAnim = skillIcon.gameObject.AddComponent<Animator>();
+            hud.hudSkillsPrefab.GetComponent<dradelin.Game.GUI.HudSkillBar>().activeSkillIcon = skillIcon;
             hud.hudPauseMenuPrefab = Panel<dradelin.Game.GUI.HudPauseMenu>(prefabs);
             hud.hudPopUpMessagePrefab = Panel<dradelin.Game.GUI.HudPopUpMessage>(prefabs);
             var player1 = Child(hudGo, "Player1");
@@ -822,13 +825,16 @@ namespace Game.Tests
             Assert.Equal(2, spawner.SpawnMalus);
         }
 
-        // Caught by a guard standing next to him, the agent uses his smoke bomb: the smoke spreads
-        // around him, the guard in it is stunned and the agent gets away.
+        // Caught by a guard standing next to him, the agent presses the skill button of pad 1 (his device
+        // online): his smoke bomb's smoke spreads around him, the guard in it is stunned, the agent gets away
+        // and his skill bar shows the skill used, then spent once the smoke is gone. On the keyboard, its
+        // skill key throws the smoke again.
         [Fact]
         public void CaughtAgentGetsAwayWithASmokeBombThatStunsTheGuard()
         {
             GameObject managers = Managers();
             managers.AddComponent<SpawnManager>();
+            GameHud(); // the boot scene's, there before the players
             PCController agent = StealthAgent(go =>
             {
                 go.AddComponent<PCNetwork>();
@@ -842,7 +848,6 @@ namespace Game.Tests
                 bomb.skillID = 3;
                 bomb.stealthSmokeBombPrefab = smoke;
             });
-            GameHud();
             var guard = new GameObject("Guard");
             guard.layer = Layers.instance.enemy;
             guard.transform.position = new Vector3(0.5f, 0f, 0f);
@@ -857,12 +862,23 @@ namespace Game.Tests
             agent.actions.SetPlayerTrigger(PlayerTrigger.PlayerCaught, guard.GetComponent<NetworkIdentity>().netId);
             Assert.Equal(PCStealthAI.AIState.Caught, ((PCStealthAI)agent.Ai).ActionState);
 
-            agent.actions.ActivateSkill();
-            for (int i = 0; i < 3; i++) FrameLoop.Step();
+            Press("Skill_P1");
+            FrameLoop.Step();
 
             Assert.True(guardAI.Stun);
             Assert.Equal(PCStealthAI.AIState.Controlled, ((PCStealthAI)agent.Ai).ActionState);
             Assert.False(agent.actions.caught);
+            var cloud = UnityEngine.Object.FindObjectOfType<dradelin.Game.Skills.SmokeBombActivation>();
+            Near(agent.transform.position, cloud.transform.position);
+            var icon = UnityEngine.Object.FindObjectOfType<dradelin.Game.GUI.HudSkillBar>().activeSkillIcon;
+            Assert.True(icon.iconAnim.GetBool("Glow"));
+            for (int i = 0; i < 14; i++) FrameLoop.Step(0.25f); // past the smoke's 3 s
+            Assert.False(cloud.gameObject.activeSelf);
+            Assert.False(icon.iconAnim.GetBool("Enable"));
+
+            agent.inputHandler.SetKeyboard();
+            Press("Skill_Keyboard");
+            Assert.True(cloud.gameObject.activeSelf);
         }
 
         // A scanner that has the hacker in view catches him and carries him along; once the scanner is

@@ -291,6 +291,9 @@ namespace dradelin.Engine.Actors.PC
             if (PlayerAccount.IsTutorial())
                 return;
 
+            if (isLocalPlayer && m_pcCtrl.inputHandler && Singleton<InputInterface>.instance.GetButtonDown(m_pcCtrl.inputHandler.useSkill))
+                ActivateSkill();
+
             oldTouches = new GameObject[touchList.Count];
             touchList.CopyTo(oldTouches);
             touchList.Clear();
@@ -532,6 +535,7 @@ namespace dradelin.Engine.Actors.PC
         protected virtual void HandleGameStart()
         {
             m_minigameHandler = GetComponent<MinigameHandler>();
+            SetSkillHud();
         }
 
         void HandleGameEnd() {
