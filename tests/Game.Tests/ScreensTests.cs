@@ -1182,6 +1182,7 @@ namespace Game.Tests
 
             Submit(login.transform.Find("Offline").GetComponent<Button>());
             Assert.True(menu.menuSelection.gameObject.activeSelf);
+            Assert.NotNull(PlayerAccount.GetCharData()); // what the local co-op screen lists
             FrameLoop.Step();
             Assert.False(choose.playOnlineButton.interactable);
             Submit(choose.transform.Find("Leaderboard").GetComponent<Button>());

@@ -46,6 +46,9 @@ namespace dradelin.Game.GUI
 		public void OnOfflineButton()
 		{
 			NetManager.instance.offline = true;
+			// the characters kept on this machine, or none yet
+			if(Singleton<PlayerAccount>.instance.characterSave.LoadCharacters() == null)
+				PlayerAccount.SetCharData(new PlayerAccount.CharacterData());
 			mainMenu.EnableScreen(mainMenu.menuSelection);
 		}
 
