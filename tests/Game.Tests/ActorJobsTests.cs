@@ -279,6 +279,7 @@ namespace Game.Tests
             var answers = bubbleFile.hackerDialogPool.InJail.Select(d => dradelin.Game.ExternalFiles.ExternalFilesManager.FindTextFromTag(d.Answer)).ToList();
 
             GameEvents.TriggerPlayerInJail(agent);
+            FrameLoop.Step();
             var said = Assert.Single(bubbles, b => b.gameObject.activeSelf);
             Assert.Contains(said.messageText.text, lines);
             int id = lines.IndexOf(said.messageText.text);

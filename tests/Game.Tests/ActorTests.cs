@@ -12,6 +12,7 @@ using dradelin.Engine.Utility;
 using dradelin.Game;
 using dradelin.Game.AI.NPC;
 using dradelin.Game.Actors.NPC.Sense;
+using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
@@ -51,9 +52,7 @@ namespace Game.Tests
         {
             FrameLoop.Reset();
             NetworkServer.Reset();
-            // a server without a socket: the objects it spawns are under its authority
-            NetworkServer.dontListen = true;
-            Assert.True(NetworkServer.Listen(0));
+            Host();
         }
 
         public void Dispose()

@@ -379,6 +379,7 @@ namespace Game.Tests
             PCController player = NewPlayer("Stealth");
             player.gameObject.AddComponent<UnityEngine.Networking.NetworkIdentity>();
             PCNetwork net = player.gameObject.AddComponent<PCNetwork>();
+            Host(player.gameObject);
             net.comm_here = new GameObject("PingHere");
             player.inputHandler.commHere = "Comm_Here_Keyboard";
             foreach (var state in new[] { GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,

@@ -337,6 +337,7 @@ namespace Game.Tests
             Assert.False(alarm.enabled);
 
             alarm.EnableAlarm(true, null);
+            FrameLoop.Step();
             Assert.False(hackable.enabled);
             Assert.True(alarm.enabled);
 

@@ -367,6 +367,7 @@ namespace Game.Tests
             var ai = (PCStealthAI)agent.Ai;
 
             agent.actions.SetPlayerTrigger(PlayerTrigger.PlayerCaught, NetworkInstanceId.Invalid);
+            FrameLoop.Step();
             Assert.Equal(PCStealthAI.AIState.Caught, ai.ActionState);
             Assert.True(agent.actions.caught);
             Assert.Equal(10, ScoreManager.instance.StealthScore);
@@ -383,6 +384,7 @@ namespace Game.Tests
 
             for (int i = 0; i < 6; i++) FrameLoop.Step(0.25f);
             agent.actions.SetPlayerTrigger(PlayerTrigger.PlayerEscaped, NetworkInstanceId.Invalid);
+            FrameLoop.Step();
             Assert.False(agent.actions.caught);
             Assert.Equal(10 + 3 * 10, ScoreManager.instance.StealthScore);
         }
@@ -1004,6 +1006,7 @@ namespace Game.Tests
             Assert.Equal(0, objective.dataScore);
             data.transform.position = new Vector3(2f, 0f, 3f);
             FrameLoop.Step();
+            FrameLoop.Step(); // the score comes as the host's RPC, on its client's next update
 
             Assert.Equal(25, objective.dataScore);
             Assert.Equal(25, ScoreManager.instance.StealthScore);
@@ -1138,6 +1141,7 @@ namespace Game.Tests
                 agent.actions.AnswerRetry((int)NetPlayer.PCRole.Hacker, true);
                 agent.actions.AnswerRetry((int)NetPlayer.PCRole.Stealth, false);
                 agent.net.InteractionMessage(2);
+                FrameLoop.Step(); // the host's RPCs reach its own client on its next update
             }
             finally
             {
@@ -1277,6 +1281,7 @@ namespace Game.Tests
             Assert.False(bubble.gameObject.activeSelf);
 
             guard.SendMessage("OnChasing");
+            FrameLoop.Step();
             Assert.True(bubble.gameObject.activeSelf);
             for (int i = 0; i < 6; i++) FrameLoop.Step(0.25f);
             Assert.False(bubble.gameObject.activeSelf);

@@ -94,6 +94,17 @@ namespace Game.Tests
             return manager;
         }
 
+        // A host without a socket (the objects its server spawns are under its authority); player, if
+        // given, is seated as its local player.
+        internal static void Host(GameObject player = null)
+        {
+            NetworkServer.dontListen = true;
+            NetworkManager net = new GameObject("Net").AddComponent<NetworkManager>();
+            net.autoCreatePlayer = false;
+            Assert.NotNull(net.StartHost());
+            if (player) Assert.True(NetworkServer.AddPlayerForConnection(NetworkServer.connections[0], player, 0));
+        }
+
         internal static void StepUntil(Func<bool> done)
         {
             for (int i = 0; i < 500 && !done(); i++)

@@ -49,10 +49,6 @@ namespace Game.Tests
         {
             if (!GameStateManager.instance)
                 new GameObject("Managers").AddComponent<GameStateManager>();
-            NetworkServer.dontListen = true;
-            NetworkManager net = new GameObject("Net").AddComponent<NetworkManager>();
-            net.autoCreatePlayer = false;
-            Assert.NotNull(net.StartHost());
             GameObject go = new GameObject(role.ToString());
             go.tag = "Player";
             go.AddComponent<NetworkIdentity>();
@@ -60,7 +56,7 @@ namespace Game.Tests
             go.AddComponent<PCAction>().role = role;
             PCController pc = go.AddComponent<PCController>();
             pc.inputHandler = go.AddComponent<InputHandler>();
-            Assert.True(NetworkServer.AddPlayerForConnection(NetworkServer.connections[0], go, 0));
+            Host(go);
             return pc;
         }
 
@@ -156,6 +152,7 @@ namespace Game.Tests
 
             trigger.onClick.Invoke();
             trigger.onClick.Invoke();
+            FrameLoop.Step();
 
             Assert.Equal(1, score.secretValue);
         }

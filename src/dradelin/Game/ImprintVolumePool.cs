@@ -121,7 +121,7 @@ public class ImprintVolumePool : dradelin.Engine.Networking.NetBehaviour {
 		// Spawns only while the free list is empty, so a repeated game start does not allocate a
 		// second pool.
 		if(isServer && freeVolumes.Count != poolSize && freeVolumes.Count == 0)
-			CmdSpawnImprintVolumes(false);
+			CallCmdSpawnImprintVolumes(false);
 	}
 
 	public override void OnStartLocalPlayer() {
@@ -130,8 +130,46 @@ public class ImprintVolumePool : dradelin.Engine.Networking.NetBehaviour {
 		// Owned player pools are filled from here with client authority. Unowned pools are filled
 		// at game start.
 		if(isLocalPlayer && hasAuthority)
-			CmdSpawnImprintVolumes(true);
+			CallCmdSpawnImprintVolumes(true);
 	}
 #endregion
+
+	protected static void InvokeCmdCmdSpawnImprintVolumes(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkServer.active)
+		{
+			Debug.LogError("Command CmdSpawnImprintVolumes called on client.");
+			return;
+		}
+		((ImprintVolumePool)obj).CmdSpawnImprintVolumes(reader.ReadBoolean());
+	}
+
+	public void CallCmdSpawnImprintVolumes(bool withClientAuthority)
+	{
+		if (!NetworkClient.active)
+		{
+			Debug.LogError("Command function CmdSpawnImprintVolumes called on server.");
+			return;
+		}
+		if (isServer)
+		{
+			CmdSpawnImprintVolumes(withClientAuthority);
+			return;
+		}
+		NetworkWriter networkWriter = new NetworkWriter();
+		networkWriter.Write((short)0);
+		networkWriter.Write((short)MsgType.Command);
+		networkWriter.WritePackedUInt32((uint)kCmdCmdSpawnImprintVolumes);
+		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		networkWriter.Write(withClientAuthority);
+		SendCommandInternal(networkWriter, 0, "CmdSpawnImprintVolumes");
+	}
+
+	static int kCmdCmdSpawnImprintVolumes = 581683404;
+	static ImprintVolumePool()
+	{
+		NetworkBehaviour.RegisterCommandDelegate(typeof(ImprintVolumePool), kCmdCmdSpawnImprintVolumes, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdSpawnImprintVolumes));
+		NetworkCRC.RegisterBehaviour("ImprintVolumePool", 0);
+	}
 }
 }

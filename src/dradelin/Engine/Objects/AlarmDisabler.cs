@@ -79,7 +79,7 @@ namespace dradelin.Engine.Objects
         /// </summary>
         public void EnableAlarm(bool isStealth,AlarmDisabler otherDevice)
         {
-            CmdEnableAlarm(isStealth);
+            CallCmdEnableAlarm(isStealth);
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace dradelin.Engine.Objects
                 _AlarmDisable(user);
 
             // The user must have a NetworkIdentity, otherwise this throws.
-            RpcAlarmDisable(user.GetComponent<NetworkIdentity>().netId);
+            CallRpcAlarmDisable(user.GetComponent<NetworkIdentity>().netId);
         }
 
         public void SetAlarmState(bool isOnAlarm){
@@ -188,7 +188,7 @@ namespace dradelin.Engine.Objects
         [Command]
         public void CmdEnableAlarm(bool isStealth)
         {
-            RpcEnableAlarm(isStealth);
+            CallRpcEnableAlarm(isStealth);
         }
 
         [ClientRpc]
@@ -200,7 +200,7 @@ namespace dradelin.Engine.Objects
         [Command]
         void CmdNotifyCancel(bool b)
         {
-            RpcotifyCancel(b);
+            CallRpcotifyCancel(b);
         }
 
         [ClientRpc]
@@ -274,7 +274,7 @@ namespace dradelin.Engine.Objects
                 return;
             GameObject triggerGo = userIdentity.gameObject;
 
-            _adObject.RpcotifyCancel(true);
+            _adObject.CallRpcotifyCancel(true);
         }
 
         [ClientRpc]
@@ -567,5 +567,160 @@ namespace dradelin.Engine.Objects
         }
 
         #endregion
+
+        protected static void InvokeCmdCmdEnableAlarm(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdEnableAlarm called on client.");
+                return;
+            }
+            ((AlarmDisabler)obj).CmdEnableAlarm(reader.ReadBoolean());
+        }
+
+        public void CallCmdEnableAlarm(bool isStealth)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdEnableAlarm called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdEnableAlarm(isStealth);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdEnableAlarm);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(isStealth);
+            SendCommandInternal(networkWriter, 0, "CmdEnableAlarm");
+        }
+
+        protected static void InvokeRpcRpcEnableAlarm(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcEnableAlarm called on server.");
+                return;
+            }
+            ((AlarmDisabler)obj).RpcEnableAlarm(reader.ReadBoolean());
+        }
+
+        public void CallRpcEnableAlarm(bool isStealth)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcEnableAlarm called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcEnableAlarm);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(isStealth);
+            SendRPCInternal(networkWriter, 0, "RpcEnableAlarm");
+        }
+
+        protected static void InvokeCmdCmdNotifyCancel(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdNotifyCancel called on client.");
+                return;
+            }
+            ((AlarmDisabler)obj).CmdNotifyCancel(reader.ReadBoolean());
+        }
+
+        public void CallCmdNotifyCancel(bool b)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdNotifyCancel called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdNotifyCancel(b);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdNotifyCancel);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(b);
+            SendCommandInternal(networkWriter, 0, "CmdNotifyCancel");
+        }
+
+        protected static void InvokeRpcRpcotifyCancel(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcotifyCancel called on server.");
+                return;
+            }
+            ((AlarmDisabler)obj).RpcotifyCancel(reader.ReadBoolean());
+        }
+
+        public void CallRpcotifyCancel(bool b)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcotifyCancel called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcotifyCancel);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(b);
+            SendRPCInternal(networkWriter, 0, "RpcotifyCancel");
+        }
+
+        protected static void InvokeRpcRpcAlarmDisable(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcAlarmDisable called on server.");
+                return;
+            }
+            ((AlarmDisabler)obj).RpcAlarmDisable(reader.ReadNetworkId());
+        }
+
+        public void CallRpcAlarmDisable(NetworkInstanceId netId)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcAlarmDisable called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcAlarmDisable);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(netId);
+            SendRPCInternal(networkWriter, 0, "RpcAlarmDisable");
+        }
+
+        static int kCmdCmdEnableAlarm = 1255693683;
+        static int kRpcRpcEnableAlarm = -542730275;
+        static int kCmdCmdNotifyCancel = -818727714;
+        static int kRpcRpcotifyCancel = -1073948224;
+        static int kRpcRpcAlarmDisable = -340057112;
+        static AlarmDisabler()
+        {
+            NetworkBehaviour.RegisterCommandDelegate(typeof(AlarmDisabler), kCmdCmdEnableAlarm, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdEnableAlarm));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(AlarmDisabler), kRpcRpcEnableAlarm, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcEnableAlarm));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(AlarmDisabler), kCmdCmdNotifyCancel, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdNotifyCancel));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(AlarmDisabler), kRpcRpcotifyCancel, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcotifyCancel));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(AlarmDisabler), kRpcRpcAlarmDisable, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcAlarmDisable));
+            NetworkCRC.RegisterBehaviour("AlarmDisabler", 0);
+        }
     }
 }

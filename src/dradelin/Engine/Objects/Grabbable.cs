@@ -338,7 +338,7 @@ namespace dradelin.Engine.Objects
 				return;
 			if (!isClient)
 				_Grab (user);
-			RpcGrab (user.GetComponent<NetworkIdentity>().netId);
+			CallRpcGrab (user.GetComponent<NetworkIdentity>().netId);
 		}
 
 		protected void _Grab(GameObject user)
@@ -359,7 +359,7 @@ namespace dradelin.Engine.Objects
 				return;
 			if (!isClient)
 				_Drop (user);
-			RpcDrop (user.GetComponent<NetworkIdentity>().netId);
+			CallRpcDrop (user.GetComponent<NetworkIdentity>().netId);
 		}
 
 		protected void _Drop(GameObject user)
@@ -376,6 +376,67 @@ namespace dradelin.Engine.Objects
 
 
 
+
+		protected static void InvokeRpcRpcGrab(NetworkBehaviour obj, NetworkReader reader)
+		{
+			if (!NetworkClient.active)
+			{
+				Debug.LogError("RPC RpcGrab called on server.");
+				return;
+			}
+			((Grabbable)obj).RpcGrab(reader.ReadNetworkId());
+		}
+
+		public void CallRpcGrab(NetworkInstanceId netId)
+		{
+			if (!NetworkServer.active)
+			{
+				Debug.LogError("RPC Function RpcGrab called on client.");
+				return;
+			}
+			NetworkWriter networkWriter = new NetworkWriter();
+			networkWriter.Write((short)0);
+			networkWriter.Write((short)MsgType.Rpc);
+			networkWriter.WritePackedUInt32((uint)kRpcRpcGrab);
+			networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+			networkWriter.Write(netId);
+			SendRPCInternal(networkWriter, 0, "RpcGrab");
+		}
+
+		protected static void InvokeRpcRpcDrop(NetworkBehaviour obj, NetworkReader reader)
+		{
+			if (!NetworkClient.active)
+			{
+				Debug.LogError("RPC RpcDrop called on server.");
+				return;
+			}
+			((Grabbable)obj).RpcDrop(reader.ReadNetworkId());
+		}
+
+		public void CallRpcDrop(NetworkInstanceId netId)
+		{
+			if (!NetworkServer.active)
+			{
+				Debug.LogError("RPC Function RpcDrop called on client.");
+				return;
+			}
+			NetworkWriter networkWriter = new NetworkWriter();
+			networkWriter.Write((short)0);
+			networkWriter.Write((short)MsgType.Rpc);
+			networkWriter.WritePackedUInt32((uint)kRpcRpcDrop);
+			networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+			networkWriter.Write(netId);
+			SendRPCInternal(networkWriter, 0, "RpcDrop");
+		}
+
+		static int kRpcRpcGrab = -637360558;
+		static int kRpcRpcDrop = -637449483;
+		static Grabbable()
+		{
+			NetworkBehaviour.RegisterRpcDelegate(typeof(Grabbable), kRpcRpcGrab, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcGrab));
+			NetworkBehaviour.RegisterRpcDelegate(typeof(Grabbable), kRpcRpcDrop, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcDrop));
+			NetworkCRC.RegisterBehaviour("Grabbable", 0);
+		}
 	}
 
 }

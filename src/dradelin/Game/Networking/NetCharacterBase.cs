@@ -62,11 +62,11 @@ namespace dradelin.Game.Networking{
         }
 
         public void LinkToRoot(GameObject gameObject){
-            this.CmdLinkToRoot(gameObject);
+            this.CallCmdLinkToRoot(gameObject);
         }
         
         public void LinkChild(GameObject child){
-            this.CmdLinkToParent(child, this.gameObject);
+            this.CallCmdLinkToParent(child, this.gameObject);
         }
         
         public static void OnSetNullParent(NetworkMessage netMsg){
@@ -121,7 +121,7 @@ namespace dradelin.Game.Networking{
 				this.StartCoroutine(this.CoWaitForReady(newState));
 				GameEvents.TriggerPlayerReadyToPlay();
 			} else {
-				this.CmdTryToSyncGameState(newState);
+				this.CallCmdTryToSyncGameState(newState);
 			}
 		}
 
@@ -147,7 +147,7 @@ namespace dradelin.Game.Networking{
 				yield return null;
 			}
 			
-			this.CmdTryToSyncGameState(newState);
+			this.CallCmdTryToSyncGameState(newState);
 		}
 		
 		// player will wait untill all players are ready
@@ -180,7 +180,7 @@ namespace dradelin.Game.Networking{
 				return;
 			}
 
-			this.RpcNetCharReplaced();
+			this.CallRpcNetCharReplaced();
 		}
 		
 		[ClientRpc]
@@ -305,6 +305,125 @@ namespace dradelin.Game.Networking{
             }
         }
 
+        protected static void InvokeCmdCmdLinkToRoot(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdLinkToRoot called on client.");
+                return;
+            }
+            ((NetCharacterBase)obj).CmdLinkToRoot(reader.ReadGameObject());
+        }
+
+        public void CallCmdLinkToRoot(GameObject gameObject)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdLinkToRoot called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdLinkToRoot(gameObject);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdLinkToRoot);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(gameObject);
+            SendCommandInternal(networkWriter, 0, "CmdLinkToRoot");
+        }
+
+        protected static void InvokeCmdCmdLinkToParent(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdLinkToParent called on client.");
+                return;
+            }
+            ((NetCharacterBase)obj).CmdLinkToParent(reader.ReadGameObject(), reader.ReadGameObject());
+        }
+
+        public void CallCmdLinkToParent(GameObject child, GameObject parent)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdLinkToParent called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdLinkToParent(child, parent);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdLinkToParent);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(child);
+            networkWriter.Write(parent);
+            SendCommandInternal(networkWriter, 0, "CmdLinkToParent");
+        }
+
+        protected static void InvokeCmdCmdTryToSyncGameState(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdTryToSyncGameState called on client.");
+                return;
+            }
+            ((NetCharacterBase)obj).CmdTryToSyncGameState((ECharacterState)reader.ReadInt32());
+        }
+
+        public void CallCmdTryToSyncGameState(ECharacterState newState)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdTryToSyncGameState called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdTryToSyncGameState(newState);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdTryToSyncGameState);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write((int)newState);
+            SendCommandInternal(networkWriter, 0, "CmdTryToSyncGameState");
+        }
+
+        protected static void InvokeRpcRpcNetCharReplaced(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcNetCharReplaced called on server.");
+                return;
+            }
+            ((NetCharacterBase)obj).RpcNetCharReplaced();
+        }
+
+        public void CallRpcNetCharReplaced()
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcNetCharReplaced called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcNetCharReplaced);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendRPCInternal(networkWriter, 0, "RpcNetCharReplaced");
+        }
+
         protected static void InvokeCmdCmdReplaceMe(NetworkBehaviour obj, NetworkReader reader)
         {
             if (!NetworkServer.active)
@@ -337,9 +456,17 @@ namespace dradelin.Game.Networking{
         }
 
         static int kCmdCmdReplaceMe = -1012436491;
+        static int kCmdCmdLinkToRoot = -1911214636;
+        static int kCmdCmdLinkToParent = 1498628380;
+        static int kCmdCmdTryToSyncGameState = 1972811691;
+        static int kRpcRpcNetCharReplaced = 1738320944;
         static NetCharacterBase()
         {
             NetworkBehaviour.RegisterCommandDelegate(typeof(NetCharacterBase), kCmdCmdReplaceMe, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdReplaceMe));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(NetCharacterBase), kCmdCmdLinkToRoot, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdLinkToRoot));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(NetCharacterBase), kCmdCmdLinkToParent, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdLinkToParent));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(NetCharacterBase), kCmdCmdTryToSyncGameState, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdTryToSyncGameState));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(NetCharacterBase), kRpcRpcNetCharReplaced, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcNetCharReplaced));
             NetworkCRC.RegisterBehaviour("NetCharacterBase", 0);
         }
     }

@@ -382,14 +382,14 @@ namespace dradelin.Game.Objects
 
             if (hasAuthority && id != NetworkInstanceId.Invalid)
             {
-                CmdStartMinigame(id);
+                CallCmdStartMinigame(id);
             }
         }
 
         [Command]
         private void CmdStartMinigame(NetworkInstanceId gameObjectId)
         {
-            RpcStartMinigame();
+            CallRpcStartMinigame();
         }
 
         [ClientRpc]
@@ -417,7 +417,7 @@ namespace dradelin.Game.Objects
 
             NetworkInstanceId id = target.GetComponent<NetworkIdentity>().netId;
 
-            CmdStartCoopMinigame(id, role);
+            CallCmdStartCoopMinigame(id, role);
         }
 
         [Command]
@@ -429,7 +429,7 @@ namespace dradelin.Game.Objects
             {
                 Vector3 haloPos = target.transform.TransformPoint(target.GetComponent<SphereCollider>().center);
 
-                RpcStartCoopMinigame(gameObjectId, role, haloPos.x, haloPos.y, haloPos.z);
+                CallRpcStartCoopMinigame(gameObjectId, role, haloPos.x, haloPos.y, haloPos.z);
             }
         }
 
@@ -508,7 +508,7 @@ namespace dradelin.Game.Objects
 
             if (hasAuthority && id != NetworkInstanceId.Invalid)
             {
-                CmdUpdateProgressMinigame(id, value);
+                CallCmdUpdateProgressMinigame(id, value);
             }
         }
 
@@ -527,7 +527,7 @@ namespace dradelin.Game.Objects
                 }
             }
 
-            RpcUpdateMinigame(value);
+            CallRpcUpdateMinigame(value);
         }
 
         [ClientRpc]
@@ -551,7 +551,7 @@ namespace dradelin.Game.Objects
             NetworkInstanceId id = m_minigameParam.GetComponent<NetworkIdentity>().netId;
             if (hasAuthority && id != NetworkInstanceId.Invalid)
             {
-                CmdStopMinigame(id, true);
+                CallCmdStopMinigame(id, true);
             }
         }
 
@@ -570,14 +570,14 @@ namespace dradelin.Game.Objects
             NetworkInstanceId id = m_minigameParam.GetComponent<NetworkIdentity>().netId;
             if (hasAuthority && id != NetworkInstanceId.Invalid)
             {
-                CmdStopMinigame(id, false);
+                CallCmdStopMinigame(id, false);
             }
         }
 
         [Command]
         void CmdStopMinigame(NetworkInstanceId gameObjectId, bool success)
         {
-            RpcStopMinigame(gameObjectId);
+            CallRpcStopMinigame(gameObjectId);
 
             Trigger[] triggers = NetworkServer.objects[gameObjectId].GetComponents<Trigger>();
 
@@ -640,7 +640,7 @@ namespace dradelin.Game.Objects
             if (!hasAuthority || coopDoor == null)
                 return;
 
-            CmdDoorSetSameIndex(value);
+            CallCmdDoorSetSameIndex(value);
         }
 
         [Command]
@@ -657,7 +657,7 @@ namespace dradelin.Game.Objects
             if (!hasAuthority || coopDoor == null)
                 return;
 
-            CmdDoorSetValue(value, role, up);
+            CallCmdDoorSetValue(value, role, up);
         }
 
         [Command]
@@ -671,7 +671,7 @@ namespace dradelin.Game.Objects
             coopDoor.GetCoopDoorInteraction(role).value = value;
             coopDoor.GetCoopDoorInteraction(other).otherValue = value;
             
-            RpcDoorSetValue(value, role, up);
+            CallRpcDoorSetValue(value, role, up);
         }
 
         [ClientRpc]
@@ -693,7 +693,7 @@ namespace dradelin.Game.Objects
             if (!hasAuthority)
                 return;
 
-            CmdDoorPing(role);
+            CallCmdDoorPing(role);
         }
 
         [Command]
@@ -702,7 +702,7 @@ namespace dradelin.Game.Objects
             if (!isServer)
                 return;
 
-            RpcDoorPing(role);
+            CallRpcDoorPing(role);
         }
 
         [ClientRpc]
@@ -717,7 +717,7 @@ namespace dradelin.Game.Objects
             if (!hasAuthority || coopDoor == null)
                 return;
 
-            CmdSetDoorPlayerReady(ready, role);
+            CallCmdSetDoorPlayerReady(ready, role);
         }
 
         [Command]
@@ -728,7 +728,7 @@ namespace dradelin.Game.Objects
 
             coopDoor.GetCoopGameInteraction(role).ready = ready;
 
-            RpcSetDoorPlayerReady(ready, role);
+            CallRpcSetDoorPlayerReady(ready, role);
         }
 
         [ClientRpc]
@@ -752,7 +752,7 @@ namespace dradelin.Game.Objects
             if(!hasAuthority || !isLocalPlayer)
                 return;
 
-            CmdCoopInitMinigame((int)MGType,(int)minigameDifficulty);
+            CallCmdCoopInitMinigame((int)MGType,(int)minigameDifficulty);
         }
 
         [Command]
@@ -761,7 +761,7 @@ namespace dradelin.Game.Objects
             if (!isServer)
                 return;
 
-            RpcCoopInitMinigame((int)System.DateTime.Now.Ticks,difficulty,MGType);
+            CallRpcCoopInitMinigame((int)System.DateTime.Now.Ticks,difficulty,MGType);
         }
 
         [ClientRpc]
@@ -788,7 +788,7 @@ namespace dradelin.Game.Objects
             if(!hasAuthority)
                 return;
 
-            CmdCoopJoinMinigame(role, (int)MGType);
+            CallCmdCoopJoinMinigame(role, (int)MGType);
         }
 
         [Command]
@@ -797,7 +797,7 @@ namespace dradelin.Game.Objects
             if(!isServer)
                 return;
 
-            RpcCoopJoinMinigame(role, MGType);
+            CallRpcCoopJoinMinigame(role, MGType);
         }
 
         [ClientRpc]
@@ -814,7 +814,7 @@ namespace dradelin.Game.Objects
             if(!isLocalPlayer)
                 return;
 
-            CmdCoopMove((int)MGType, (int)m_pcAction.role, (int) input);
+            CallCmdCoopMove((int)MGType, (int)m_pcAction.role, (int) input);
         }
 
         [Command]
@@ -823,7 +823,7 @@ namespace dradelin.Game.Objects
             if(!isServer)
                 return;
 
-            RpcCoopMove(MGType, role,input);
+            CallRpcCoopMove(MGType, role,input);
         }
 
         [ClientRpc]
@@ -840,7 +840,7 @@ namespace dradelin.Game.Objects
             if (!isLocalPlayer)
                 return;
 
-            CmdCoopMinigameEnd((int)MGType, success);
+            CallCmdCoopMinigameEnd((int)MGType, success);
         }
 
         [Command]
@@ -849,7 +849,7 @@ namespace dradelin.Game.Objects
             if (!isServer)
                 return;
 
-            RpcCoopMinigameEnd(MGType, success);
+            CallRpcCoopMinigameEnd(MGType, success);
         }
 
         [ClientRpc]
@@ -881,7 +881,7 @@ namespace dradelin.Game.Objects
             NetworkInstanceId id = m_minigameParam.GetComponent<NetworkIdentity>().netId;
             if (hasAuthority && id != NetworkInstanceId.Invalid)
             {
-                CmdCoopMinigameLeft(role, (int)MGType, id);
+                CallCmdCoopMinigameLeft(role, (int)MGType, id);
             }
         }
 
@@ -896,7 +896,7 @@ namespace dradelin.Game.Objects
                     comp.OnMinigameLeft();
             }
 
-            RpcCoopMinigameLeft(role,MGType);
+            CallRpcCoopMinigameLeft(role,MGType);
         }
 
         [ClientRpc]
@@ -916,6 +916,802 @@ namespace dradelin.Game.Objects
         }
 
         #endregion
+
+        protected static void InvokeCmdCmdStartMinigame(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdStartMinigame called on client.");
+                return;
+            }
+            ((MinigameHandler)obj).CmdStartMinigame(reader.ReadNetworkId());
+        }
+
+        public void CallCmdStartMinigame(NetworkInstanceId gameObjectId)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdStartMinigame called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdStartMinigame(gameObjectId);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdStartMinigame);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(gameObjectId);
+            SendCommandInternal(networkWriter, 0, "CmdStartMinigame");
+        }
+
+        protected static void InvokeRpcRpcStartMinigame(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcStartMinigame called on server.");
+                return;
+            }
+            ((MinigameHandler)obj).RpcStartMinigame();
+        }
+
+        public void CallRpcStartMinigame()
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcStartMinigame called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcStartMinigame);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendRPCInternal(networkWriter, 0, "RpcStartMinigame");
+        }
+
+        protected static void InvokeCmdCmdStartCoopMinigame(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdStartCoopMinigame called on client.");
+                return;
+            }
+            ((MinigameHandler)obj).CmdStartCoopMinigame(reader.ReadNetworkId(), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallCmdStartCoopMinigame(NetworkInstanceId gameObjectId, int role)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdStartCoopMinigame called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdStartCoopMinigame(gameObjectId, role);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdStartCoopMinigame);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(gameObjectId);
+            networkWriter.WritePackedUInt32((uint)role);
+            SendCommandInternal(networkWriter, 0, "CmdStartCoopMinigame");
+        }
+
+        protected static void InvokeRpcRpcStartCoopMinigame(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcStartCoopMinigame called on server.");
+                return;
+            }
+            ((MinigameHandler)obj).RpcStartCoopMinigame(reader.ReadNetworkId(), (int)reader.ReadPackedUInt32(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
+        }
+
+        public void CallRpcStartCoopMinigame(NetworkInstanceId gameObjectId, int role, float x, float y, float z)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcStartCoopMinigame called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcStartCoopMinigame);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(gameObjectId);
+            networkWriter.WritePackedUInt32((uint)role);
+            networkWriter.Write(x);
+            networkWriter.Write(y);
+            networkWriter.Write(z);
+            SendRPCInternal(networkWriter, 0, "RpcStartCoopMinigame");
+        }
+
+        protected static void InvokeCmdCmdUpdateProgressMinigame(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdUpdateProgressMinigame called on client.");
+                return;
+            }
+            ((MinigameHandler)obj).CmdUpdateProgressMinigame(reader.ReadNetworkId(), reader.ReadSingle());
+        }
+
+        public void CallCmdUpdateProgressMinigame(NetworkInstanceId gameObjectId, float value)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdUpdateProgressMinigame called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdUpdateProgressMinigame(gameObjectId, value);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdUpdateProgressMinigame);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(gameObjectId);
+            networkWriter.Write(value);
+            SendCommandInternal(networkWriter, 0, "CmdUpdateProgressMinigame");
+        }
+
+        protected static void InvokeRpcRpcUpdateMinigame(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcUpdateMinigame called on server.");
+                return;
+            }
+            ((MinigameHandler)obj).RpcUpdateMinigame(reader.ReadSingle());
+        }
+
+        public void CallRpcUpdateMinigame(float value)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcUpdateMinigame called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcUpdateMinigame);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(value);
+            SendRPCInternal(networkWriter, 0, "RpcUpdateMinigame");
+        }
+
+        protected static void InvokeCmdCmdStopMinigame(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdStopMinigame called on client.");
+                return;
+            }
+            ((MinigameHandler)obj).CmdStopMinigame(reader.ReadNetworkId(), reader.ReadBoolean());
+        }
+
+        public void CallCmdStopMinigame(NetworkInstanceId gameObjectId, bool success)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdStopMinigame called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdStopMinigame(gameObjectId, success);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdStopMinigame);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(gameObjectId);
+            networkWriter.Write(success);
+            SendCommandInternal(networkWriter, 0, "CmdStopMinigame");
+        }
+
+        protected static void InvokeRpcRpcStopMinigame(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcStopMinigame called on server.");
+                return;
+            }
+            ((MinigameHandler)obj).RpcStopMinigame(reader.ReadNetworkId());
+        }
+
+        public void CallRpcStopMinigame(NetworkInstanceId gameObjectId)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcStopMinigame called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcStopMinigame);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(gameObjectId);
+            SendRPCInternal(networkWriter, 0, "RpcStopMinigame");
+        }
+
+        protected static void InvokeCmdCmdDoorSetSameIndex(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdDoorSetSameIndex called on client.");
+                return;
+            }
+            ((MinigameHandler)obj).CmdDoorSetSameIndex((int)reader.ReadPackedUInt32());
+        }
+
+        public void CallCmdDoorSetSameIndex(int value)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdDoorSetSameIndex called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdDoorSetSameIndex(value);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdDoorSetSameIndex);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)value);
+            SendCommandInternal(networkWriter, 0, "CmdDoorSetSameIndex");
+        }
+
+        protected static void InvokeCmdCmdDoorSetValue(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdDoorSetValue called on client.");
+                return;
+            }
+            ((MinigameHandler)obj).CmdDoorSetValue((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        }
+
+        public void CallCmdDoorSetValue(int value, int role, bool up)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdDoorSetValue called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdDoorSetValue(value, role, up);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdDoorSetValue);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)value);
+            networkWriter.WritePackedUInt32((uint)role);
+            networkWriter.Write(up);
+            SendCommandInternal(networkWriter, 0, "CmdDoorSetValue");
+        }
+
+        protected static void InvokeRpcRpcDoorSetValue(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcDoorSetValue called on server.");
+                return;
+            }
+            ((MinigameHandler)obj).RpcDoorSetValue((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        }
+
+        public void CallRpcDoorSetValue(int value, int role, bool up)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcDoorSetValue called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcDoorSetValue);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)value);
+            networkWriter.WritePackedUInt32((uint)role);
+            networkWriter.Write(up);
+            SendRPCInternal(networkWriter, 0, "RpcDoorSetValue");
+        }
+
+        protected static void InvokeCmdCmdDoorPing(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdDoorPing called on client.");
+                return;
+            }
+            ((MinigameHandler)obj).CmdDoorPing((int)reader.ReadPackedUInt32());
+        }
+
+        public void CallCmdDoorPing(int role)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdDoorPing called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdDoorPing(role);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdDoorPing);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)role);
+            SendCommandInternal(networkWriter, 0, "CmdDoorPing");
+        }
+
+        protected static void InvokeRpcRpcDoorPing(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcDoorPing called on server.");
+                return;
+            }
+            ((MinigameHandler)obj).RpcDoorPing((int)reader.ReadPackedUInt32());
+        }
+
+        public void CallRpcDoorPing(int role)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcDoorPing called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcDoorPing);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)role);
+            SendRPCInternal(networkWriter, 0, "RpcDoorPing");
+        }
+
+        protected static void InvokeCmdCmdSetDoorPlayerReady(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdSetDoorPlayerReady called on client.");
+                return;
+            }
+            ((MinigameHandler)obj).CmdSetDoorPlayerReady(reader.ReadBoolean(), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallCmdSetDoorPlayerReady(bool ready, int role)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdSetDoorPlayerReady called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdSetDoorPlayerReady(ready, role);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdSetDoorPlayerReady);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(ready);
+            networkWriter.WritePackedUInt32((uint)role);
+            SendCommandInternal(networkWriter, 0, "CmdSetDoorPlayerReady");
+        }
+
+        protected static void InvokeRpcRpcSetDoorPlayerReady(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcSetDoorPlayerReady called on server.");
+                return;
+            }
+            ((MinigameHandler)obj).RpcSetDoorPlayerReady(reader.ReadBoolean(), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallRpcSetDoorPlayerReady(bool ready, int role)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcSetDoorPlayerReady called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcSetDoorPlayerReady);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(ready);
+            networkWriter.WritePackedUInt32((uint)role);
+            SendRPCInternal(networkWriter, 0, "RpcSetDoorPlayerReady");
+        }
+
+        protected static void InvokeCmdCmdCoopInitMinigame(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdCoopInitMinigame called on client.");
+                return;
+            }
+            ((MinigameHandler)obj).CmdCoopInitMinigame((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallCmdCoopInitMinigame(int MGType, int difficulty)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdCoopInitMinigame called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdCoopInitMinigame(MGType, difficulty);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdCoopInitMinigame);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)MGType);
+            networkWriter.WritePackedUInt32((uint)difficulty);
+            SendCommandInternal(networkWriter, 0, "CmdCoopInitMinigame");
+        }
+
+        protected static void InvokeRpcRpcCoopInitMinigame(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcCoopInitMinigame called on server.");
+                return;
+            }
+            ((MinigameHandler)obj).RpcCoopInitMinigame((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallRpcCoopInitMinigame(int seed, int difficulty, int MGType)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcCoopInitMinigame called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcCoopInitMinigame);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)seed);
+            networkWriter.WritePackedUInt32((uint)difficulty);
+            networkWriter.WritePackedUInt32((uint)MGType);
+            SendRPCInternal(networkWriter, 0, "RpcCoopInitMinigame");
+        }
+
+        protected static void InvokeCmdCmdCoopJoinMinigame(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdCoopJoinMinigame called on client.");
+                return;
+            }
+            ((MinigameHandler)obj).CmdCoopJoinMinigame((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallCmdCoopJoinMinigame(int role, int MGType)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdCoopJoinMinigame called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdCoopJoinMinigame(role, MGType);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdCoopJoinMinigame);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)role);
+            networkWriter.WritePackedUInt32((uint)MGType);
+            SendCommandInternal(networkWriter, 0, "CmdCoopJoinMinigame");
+        }
+
+        protected static void InvokeRpcRpcCoopJoinMinigame(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcCoopJoinMinigame called on server.");
+                return;
+            }
+            ((MinigameHandler)obj).RpcCoopJoinMinigame((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallRpcCoopJoinMinigame(int role, int MGType)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcCoopJoinMinigame called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcCoopJoinMinigame);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)role);
+            networkWriter.WritePackedUInt32((uint)MGType);
+            SendRPCInternal(networkWriter, 0, "RpcCoopJoinMinigame");
+        }
+
+        protected static void InvokeCmdCmdCoopMove(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdCoopMove called on client.");
+                return;
+            }
+            ((MinigameHandler)obj).CmdCoopMove((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallCmdCoopMove(int MGType, int role, int input)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdCoopMove called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdCoopMove(MGType, role, input);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdCoopMove);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)MGType);
+            networkWriter.WritePackedUInt32((uint)role);
+            networkWriter.WritePackedUInt32((uint)input);
+            SendCommandInternal(networkWriter, 0, "CmdCoopMove");
+        }
+
+        protected static void InvokeRpcRpcCoopMove(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcCoopMove called on server.");
+                return;
+            }
+            ((MinigameHandler)obj).RpcCoopMove((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallRpcCoopMove(int MGType, int role, int input)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcCoopMove called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcCoopMove);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)MGType);
+            networkWriter.WritePackedUInt32((uint)role);
+            networkWriter.WritePackedUInt32((uint)input);
+            SendRPCInternal(networkWriter, 0, "RpcCoopMove");
+        }
+
+        protected static void InvokeCmdCmdCoopMinigameEnd(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdCoopMinigameEnd called on client.");
+                return;
+            }
+            ((MinigameHandler)obj).CmdCoopMinigameEnd((int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        }
+
+        public void CallCmdCoopMinigameEnd(int MGType, bool success)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdCoopMinigameEnd called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdCoopMinigameEnd(MGType, success);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdCoopMinigameEnd);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)MGType);
+            networkWriter.Write(success);
+            SendCommandInternal(networkWriter, 0, "CmdCoopMinigameEnd");
+        }
+
+        protected static void InvokeRpcRpcCoopMinigameEnd(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcCoopMinigameEnd called on server.");
+                return;
+            }
+            ((MinigameHandler)obj).RpcCoopMinigameEnd((int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        }
+
+        public void CallRpcCoopMinigameEnd(int MGType, bool success)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcCoopMinigameEnd called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcCoopMinigameEnd);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)MGType);
+            networkWriter.Write(success);
+            SendRPCInternal(networkWriter, 0, "RpcCoopMinigameEnd");
+        }
+
+        protected static void InvokeCmdCmdCoopMinigameLeft(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdCoopMinigameLeft called on client.");
+                return;
+            }
+            ((MinigameHandler)obj).CmdCoopMinigameLeft((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadNetworkId());
+        }
+
+        public void CallCmdCoopMinigameLeft(int role, int MGType, NetworkInstanceId gameObjectId)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdCoopMinigameLeft called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdCoopMinigameLeft(role, MGType, gameObjectId);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdCoopMinigameLeft);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)role);
+            networkWriter.WritePackedUInt32((uint)MGType);
+            networkWriter.Write(gameObjectId);
+            SendCommandInternal(networkWriter, 0, "CmdCoopMinigameLeft");
+        }
+
+        protected static void InvokeRpcRpcCoopMinigameLeft(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcCoopMinigameLeft called on server.");
+                return;
+            }
+            ((MinigameHandler)obj).RpcCoopMinigameLeft((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallRpcCoopMinigameLeft(int role, int MGType)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcCoopMinigameLeft called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcCoopMinigameLeft);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)role);
+            networkWriter.WritePackedUInt32((uint)MGType);
+            SendRPCInternal(networkWriter, 0, "RpcCoopMinigameLeft");
+        }
+
+        static int kCmdCmdStartMinigame = 984491626;
+        static int kRpcRpcStartMinigame = -724079020;
+        static int kCmdCmdStartCoopMinigame = -1610226601;
+        static int kRpcRpcStartCoopMinigame = -216717503;
+        static int kCmdCmdUpdateProgressMinigame = -1609637696;
+        static int kRpcRpcUpdateMinigame = -1919142199;
+        static int kCmdCmdStopMinigame = 725566444;
+        static int kRpcRpcStopMinigame = 808998594;
+        static int kCmdCmdDoorSetSameIndex = -402095847;
+        static int kCmdCmdDoorSetValue = -1664820994;
+        static int kRpcRpcDoorSetValue = -1581388844;
+        static int kCmdCmdDoorPing = 1834665921;
+        static int kRpcRpcDoorPing = 1783281047;
+        static int kCmdCmdSetDoorPlayerReady = 1478455859;
+        static int kRpcRpcSetDoorPlayerReady = 1727564937;
+        static int kCmdCmdCoopInitMinigame = -702561689;
+        static int kRpcRpcCoopInitMinigame = -1073251779;
+        static int kCmdCmdCoopJoinMinigame = -115638143;
+        static int kRpcRpcCoopJoinMinigame = -486328233;
+        static int kCmdCmdCoopMove = 89925183;
+        static int kRpcRpcCoopMove = 38540309;
+        static int kCmdCmdCoopMinigameEnd = -1338597084;
+        static int kRpcRpcCoopMinigameEnd = 1697486478;
+        static int kCmdCmdCoopMinigameLeft = 1453363422;
+        static int kRpcRpcCoopMinigameLeft = 1082673332;
+        static MinigameHandler()
+        {
+            NetworkBehaviour.RegisterCommandDelegate(typeof(MinigameHandler), kCmdCmdStartMinigame, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdStartMinigame));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MinigameHandler), kRpcRpcStartMinigame, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcStartMinigame));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(MinigameHandler), kCmdCmdStartCoopMinigame, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdStartCoopMinigame));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MinigameHandler), kRpcRpcStartCoopMinigame, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcStartCoopMinigame));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(MinigameHandler), kCmdCmdUpdateProgressMinigame, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdUpdateProgressMinigame));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MinigameHandler), kRpcRpcUpdateMinigame, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcUpdateMinigame));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(MinigameHandler), kCmdCmdStopMinigame, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdStopMinigame));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MinigameHandler), kRpcRpcStopMinigame, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcStopMinigame));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(MinigameHandler), kCmdCmdDoorSetSameIndex, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdDoorSetSameIndex));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(MinigameHandler), kCmdCmdDoorSetValue, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdDoorSetValue));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MinigameHandler), kRpcRpcDoorSetValue, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcDoorSetValue));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(MinigameHandler), kCmdCmdDoorPing, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdDoorPing));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MinigameHandler), kRpcRpcDoorPing, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcDoorPing));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(MinigameHandler), kCmdCmdSetDoorPlayerReady, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdSetDoorPlayerReady));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MinigameHandler), kRpcRpcSetDoorPlayerReady, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcSetDoorPlayerReady));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(MinigameHandler), kCmdCmdCoopInitMinigame, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdCoopInitMinigame));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MinigameHandler), kRpcRpcCoopInitMinigame, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcCoopInitMinigame));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(MinigameHandler), kCmdCmdCoopJoinMinigame, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdCoopJoinMinigame));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MinigameHandler), kRpcRpcCoopJoinMinigame, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcCoopJoinMinigame));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(MinigameHandler), kCmdCmdCoopMove, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdCoopMove));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MinigameHandler), kRpcRpcCoopMove, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcCoopMove));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(MinigameHandler), kCmdCmdCoopMinigameEnd, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdCoopMinigameEnd));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MinigameHandler), kRpcRpcCoopMinigameEnd, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcCoopMinigameEnd));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(MinigameHandler), kCmdCmdCoopMinigameLeft, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdCoopMinigameLeft));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MinigameHandler), kRpcRpcCoopMinigameLeft, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcCoopMinigameLeft));
+            NetworkCRC.RegisterBehaviour("MinigameHandler", 0);
+        }
     }
 
 }

@@ -108,7 +108,7 @@ namespace dradelin.Engine.Actors.NPC
 					return;
 
 				// NETWORK
-				CmdHandleGuardAlert( CommunicationBubbleFile.GetGuardAlertRandomID() );
+				CallCmdHandleGuardAlert( CommunicationBubbleFile.GetGuardAlertRandomID() );
 			}
 		}
 
@@ -157,7 +157,7 @@ namespace dradelin.Engine.Actors.NPC
 			if( !hasAuthority )
 				Debug.Log("NO AUTHORITY" );
 			
-			RpcHandleGuardAlert( id );
+			CallRpcHandleGuardAlert( id );
 		}
 		
 		[ClientRpc]
@@ -177,5 +177,71 @@ namespace dradelin.Engine.Actors.NPC
 		}
 		
 		#endregion
+
+		protected static void InvokeCmdCmdHandleGuardAlert(NetworkBehaviour obj, NetworkReader reader)
+		{
+			if (!NetworkServer.active)
+			{
+				Debug.LogError("Command CmdHandleGuardAlert called on client.");
+				return;
+			}
+			((NPCGuardDialog)obj).CmdHandleGuardAlert((int)reader.ReadPackedUInt32());
+		}
+
+		public void CallCmdHandleGuardAlert(int id)
+		{
+			if (!NetworkClient.active)
+			{
+				Debug.LogError("Command function CmdHandleGuardAlert called on server.");
+				return;
+			}
+			if (isServer)
+			{
+				CmdHandleGuardAlert(id);
+				return;
+			}
+			NetworkWriter networkWriter = new NetworkWriter();
+			networkWriter.Write((short)0);
+			networkWriter.Write((short)MsgType.Command);
+			networkWriter.WritePackedUInt32((uint)kCmdCmdHandleGuardAlert);
+			networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+			networkWriter.WritePackedUInt32((uint)id);
+			SendCommandInternal(networkWriter, 0, "CmdHandleGuardAlert");
+		}
+
+		protected static void InvokeRpcRpcHandleGuardAlert(NetworkBehaviour obj, NetworkReader reader)
+		{
+			if (!NetworkClient.active)
+			{
+				Debug.LogError("RPC RpcHandleGuardAlert called on server.");
+				return;
+			}
+			((NPCGuardDialog)obj).RpcHandleGuardAlert((int)reader.ReadPackedUInt32());
+		}
+
+		public void CallRpcHandleGuardAlert(int id)
+		{
+			if (!NetworkServer.active)
+			{
+				Debug.LogError("RPC Function RpcHandleGuardAlert called on client.");
+				return;
+			}
+			NetworkWriter networkWriter = new NetworkWriter();
+			networkWriter.Write((short)0);
+			networkWriter.Write((short)MsgType.Rpc);
+			networkWriter.WritePackedUInt32((uint)kRpcRpcHandleGuardAlert);
+			networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+			networkWriter.WritePackedUInt32((uint)id);
+			SendRPCInternal(networkWriter, 0, "RpcHandleGuardAlert");
+		}
+
+		static int kCmdCmdHandleGuardAlert = -1088336341;
+		static int kRpcRpcHandleGuardAlert = -1459026431;
+		static NPCGuardDialog()
+		{
+			NetworkBehaviour.RegisterCommandDelegate(typeof(NPCGuardDialog), kCmdCmdHandleGuardAlert, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdHandleGuardAlert));
+			NetworkBehaviour.RegisterRpcDelegate(typeof(NPCGuardDialog), kRpcRpcHandleGuardAlert, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcHandleGuardAlert));
+			NetworkCRC.RegisterBehaviour("NPCGuardDialog", 0);
+		}
 	}
 }

@@ -159,7 +159,7 @@ namespace dradelin.Engine.Actors.PC
 
             if (aNetId && aNetId.localPlayerAuthority && !aNetId.hasAuthority) {
                 UnityEngine.Debug.Log("PCAction::SetAuthority("+ anObject +")");
-                CmdSetAuthority(aNetId);
+                CallCmdSetAuthority(aNetId);
             } else if (aNetId && !aNetId.localPlayerAuthority) {
                 UnityEngine.Debug.LogWarning("localPlayerAuthority must be set to true");
             }
@@ -428,13 +428,13 @@ namespace dradelin.Engine.Actors.PC
         public void ActivateSkill(int skillID)
         {
             if (isLocalPlayer && hasAuthority)
-                CmdActivateSkill(skillID);
+                CallCmdActivateSkill(skillID);
         }
 
         [Command]
         public void CmdActivateSkill(int skillID)
         {
-            RpcActivateSkill(skillID);
+            CallRpcActivateSkill(skillID);
         }
 
         [ClientRpc]
@@ -458,13 +458,13 @@ namespace dradelin.Engine.Actors.PC
         public void AskForRetry() {
             if (hasAuthority)
             {
-                CmdAskForRetry();
+                CallCmdAskForRetry();
             }
         }
 
         [Command]
         void CmdAskForRetry() {
-            RpcAskForRetry();
+            CallRpcAskForRetry();
         }
 
         [ClientRpc]
@@ -478,13 +478,13 @@ namespace dradelin.Engine.Actors.PC
         public void AnswerRetry(int role, bool answer) {
             if (hasAuthority)
             {
-                CmdAnswerRetry(role, answer);
+                CallCmdAnswerRetry(role, answer);
             }
         }
 
         [Command]
         void CmdAnswerRetry(int role, bool answer) {
-            RpcAnswerRetry(role, answer);
+            CallRpcAnswerRetry(role, answer);
         }
 
         [ClientRpc]
@@ -501,13 +501,13 @@ namespace dradelin.Engine.Actors.PC
         public void OnRetry() {
             if (hasAuthority)
             {
-                CmdOnRetry();
+                CallCmdOnRetry();
             }
         }
 
         [Command]
         void CmdOnRetry() {
-            RpcOnRetry();
+            CallRpcOnRetry();
         }
 
         [ClientRpc]
@@ -612,7 +612,7 @@ namespace dradelin.Engine.Actors.PC
         // popup shared score
         [Command]
         void CmdUpdateScore(ScoreManager.ScoreType scoreType, Vector3 pos, NetPlayer.PCRole aRole, int value) {
-            RpcUpdateScore(scoreType, pos, aRole, value);
+            CallRpcUpdateScore(scoreType, pos, aRole, value);
         }
 
         [ClientRpc]
@@ -623,7 +623,7 @@ namespace dradelin.Engine.Actors.PC
         public void UpdateScore(ScoreManager.ScoreType scoreType, Vector3 pos, NetPlayer.PCRole aRole, int value)
         {
             if (isLocalPlayer) {
-                CmdUpdateScore(scoreType, pos, aRole, value);
+                CallCmdUpdateScore(scoreType, pos, aRole, value);
             }
         }
 
@@ -632,7 +632,7 @@ namespace dradelin.Engine.Actors.PC
         void CmdPlayerCaught(bool stealthCaught, bool hackerCaught, float timeBeforeGameOver, 
                                              float stealthJailTimer, float hackerJailTimer) 
         {
-            RpcPlayerCaught(stealthCaught, hackerCaught, timeBeforeGameOver, stealthJailTimer, hackerJailTimer);
+            CallRpcPlayerCaught(stealthCaught, hackerCaught, timeBeforeGameOver, stealthJailTimer, hackerJailTimer);
         }
 
         [ClientRpc]
@@ -646,7 +646,7 @@ namespace dradelin.Engine.Actors.PC
                                                      float stealthJailTimer, float hackerJailTimer)
         {
             if (isLocalPlayer) {
-                CmdPlayerCaught(stealthCaught, hackerCaught, timeBeforeGameOver, stealthJailTimer, hackerJailTimer);
+                CallCmdPlayerCaught(stealthCaught, hackerCaught, timeBeforeGameOver, stealthJailTimer, hackerJailTimer);
             }
         }
 
@@ -655,12 +655,12 @@ namespace dradelin.Engine.Actors.PC
             if (!hasAuthority)
                  return;
 
-            CmdSelectEndChatAnswer(ansID, true);
+            CallCmdSelectEndChatAnswer(ansID, true);
         }
 
         [Command]
         void CmdSelectEndChatAnswer(int ansID, bool isHost) {
-            RpcSelectEndChatAnswer(ansID, isHost);
+            CallRpcSelectEndChatAnswer(ansID, isHost);
         }
 
         [ClientRpc]
@@ -673,12 +673,12 @@ namespace dradelin.Engine.Actors.PC
             if (!hasAuthority)
                 return;
 
-            CmdOnDialogNextStep();
+            CallCmdOnDialogNextStep();
         }
 
         [Command]
         void CmdOnDialogNextStep() {
-            RpcOnDialogNextStep();
+            CallRpcOnDialogNextStep();
         }
 
         [ClientRpc]
@@ -689,12 +689,12 @@ namespace dradelin.Engine.Actors.PC
         // activate skill
         public void ActivateSkill()
         {
-            CmdOnActivateSkill();
+            CallCmdOnActivateSkill();
         }
 
         [Command]
         void CmdOnActivateSkill() {
-            RpcOnActivateSkill();
+            CallRpcOnActivateSkill();
         }
 
         [ClientRpc]
@@ -716,7 +716,7 @@ namespace dradelin.Engine.Actors.PC
                 }
             }
             _SetPlayerTrigger(aTrigger, guard);
-            RpcSetPlayerTrigger(aTrigger, netId);
+            CallRpcSetPlayerTrigger(aTrigger, netId);
         }
 
         [ClientRpc]
@@ -754,9 +754,669 @@ namespace dradelin.Engine.Actors.PC
             
         public void SetPlayerTrigger(PlayerTrigger trigger, NetworkInstanceId netId) {
             if (isLocalPlayer) {
-                CmdSetPlayerTrigger(trigger, netId);
+                CallCmdSetPlayerTrigger(trigger, netId);
             }
         }
 
+
+        protected static void InvokeCmdCmdSetAuthority(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdSetAuthority called on client.");
+                return;
+            }
+            ((PCAction)obj).CmdSetAuthority(reader.ReadNetworkIdentity());
+        }
+
+        public void CallCmdSetAuthority(NetworkIdentity identity)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdSetAuthority called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdSetAuthority(identity);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdSetAuthority);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(identity);
+            SendCommandInternal(networkWriter, 0, "CmdSetAuthority");
+        }
+
+        protected static void InvokeCmdCmdActivateSkill(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdActivateSkill called on client.");
+                return;
+            }
+            ((PCAction)obj).CmdActivateSkill((int)reader.ReadPackedUInt32());
+        }
+
+        public void CallCmdActivateSkill(int skillID)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdActivateSkill called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdActivateSkill(skillID);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdActivateSkill);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)skillID);
+            SendCommandInternal(networkWriter, 0, "CmdActivateSkill");
+        }
+
+        protected static void InvokeRpcRpcActivateSkill(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcActivateSkill called on server.");
+                return;
+            }
+            ((PCAction)obj).RpcActivateSkill((int)reader.ReadPackedUInt32());
+        }
+
+        public void CallRpcActivateSkill(int skillID)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcActivateSkill called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcActivateSkill);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)skillID);
+            SendRPCInternal(networkWriter, 0, "RpcActivateSkill");
+        }
+
+        protected static void InvokeCmdCmdAskForRetry(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdAskForRetry called on client.");
+                return;
+            }
+            ((PCAction)obj).CmdAskForRetry();
+        }
+
+        public void CallCmdAskForRetry()
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdAskForRetry called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdAskForRetry();
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdAskForRetry);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendCommandInternal(networkWriter, 0, "CmdAskForRetry");
+        }
+
+        protected static void InvokeRpcRpcAskForRetry(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcAskForRetry called on server.");
+                return;
+            }
+            ((PCAction)obj).RpcAskForRetry();
+        }
+
+        public void CallRpcAskForRetry()
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcAskForRetry called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcAskForRetry);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendRPCInternal(networkWriter, 0, "RpcAskForRetry");
+        }
+
+        protected static void InvokeCmdCmdAnswerRetry(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdAnswerRetry called on client.");
+                return;
+            }
+            ((PCAction)obj).CmdAnswerRetry((int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        }
+
+        public void CallCmdAnswerRetry(int role, bool answer)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdAnswerRetry called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdAnswerRetry(role, answer);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdAnswerRetry);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)role);
+            networkWriter.Write(answer);
+            SendCommandInternal(networkWriter, 0, "CmdAnswerRetry");
+        }
+
+        protected static void InvokeRpcRpcAnswerRetry(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcAnswerRetry called on server.");
+                return;
+            }
+            ((PCAction)obj).RpcAnswerRetry((int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        }
+
+        public void CallRpcAnswerRetry(int _role, bool answer)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcAnswerRetry called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcAnswerRetry);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)_role);
+            networkWriter.Write(answer);
+            SendRPCInternal(networkWriter, 0, "RpcAnswerRetry");
+        }
+
+        protected static void InvokeCmdCmdOnRetry(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdOnRetry called on client.");
+                return;
+            }
+            ((PCAction)obj).CmdOnRetry();
+        }
+
+        public void CallCmdOnRetry()
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdOnRetry called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdOnRetry();
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdOnRetry);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendCommandInternal(networkWriter, 0, "CmdOnRetry");
+        }
+
+        protected static void InvokeRpcRpcOnRetry(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcOnRetry called on server.");
+                return;
+            }
+            ((PCAction)obj).RpcOnRetry();
+        }
+
+        public void CallRpcOnRetry()
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcOnRetry called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcOnRetry);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendRPCInternal(networkWriter, 0, "RpcOnRetry");
+        }
+
+        protected static void InvokeCmdCmdUpdateScore(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdUpdateScore called on client.");
+                return;
+            }
+            ((PCAction)obj).CmdUpdateScore((ScoreManager.ScoreType)reader.ReadInt32(), reader.ReadVector3(), (NetPlayer.PCRole)reader.ReadInt32(), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallCmdUpdateScore(ScoreManager.ScoreType scoreType, Vector3 pos, NetPlayer.PCRole aRole, int value)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdUpdateScore called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdUpdateScore(scoreType, pos, aRole, value);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdUpdateScore);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write((int)scoreType);
+            networkWriter.Write(pos);
+            networkWriter.Write((int)aRole);
+            networkWriter.WritePackedUInt32((uint)value);
+            SendCommandInternal(networkWriter, 0, "CmdUpdateScore");
+        }
+
+        protected static void InvokeRpcRpcUpdateScore(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcUpdateScore called on server.");
+                return;
+            }
+            ((PCAction)obj).RpcUpdateScore((ScoreManager.ScoreType)reader.ReadInt32(), reader.ReadVector3(), (NetPlayer.PCRole)reader.ReadInt32(), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallRpcUpdateScore(ScoreManager.ScoreType scoreType, Vector3 pos, NetPlayer.PCRole aRole, int value)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcUpdateScore called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcUpdateScore);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write((int)scoreType);
+            networkWriter.Write(pos);
+            networkWriter.Write((int)aRole);
+            networkWriter.WritePackedUInt32((uint)value);
+            SendRPCInternal(networkWriter, 0, "RpcUpdateScore");
+        }
+
+        protected static void InvokeCmdCmdPlayerCaught(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdPlayerCaught called on client.");
+                return;
+            }
+            ((PCAction)obj).CmdPlayerCaught(reader.ReadBoolean(), reader.ReadBoolean(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
+        }
+
+        public void CallCmdPlayerCaught(bool stealthCaught, bool hackerCaught, float timeBeforeGameOver, float stealthJailTimer, float hackerJailTimer)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdPlayerCaught called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdPlayerCaught(stealthCaught, hackerCaught, timeBeforeGameOver, stealthJailTimer, hackerJailTimer);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdPlayerCaught);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(stealthCaught);
+            networkWriter.Write(hackerCaught);
+            networkWriter.Write(timeBeforeGameOver);
+            networkWriter.Write(stealthJailTimer);
+            networkWriter.Write(hackerJailTimer);
+            SendCommandInternal(networkWriter, 0, "CmdPlayerCaught");
+        }
+
+        protected static void InvokeRpcRpcPlayerCaught(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcPlayerCaught called on server.");
+                return;
+            }
+            ((PCAction)obj).RpcPlayerCaught(reader.ReadBoolean(), reader.ReadBoolean(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
+        }
+
+        public void CallRpcPlayerCaught(bool stealthCaught, bool hackerCaught, float timeBeforeGameOver, float stealthJailTimer, float hackerJailTimer)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcPlayerCaught called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcPlayerCaught);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(stealthCaught);
+            networkWriter.Write(hackerCaught);
+            networkWriter.Write(timeBeforeGameOver);
+            networkWriter.Write(stealthJailTimer);
+            networkWriter.Write(hackerJailTimer);
+            SendRPCInternal(networkWriter, 0, "RpcPlayerCaught");
+        }
+
+        protected static void InvokeCmdCmdSelectEndChatAnswer(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdSelectEndChatAnswer called on client.");
+                return;
+            }
+            ((PCAction)obj).CmdSelectEndChatAnswer((int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        }
+
+        public void CallCmdSelectEndChatAnswer(int ansID, bool isHost)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdSelectEndChatAnswer called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdSelectEndChatAnswer(ansID, isHost);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdSelectEndChatAnswer);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)ansID);
+            networkWriter.Write(isHost);
+            SendCommandInternal(networkWriter, 0, "CmdSelectEndChatAnswer");
+        }
+
+        protected static void InvokeRpcRpcSelectEndChatAnswer(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcSelectEndChatAnswer called on server.");
+                return;
+            }
+            ((PCAction)obj).RpcSelectEndChatAnswer((int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        }
+
+        public void CallRpcSelectEndChatAnswer(int ansID, bool isHost)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcSelectEndChatAnswer called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcSelectEndChatAnswer);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)ansID);
+            networkWriter.Write(isHost);
+            SendRPCInternal(networkWriter, 0, "RpcSelectEndChatAnswer");
+        }
+
+        protected static void InvokeCmdCmdOnDialogNextStep(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdOnDialogNextStep called on client.");
+                return;
+            }
+            ((PCAction)obj).CmdOnDialogNextStep();
+        }
+
+        public void CallCmdOnDialogNextStep()
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdOnDialogNextStep called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdOnDialogNextStep();
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdOnDialogNextStep);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendCommandInternal(networkWriter, 0, "CmdOnDialogNextStep");
+        }
+
+        protected static void InvokeRpcRpcOnDialogNextStep(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcOnDialogNextStep called on server.");
+                return;
+            }
+            ((PCAction)obj).RpcOnDialogNextStep();
+        }
+
+        public void CallRpcOnDialogNextStep()
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcOnDialogNextStep called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcOnDialogNextStep);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendRPCInternal(networkWriter, 0, "RpcOnDialogNextStep");
+        }
+
+        protected static void InvokeCmdCmdOnActivateSkill(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdOnActivateSkill called on client.");
+                return;
+            }
+            ((PCAction)obj).CmdOnActivateSkill();
+        }
+
+        public void CallCmdOnActivateSkill()
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdOnActivateSkill called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdOnActivateSkill();
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdOnActivateSkill);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendCommandInternal(networkWriter, 0, "CmdOnActivateSkill");
+        }
+
+        protected static void InvokeRpcRpcOnActivateSkill(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcOnActivateSkill called on server.");
+                return;
+            }
+            ((PCAction)obj).RpcOnActivateSkill();
+        }
+
+        public void CallRpcOnActivateSkill()
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcOnActivateSkill called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcOnActivateSkill);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendRPCInternal(networkWriter, 0, "RpcOnActivateSkill");
+        }
+
+        protected static void InvokeCmdCmdSetPlayerTrigger(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdSetPlayerTrigger called on client.");
+                return;
+            }
+            ((PCAction)obj).CmdSetPlayerTrigger((PlayerTrigger)reader.ReadInt32(), reader.ReadNetworkId());
+        }
+
+        public void CallCmdSetPlayerTrigger(PlayerTrigger aTrigger, NetworkInstanceId netId)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdSetPlayerTrigger called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdSetPlayerTrigger(aTrigger, netId);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdSetPlayerTrigger);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write((int)aTrigger);
+            networkWriter.Write(netId);
+            SendCommandInternal(networkWriter, 0, "CmdSetPlayerTrigger");
+        }
+
+        protected static void InvokeRpcRpcSetPlayerTrigger(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcSetPlayerTrigger called on server.");
+                return;
+            }
+            ((PCAction)obj).RpcSetPlayerTrigger((PlayerTrigger)reader.ReadInt32(), reader.ReadNetworkId());
+        }
+
+        public void CallRpcSetPlayerTrigger(PlayerTrigger aTrigger, NetworkInstanceId netId)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcSetPlayerTrigger called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcSetPlayerTrigger);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write((int)aTrigger);
+            networkWriter.Write(netId);
+            SendRPCInternal(networkWriter, 0, "RpcSetPlayerTrigger");
+        }
+
+        static int kCmdCmdSetAuthority = 1803075050;
+        static int kCmdCmdActivateSkill = -1592574635;
+        static int kRpcRpcActivateSkill = 993822015;
+        static int kCmdCmdAskForRetry = 1570065135;
+        static int kRpcRpcAskForRetry = -228358823;
+        static int kCmdCmdAnswerRetry = 191157121;
+        static int kRpcRpcAnswerRetry = -1607266837;
+        static int kCmdCmdOnRetry = 1573995904;
+        static int kRpcRpcOnRetry = 48317674;
+        static int kCmdCmdUpdateScore = -69933760;
+        static int kRpcRpcUpdateScore = -1868357718;
+        static int kCmdCmdPlayerCaught = -1939666010;
+        static int kRpcRpcPlayerCaught = -1856233860;
+        static int kCmdCmdSelectEndChatAnswer = 57603020;
+        static int kRpcRpcSelectEndChatAnswer = -809950154;
+        static int kCmdCmdOnDialogNextStep = 1397718511;
+        static int kRpcRpcOnDialogNextStep = 1027028421;
+        static int kCmdCmdOnActivateSkill = 1564274678;
+        static int kRpcRpcOnActivateSkill = 305390944;
+        static int kCmdCmdSetPlayerTrigger = 509578942;
+        static int kRpcRpcSetPlayerTrigger = 138888852;
+        static PCAction()
+        {
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCAction), kCmdCmdSetAuthority, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdSetAuthority));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCAction), kCmdCmdActivateSkill, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdActivateSkill));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCAction), kRpcRpcActivateSkill, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcActivateSkill));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCAction), kCmdCmdAskForRetry, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdAskForRetry));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCAction), kRpcRpcAskForRetry, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcAskForRetry));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCAction), kCmdCmdAnswerRetry, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdAnswerRetry));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCAction), kRpcRpcAnswerRetry, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcAnswerRetry));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCAction), kCmdCmdOnRetry, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdOnRetry));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCAction), kRpcRpcOnRetry, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcOnRetry));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCAction), kCmdCmdUpdateScore, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdUpdateScore));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCAction), kRpcRpcUpdateScore, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcUpdateScore));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCAction), kCmdCmdPlayerCaught, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdPlayerCaught));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCAction), kRpcRpcPlayerCaught, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcPlayerCaught));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCAction), kCmdCmdSelectEndChatAnswer, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdSelectEndChatAnswer));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCAction), kRpcRpcSelectEndChatAnswer, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcSelectEndChatAnswer));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCAction), kCmdCmdOnDialogNextStep, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdOnDialogNextStep));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCAction), kRpcRpcOnDialogNextStep, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcOnDialogNextStep));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCAction), kCmdCmdOnActivateSkill, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdOnActivateSkill));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCAction), kRpcRpcOnActivateSkill, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcOnActivateSkill));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCAction), kCmdCmdSetPlayerTrigger, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdSetPlayerTrigger));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCAction), kRpcRpcSetPlayerTrigger, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcSetPlayerTrigger));
+            NetworkCRC.RegisterBehaviour("PCAction", 0);
+        }
     }
 }

@@ -83,7 +83,7 @@ namespace dradelin.Engine.Actors.PC
             if (player && pcCtrl && pcCtrl != player)
             {
                 int randomDialogID = CommunicationBubbleFile.GetPlayerLiberateMateRandomID(IsStealth());
-                CmdSendMessage(IsStealth(), randomDialogID, (int)MessageType.LiberateMate, false);
+                CallCmdSendMessage(IsStealth(), randomDialogID, (int)MessageType.LiberateMate, false);
             }
         }
 
@@ -98,7 +98,7 @@ namespace dradelin.Engine.Actors.PC
             if (player && pcCtrl && pcCtrl == player)
             {
                 int randomDialogID = CommunicationBubbleFile.GetPlayerInJailRandomID(IsStealth());
-                CmdSendMessage(IsStealth(), randomDialogID, (int)MessageType.InJail, false);
+                CallCmdSendMessage(IsStealth(), randomDialogID, (int)MessageType.InJail, false);
             }
         }
 
@@ -113,7 +113,7 @@ namespace dradelin.Engine.Actors.PC
             if (player && pcCtrl && pcCtrl == player)
             {
                 int randomDialogID = CommunicationBubbleFile.GetPlayerSilentAlarmRandomID(IsStealth());
-                CmdSendMessage(IsStealth(), randomDialogID, (int)MessageType.SilentAlarm, false);
+                CallCmdSendMessage(IsStealth(), randomDialogID, (int)MessageType.SilentAlarm, false);
             }
         }
 
@@ -133,14 +133,14 @@ namespace dradelin.Engine.Actors.PC
             if (!hasAuthority || !isLocalPlayer)
                 return;
 
-            CmdSendMessage(isStealth, id, messageType, isAnswer);
+            CallCmdSendMessage(isStealth, id, messageType, isAnswer);
         }
 
         [Command]
         void CmdSendMessage(bool isStealth, int id, int messageType, bool isAnswer)
         {
             // The server relays to all clients so both players see the bubble.
-            RpcSendMessage(isStealth, id, messageType, isAnswer);
+            CallRpcSendMessage(isStealth, id, messageType, isAnswer);
         }
 
         [ClientRpc]
@@ -238,6 +238,78 @@ namespace dradelin.Engine.Actors.PC
             {
                 otherPlayerDialog.SendDialogMessage(!isStealth, id, messageType, true);
             }
+        }
+
+        protected static void InvokeCmdCmdSendMessage(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdSendMessage called on client.");
+                return;
+            }
+            ((PCDialog)obj).CmdSendMessage(reader.ReadBoolean(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        }
+
+        public void CallCmdSendMessage(bool isStealth, int id, int messageType, bool isAnswer)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdSendMessage called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdSendMessage(isStealth, id, messageType, isAnswer);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdSendMessage);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(isStealth);
+            networkWriter.WritePackedUInt32((uint)id);
+            networkWriter.WritePackedUInt32((uint)messageType);
+            networkWriter.Write(isAnswer);
+            SendCommandInternal(networkWriter, 0, "CmdSendMessage");
+        }
+
+        protected static void InvokeRpcRpcSendMessage(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcSendMessage called on server.");
+                return;
+            }
+            ((PCDialog)obj).RpcSendMessage(reader.ReadBoolean(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        }
+
+        public void CallRpcSendMessage(bool isStealth, int id, int messageType, bool isAnswer)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcSendMessage called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcSendMessage);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(isStealth);
+            networkWriter.WritePackedUInt32((uint)id);
+            networkWriter.WritePackedUInt32((uint)messageType);
+            networkWriter.Write(isAnswer);
+            SendRPCInternal(networkWriter, 0, "RpcSendMessage");
+        }
+
+        static int kCmdCmdSendMessage = 2029694212;
+        static int kRpcRpcSendMessage = 231270254;
+        static PCDialog()
+        {
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCDialog), kCmdCmdSendMessage, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdSendMessage));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCDialog), kRpcRpcSendMessage, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcSendMessage));
+            NetworkCRC.RegisterBehaviour("PCDialog", 0);
         }
     }
 }

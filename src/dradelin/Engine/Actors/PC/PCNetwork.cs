@@ -339,13 +339,13 @@ namespace dradelin.Engine.Actors.PC
             // Only hits on the floor layer send a ping; a miss sends nothing.
             if (Physics.Raycast(ray, out hit, Mathf.Infinity, 1 << Singleton<Layers>.instance.floor))
             {
-                CmdShoutCommPos((int)comType, hit.point.x, hit.point.y, hit.point.z);
+                CallCmdShoutCommPos((int)comType, hit.point.x, hit.point.y, hit.point.z);
             }
         }
 
         public void SpawnComMessage(NetComm.ENetCommType comType, Vector3 pos)
         {
-            CmdShoutCommPos((int)comType, pos.x, pos.y, pos.z);
+            CallCmdShoutCommPos((int)comType, pos.x, pos.y, pos.z);
         }
         #endregion
         #region InteractionMessages
@@ -355,13 +355,13 @@ namespace dradelin.Engine.Actors.PC
         public void InteractionMessage(int id)
         {
             // The role is sent from the client because the server relays it as is to every client.
-            CmdInteractionMessage(id, pcController.actions.role == NetPlayer.PCRole.Stealth);
+            CallCmdInteractionMessage(id, pcController.actions.role == NetPlayer.PCRole.Stealth);
         }
 
         [Command]
         public void CmdInteractionMessage(int id, bool isStealth)
         {
-            RpcInteractionMessage(id, isStealth);
+            CallRpcInteractionMessage(id, isStealth);
         }
 
         [ClientRpc]
@@ -372,5 +372,109 @@ namespace dradelin.Engine.Actors.PC
 
         #endregion
 
+
+        protected static void InvokeCmdCmdShoutCommPos(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdShoutCommPos called on client.");
+                return;
+            }
+            ((PCNetwork)obj).CmdShoutCommPos((int)reader.ReadPackedUInt32(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
+        }
+
+        public void CallCmdShoutCommPos(int commId, float x, float y, float z)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdShoutCommPos called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdShoutCommPos(commId, x, y, z);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdShoutCommPos);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)commId);
+            networkWriter.Write(x);
+            networkWriter.Write(y);
+            networkWriter.Write(z);
+            SendCommandInternal(networkWriter, 0, "CmdShoutCommPos");
+        }
+
+        protected static void InvokeCmdCmdInteractionMessage(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdInteractionMessage called on client.");
+                return;
+            }
+            ((PCNetwork)obj).CmdInteractionMessage((int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        }
+
+        public void CallCmdInteractionMessage(int id, bool isStealth)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdInteractionMessage called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdInteractionMessage(id, isStealth);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdInteractionMessage);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)id);
+            networkWriter.Write(isStealth);
+            SendCommandInternal(networkWriter, 0, "CmdInteractionMessage");
+        }
+
+        protected static void InvokeRpcRpcInteractionMessage(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcInteractionMessage called on server.");
+                return;
+            }
+            ((PCNetwork)obj).RpcInteractionMessage((int)reader.ReadPackedUInt32(), reader.ReadBoolean());
+        }
+
+        public void CallRpcInteractionMessage(int id, bool isStealth)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcInteractionMessage called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcInteractionMessage);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)id);
+            networkWriter.Write(isStealth);
+            SendRPCInternal(networkWriter, 0, "RpcInteractionMessage");
+        }
+
+        static int kCmdCmdShoutCommPos = 1410196266;
+        static int kCmdCmdInteractionMessage = -1534183440;
+        static int kRpcRpcInteractionMessage = -1285074362;
+        static PCNetwork()
+        {
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCNetwork), kCmdCmdShoutCommPos, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdShoutCommPos));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCNetwork), kCmdCmdInteractionMessage, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdInteractionMessage));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCNetwork), kRpcRpcInteractionMessage, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcInteractionMessage));
+            NetworkCRC.RegisterBehaviour("PCNetwork", 0);
+        }
     }
 }

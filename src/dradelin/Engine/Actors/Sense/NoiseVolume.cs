@@ -226,13 +226,13 @@ public class NoiseVolume : dradelin.Engine.Networking.NetBehaviour, IPCImprint {
 			netId = tr.GetComponent<NetworkIdentity>().netId;
 
 		if(isClient)
-			CmdSpawnNoiseVolume(netId, mSize);
+			CallCmdSpawnNoiseVolume(netId, mSize);
 	}
 
 
 	[Command]
 	private void CmdSpawnNoiseVolume(NetworkInstanceId netId, Vector3 mSize) {
-		RpcSpawnNoiseVolume(netId, mSize);
+		CallRpcSpawnNoiseVolume(netId, mSize);
 	}
 
 	[ClientRpc]
@@ -278,5 +278,73 @@ public class NoiseVolume : dradelin.Engine.Networking.NetBehaviour, IPCImprint {
 	Transform	IPCImprint.transform	{ get { return base.transform; } }
 	GameObject	IPCImprint.gameObject	{ get { return base.gameObject; } }
 #endregion
+
+	protected static void InvokeCmdCmdSpawnNoiseVolume(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkServer.active)
+		{
+			Debug.LogError("Command CmdSpawnNoiseVolume called on client.");
+			return;
+		}
+		((NoiseVolume)obj).CmdSpawnNoiseVolume(reader.ReadNetworkId(), reader.ReadVector3());
+	}
+
+	public void CallCmdSpawnNoiseVolume(NetworkInstanceId netId, Vector3 mSize)
+	{
+		if (!NetworkClient.active)
+		{
+			Debug.LogError("Command function CmdSpawnNoiseVolume called on server.");
+			return;
+		}
+		if (isServer)
+		{
+			CmdSpawnNoiseVolume(netId, mSize);
+			return;
+		}
+		NetworkWriter networkWriter = new NetworkWriter();
+		networkWriter.Write((short)0);
+		networkWriter.Write((short)MsgType.Command);
+		networkWriter.WritePackedUInt32((uint)kCmdCmdSpawnNoiseVolume);
+		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		networkWriter.Write(netId);
+		networkWriter.Write(mSize);
+		SendCommandInternal(networkWriter, 0, "CmdSpawnNoiseVolume");
+	}
+
+	protected static void InvokeRpcRpcSpawnNoiseVolume(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkClient.active)
+		{
+			Debug.LogError("RPC RpcSpawnNoiseVolume called on server.");
+			return;
+		}
+		((NoiseVolume)obj).RpcSpawnNoiseVolume(reader.ReadNetworkId(), reader.ReadVector3());
+	}
+
+	public void CallRpcSpawnNoiseVolume(NetworkInstanceId netId, Vector3 mSize)
+	{
+		if (!NetworkServer.active)
+		{
+			Debug.LogError("RPC Function RpcSpawnNoiseVolume called on client.");
+			return;
+		}
+		NetworkWriter networkWriter = new NetworkWriter();
+		networkWriter.Write((short)0);
+		networkWriter.Write((short)MsgType.Rpc);
+		networkWriter.WritePackedUInt32((uint)kRpcRpcSpawnNoiseVolume);
+		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		networkWriter.Write(netId);
+		networkWriter.Write(mSize);
+		SendRPCInternal(networkWriter, 0, "RpcSpawnNoiseVolume");
+	}
+
+	static int kCmdCmdSpawnNoiseVolume = 1765594221;
+	static int kRpcRpcSpawnNoiseVolume = 1394904131;
+	static NoiseVolume()
+	{
+		NetworkBehaviour.RegisterCommandDelegate(typeof(NoiseVolume), kCmdCmdSpawnNoiseVolume, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdSpawnNoiseVolume));
+		NetworkBehaviour.RegisterRpcDelegate(typeof(NoiseVolume), kRpcRpcSpawnNoiseVolume, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcSpawnNoiseVolume));
+		NetworkCRC.RegisterBehaviour("NoiseVolume", 0);
+	}
 }
 }

@@ -159,15 +159,53 @@ public class NoiseVolumePool : dradelin.Engine.Networking.NetBehaviour {
 		// Spawns only while the free list is empty, so a repeated game start does not add another
 		// pool.
 		if(isServer && freeVolumes.Count != poolSize && freeVolumes.Count == 0)
-			CmdSpawnNoiseVolumes(false);
+			CallCmdSpawnNoiseVolumes(false);
 	}
 
 	public override void OnStartLocalPlayer() {
 		base.OnStartLocalPlayer();
 
 		if(isLocalPlayer && hasAuthority)
-			CmdSpawnNoiseVolumes(true);
+			CallCmdSpawnNoiseVolumes(true);
 	}
 #endregion
+
+	protected static void InvokeCmdCmdSpawnNoiseVolumes(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkServer.active)
+		{
+			Debug.LogError("Command CmdSpawnNoiseVolumes called on client.");
+			return;
+		}
+		((NoiseVolumePool)obj).CmdSpawnNoiseVolumes(reader.ReadBoolean());
+	}
+
+	public void CallCmdSpawnNoiseVolumes(bool withClientAuthority)
+	{
+		if (!NetworkClient.active)
+		{
+			Debug.LogError("Command function CmdSpawnNoiseVolumes called on server.");
+			return;
+		}
+		if (isServer)
+		{
+			CmdSpawnNoiseVolumes(withClientAuthority);
+			return;
+		}
+		NetworkWriter networkWriter = new NetworkWriter();
+		networkWriter.Write((short)0);
+		networkWriter.Write((short)MsgType.Command);
+		networkWriter.WritePackedUInt32((uint)kCmdCmdSpawnNoiseVolumes);
+		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		networkWriter.Write(withClientAuthority);
+		SendCommandInternal(networkWriter, 0, "CmdSpawnNoiseVolumes");
+	}
+
+	static int kCmdCmdSpawnNoiseVolumes = 1202316010;
+	static NoiseVolumePool()
+	{
+		NetworkBehaviour.RegisterCommandDelegate(typeof(NoiseVolumePool), kCmdCmdSpawnNoiseVolumes, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdSpawnNoiseVolumes));
+		NetworkCRC.RegisterBehaviour("NoiseVolumePool", 0);
+	}
 }
 }

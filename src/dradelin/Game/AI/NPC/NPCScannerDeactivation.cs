@@ -110,7 +110,7 @@ namespace dradelin.Game.AI.NPC
 		{
 			// The command runs on the server and relays through the RPC, so every client, host
 			// included, applies the deactivation.
-			RpcDeactivateTemporarily ();
+			CallRpcDeactivateTemporarily ();
 		}
 
 		[ClientRpc]
@@ -126,7 +126,7 @@ namespace dradelin.Game.AI.NPC
 			if (m_npcController == null || disabledCoroutine != null)
 				return;
 
-			CmdDeactivateTemporarily ();
+			CallCmdDeactivateTemporarily ();
 		}
 
 		/// <summary>
@@ -261,6 +261,70 @@ namespace dradelin.Game.AI.NPC
 				if ( rend == null) return;
 				rend.enabled = active;
 			}
+		}
+
+		protected static void InvokeCmdCmdDeactivateTemporarily(NetworkBehaviour obj, NetworkReader reader)
+		{
+			if (!NetworkServer.active)
+			{
+				Debug.LogError("Command CmdDeactivateTemporarily called on client.");
+				return;
+			}
+			((NPCScannerDeactivation)obj).CmdDeactivateTemporarily();
+		}
+
+		public void CallCmdDeactivateTemporarily()
+		{
+			if (!NetworkClient.active)
+			{
+				Debug.LogError("Command function CmdDeactivateTemporarily called on server.");
+				return;
+			}
+			if (isServer)
+			{
+				CmdDeactivateTemporarily();
+				return;
+			}
+			NetworkWriter networkWriter = new NetworkWriter();
+			networkWriter.Write((short)0);
+			networkWriter.Write((short)MsgType.Command);
+			networkWriter.WritePackedUInt32((uint)kCmdCmdDeactivateTemporarily);
+			networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+			SendCommandInternal(networkWriter, 0, "CmdDeactivateTemporarily");
+		}
+
+		protected static void InvokeRpcRpcDeactivateTemporarily(NetworkBehaviour obj, NetworkReader reader)
+		{
+			if (!NetworkClient.active)
+			{
+				Debug.LogError("RPC RpcDeactivateTemporarily called on server.");
+				return;
+			}
+			((NPCScannerDeactivation)obj).RpcDeactivateTemporarily();
+		}
+
+		public void CallRpcDeactivateTemporarily()
+		{
+			if (!NetworkServer.active)
+			{
+				Debug.LogError("RPC Function RpcDeactivateTemporarily called on client.");
+				return;
+			}
+			NetworkWriter networkWriter = new NetworkWriter();
+			networkWriter.Write((short)0);
+			networkWriter.Write((short)MsgType.Rpc);
+			networkWriter.WritePackedUInt32((uint)kRpcRpcDeactivateTemporarily);
+			networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+			SendRPCInternal(networkWriter, 0, "RpcDeactivateTemporarily");
+		}
+
+		static int kCmdCmdDeactivateTemporarily = 920068262;
+		static int kRpcRpcDeactivateTemporarily = 425123472;
+		static NPCScannerDeactivation()
+		{
+			NetworkBehaviour.RegisterCommandDelegate(typeof(NPCScannerDeactivation), kCmdCmdDeactivateTemporarily, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdDeactivateTemporarily));
+			NetworkBehaviour.RegisterRpcDelegate(typeof(NPCScannerDeactivation), kRpcRpcDeactivateTemporarily, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcDeactivateTemporarily));
+			NetworkCRC.RegisterBehaviour("NPCScannerDeactivation", 0);
 		}
 	}
 }

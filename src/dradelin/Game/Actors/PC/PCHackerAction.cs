@@ -1168,8 +1168,8 @@ namespace dradelin.Game.Actors.PC
             base.OnStartLocalPlayer();
             if (isLocalPlayer && hasAuthority)
             {
-                CmdSpawnNodeSelector();
-                CmdSpawnNodeHolders();
+                CallCmdSpawnNodeSelector();
+                CallCmdSpawnNodeHolders();
             }
         }
         #endregion
@@ -1762,7 +1762,7 @@ namespace dradelin.Game.Actors.PC
             if (selectNode == null || hackerController == null)
                 return;
 
-            hackerController.RpcSelectNetNode(selectNode.netId);
+            hackerController.CallRpcSelectNetNode(selectNode.netId);
             // A server that is not also a client never runs the ClientRpc, so the selection is
             // applied directly there.
             if (!hackerController.isClient)
@@ -1781,7 +1781,7 @@ namespace dradelin.Game.Actors.PC
             if (hackerController == null)
                 return;
 
-            hackerController.RpcUnselectNetNode();
+            hackerController.CallRpcUnselectNetNode();
             if (!hackerController.isClient)
                 hackerController.SelectedNode = null;
         }
@@ -1793,7 +1793,7 @@ namespace dradelin.Game.Actors.PC
         protected void CmdUnselectNetNode()
         {
             SelectedNode = null;
-            RpcUnselectNetNode();
+            CallRpcUnselectNetNode();
         }
 
         /// <summary>
@@ -1833,7 +1833,7 @@ namespace dradelin.Game.Actors.PC
             SelectedNode = nodeGo.GetComponent<NetNode>();
             // The server sets its own selection and then propagates it. On a host the setter
             // therefore runs twice.
-            RpcSelectNetNode(netId);
+            CallRpcSelectNetNode(netId);
         }
 
         /// <summary>
@@ -1865,11 +1865,11 @@ namespace dradelin.Game.Actors.PC
                 // static handlers above.
                 if (isLocalPlayer && hasAuthority)
                 {
-                    CmdUnselectNetNode();
+                    CallCmdUnselectNetNode();
                 }
                 else if (!NetManager.instance.isNetworkActive || isDebug)
                 {
-                    RpcUnselectNetNode();
+                    CallRpcUnselectNetNode();
                 }
                 else if (isClient)
                 {
@@ -1880,11 +1880,11 @@ namespace dradelin.Game.Actors.PC
             {
                 if (isLocalPlayer && hasAuthority)
                 {
-                    CmdSelectNetNode(node.netId);
+                    CallCmdSelectNetNode(node.netId);
                 }
                 else if (!NetManager.instance.isNetworkActive || isDebug)
                 {
-                    RpcSelectNetNode(node.netId);
+                    CallRpcSelectNetNode(node.netId);
                 }
                 else if (isClient)
                 {
@@ -1927,7 +1927,7 @@ namespace dradelin.Game.Actors.PC
             {
                 // Online, the server relays the medal notice to all clients, and the RPC skips the
                 // instance owned by the local player. In local multiplayer it is applied directly.
-                CmdNotifyMedalAction(true, false, delay, false);
+                CallCmdNotifyMedalAction(true, false, delay, false);
             }
             else
             {
@@ -1943,7 +1943,7 @@ namespace dradelin.Game.Actors.PC
         [Command]
         private void CmdStopHackNetNode(NetworkInstanceId netId, int triggerId)
         {
-            RpcStopHackNetNode(netId, triggerId);
+            CallRpcStopHackNetNode(netId, triggerId);
         }
 
         /// <summary>
@@ -2037,7 +2037,7 @@ namespace dradelin.Game.Actors.PC
                     if (hackable.currentyTriggering && hackable.currentActor == m_pcCtrl)
                     {
                         forceOpenActionPanel = true;
-                        CmdStopHackNetNode(node.netId, hackable.triggerId);
+                        CallCmdStopHackNetNode(node.netId, hackable.triggerId);
                     }
                 }
             }
@@ -2068,7 +2068,7 @@ namespace dradelin.Game.Actors.PC
             // Stealth Medal: notify action
             if (!PlayerData.IsLocalMultiplayer())
             {
-                CmdNotifyMedalAction(true, true, delay, false);
+                CallCmdNotifyMedalAction(true, true, delay, false);
             }
             else
             {
@@ -2121,7 +2121,7 @@ namespace dradelin.Game.Actors.PC
         [Command]
         private void CmdNotifyMedalAction(bool doEnable, bool progressNeeded, float delay, bool isStealth)
         {
-            RpcNotifyMedalAction(doEnable, progressNeeded, delay, isStealth);
+            CallRpcNotifyMedalAction(doEnable, progressNeeded, delay, isStealth);
         }
 
         /// <summary>
@@ -2201,7 +2201,7 @@ namespace dradelin.Game.Actors.PC
             // Stealth Medal: notify action stopped
             if (!PlayerData.IsLocalMultiplayer())
             {
-                CmdNotifyMedalAction(false, false, 0, false);
+                CallCmdNotifyMedalAction(false, false, 0, false);
             }
             else
             {
@@ -2238,7 +2238,7 @@ namespace dradelin.Game.Actors.PC
                 // Stealth Medal: notify action stopped
                 if (!PlayerData.IsLocalMultiplayer())
                 {
-                    CmdNotifyMedalAction(false, false, 0, false);
+                    CallCmdNotifyMedalAction(false, false, 0, false);
                 }
                 else
                 {
@@ -2341,7 +2341,7 @@ namespace dradelin.Game.Actors.PC
         {
 			if(!isLocalPlayer)
 				return;
-            CmdNotifyHackerFree();
+            CallCmdNotifyHackerFree();
         }
 		/// <summary>
 		/// Called when the hacker is free
@@ -2349,7 +2349,7 @@ namespace dradelin.Game.Actors.PC
 		[Command]
         private void CmdNotifyHackerFree()
         {
-            RpcNotifyHackerFree();
+            CallRpcNotifyHackerFree();
         }
 		/// <summary>
 		/// Called when the hacker is free
@@ -2479,5 +2479,383 @@ namespace dradelin.Game.Actors.PC
         }
         #endregion
 
+
+        protected static void InvokeCmdCmdUnselectNetNode(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdUnselectNetNode called on client.");
+                return;
+            }
+            ((PCHackerAction)obj).CmdUnselectNetNode();
+        }
+
+        public void CallCmdUnselectNetNode()
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdUnselectNetNode called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdUnselectNetNode();
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdUnselectNetNode);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendCommandInternal(networkWriter, 0, "CmdUnselectNetNode");
+        }
+
+        protected static void InvokeRpcRpcUnselectNetNode(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcUnselectNetNode called on server.");
+                return;
+            }
+            ((PCHackerAction)obj).RpcUnselectNetNode();
+        }
+
+        public void CallRpcUnselectNetNode()
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcUnselectNetNode called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcUnselectNetNode);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendRPCInternal(networkWriter, 0, "RpcUnselectNetNode");
+        }
+
+        protected static void InvokeCmdCmdSelectNetNode(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdSelectNetNode called on client.");
+                return;
+            }
+            ((PCHackerAction)obj).CmdSelectNetNode(reader.ReadNetworkId());
+        }
+
+        public void CallCmdSelectNetNode(NetworkInstanceId netId)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdSelectNetNode called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdSelectNetNode(netId);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdSelectNetNode);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(netId);
+            SendCommandInternal(networkWriter, 0, "CmdSelectNetNode");
+        }
+
+        protected static void InvokeRpcRpcSelectNetNode(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcSelectNetNode called on server.");
+                return;
+            }
+            ((PCHackerAction)obj).RpcSelectNetNode(reader.ReadNetworkId());
+        }
+
+        public void CallRpcSelectNetNode(NetworkInstanceId netId)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcSelectNetNode called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcSelectNetNode);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(netId);
+            SendRPCInternal(networkWriter, 0, "RpcSelectNetNode");
+        }
+
+        protected static void InvokeCmdCmdStopHackNetNode(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdStopHackNetNode called on client.");
+                return;
+            }
+            ((PCHackerAction)obj).CmdStopHackNetNode(reader.ReadNetworkId(), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallCmdStopHackNetNode(NetworkInstanceId netId, int triggerId)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdStopHackNetNode called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdStopHackNetNode(netId, triggerId);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdStopHackNetNode);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(netId);
+            networkWriter.WritePackedUInt32((uint)triggerId);
+            SendCommandInternal(networkWriter, 0, "CmdStopHackNetNode");
+        }
+
+        protected static void InvokeRpcRpcStopHackNetNode(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcStopHackNetNode called on server.");
+                return;
+            }
+            ((PCHackerAction)obj).RpcStopHackNetNode(reader.ReadNetworkId(), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallRpcStopHackNetNode(NetworkInstanceId netId, int triggerId)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcStopHackNetNode called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcStopHackNetNode);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(netId);
+            networkWriter.WritePackedUInt32((uint)triggerId);
+            SendRPCInternal(networkWriter, 0, "RpcStopHackNetNode");
+        }
+
+        protected static void InvokeCmdCmdNotifyMedalAction(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdNotifyMedalAction called on client.");
+                return;
+            }
+            ((PCHackerAction)obj).CmdNotifyMedalAction(reader.ReadBoolean(), reader.ReadBoolean(), reader.ReadSingle(), reader.ReadBoolean());
+        }
+
+        public void CallCmdNotifyMedalAction(bool doEnable, bool progressNeeded, float delay, bool isStealth)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdNotifyMedalAction called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdNotifyMedalAction(doEnable, progressNeeded, delay, isStealth);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdNotifyMedalAction);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(doEnable);
+            networkWriter.Write(progressNeeded);
+            networkWriter.Write(delay);
+            networkWriter.Write(isStealth);
+            SendCommandInternal(networkWriter, 0, "CmdNotifyMedalAction");
+        }
+
+        protected static void InvokeRpcRpcNotifyMedalAction(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcNotifyMedalAction called on server.");
+                return;
+            }
+            ((PCHackerAction)obj).RpcNotifyMedalAction(reader.ReadBoolean(), reader.ReadBoolean(), reader.ReadSingle(), reader.ReadBoolean());
+        }
+
+        public void CallRpcNotifyMedalAction(bool doEnable, bool progressNeeded, float delay, bool isStealth)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcNotifyMedalAction called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcNotifyMedalAction);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(doEnable);
+            networkWriter.Write(progressNeeded);
+            networkWriter.Write(delay);
+            networkWriter.Write(isStealth);
+            SendRPCInternal(networkWriter, 0, "RpcNotifyMedalAction");
+        }
+
+        protected static void InvokeCmdCmdSpawnNodeSelector(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdSpawnNodeSelector called on client.");
+                return;
+            }
+            ((PCHackerAction)obj).CmdSpawnNodeSelector();
+        }
+
+        public void CallCmdSpawnNodeSelector()
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdSpawnNodeSelector called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdSpawnNodeSelector();
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdSpawnNodeSelector);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendCommandInternal(networkWriter, 0, "CmdSpawnNodeSelector");
+        }
+
+        protected static void InvokeCmdCmdSpawnNodeHolders(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdSpawnNodeHolders called on client.");
+                return;
+            }
+            ((PCHackerAction)obj).CmdSpawnNodeHolders();
+        }
+
+        public void CallCmdSpawnNodeHolders()
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdSpawnNodeHolders called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdSpawnNodeHolders();
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdSpawnNodeHolders);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendCommandInternal(networkWriter, 0, "CmdSpawnNodeHolders");
+        }
+
+        protected static void InvokeCmdCmdNotifyHackerFree(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdNotifyHackerFree called on client.");
+                return;
+            }
+            ((PCHackerAction)obj).CmdNotifyHackerFree();
+        }
+
+        public void CallCmdNotifyHackerFree()
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdNotifyHackerFree called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdNotifyHackerFree();
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdNotifyHackerFree);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendCommandInternal(networkWriter, 0, "CmdNotifyHackerFree");
+        }
+
+        protected static void InvokeRpcRpcNotifyHackerFree(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcNotifyHackerFree called on server.");
+                return;
+            }
+            ((PCHackerAction)obj).RpcNotifyHackerFree();
+        }
+
+        public void CallRpcNotifyHackerFree()
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcNotifyHackerFree called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Rpc);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcNotifyHackerFree);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendRPCInternal(networkWriter, 0, "RpcNotifyHackerFree");
+        }
+
+        static int kCmdCmdUnselectNetNode = -1783936397;
+        static int kRpcRpcUnselectNetNode = 1252147165;
+        static int kCmdCmdSelectNetNode = -205818196;
+        static int kRpcRpcSelectNetNode = -1914388842;
+        static int kCmdCmdStopHackNetNode = 1602467141;
+        static int kRpcRpcStopHackNetNode = 343583407;
+        static int kCmdCmdNotifyMedalAction = -1384783219;
+        static int kRpcRpcNotifyMedalAction = 8725879;
+        static int kCmdCmdSpawnNodeSelector = -1985589083;
+        static int kCmdCmdSpawnNodeHolders = 573627073;
+        static int kCmdCmdNotifyHackerFree = 1150643354;
+        static int kRpcRpcNotifyHackerFree = 779953264;
+        static PCHackerAction()
+        {
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCHackerAction), kCmdCmdUnselectNetNode, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdUnselectNetNode));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCHackerAction), kRpcRpcUnselectNetNode, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcUnselectNetNode));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCHackerAction), kCmdCmdSelectNetNode, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdSelectNetNode));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCHackerAction), kRpcRpcSelectNetNode, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcSelectNetNode));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCHackerAction), kCmdCmdStopHackNetNode, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdStopHackNetNode));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCHackerAction), kRpcRpcStopHackNetNode, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcStopHackNetNode));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCHackerAction), kCmdCmdNotifyMedalAction, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdNotifyMedalAction));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCHackerAction), kRpcRpcNotifyMedalAction, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcNotifyMedalAction));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCHackerAction), kCmdCmdSpawnNodeSelector, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdSpawnNodeSelector));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCHackerAction), kCmdCmdSpawnNodeHolders, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdSpawnNodeHolders));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(PCHackerAction), kCmdCmdNotifyHackerFree, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdNotifyHackerFree));
+            NetworkBehaviour.RegisterRpcDelegate(typeof(PCHackerAction), kRpcRpcNotifyHackerFree, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcNotifyHackerFree));
+            NetworkCRC.RegisterBehaviour("PCHackerAction", 0);
+        }
     }
 }
