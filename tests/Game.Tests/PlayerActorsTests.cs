@@ -457,9 +457,9 @@ namespace Game.Tests
             }
 
             Assert.False(room.zone.jail.bounds.Contains(agent.transform.position));
-            // one trigger each (on a host, its command and its RPC both raise the event, in the same frame)
-            Assert.Single(escaped.Distinct());
-            Assert.Single(jailed.Select(j => j.frame).Distinct());
+            // one trigger each (on a host, its command raises the event at once and its RPC on the next frame)
+            Assert.Equal(new[] { escaped[0], escaped[0] + 1 }, escaped);
+            Assert.Equal(new[] { jailed[0].frame, jailed[0].frame + 1 }, jailed.Select(j => j.frame));
             Assert.False(agent.actions.caught);
             Assert.Equal(GameStateManager.EGameState.eGameStart, GameStateManager.instance.state);
         }
