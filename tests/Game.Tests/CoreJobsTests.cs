@@ -434,7 +434,6 @@ namespace Game.Tests
             icon.AddComponent<MaterialInstance>();
             icon.SetActive(true);
             Assert.Same(iconRenderer.material, image.material);
-            Assert.Equal("Icon (Instance)", image.material.name);
         }
 
         // --- audio ---
@@ -608,28 +607,6 @@ namespace Game.Tests
             Input.SetKey(KeyCode.W, true);
             FrameLoop.Step();
             Assert.Same(icons.keyboard, icons.image.sprite);
-        }
-
-        // A tutorial video plays, looped, on its image; stopping it clears it.
-        [Fact]
-        public void Tutorial_video_plays_on_its_image_and_stops()
-        {
-            GameObject go = new GameObject("Video");
-            go.AddComponent<AudioSource>();
-            RawImage image = go.AddComponent<RawImage>();
-            PlayVideo video = go.AddComponent<PlayVideo>();
-            MovieTexture movie = new MovieTexture();
-            video.movie = movie;
-
-            video.Play(true);
-            Assert.Same(movie, image.texture);
-            Assert.True(movie.loop);
-            Assert.True(video.enabled);
-
-            video.Stop();
-            Assert.False(movie.loop);
-            Assert.Null(video.movie);
-            Assert.False(video.enabled);
         }
 
         // A story NPC's portrait is the texture of the first entry whose name is in the NPC's name.

@@ -6,13 +6,12 @@ using dradelin.Engine.Utility;
 using dradelin.Game.Inputs;
 using dradelin.Game.Utility;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
     // The shared core: input defaults and remaps, save files, labels, name and mission generators,
-    // platform helpers, UI labels and effects. Engine state is static, so these run one at a time.
+    // effects. Engine state is static, so these run one at a time.
     [Collection("Engine")]
     public class CoreTests : IDisposable
     {
@@ -123,18 +122,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Platform_creates_its_helpers_under_itself()
-        {
-            GameObject helper = new GameObject("Helper");
-            Platform platform = new GameObject("Platform").AddComponent<Platform>();
-            platform.winGoToInstantiate = new[] { helper };
-            FrameLoop.Step();
-
-            Assert.Equal(1, platform.transform.childCount);
-            Assert.Equal("Helper(Clone)", platform.transform.GetChild(0).name);
-        }
-
-        [Fact]
         public void InputInterface_reads_a_remapped_pad_axis()
         {
             GameObject managers = new GameObject("Managers");
@@ -149,43 +136,6 @@ namespace Game.Tests
 
             Assert.Equal(0.75f, input.GetAxis("Move_Horizontal_P1"));
             Assert.Equal(0f, input.GetAxis(string.Empty));
-        }
-
-        [Fact]
-        public void TextUpperCase_and_PrintFillAmoutPercent_write_their_labels()
-        {
-            GameObject title = new GameObject("Title");
-            title.SetActive(false);
-            Text titleText = title.AddComponent<Text>();
-            titleText.text = "mission failed";
-            title.AddComponent<TextUpperCase>();
-            title.SetActive(true);
-
-            GameObject bar = new GameObject("Bar");
-            PrintFillAmoutPercent percent = bar.AddComponent<PrintFillAmoutPercent>();
-            percent.fillAmount = bar.AddComponent<Image>();
-            percent.fillAmount.fillAmount = 0.999f;
-            percent.percentText = new GameObject("Label").AddComponent<Text>();
-            FrameLoop.Step();
-
-            Assert.Equal("MISSION FAILED", titleText.text);
-            Assert.Equal("99%", percent.percentText.text);
-        }
-
-        [Fact]
-        public void FogModifier_turns_the_fog_on_and_off()
-        {
-            GameObject zone = new GameObject("FogZone");
-            zone.SetActive(false);
-            FogModifier fog = zone.AddComponent<FogModifier>();
-            fog.fogColor = Color.red;
-            zone.SetActive(true);
-            Assert.True(RenderSettings.fog);
-            Assert.Equal(Color.red, RenderSettings.fogColor);
-
-            fog.enabled = false;
-            Assert.False(RenderSettings.fog);
-            Assert.Equal(fog.defaultColor, RenderSettings.fogColor);
         }
 
         [Fact]

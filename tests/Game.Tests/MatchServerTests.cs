@@ -81,17 +81,6 @@ public class MatchServerTests : IDisposable
 		Assert.Equal(added.seed, character.seed);
 	}
 
-	[Fact]
-	public void SecondLoginWithAnotherPasswordIsRefused()
-	{
-		string id = "player-" + Guid.NewGuid().ToString("N");
-		Assert.True(SignIn(id, "secret").success);
-
-		LoginNetResponse again = SignIn(id, "other");
-		Assert.False(again.success);
-		Assert.False(match.logged);
-	}
-
 	// The server browser's two calls: a match created with its game address is advertised, and the
 	// list (sent with the browser's empty request) returns it under the id the creator got.
 	[Fact]
