@@ -23,11 +23,6 @@ public abstract class AIBase : MonoBehaviour
 	bool startHasRun;
 	Coroutine repeatSearch;
 
-	public bool TargetReached
-	{
-		get { return targetReached; }
-	}
-
 	protected virtual void Awake()
 	{
 		tr = transform;

@@ -7,7 +7,6 @@ namespace Pathfinding
 {
 	public struct Int3
 	{
-		public int x, y, z;
 	}
 
 	public abstract class GraphNode
@@ -33,8 +32,6 @@ namespace Pathfinding
 	public abstract class Path
 	{
 		public List<Vector3> vectorPath = new List<Vector3>();
-		// The graph nodes the path runs through; with no graphs there are none.
-		public List<GraphNode> path = new List<GraphNode>();
 		public PathCompleteState CompleteState { get; protected set; }
 		PathState state;
 

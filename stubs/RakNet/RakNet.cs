@@ -117,26 +117,15 @@ namespace RakNet
 	public class AddressOrGUID
 	{
 		public SystemAddress systemAddress;
-		public RakNetGUID rakNetGuid;
 
 		public AddressOrGUID(SystemAddress input)
 		{
 			systemAddress = input;
 		}
 
-		public AddressOrGUID(RakNetGUID input)
-		{
-			rakNetGuid = input;
-		}
-
 		public static implicit operator AddressOrGUID(SystemAddress systemAddress)
 		{
 			return new AddressOrGUID(systemAddress);
-		}
-
-		public static implicit operator AddressOrGUID(RakNetGUID guid)
-		{
-			return new AddressOrGUID(guid);
 		}
 	}
 
@@ -204,7 +193,6 @@ namespace RakNet
 		readonly List<PluginInterface2> plugins = new List<PluginInterface2>();
 		readonly Stopwatch clock = Stopwatch.StartNew();
 		bool started;
-		ushort maximumIncomingConnections;	// nobody can reach the stand-in, so no incoming connection ever counts against it
 
 		RakPeerInterface()
 		{
@@ -226,9 +214,9 @@ namespace RakNet
 			return StartupResult.RAKNET_STARTED;
 		}
 
+		// nobody can reach the stand-in, so no incoming connection ever counts against it
 		public void SetMaximumIncomingConnections(ushort numberAllowed)
 		{
-			maximumIncomingConnections = numberAllowed;
 		}
 
 		public RakNetGUID GetMyGUID()

@@ -27,13 +27,6 @@ namespace UIEventDelegate
 				this.value = value;
 			}
 
-			public Parameter(UnityEngine.Object obj, string field)
-			{
-				paramRefType = ParameterType.Reference;
-				this.obj = obj;
-				this.field = field;
-			}
-
 			public object GetValue()
 			{
 				if (paramRefType == ParameterType.Value)

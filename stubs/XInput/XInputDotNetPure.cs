@@ -100,12 +100,6 @@ namespace XInputDotNetPure
 	{
 		float left, right;
 
-		public GamePadTriggers(float left, float right)
-		{
-			this.left = left;
-			this.right = right;
-		}
-
 		public float Left { get { return left; } }
 		public float Right { get { return right; } }
 	}

@@ -60,9 +60,7 @@ namespace dradelin.Core
 
 		public static Vector2XZ operator +(Vector2XZ a, Vector2XZ b) { return new Vector2XZ(a.x + b.x, a.z + b.z); }
 		public static Vector2XZ operator -(Vector2XZ a, Vector2XZ b) { return new Vector2XZ(a.x - b.x, a.z - b.z); }
-		public static Vector2XZ operator -(Vector2XZ a) { return new Vector2XZ(-a.x, -a.z); }
 		public static Vector2XZ operator *(Vector2XZ a, float d) { return new Vector2XZ(a.x * d, a.z * d); }
-		public static Vector2XZ operator *(float d, Vector2XZ a) { return new Vector2XZ(a.x * d, a.z * d); }
 		/// <summary>Adding a Vector3 gives a Vector3 (y is kept from the Vector3).</summary>
 		public static Vector3 operator +(Vector2XZ a, Vector3 b) { return a.xyz + b; }
 

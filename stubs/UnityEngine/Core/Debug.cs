@@ -24,9 +24,7 @@ namespace UnityEngine
 		static string Str(object message) { return message == null ? "Null" : message.ToString(); }
 
 		public static void Log(object message) { Write(LogType.Log, Str(message), null); }
-		public static void Log(object message, Object context) { Write(LogType.Log, Str(message), null); }
 		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
-		public static void LogFormat(Object context, string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
 		public static void LogWarning(object message) { Write(LogType.Warning, Str(message), null); }
 		public static void LogWarning(object message, Object context) { Write(LogType.Warning, Str(message), null); }
 		public static void LogError(object message) { Write(LogType.Error, Str(message), null); }

@@ -379,14 +379,6 @@ namespace UnityEngine.StandIn
 			return true;
 		}
 
-		internal static MethodInfo Find(Type type, string name)
-		{
-			MethodInfo[] all = FindAll(type, name);
-			return all.Length > 0 ? all[0] : null;
-		}
-
-		internal static bool Has(Type type, string name) { return FindAll(type, name).Length > 0; }
-
 		static MethodInfo Pick(MethodInfo[] all, object arg, bool hasArg)
 		{
 			MethodInfo best = null;
@@ -459,6 +451,5 @@ namespace UnityEngine
 	{
 		public MissingReferenceException() { }
 		public MissingReferenceException(string message) : base(message) { }
-		public MissingReferenceException(string message, Exception innerException) : base(message, innerException) { }
 	}
 }

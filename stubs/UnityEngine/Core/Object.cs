@@ -13,7 +13,6 @@ namespace UnityEngine
 		internal int m_instanceId;
 		internal bool m_destroyed;
 		internal bool m_destroyPending;
-		internal bool m_dontDestroyOnLoad;
 		string m_name;
 
 		public Object()
@@ -53,8 +52,6 @@ namespace UnityEngine
 
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
-		internal bool IsAlive { get { return !m_destroyed; } }
-
 		static bool CompareBaseObjects(Object a, Object b)
 		{
 			bool aNull = (object)a == null || a.m_destroyed;
@@ -69,31 +66,6 @@ namespace UnityEngine
 		public static bool operator !=(Object x, Object y) { return !CompareBaseObjects(x, y); }
 
 		// --- Instantiate -------------------------------------------------------------------------------
-		public static Object Instantiate(Object original)
-		{
-			return Cloner.Clone(original, null, false, null, null);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Cloner.Clone(original, null, false, position, rotation);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Cloner.Clone(original, parent, true, position, rotation);
-		}
-
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Cloner.Clone(original, parent, false, null, null);
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Cloner.Clone(original, parent, instantiateInWorldSpace, null, null);
-		}
-
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			return (T)Cloner.Clone(original, null, false, null, null);
@@ -104,21 +76,6 @@ namespace UnityEngine
 			return (T)Cloner.Clone(original, null, false, position, rotation);
 		}
 
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Cloner.Clone(original, parent, true, position, rotation);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
-		{
-			return (T)Cloner.Clone(original, parent, false, null, null);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-		{
-			return (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
-		}
-
 		internal Object CloneLoose()
 		{
 			Object copy = (Object)MemberwiseClone();
@@ -126,7 +83,6 @@ namespace UnityEngine
 			Engine.RegisterLoose(copy);
 			copy.m_destroyed = false;
 			copy.m_destroyPending = false;
-			copy.m_dontDestroyOnLoad = false;
 			return copy;
 		}
 
@@ -147,12 +103,6 @@ namespace UnityEngine
 			Engine.DestroyNow(obj);
 		}
 
-		[Obsolete("use Object.Destroy instead.")]
-		public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
-
-		[Obsolete("use Object.Destroy instead.")]
-		public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
-
 		public static void DontDestroyOnLoad(Object target)
 		{
 			if (target == null) return;
@@ -161,11 +111,8 @@ namespace UnityEngine
 			if (go != null)
 			{
 				while (go.m_transform.m_parent != null) go = go.m_transform.m_parent.m_gameObject;
-				go.m_dontDestroyOnLoad = true;
 				SceneManagement.SceneManager.MoveToDontDestroy(go);
 			}
-			else
-				target.m_dontDestroyOnLoad = true;
 		}
 
 		// --- Find -------------------------------------------------------------------------------------
@@ -174,11 +121,6 @@ namespace UnityEngine
 			foreach (Object o in Engine.FindObjects(type))
 				return o;
 			return null;
-		}
-
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			return (T)FindObjectOfType(typeof(T));
 		}
 
 		// the array is of the asked type, so that callers may cast it to T[]

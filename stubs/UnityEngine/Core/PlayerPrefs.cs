@@ -7,11 +7,6 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-	public sealed class PlayerPrefsException : Exception
-	{
-		public PlayerPrefsException(string error) : base(error) { }
-	}
-
 	public class PlayerPrefs
 	{
 		sealed class Entry

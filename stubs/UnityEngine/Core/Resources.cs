@@ -23,8 +23,6 @@ namespace UnityEngine
 			}
 		}
 
-		public byte[] bytes { get { return m_bytes; } }
-
 		public override string ToString() { return text; }
 	}
 

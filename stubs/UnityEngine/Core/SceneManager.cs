@@ -19,13 +19,8 @@ namespace UnityEngine.SceneManagement
 
 		internal SceneManager.SceneData Data { get { return SceneManager.Get(m_Handle); } }
 
-		public int handle { get { return m_Handle; } }
-		public bool IsValid() { return Data != null; }
 		public string name { get { SceneManager.SceneData d = Data; return d != null ? d.name : null; } }
-		public int buildIndex { get { SceneManager.SceneData d = Data; return d != null ? d.buildIndex : -1; } }
 
-		public static bool operator ==(Scene lhs, Scene rhs) { return lhs.m_Handle == rhs.m_Handle; }
-		public static bool operator !=(Scene lhs, Scene rhs) { return lhs.m_Handle != rhs.m_Handle; }
 		public override int GetHashCode() { return m_Handle; }
 		public override bool Equals(object other) { return other is Scene && ((Scene)other).m_Handle == m_Handle; }
 	}
@@ -36,7 +31,6 @@ namespace UnityEngine.SceneManagement
 		{
 			public int handle;
 			public string name;
-			public int buildIndex;
 			public readonly List<GameObject> roots = new List<GameObject>();
 		}
 
@@ -60,9 +54,9 @@ namespace UnityEngine.SceneManagement
 			return s_scenes.TryGetValue(handle, out d) ? d : null;
 		}
 
-		static SceneData NewScene(string name, int buildIndex)
+		static SceneData NewScene(string name)
 		{
-			SceneData d = new SceneData { handle = s_nextHandle++, name = name, buildIndex = buildIndex };
+			SceneData d = new SceneData { handle = s_nextHandle++, name = name };
 			s_scenes[d.handle] = d;
 			return d;
 		}
@@ -71,7 +65,7 @@ namespace UnityEngine.SceneManagement
 		internal static Scene SceneForNewObjects()
 		{
 			if (s_building != null) return new Scene(s_building.handle);
-			if (s_active == null) s_active = NewScene("", -1);
+			if (s_active == null) s_active = NewScene("");
 			return new Scene(s_active.handle);
 		}
 
@@ -79,7 +73,7 @@ namespace UnityEngine.SceneManagement
 		{
 			get
 			{
-				if (s_dontDestroy == null) s_dontDestroy = NewScene("DontDestroyOnLoad", -1);
+				if (s_dontDestroy == null) s_dontDestroy = NewScene("DontDestroyOnLoad");
 				return s_dontDestroy;
 			}
 		}
@@ -108,12 +102,6 @@ namespace UnityEngine.SceneManagement
 			foreach (Transform c in t.m_children) SetScene(c, s);
 		}
 
-		internal static int RootIndex(GameObject go)
-		{
-			SceneData d = go.m_scene.Data;
-			return d != null ? d.roots.IndexOf(go) : 0;
-		}
-
 		internal static void MoveToDontDestroy(GameObject root)
 		{
 			if (root.m_scene.Data == DontDestroyScene) return;
@@ -123,8 +111,6 @@ namespace UnityEngine.SceneManagement
 		}
 
 		// --- queries -----------------------------------------------------------------------------
-		public static int sceneCountInBuildSettings { get { return s_builders.Count; } }
-
 		public static Scene GetActiveScene()
 		{
 			if (s_active == null) return SceneForNewObjects();
@@ -172,16 +158,6 @@ namespace UnityEngine.SceneManagement
 			return op;
 		}
 
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single); }
-
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-		{
-			if (sceneBuildIndex < 0 || sceneBuildIndex >= s_builders.Count) { Debug.LogError("Cannot load scene: invalid build index " + sceneBuildIndex); return null; }
-			AsyncOperation op = new AsyncOperation();
-			Queue(sceneBuildIndex, mode, op);
-			return op;
-		}
-
 		static void Queue(int index, LoadSceneMode mode, AsyncOperation op)
 		{
 			s_pending.Add(new PendingLoad { index = index, mode = mode, op = op });
@@ -210,7 +186,7 @@ namespace UnityEngine.SceneManagement
 			if (p.mode == LoadSceneMode.Single)
 				foreach (SceneData d in new List<SceneData>(s_scenes.Values))
 					if (d != s_dontDestroy) UnloadData(d);
-			SceneData scene = NewScene(b.Key, p.index);
+			SceneData scene = NewScene(b.Key);
 			if (p.mode == LoadSceneMode.Single) s_active = scene;
 			SceneData prevBuilding = s_building;
 			s_building = scene;

@@ -8,20 +8,6 @@ namespace UnityEngine
 	{
 		public ScriptableObject() { }
 
-		[Obsolete("Use EditorUtility.SetDirty instead")]
-		public void SetDirty() { }
-
-		public static ScriptableObject CreateInstance(string className)
-		{
-			foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				Type t = a.GetType(className, false);
-				if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-			}
-			Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
-			return null;
-		}
-
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract)

@@ -15,7 +15,6 @@ namespace UnityEngine
 
 		public static float time { get { return (float)(s_inFixedStep ? s_fixedTime : s_time); } }
 		public static float deltaTime { get { return s_inFixedStep ? s_fixedDeltaTime : s_deltaTime; } }
-		public static float fixedTime { get { return (float)s_fixedTime; } }
 		public static int frameCount { get { return s_frameCount; } }
 		public static float realtimeSinceStartup { get { return (float)s_clock.Elapsed.TotalSeconds; } }
 		public static float maximumDeltaTime { get; set; } = 0.3333333f;

@@ -212,12 +212,6 @@ namespace UnityEngine
 			return false;
 		}
 
-		public int GetSiblingIndex()
-		{
-			if (m_parent != null) return m_parent.m_children.IndexOf(this);
-			return SceneManagement.SceneManager.RootIndex(m_gameObject);
-		}
-
 		public IEnumerator GetEnumerator() { return new List<Transform>(m_children).GetEnumerator(); }
 	}
 }

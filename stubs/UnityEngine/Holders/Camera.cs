@@ -27,9 +27,6 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
         public bool hdr { get; set; }
 
-        internal Shader m_ReplacementShader;
-        internal string m_ReplacementTag;
-
         // The camera that renders now; nothing renders here, so none.
         public static Camera current { get { return null; } }
 
@@ -47,8 +44,6 @@ namespace UnityEngine
 
         public void SetReplacementShader(Shader shader, string replacementTag)
         {
-            m_ReplacementShader = shader;
-            m_ReplacementTag = replacementTag;
         }
 
         // The part of the screen (or of the target texture) drawn to, in pixels.

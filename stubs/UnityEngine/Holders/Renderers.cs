@@ -121,8 +121,6 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] m_Positions = new Vector3[0];
-        float m_StartWidth = 1f;
-        float m_EndWidth = 1f;
 
         public void SetVertexCount(int count) { Array.Resize(ref m_Positions, Math.Max(0, count)); }
 
@@ -138,8 +136,6 @@ namespace UnityEngine
 
         public void SetWidth(float start, float end)
         {
-            m_StartWidth = start;
-            m_EndWidth = end;
         }
     }
 

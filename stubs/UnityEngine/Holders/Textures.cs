@@ -38,16 +38,13 @@ namespace UnityEngine
         public void Release() { }
     }
 
-    // A movie clip; play state only, no frames are decoded.
+    // A movie clip; no frames are decoded.
     public sealed class MovieTexture : Texture
     {
-        bool m_Playing;
-
         public bool loop { get; set; }
 
-        public void Play() { m_Playing = true; }
-        // Stopping rewinds.
-        public void Stop() { m_Playing = false; }
+        public void Play() { }
+        public void Stop() { }
     }
 
     public sealed class Sprite : Object

@@ -21,8 +21,6 @@ namespace UnityEngine.Networking.Types
 
 		public NetworkAccessToken() { array = new byte[NETWORK_ACCESS_TOKEN_SIZE]; }
 
-		public NetworkAccessToken(byte[] array) { this.array = array; }
-
 		// The string form is base64; anything else gives an empty (invalid) token.
 		public NetworkAccessToken(string strArray)
 		{
@@ -81,8 +79,6 @@ namespace UnityEngine.Networking.Match
 {
 	public interface IResponse
 	{
-		void SetSuccess();
-		void SetFailure(string info);
 	}
 
 	[Serializable]

@@ -48,17 +48,14 @@ namespace UnityEngine.Networking
 		public const short LocalClientAuthority = 15;
 		public const short Connect = 32;
 		public const short Disconnect = 33;
-		public const short Error = 34;
 		public const short Ready = 35;
 		public const short NotReady = 36;
 		public const short AddPlayer = 37;
 		public const short RemovePlayer = 38;
 		public const short Scene = 39;
 		public const short LobbyReadyToBegin = 43;
-		public const short LobbySceneLoaded = 44;
 		public const short LobbyAddPlayerFailed = 45;
 		public const short LobbyReturnToLobby = 46;
-		public const short Highest = 47;
 	}
 
 	public abstract class MessageBase
@@ -81,11 +78,6 @@ namespace UnityEngine.Networking
 			TMsg msg = new TMsg();
 			msg.Deserialize(reader);
 			return msg;
-		}
-
-		public void ReadMessage<TMsg>(TMsg msg) where TMsg : MessageBase
-		{
-			msg.Deserialize(reader);
 		}
 	}
 
@@ -121,16 +113,10 @@ namespace UnityEngine.Networking
 	}
 
 	[AttributeUsage(AttributeTargets.Method)]
-	public class CommandAttribute : Attribute
-	{
-		public int channel = Channels.DefaultReliable;
-	}
+	public class CommandAttribute : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Method)]
-	public class ClientRpcAttribute : Attribute
-	{
-		public int channel = Channels.DefaultReliable;
-	}
+	public class ClientRpcAttribute : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Method)]
 	public class ServerAttribute : Attribute { }

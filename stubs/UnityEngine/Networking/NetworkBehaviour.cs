@@ -37,7 +37,6 @@ namespace UnityEngine.Networking
 			}
 		}
 
-		public bool localPlayerAuthority { get { return myView != null && myView.localPlayerAuthority; } }
 		public bool isServer { get { return myView != null && myView.isServer; } }
 		public bool isClient { get { return myView != null && myView.isClient; } }
 		public bool isLocalPlayer { get { return myView != null && myView.isLocalPlayer; } }

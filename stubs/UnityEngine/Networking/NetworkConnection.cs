@@ -50,10 +50,6 @@ namespace UnityEngine.Networking
 
 		internal void SetHandlers(Dictionary<short, NetworkMessageDelegate> handlers) { m_Handlers = handlers; }
 
-		public void RegisterHandler(short msgType, NetworkMessageDelegate handler) { m_Handlers[msgType] = handler; }
-
-		public void UnregisterHandler(short msgType) { m_Handlers.Remove(msgType); }
-
 		public bool InvokeHandlerNoData(short msgType) { return InvokeHandler(msgType, null, 0); }
 
 		public bool InvokeHandler(short msgType, NetworkReader reader, int channelId)

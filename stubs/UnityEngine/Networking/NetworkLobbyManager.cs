@@ -20,7 +20,6 @@ namespace UnityEngine.Networking
 
 		public int maxPlayers { get { return m_MaxPlayers; } set { m_MaxPlayers = value; } }
 		public int maxPlayersPerConnection { get { return m_MaxPlayersPerConnection; } set { m_MaxPlayersPerConnection = value; } }
-		public int minPlayers { get { return m_MinPlayers; } set { m_MinPlayers = value < 0 ? 0 : value; } }
 		public NetworkLobbyPlayer lobbyPlayerPrefab { get { return m_LobbyPlayerPrefab; } set { m_LobbyPlayerPrefab = value; } }
 		public GameObject gamePlayerPrefab { get { return m_GamePlayerPrefab; } set { m_GamePlayerPrefab = value; } }
 		public string lobbyScene { get { return m_LobbyScene; } set { m_LobbyScene = value; } }

@@ -38,11 +38,8 @@ namespace UnityEngine.Networking
 
 		public int networkPort { get { return m_NetworkPort; } set { m_NetworkPort = value; } }
 		public string networkAddress { get { return m_NetworkAddress; } set { m_NetworkAddress = value; } }
-		public string offlineScene { get { return m_OfflineScene; } set { m_OfflineScene = value; } }
-		public string onlineScene { get { return m_OnlineScene; } set { m_OnlineScene = value; } }
 		public GameObject playerPrefab { get { return m_PlayerPrefab; } set { m_PlayerPrefab = value; } }
 		public bool autoCreatePlayer { get { return m_AutoCreatePlayer; } set { m_AutoCreatePlayer = value; } }
-		public List<GameObject> spawnPrefabs { get { return m_SpawnPrefabs; } }
 		public int maxConnections { get { return m_MaxConnections; } set { m_MaxConnections = value; } }
 		public List<QosType> channels { get { return m_Channels; } }
 		public string matchHost { get { return m_MatchHost; } set { m_MatchHost = value; } }

@@ -12,12 +12,6 @@ namespace UnityEngine.Networking
 
 		public NetworkReader() { m_Buffer = new byte[0]; }
 
-		public NetworkReader(NetworkWriter writer)
-		{
-			m_Buffer = writer.AsArray();
-			m_Length = writer.Length;
-		}
-
 		public NetworkReader(byte[] buffer)
 		{
 			m_Buffer = buffer;
@@ -30,10 +24,6 @@ namespace UnityEngine.Networking
 			m_Pos = offset;
 			m_Length = offset + length;
 		}
-
-		public uint Position { get { return (uint)m_Pos; } }
-
-		public int Length { get { return m_Length; } }
 
 		byte Get()
 		{
@@ -62,7 +52,6 @@ namespace UnityEngine.Networking
 		public byte ReadByte() { return Get(); }
 		public bool ReadBoolean() { return Get() == 1; }
 
-		public short ReadInt16() { return (short)ReadUInt16(); }
 		public ushort ReadUInt16() { int lo = Get(); int hi = Get(); return (ushort)(lo | (hi << 8)); }
 
 		public int ReadInt32() { return (int)ReadUInt32(); }

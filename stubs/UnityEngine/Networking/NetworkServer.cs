@@ -31,10 +31,7 @@ namespace UnityEngine.Networking
 		public static bool dontListen { get { return s_DontListen; } set { s_DontListen = value; } }
 		public static int listenPort { get { return s_Simple.listenPort; } }
 		public static ReadOnlyCollection<NetworkConnection> connections { get { return s_Simple.connections; } }
-		public static Dictionary<short, NetworkMessageDelegate> handlers { get { return s_Simple.handlers; } }
 		public static Dictionary<NetworkInstanceId, NetworkIdentity> objects { get { return s_Objects; } }
-
-		internal static NetworkConnection localConnection { get { return s_LocalConnection; } }
 
 		// --- start / stop ----------------------------------------------------------------------------
 		public static bool Listen(int serverPort)
@@ -242,17 +239,6 @@ namespace UnityEngine.Networking
 		{
 			if (!VerifyCanSpawn(obj)) return;
 			SpawnObject(obj);
-		}
-
-		public static bool SpawnWithClientAuthority(GameObject obj, GameObject player)
-		{
-			NetworkIdentity uv = player == null ? null : player.GetComponent<NetworkIdentity>();
-			if (uv == null || uv.connectionToClient == null)
-			{
-				Debug.LogError("SpawnWithClientAuthority player object has no connection");
-				return false;
-			}
-			return SpawnWithClientAuthority(obj, uv.connectionToClient);
 		}
 
 		public static bool SpawnWithClientAuthority(GameObject obj, NetworkConnection conn)

@@ -21,10 +21,6 @@ namespace UnityEngine.Networking
 
 		public ReadOnlyCollection<NetworkConnection> connections { get { return m_ConnectionsReadOnly; } }
 
-		public Dictionary<short, NetworkMessageDelegate> handlers { get { return m_Handlers; } }
-
-		internal bool listening { get { return m_Listener != null; } }
-
 		public bool Listen(int serverListenPort)
 		{
 			if (!NetworkTransport.IsStarted) NetworkTransport.Init();

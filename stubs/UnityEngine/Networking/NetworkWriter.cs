@@ -11,10 +11,6 @@ namespace UnityEngine.Networking
 
 		public NetworkWriter() { m_Buffer = new byte[64]; }
 
-		public NetworkWriter(byte[] buffer) { m_Buffer = buffer; }
-
-		public short Position { get { return (short)m_Pos; } }
-
 		internal int Length { get { return m_Pos; } }
 
 		public byte[] ToArray()
@@ -68,9 +64,7 @@ namespace UnityEngine.Networking
 
 		public void Write(NetworkInstanceId value) { WritePackedUInt32(value.Value); }
 
-		public void Write(char value) { Put((byte)value); }
 		public void Write(byte value) { Put(value); }
-		public void Write(sbyte value) { Put((byte)value); }
 		public void Write(bool value) { Put((byte)(value ? 1 : 0)); }
 
 		public void Write(short value) { Put((byte)value); Put((byte)(value >> 8)); }
@@ -82,11 +76,7 @@ namespace UnityEngine.Networking
 			Put((byte)value); Put((byte)(value >> 8)); Put((byte)(value >> 16)); Put((byte)(value >> 24));
 		}
 
-		public void Write(long value) { Write((ulong)value); }
-		public void Write(ulong value) { Write((uint)value); Write((uint)(value >> 32)); }
-
 		public void Write(float value) { Write(BitConverter.SingleToUInt32Bits(value)); }
-		public void Write(double value) { Write(BitConverter.DoubleToUInt64Bits(value)); }
 
 		// A null string goes out as the empty string: a ushort byte count, then UTF-8 bytes.
 		public void Write(string value)

@@ -27,7 +27,6 @@ namespace UnityEngine.Networking
 
 		public int Count { get { return m_Objects.Count; } }
 		public bool IsReadOnly { get { return false; } }
-		public SyncListChanged Callback { get { return m_Callback; } set { m_Callback = value; } }
 
 		public abstract void SerializeItem(NetworkWriter writer, T item);
 		public abstract T DeserializeItem(NetworkReader reader);
@@ -132,8 +131,6 @@ namespace UnityEngine.Networking
 			m_Objects.RemoveAt(index);
 			SendMsg(Operation.OP_REMOVEAT, index);
 		}
-
-		public void Dirty(int index) { SendMsg(Operation.OP_DIRTY, index, m_Objects[index]); }
 
 		public T this[int i]
 		{

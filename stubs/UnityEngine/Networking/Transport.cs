@@ -44,15 +44,10 @@ namespace UnityEngine.Networking
 	[Serializable]
 	public class HostTopology
 	{
-		readonly ConnectionConfig m_DefConfig;
-		readonly int m_MaxDefConnections;
-
 		public HostTopology(ConnectionConfig defaultConfig, int maxDefaultConnections)
 		{
 			if (defaultConfig == null) throw new NullReferenceException("config is not defined");
 			if (maxDefaultConnections <= 0) throw new ArgumentOutOfRangeException("maxDefaultConnections", "count connection should be > 0");
-			m_DefConfig = new ConnectionConfig(defaultConfig);
-			m_MaxDefConnections = maxDefaultConnections;
 		}
 
 	}
@@ -74,8 +69,6 @@ namespace UnityEngine.Networking
 		public static void Init() { Init(new GlobalConfig()); }
 
 		public static void Init(GlobalConfig config) { s_Started = true; }
-
-		public static void Shutdown() { s_Started = false; }
 
 		// A host here is only an id that connections are filed under; sockets belong to the
 		// NetworkServer / NetworkServerSimple / NetworkClient that opened them.
@@ -119,7 +112,6 @@ namespace UnityEngine.Networking
 		}
 
 		internal bool IsConnected { get { return m_Connected && !m_Closed; } }
-		internal bool IsClosed { get { return m_Closed; } }
 
 		internal string RemoteAddress
 		{

@@ -6,7 +6,6 @@ using UnityEngine.Events;
 namespace UnityEngine.EventSystems
 {
 	public interface IEventSystemHandler { }
-	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 	public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
 	public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
 	public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
@@ -15,21 +14,9 @@ namespace UnityEngine.EventSystems
 
 	public class BaseEventData : AbstractEventData
 	{
-		private readonly EventSystem m_EventSystem;
-
 		public BaseEventData(EventSystem eventSystem)
 		{
-			m_EventSystem = eventSystem;
 		}
-	}
-
-	public class PointerEventData : BaseEventData
-	{
-		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-
-		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-
-		public InputButton button { get; set; }
 	}
 
 	public enum EventTriggerType
@@ -63,12 +50,10 @@ namespace UnityEngine.EventSystems
 			return t;
 		}
 
-		static readonly EventFunction<IPointerClickHandler> s_PointerClickHandler = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
 		static readonly EventFunction<ISelectHandler> s_SelectHandler = (h, d) => h.OnSelect(d);
 		static readonly EventFunction<IDeselectHandler> s_DeselectHandler = (h, d) => h.OnDeselect(d);
 		static readonly EventFunction<ISubmitHandler> s_SubmitHandler = (h, d) => h.OnSubmit(d);
 
-		public static EventFunction<IPointerClickHandler> pointerClickHandler { get { return s_PointerClickHandler; } }
 		public static EventFunction<ISelectHandler> selectHandler { get { return s_SelectHandler; } }
 		public static EventFunction<IDeselectHandler> deselectHandler { get { return s_DeselectHandler; } }
 		public static EventFunction<ISubmitHandler> submitHandler { get { return s_SubmitHandler; } }
@@ -128,7 +113,6 @@ namespace UnityEngine.EventSystems
 		public bool sendNavigationEvents { get; set; } = true;
 		public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
 		public bool alreadySelecting { get { return m_SelectionGuard; } }
-		public BaseInputModule currentInputModule { get { return m_CurrentInputModule; } }
 
 		/// <summary>Runs the deselect handlers of the old selection, then the select handlers of the new one.</summary>
 		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
@@ -224,7 +208,7 @@ namespace UnityEngine.EventSystems
 	}
 
 	/// <summary>Calls the callbacks of its entries whose event id matches the event received.</summary>
-	public class EventTrigger : MonoBehaviour, IPointerClickHandler, ISelectHandler, IDeselectHandler, ISubmitHandler
+	public class EventTrigger : MonoBehaviour, ISelectHandler, IDeselectHandler, ISubmitHandler
 	{
 		[Serializable]
 		public class TriggerEvent : UnityEvent<BaseEventData> { }
@@ -258,7 +242,6 @@ namespace UnityEngine.EventSystems
 			}
 		}
 
-		public virtual void OnPointerClick(PointerEventData eventData) { Execute(EventTriggerType.PointerClick, eventData); }
 		public virtual void OnSelect(BaseEventData eventData) { Execute(EventTriggerType.Select, eventData); }
 		public virtual void OnDeselect(BaseEventData eventData) { Execute(EventTriggerType.Deselect, eventData); }
 		public virtual void OnSubmit(BaseEventData eventData) { Execute(EventTriggerType.Submit, eventData); }

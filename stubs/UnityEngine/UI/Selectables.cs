@@ -64,7 +64,7 @@ namespace UnityEngine.UI
 		public virtual void OnDeselect(BaseEventData eventData) { }
 	}
 
-	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+	public class Button : Selectable, ISubmitHandler
 	{
 		[Serializable]
 		public class ButtonClickedEvent : UnityEvent { }
@@ -82,13 +82,6 @@ namespace UnityEngine.UI
 			if (!IsActive() || !IsInteractable())
 				return;
 			m_OnClick.Invoke();
-		}
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Left)
-				return;
-			Press();
 		}
 
 		public virtual void OnSubmit(BaseEventData eventData)

@@ -7,11 +7,5 @@ namespace dradelin.Core.Geometry
 	{
 		public Vector2 a;
 		public Vector2 b;
-
-		public Edge(Vector2 a, Vector2 b)
-		{
-			this.a = a;
-			this.b = b;
-		}
 	}
 }

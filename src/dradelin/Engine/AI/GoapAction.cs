@@ -52,11 +52,6 @@ namespace dradelin.Engine.AI
 			return m_inRange;
 		}
 
-		public void SetInRange(bool inRange)
-		{
-			m_inRange = inRange;
-		}
-
 		/// <summary>
 		/// Clears the action's own run state.
 		/// </summary>

@@ -11,9 +11,6 @@ namespace dradelin.Engine.Utility
 	{
 		private static readonly List<T> ms_anchors = new List<T>();
 
-		/// <summary>The enabled anchors of type T.</summary>
-		public static IList<T> anchors { get { return ms_anchors.AsReadOnly(); } }
-
 		protected virtual void OnEnable()
 		{
 			if (!ms_anchors.Contains((T)this))

@@ -31,11 +31,6 @@ namespace dradelin.Game.AI.NPC
 		}
 
 		//***********************************************************UNETWORK**********************************************************
-
-		void UNetVersion()
-		{
-		}
-
 		static protected void InvokeCmdCmdSearchPath(NetworkBehaviour obj, NetworkReader reader)
 		{
 			if (!NetworkServer.active)
