@@ -19,24 +19,8 @@ namespace Game.Tests
     // speech bubbles, and the hacker's charge arrow. A host with the player as the
     // host's own player. Engine state is static, so these run one at a time.
     [Collection("Engine")]
-    public class ActorJobsTests : IDisposable
+    public class ActorJobsTests : EngineTests
     {
-        public ActorJobsTests()
-        {
-            FrameLoop.Reset();
-            NetworkServer.Reset();
-            NetworkServer.dontListen = true;
-        }
-
-        public void Dispose()
-        {
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, null);
-            NetworkClient.ShutdownAll();
-            NetworkServer.Shutdown();
-            FrameLoop.Reset();
-        }
-
         // The scene managers the actors look up, and a host without a socket.
         static GameObject Managers()
         {

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -45,23 +44,10 @@ namespace Game.Tests
 
     // The actors (issue 10): guards' brains and senses, scanners, skills, the hacker's traces.
     [Collection("Engine")]
-    public class ActorTests : IDisposable
+    public class ActorTests : EngineTests
     {
-        public ActorTests()
-        {
-            FrameLoop.Reset();
-            NetworkServer.Reset();
-            // a server without a socket: the objects it spawns are under its authority
-            NetworkServer.dontListen = true;
-            Assert.True(NetworkServer.Listen(0));
-        }
-
-        public void Dispose()
-        {
-            PlayerData.SetPlayerController(dradelin.Game.Networking.NetPlayer.PCRole.Stealth, null);
-            NetworkServer.Shutdown();
-            FrameLoop.Reset();
-        }
+        // a server without a socket: the objects it spawns are under its authority
+        public ActorTests() { Assert.True(NetworkServer.Listen(0)); }
 
         static T Guard<T>(string name) where T : NPCAI
         {

@@ -18,24 +18,8 @@ namespace Game.Tests
     // The co-op minigames (src/dradelin/Game/Objects/MinigameCoopDoor.cs, CoopAlarm.cs, CoopMinigame.cs) played by
     // both players of a local co-op host, each with his own HUD panel.
     [Collection("Engine")]
-    public class CoopTests : IDisposable
+    public class CoopTests : EngineTests
     {
-        public CoopTests()
-        {
-            FrameLoop.Reset();
-            NetworkServer.Reset();
-            NetworkServer.dontListen = true;
-        }
-
-        public void Dispose()
-        {
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, null);
-            NetworkClient.ShutdownAll();
-            NetworkServer.Shutdown();
-            FrameLoop.Reset();
-        }
-
         // A co-op minigame's switch that any player may try, as the game's triggers are used.
         public class CoopSwitch : dradelin.Engine.Objects.Trigger
         {

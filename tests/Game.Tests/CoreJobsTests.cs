@@ -5,8 +5,6 @@ using dradelin.Engine;
 using dradelin.Engine.Actors.PC;
 using dradelin.Engine.Audio;
 using dradelin.Engine.Effects;
-using dradelin.Engine.Networking;
-using dradelin.Engine.Networking.Match;
 using dradelin.Engine.Utility;
 using dradelin.Game;
 using dradelin.Game.Actors.PC;
@@ -31,20 +29,8 @@ namespace Game.Tests
     // effects, audio, menus, tutorial zones and server error texts. Engine state is static, so
     // these run one at a time.
     [Collection("Engine")]
-    public class CoreJobsTests : IDisposable
+    public class CoreJobsTests : EngineTests
     {
-        public CoreJobsTests() { FrameLoop.Reset(); NetworkServer.Reset(); }
-
-        public void Dispose()
-        {
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, null);
-            NetManager.maxNetPlayers = 2;
-            NetworkClient.ShutdownAll();
-            NetworkServer.Shutdown();
-            FrameLoop.Reset();
-        }
-
         // The managers object of the boot scene, with the components these jobs read.
         static GameObject Managers()
         {

@@ -1,4 +1,3 @@
-using System;
 using dradelin.Core;
 using dradelin.Engine.Scene;
 using dradelin.Game;
@@ -13,12 +12,8 @@ namespace Game.Tests
     // The shared core driven by the game state machine: managers (Singleton), the device switch,
     // portal culling. Engine state is static, so these run one at a time.
     [Collection("Engine")]
-    public class CoreStateTests : IDisposable
+    public class CoreStateTests : EngineTests
     {
-        public CoreStateTests() { FrameLoop.Reset(); }
-
-        public void Dispose() { FrameLoop.Reset(); }
-
         static readonly GameStateManager.EGameState[] ToGameInitialize =
         {
             GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart, GameStateManager.EGameState.eLobbyEnd,

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using dradelin.Engine.Data;
@@ -13,12 +12,8 @@ namespace Game.Tests
     // The shared core: input defaults and remaps, save files, labels, name and mission generators,
     // effects. Engine state is static, so these run one at a time.
     [Collection("Engine")]
-    public class CoreTests : IDisposable
+    public class CoreTests : EngineTests
     {
-        public CoreTests() { FrameLoop.Reset(); }
-
-        public void Dispose() { FrameLoop.Reset(); }
-
 
         [Fact]
         public void DataStorage_saves_and_loads_back_a_json_file()

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Xunit;
 
@@ -6,12 +5,8 @@ namespace Game.Tests
 {
     // The engine stand-in's frame loop as the game leans on it: trigger contacts. Engine state is static.
     [Collection("Engine")]
-    public class EngineLoopTests : IDisposable
+    public class EngineLoopTests : EngineTests
     {
-        public EngineLoopTests() { FrameLoop.Reset(); }
-
-        public void Dispose() { FrameLoop.Reset(); }
-
         [Fact]
         public void CameraPan_zooms_out_while_the_player_stands_in_its_trigger_and_back_after()
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -33,24 +32,8 @@ namespace Game.Tests
     // that GameTests leaves out, each run as the game joins it. Engine state is static, so these run
     // one at a time.
     [Collection("Engine")]
-    public class GameJobsTests : IDisposable
+    public class GameJobsTests : EngineTests
     {
-        public GameJobsTests()
-        {
-            FrameLoop.Reset();
-            NetworkServer.Reset();
-            NetworkServer.dontListen = true;
-        }
-
-        public void Dispose()
-        {
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, null);
-            NetworkClient.ShutdownAll();
-            NetworkServer.Shutdown();
-            FrameLoop.Reset();
-        }
-
         static readonly GameStateManager.EGameState[] ToGameStart =
         {
             GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart, GameStateManager.EGameState.eLobbyEnd,

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using dradelin.Game;
 using dradelin.Game.ExternalFiles;
 using dradelin.Game.Narrative;
@@ -16,17 +15,15 @@ namespace Game.Tests
     // Narrative, ExternalFiles, Cinematics, Loot, FX folders). Engine state is static, so these run
     // one at a time.
     [Collection("Engine")]
-    public class GameTests : IDisposable
+    public class GameTests : EngineTests
     {
-        public GameTests() { FrameLoop.Reset(); }
-
         UnityEngine.Networking.NetworkManager m_host;
 
-        public void Dispose()
+        public override void Dispose()
         {
             if (m_host != null)
                 m_host.StopHost();
-            FrameLoop.Reset();
+            base.Dispose();
         }
 
         [Fact]

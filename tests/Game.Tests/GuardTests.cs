@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -16,25 +15,16 @@ namespace Game.Tests
 {
     // The guards' GOAP actions: a guard that acquired the stealth agent chases, catches and escorts him.
     [Collection("Engine")]
-    public class GuardTests : IDisposable
+    public class GuardTests : EngineTests
     {
         readonly List<(PCController player, ActorController guard)> m_caught = new List<(PCController, ActorController)>();
 
-        public GuardTests()
-        {
-            FrameLoop.Reset();
-            NetworkServer.Reset();
-            NetworkServer.dontListen = true;
-            GameEvents.PlayerCaught += RecordCaught;
-        }
+        public GuardTests() { GameEvents.PlayerCaught += RecordCaught; }
 
-        public void Dispose()
+        public override void Dispose()
         {
             GameEvents.PlayerCaught -= RecordCaught;
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
-            NetworkClient.ShutdownAll();
-            NetworkServer.Shutdown();
-            FrameLoop.Reset();
+            base.Dispose();
         }
 
         void RecordCaught(PCController player, ActorController guard) { m_caught.Add((player, guard)); }

@@ -1,4 +1,3 @@
-using System;
 using dradelin.Engine.Actors.PC;
 using dradelin.Engine.Objects;
 using dradelin.Game;
@@ -16,12 +15,8 @@ namespace Game.Tests
     // the GUI manager and its dialog, the HUD panels, the character selection helpers. Engine state
     // is static, so these run one at a time.
     [Collection("Engine")]
-    public class GuiTests : IDisposable
+    public class GuiTests : EngineTests
     {
-        public GuiTests() { FrameLoop.Reset(); }
-
-        public void Dispose() { FrameLoop.Reset(); }
-
         // GUIManager with its three roots and a dialog as children, so they outlive scene loads.
         static GUIManager NewGuiManager(out UIErrorWindow dialog)
         {

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using dradelin.Engine.Actors.PC;
 using dradelin.Engine.Objects;
@@ -18,41 +17,8 @@ namespace Game.Tests
     // The HUD parts and character creation steps of src/dradelin/Game/GUI that the other GUI test
     // files leave out. Engine state is static, so these run one at a time.
     [Collection("Engine")]
-    public class HudTests : IDisposable
+    public class HudTests : EngineTests
     {
-        public HudTests() { FrameLoop.Reset(); NetworkServer.Reset(); }
-
-        public void Dispose()
-        {
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, null);
-            NetworkClient.ShutdownAll();
-            NetworkServer.Shutdown();
-            FrameLoop.Reset();
-        }
-
-        // GUIManager with its dialog (the creation screen turns it off when it closes).
-        static GUIManager Gui()
-        {
-            GameObject gui = new GameObject("GUI");
-            gui.SetActive(false);
-            GUIManager manager = gui.AddComponent<GUIManager>();
-            manager.guiCamera = Add<Camera>(gui, "GUICamera");
-            manager.guiCamera.tag = "GUICamera";
-            manager.splashScreen = Child(gui, "Splash").transform;
-            manager.mainMenu = Child(gui, "MainMenu").transform;
-            manager.HUD = Child(gui, "HUD").transform;
-            manager.HUD.gameObject.AddComponent<HUD>();
-            UIErrorWindow dialog = Add<UIErrorWindow>(gui, "Dialog");
-            dialog.enabled = false;
-            dialog.window = Child(dialog.gameObject, "Window");
-            dialog.window.SetActive(false);
-            manager.errorWindow = dialog;
-            manager.enabled = false;
-            gui.SetActive(true);
-            return manager;
-        }
-
         // A preview model of the 3D creation menu with its cloth styles.
         static UICharCreationFromData Model(string name, int styles)
         {
@@ -203,9 +169,6 @@ namespace Game.Tests
             hud.hudSkillsPrefab = Panel<HudSkillBar>(prefabs);
             hud.hudPauseMenuPrefab = Panel<HudPauseMenu>(prefabs);
             hud.hudPopUpMessagePrefab = Panel<HudPopUpMessage>(prefabs);
-            hud.HudPlayer1Parent = Add<RectTransform>(hud.gameObject, "Player1");
-            hud.HudPlayer2Parent = Add<RectTransform>(hud.gameObject, "Player2");
-            hud.UIElementsParent = Add<RectTransform>(hud.gameObject, "UIElements");
             hud.gameObject.SetActive(true);
             return hud;
         }
@@ -223,7 +186,6 @@ namespace Game.Tests
             managers.AddComponent<dradelin.Engine.DebugManager>();
             managers.AddComponent<PlayerData>();
             managers.AddComponent<SpawnManager>();
-            NetworkServer.dontListen = true;
             NetworkManager net = new GameObject("Net").AddComponent<NetworkManager>();
             net.autoCreatePlayer = false;
             Assert.NotNull(net.StartHost());

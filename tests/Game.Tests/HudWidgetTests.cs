@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -18,49 +17,8 @@ namespace Game.Tests
     // The HUD widgets of src/dradelin/Engine/Objects shown over the world: the 3D icon of a device
     // and the medal bar over the partner. Engine state is static, so these run one at a time.
     [Collection("Engine")]
-    public class HudWidgetTests : IDisposable
+    public class HudWidgetTests : EngineTests
     {
-        public HudWidgetTests()
-        {
-            FrameLoop.Reset();
-            NetworkServer.Reset();
-            NetworkServer.dontListen = true;
-        }
-
-        public void Dispose()
-        {
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, null);
-            NetworkClient.ShutdownAll();
-            NetworkServer.Shutdown();
-            FrameLoop.Reset();
-        }
-
-        // The game's GUI with its HUD (whose colours the widgets take) and the players' HUD parents.
-        static HUD Gui()
-        {
-            GameObject gui = new GameObject("GUI");
-            gui.SetActive(false);
-            GUIManager manager = gui.AddComponent<GUIManager>();
-            manager.guiCamera = Add<Camera>(gui, "GUICamera");
-            manager.guiCamera.tag = "GUICamera";
-            manager.splashScreen = Child(gui, "Splash").transform;
-            manager.mainMenu = Child(gui, "MainMenu").transform;
-            manager.HUD = Child(gui, "HUD").transform;
-            HUD hud = manager.HUD.gameObject.AddComponent<HUD>();
-            hud.HudPlayer1Parent = Add<RectTransform>(hud.gameObject, "Player1");
-            hud.HudPlayer2Parent = Add<RectTransform>(hud.gameObject, "Player2");
-            hud.UIElementsParent = Add<RectTransform>(hud.gameObject, "UIElements");
-            UIErrorWindow dialog = Add<UIErrorWindow>(gui, "Dialog");
-            dialog.enabled = false;
-            dialog.window = Child(dialog.gameObject, "Window");
-            dialog.window.SetActive(false);
-            manager.errorWindow = dialog;
-            manager.enabled = false;
-            gui.SetActive(true);
-            return hud;
-        }
-
         // Local co-op hosted here (no socket): the agent is player 1, the hacker player 2.
         static void LocalCoop()
         {
@@ -140,7 +98,7 @@ namespace Game.Tests
         [Fact]
         public void Device_3d_icon_takes_the_huds_colours_and_its_circle_follows_a_timed_hack()
         {
-            HUD hud = Gui();
+            HUD hud = Gui().HUD.GetComponent<HUD>();
             LocalCoop();
             NetNode node = Computer();
             ObjectHudIcon objectIcon = node.gameObject.AddComponent<ObjectHudIcon>();

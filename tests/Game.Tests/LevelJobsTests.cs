@@ -18,12 +18,8 @@ namespace Game.Tests
     // src/dradelin/Game/Level) beyond the floor layout itself: loading and initialising the level,
     // its zones, rooms and jails at run time. Engine state is static.
     [Collection("Engine")]
-    public class LevelJobsTests : IDisposable
+    public class LevelJobsTests : EngineTests
     {
-        public LevelJobsTests() { FrameLoop.Reset(); }
-
-        public void Dispose() { FrameLoop.Reset(); }
-
         static readonly GameStateManager.EGameState[] ToGameLoad =
         {
             GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,

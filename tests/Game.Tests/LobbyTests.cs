@@ -1,5 +1,3 @@
-using System;
-using System.Threading;
 using dradelin.Game;
 using dradelin.Game.GUI;
 using dradelin.Game.Networking;
@@ -8,7 +6,6 @@ using dradelin.Game.Skills;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.Scenes;
@@ -18,12 +15,8 @@ namespace Game.Tests
     // The lobby's roles-and-models screen, skill loadout and start countdown (gaps G 1.6), in a
     // local co-op lobby of two players. Engine state is static, so these run one at a time.
     [Collection("Engine")]
-    public class LobbyTests : IDisposable
+    public class LobbyTests : EngineTests
     {
-        public LobbyTests() { FrameLoop.Reset(); NetworkServer.Reset(); }
-
-        public void Dispose() { NetworkServer.Shutdown(); NetworkClient.ShutdownAll(); FrameLoop.Reset(); }
-
         // A local co-op lobby hosted on this machine with its two lobby players; the first is the lobby host.
         static NetManager LocalLobbyOfTwo()
         {

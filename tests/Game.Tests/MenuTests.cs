@@ -22,12 +22,8 @@ namespace Game.Tests
 
     // The menus, lobby and end screens (issue 12). Engine state is static, so these run one at a time.
     [Collection("Engine")]
-    public class MenuTests : System.IDisposable
+    public class MenuTests : EngineTests
     {
-        public MenuTests() { FrameLoop.Reset(); NetworkServer.Reset(); }
-
-        public void Dispose() { NetworkServer.Shutdown(); NetworkClient.ShutdownAll(); FrameLoop.Reset(); }
-
         static Transform Screen(GameObject menu, string name)
         {
             GameObject screen = new GameObject(name);
@@ -79,7 +75,6 @@ namespace Game.Tests
             GameObject lobbyPlayer = new GameObject("LobbyPlayer");
             lobbyPlayer.AddComponent<NetworkIdentity>();
             lobbyPlayer.AddComponent<GUIPlayer>();
-            NetworkServer.dontListen = true;
             NetworkManager manager = new GameObject("Network").AddComponent<NetworkManager>();
             manager.playerPrefab = lobbyPlayer;
             manager.StartHost();

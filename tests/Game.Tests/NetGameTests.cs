@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using dradelin.Game;
 using dradelin.Game.GUI;
 using dradelin.Game.Networking;
@@ -14,11 +13,10 @@ namespace Game.Tests
     // The game's lobby networking (NetManager, NetPlayer) on the UNet stand-in. Engine state is static,
     // so these run one at a time with the other engine tests.
     [Collection("Engine")]
-    public class NetGameTests : IDisposable
+    public class NetGameTests : EngineTests
     {
-        public NetGameTests() { FrameLoop.Reset(); }
-
-        public void Dispose() { FrameLoop.Reset(); }
+        // peers reach each other's sockets
+        public NetGameTests() { NetworkServer.dontListen = false; }
 
         static NetManager LobbyManager(NetPlayer lobbyPlayer)
         {

@@ -24,17 +24,16 @@ namespace Game.Tests
     // loopback ports. The other player is its socket.io client speaking the game's messages. Engine state is
     // static, so these run one at a time with the other engine tests.
     [Collection("Engine")]
-    public class NetJobsTests : IDisposable
+    public class NetJobsTests : EngineTests
     {
-        public NetJobsTests() { FrameLoop.Reset(); }
+        // peers reach each other's sockets
+        public NetJobsTests() { NetworkServer.dontListen = false; }
 
-        public void Dispose()
+        public override void Dispose()
         {
             NetMatch.onLogin -= PlayerAccount.OnLogin;
             PlayerData.isRestarting = false; // static; a retry sets it
-            NetworkServer.Shutdown();
-            NetworkClient.ShutdownAll();
-            FrameLoop.Reset();
+            base.Dispose();
         }
 
         static string Id() { return "player-" + Guid.NewGuid().ToString("N"); }

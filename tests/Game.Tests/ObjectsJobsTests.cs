@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
-using dradelin.Core;
 using dradelin.Engine.Actors.PC;
 using dradelin.Engine.Level;
 using dradelin.Engine.Objects;
@@ -22,19 +21,8 @@ namespace Game.Tests
     // doors and firewalls, scanners on the net grid, doors switched by the server, the 3D icons and
     // medals. Engine state is static.
     [Collection("Engine")]
-    public class ObjectsJobsTests : IDisposable
+    public class ObjectsJobsTests : EngineTests
     {
-        public ObjectsJobsTests() { FrameLoop.Reset(); NetworkServer.Reset(); }
-
-        public void Dispose()
-        {
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, null);
-            NetworkClient.ShutdownAll();
-            NetworkServer.Shutdown();
-            FrameLoop.Reset();
-        }
-
         // A host whose local player is the agent, with the InstanceManager the networked level
         // objects are spawned through.
         static PCController Host()

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -15,24 +14,8 @@ namespace Game.Tests
     // The level's objects (src/dradelin/Engine/Objects): hackable devices, doors and locks, grabbable
     // items and inventories, the alarm disabler, the hacker's net grid. Engine state is static.
     [Collection("Engine")]
-    public class ObjectsTests : IDisposable
+    public class ObjectsTests : EngineTests
     {
-        public ObjectsTests()
-        {
-            FrameLoop.Reset();
-            NetworkServer.Reset();
-            NetworkServer.dontListen = true;
-        }
-
-        public void Dispose()
-        {
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, null);
-            NetworkClient.ShutdownAll();
-            NetworkServer.Shutdown();
-            FrameLoop.Reset();
-        }
-
         // A host with the game's managers, GUI, floor and trigger message handlers (as NetManager
         // registers them) and its two players: the local one of the given role, and the partner of the
         // other role.

@@ -20,24 +20,8 @@ namespace Game.Tests
     // host: the stealth agent's moves, noise and capture, the hacker's moves and actions on the net
     // grid, and what their minigames and skills do. Engine state is static, so these run one at a time.
     [Collection("Engine")]
-    public class PlayerActorsTests : IDisposable
+    public class PlayerActorsTests : EngineTests
     {
-        public PlayerActorsTests()
-        {
-            FrameLoop.Reset();
-            NetworkServer.Reset();
-            NetworkServer.dontListen = true;
-        }
-
-        public void Dispose()
-        {
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, null);
-            NetworkClient.ShutdownAll();
-            NetworkServer.Shutdown();
-            FrameLoop.Reset();
-        }
-
         internal static GameObject Child(GameObject parent, string name)
         {
             var go = new GameObject(name);

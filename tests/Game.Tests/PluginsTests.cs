@@ -12,22 +12,18 @@ namespace Game.Tests
 {
     // Jobs of the game that run through the plug-in stand-ins (A* pathfinding, Wwise, XInput). Engine state is static, so these run one at a time.
     [Collection("Engine")]
-    public class PluginsTests : IDisposable
+    public class PluginsTests : EngineTests
     {
         readonly TextWriter console = Console.Out;
         readonly StringWriter log = new StringWriter();
 
-        public PluginsTests()
-        {
-            FrameLoop.Reset();
-            Console.SetOut(log);
-        }
+        public PluginsTests() { Console.SetOut(log); }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Console.SetOut(console);
             GamePad.SetState(PlayerIndex.One, null);
-            FrameLoop.Reset();
+            base.Dispose();
         }
 
         // A game audio cue: AudioTrigger.Play fires the Wwise event that lists that trigger on the same object,

@@ -9,10 +9,34 @@ using dradelin.Game.Networking;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
+    // Engine state is static: each test starts from a reset frame loop and a server without a socket,
+    // and leaves no players, hosts, clients or changed player settings behind.
+    public abstract class EngineTests : IDisposable
+    {
+        protected EngineTests()
+        {
+            FrameLoop.Reset();
+            NetworkServer.Reset();
+            NetworkServer.dontListen = true;
+        }
+
+        public virtual void Dispose()
+        {
+            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
+            PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, null);
+            PlayerData.isPlayer1 = true;
+            NetManager.maxNetPlayers = 2;
+            NetworkClient.ShutdownAll();
+            NetworkServer.Shutdown();
+            FrameLoop.Reset();
+        }
+    }
+
     // Small scene-building and stepping helpers shared by the test classes.
     static class Scenes
     {
@@ -34,6 +58,35 @@ namespace Game.Tests
             go.AddComponent<RectTransform>();
             go.AddComponent<T>();
             return go;
+        }
+
+        // The game's GUI: GUIManager with its camera, its splash, menu and HUD roots (the HUD with the
+        // players' parents) and its yes/no dialog; no scene fading.
+        internal static GUIManager Gui()
+        {
+            GameObject gui = new GameObject("GUI");
+            gui.SetActive(false);
+            GUIManager manager = gui.AddComponent<GUIManager>();
+            manager.guiCamera = Add<Camera>(gui, "GUICamera");
+            manager.guiCamera.tag = "GUICamera";
+            manager.splashScreen = Child(gui, "Splash").transform;
+            manager.mainMenu = Child(gui, "MainMenu").transform;
+            manager.HUD = Child(gui, "HUD").transform;
+            HUD hud = manager.HUD.gameObject.AddComponent<HUD>();
+            hud.HudPlayer1Parent = Add<RectTransform>(hud.gameObject, "Player1");
+            hud.HudPlayer2Parent = Add<RectTransform>(hud.gameObject, "Player2");
+            hud.UIElementsParent = Add<RectTransform>(hud.gameObject, "UIElements");
+            UIErrorWindow dialog = Add<UIErrorWindow>(gui, "Dialog");
+            dialog.enabled = false;
+            dialog.window = Child(dialog.gameObject, "Window");
+            dialog.messageLabel = Add<Text>(dialog.window, "Message");
+            dialog.validateButton = Add<Button>(dialog.window, "Yes");
+            dialog.cancelButton = Add<Button>(dialog.window, "No");
+            dialog.window.SetActive(false);
+            manager.errorWindow = dialog;
+            manager.enabled = false;
+            gui.SetActive(true);
+            return manager;
         }
 
         // A material as a scene's asset holds it (no script makes one from scratch).

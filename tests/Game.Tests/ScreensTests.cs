@@ -12,7 +12,6 @@ using dradelin.Game.Utility;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.Scenes;
@@ -23,20 +22,8 @@ namespace Game.Tests
     // character screens, the dialogs, the minigame and status HUDs, friends and leaderboard. Engine
     // state is static, so these run one at a time.
     [Collection("Engine")]
-    public class ScreensTests : IDisposable
+    public class ScreensTests : EngineTests
     {
-        public ScreensTests() { FrameLoop.Reset(); NetworkServer.Reset(); }
-
-        public void Dispose()
-        {
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, null);
-            PlayerData.isPlayer1 = true;
-            NetworkServer.Shutdown();
-            NetworkClient.ShutdownAll();
-            FrameLoop.Reset();
-        }
-
         static readonly GameStateManager.EGameState[] ToGameStart =
         {
             GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart, GameStateManager.EGameState.eLobbyEnd,
@@ -49,7 +36,6 @@ namespace Game.Tests
         {
             if (!GameStateManager.instance)
                 new GameObject("Managers").AddComponent<GameStateManager>();
-            NetworkServer.dontListen = true;
             NetworkManager net = new GameObject("Net").AddComponent<NetworkManager>();
             net.autoCreatePlayer = false;
             Assert.NotNull(net.StartHost());
@@ -236,15 +222,7 @@ namespace Game.Tests
         {
             Camera main = new GameObject("MainCamera").AddComponent<Camera>();
             main.tag = "MainCamera";
-            GameObject gui = new GameObject("GUI");
-            gui.SetActive(false);
-            GUIManager manager = gui.AddComponent<GUIManager>();
-            manager.guiCamera = Add<Camera>(gui, "GUICamera");
-            manager.guiCamera.tag = "GUICamera";
-            manager.HUD = Child(gui, "HUD").transform;
-            manager.HUD.gameObject.AddComponent<HUD>();
-            manager.enabled = false;
-            gui.SetActive(true);
+            GUIManager manager = Gui();
             manager.HUD.gameObject.SetActive(true); // as at game start
             GameObject partner = new GameObject("Partner");
             partner.transform.position = new Vector3(0f, 0f, 10f);
@@ -268,30 +246,6 @@ namespace Game.Tests
         static void Submit(Button button)
         {
             ExecuteEvents.Execute(button.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
-        }
-
-        // GUIManager with its splash, menu and HUD roots and its yes/no dialog (no scene fading).
-        static GUIManager Gui()
-        {
-            GameObject gui = new GameObject("GUI");
-            gui.SetActive(false);
-            GUIManager manager = gui.AddComponent<GUIManager>();
-            manager.guiCamera = Add<Camera>(gui, "GUICamera");
-            manager.splashScreen = Child(gui, "Splash").transform;
-            manager.mainMenu = Child(gui, "MainMenu").transform;
-            manager.HUD = Child(gui, "HUD").transform;
-            manager.HUD.gameObject.AddComponent<HUD>();
-            UIErrorWindow dialog = Add<UIErrorWindow>(gui, "Dialog");
-            dialog.enabled = false;
-            dialog.window = Child(dialog.gameObject, "Window");
-            dialog.messageLabel = Add<Text>(dialog.window, "Message");
-            dialog.validateButton = Add<Button>(dialog.window, "Yes");
-            dialog.cancelButton = Add<Button>(dialog.window, "No");
-            dialog.window.SetActive(false);
-            manager.errorWindow = dialog;
-            manager.enabled = false;
-            gui.SetActive(true);
-            return manager;
         }
 
         // The HUD's anchors, which it empties when the game unloads (its panels are not under test).

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using dradelin.Core;
 using dradelin.Engine.PCG;
@@ -11,12 +10,8 @@ namespace Game.Tests
     // Keys, group keys and seeds made from names must be the same in every process (host and
     // client run apart, and a name's seed must give the same level on every run).
     [Collection("Engine")]
-    public class StableKeyTests : IDisposable
+    public class StableKeyTests : EngineTests
     {
-        public StableKeyTests() { FrameLoop.Reset(); }
-
-        public void Dispose() { FrameLoop.Reset(); }
-
         [Fact]
         public void Cell_and_group_keys_sent_to_the_other_peer_are_found_from_the_names_alone()
         {

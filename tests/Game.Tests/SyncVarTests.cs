@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using dradelin.Game.Networking;
 using dradelin.Game.Objects;
 using UnityEngine;
@@ -13,11 +12,10 @@ namespace Game.Tests
     // The weaver-form OnSerialize/OnDeserialize of the game's networked objects, between a server and a
     // client in the same process that each hold their own copy of the object.
     [Collection("Engine")]
-    public class SyncVarTests : IDisposable
+    public class SyncVarTests : EngineTests
     {
-        public SyncVarTests() { FrameLoop.Reset(); }
-
-        public void Dispose() { FrameLoop.Reset(); }
+        // the client reaches the server's socket
+        public SyncVarTests() { NetworkServer.dontListen = false; }
 
         // The server spawns a minigame station; a joined client gets its own copy. A progress change made
         // on the server through the synced setter reaches the client's copy as a delta.

@@ -9,12 +9,8 @@ namespace Game.Tests
 {
     // Menus: list navigation over the engine's buttons and event system. Engine state is static, so these run one at a time.
     [Collection("Engine")]
-    public class UiTests : System.IDisposable
+    public class UiTests : EngineTests
     {
-        public UiTests() { FrameLoop.Reset(); }
-
-        public void Dispose() { FrameLoop.Reset(); }
-
         [Fact]
         public void List_navigation_skips_a_disabled_button_and_clicks_the_selected_one()
         {
