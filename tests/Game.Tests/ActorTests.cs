@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -46,21 +45,9 @@ namespace Game.Tests
 
     // The actors (issue 10): guards' brains and senses, scanners, skills, the hacker's traces.
     [Collection("Engine")]
-    public class ActorTests : IDisposable
+    public class ActorTests : EngineTests
     {
-        public ActorTests()
-        {
-            FrameLoop.Reset();
-            NetworkServer.Reset();
-            Host();
-        }
-
-        public void Dispose()
-        {
-            PlayerData.SetPlayerController(dradelin.Game.Networking.NetPlayer.PCRole.Stealth, null);
-            NetworkServer.Shutdown();
-            FrameLoop.Reset();
-        }
+        public ActorTests() { Host(); }
 
         static T Guard<T>(string name) where T : NPCAI
         {

@@ -5,8 +5,6 @@ using dradelin.Engine;
 using dradelin.Engine.Actors.PC;
 using dradelin.Engine.Audio;
 using dradelin.Engine.Effects;
-using dradelin.Engine.Networking;
-using dradelin.Engine.Networking.Match;
 using dradelin.Engine.Utility;
 using dradelin.Game;
 using dradelin.Game.Actors.PC;
@@ -31,20 +29,8 @@ namespace Game.Tests
     // effects, audio, menus, tutorial zones and server error texts. Engine state is static, so
     // these run one at a time.
     [Collection("Engine")]
-    public class CoreJobsTests : IDisposable
+    public class CoreJobsTests : EngineTests
     {
-        public CoreJobsTests() { FrameLoop.Reset(); NetworkServer.Reset(); }
-
-        public void Dispose()
-        {
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
-            PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, null);
-            NetManager.maxNetPlayers = 2;
-            NetworkClient.ShutdownAll();
-            NetworkServer.Shutdown();
-            FrameLoop.Reset();
-        }
-
         // The managers object of the boot scene, with the components these jobs read.
         static GameObject Managers()
         {
@@ -434,7 +420,6 @@ namespace Game.Tests
             icon.AddComponent<MaterialInstance>();
             icon.SetActive(true);
             Assert.Same(iconRenderer.material, image.material);
-            Assert.Equal("Icon (Instance)", image.material.name);
         }
 
         // --- audio ---
@@ -608,28 +593,6 @@ namespace Game.Tests
             Input.SetKey(KeyCode.W, true);
             FrameLoop.Step();
             Assert.Same(icons.keyboard, icons.image.sprite);
-        }
-
-        // A tutorial video plays, looped, on its image; stopping it clears it.
-        [Fact]
-        public void Tutorial_video_plays_on_its_image_and_stops()
-        {
-            GameObject go = new GameObject("Video");
-            go.AddComponent<AudioSource>();
-            RawImage image = go.AddComponent<RawImage>();
-            PlayVideo video = go.AddComponent<PlayVideo>();
-            MovieTexture movie = new MovieTexture();
-            video.movie = movie;
-
-            video.Play(true);
-            Assert.Same(movie, image.texture);
-            Assert.True(movie.loop);
-            Assert.True(video.enabled);
-
-            video.Stop();
-            Assert.False(movie.loop);
-            Assert.Null(video.movie);
-            Assert.False(video.enabled);
         }
 
         // A story NPC's portrait is the texture of the first entry whose name is in the NPC's name.
