@@ -43,8 +43,8 @@ public class NameGenerator : MonoBehaviour
 
         int idex = Random.Range(0, ExtNames.Length - 1);
 
-        // Lastname still holds the previous full name here, initial included.
-        if (nbPart == 2 && Suffixe.Length > 1 && Lastname.Length <= 7)
+        // The length tested is that of the name being built, prefix and suffix.
+        if (nbPart == 2 && Suffixe.Length > 1 && (Prefixe + Suffixe).Length <= 7)
         {
 
             while (Suffixe == ExtNames[idex])

@@ -69,6 +69,33 @@ namespace Game.Tests
             Assert.Matches(@"^[A-Z]\. (Kor|Mal|Tri|Vex|Dun|Sar)(ek|an|ov|ira|ul|os)+$", name);
         }
 
+        // A seed gives one name whatever name came before, so the lobby's missions (NPCs, corporations) of one
+        // seed are the same on host and guest.
+        [Fact]
+        public void One_seed_gives_the_same_name_and_the_same_missions_twice()
+        {
+            RandomNameGenerator names = new GameObject("Names").AddComponent<RandomNameGenerator>();
+            names.generationData = new RandomNameGenerator.Names { species = new List<RandomNameGenerator.SpeciesName>() };
+            foreach (NarrativeNPC.RaceEnum race in Enum.GetValues(typeof(NarrativeNPC.RaceEnum)))
+                names.generationData.species.Add(new RandomNameGenerator.SpeciesName { race = race, prefixes = Resources.Load<TextAsset>("Names/NameStart"), suffixes = Resources.Load<TextAsset>("Names/NameExt") });
+            Func<string> seed3 = () => { UnityEngine.Random.seed = 3; return RandomNameGenerator.GenerateCharacterFromRace(NarrativeNPC.RaceEnum.fox); };
+            Func<string> missions = () =>
+            {
+                UnityEngine.Random.seed = 1; // as the lobby builds its list from its seed
+                MissionFactory factory = new MissionFactory();
+                string list = "";
+                for (int i = 0; i < 3; i++)
+                {
+                    NarrativeMission mission = factory.GenerateMission(-1);
+                    list += mission.ClientNPC.pseudo + "/" + mission.ClientCorpo.name + "/" + mission.TargetCorpo.name + ";";
+                }
+                return list;
+            };
+
+            Assert.Equal(seed3(), seed3());
+            Assert.Equal(missions(), missions());
+        }
+
         [Fact]
         public void Corporations_are_handed_out_once_each_before_any_repeats()
         {

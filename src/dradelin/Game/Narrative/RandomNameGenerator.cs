@@ -116,8 +116,8 @@ namespace dradelin.Game.Narrative
             if (AddExtension == 2)
             {
                 //Si le suffixe a une longueur de 1 caractère (pour éviter Léonhés à la place de Léonhéss)
-                //Ou alors le nom de famille contient déjà 7 caractères(le random d'extension s'effectue aussi sur instruction précédente pour éviter tout problèmes de dépassement d'enfant)
-                if (SuffixeRecup.Length <= 1 || Lastname.Length > 7)
+                //Ou alors le nom de famille en construction (préfixe + suffixe) contient déjà plus de 7 caractères
+                if (SuffixeRecup.Length <= 1 || (PrefixeRecup + SuffixeRecup).Length > 7)
                 {
                     //on ne fait rien!
                 }
