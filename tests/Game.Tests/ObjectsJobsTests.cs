@@ -144,11 +144,9 @@ namespace Game.Tests
             Assert.All(firewalls, f => Assert.Contains(f, f.GetComponentInParent<RoomGrid>().nodes));
         }
 
-        // Generating a floor whose theme has a scanner (labels enemy and virtuality) and whose tiles
-        // ask for one scanner per zone: each zone of the main path with a net grid gets it, spawned by
-        // the server in the out room of its last subgrid, and joins the floor's enemies.
-        [Fact]
-        public void ScannersAreSpawnedOnEachZonesNetGrid()
+        // A hosted floor generated from the seed whose theme has a scanner (labels enemy and virtuality,
+        // in cyberspace) and whose tiles ask for one scanner per zone.
+        static FloorGameZone ScannerFloor(int seed)
         {
             var prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
@@ -156,7 +154,16 @@ namespace Game.Tests
                 typeof(NetworkIdentity), typeof(dradelin.Engine.Actors.ActorInteraction), typeof(dradelin.Game.AI.NPC.NPCScannerAI), typeof(dradelin.Engine.Actors.ActorController));
             scanner.GetComponent<dradelin.Engine.Actors.ActorInteraction>().dimension = GameTypes.GameSpaceEnum.Cyber;
             Host();
-            FloorGameZone zones = LoadFloor(7, 1, scanner);
+            return LoadFloor(seed, 1, scanner);
+        }
+
+        // Generating a floor whose theme has a scanner (labels enemy and virtuality) and whose tiles
+        // ask for one scanner per zone: each zone of the main path with a net grid gets it, spawned by
+        // the server in the out room of its last subgrid, and joins the floor's enemies.
+        [Fact]
+        public void ScannersAreSpawnedOnEachZonesNetGrid()
+        {
+            FloorGameZone zones = ScannerFloor(7);
 
             var scanners = UnityEngine.Object.FindObjectsOfType<dradelin.Game.AI.NPC.NPCScannerAI>();
             var gridZones = zones.zones.Where(z => z.isMainPath && z.m_netGrid && z.subSpaces.Count > 0).ToList();
@@ -164,6 +171,22 @@ namespace Game.Tests
             Assert.Equal(gridZones.Count, scanners.Length);
             Assert.All(scanners, s => Assert.Contains(s.transform.parent.GetComponent<CellRoom>(), gridZones.Select(z => z.subSpaces[z.subSpaces.Count - 1].outRoom)));
             Assert.Equal(scanners.OrderBy(s => s.name), zones.enemies.OfType<dradelin.Game.AI.NPC.NPCScannerAI>().OrderBy(s => s.name));
+        }
+
+        // Initialising a floor with a scanner per zone gives each scanner its patrol along its subnet's
+        // rooms (here rooms hold no net nodes, so no waypoints); on seed 7 the room chain of a subnet
+        // comes back on itself through rooms without a hull, and the walk ends there.
+        [Fact]
+        public void ScannersGetTheirPatrolsWhenTheLevelIsInitialised()
+        {
+            FloorGameZone zones = ScannerFloor(7);
+
+            GameStates(GameStateManager.EGameState.eGameInitialize);
+            FrameLoop.Step();
+
+            Assert.True(zones.IsGenerated);
+            Assert.NotEmpty(zones.enemies);
+            Assert.All(zones.enemies, s => Assert.NotNull(s.patrolWayPoints));
         }
 
         // A door switched by the server (as a scene's event list does) opens on every peer through

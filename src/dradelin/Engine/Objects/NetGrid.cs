@@ -744,7 +744,7 @@ namespace dradelin.Engine.Objects
         /// <summary>
         /// Steps through inRoom or outRoom links until it finds a RoomGrid with a link hull.
         /// Returns null when the direction flags are both false, when a grid belongs to a different
-        /// parent grid, or when the chain ends.
+        /// parent grid, or when the chain ends or comes back to a room it passed.
         /// </summary>
         static RoomGrid FindRoomGridWithHull(INetGrid parentGrid, List<Vector3> posWaypoints, 
             ref RoomGameZone nextRoom, ref bool goToInRoom, ref bool goToOutRoom)
@@ -753,6 +753,7 @@ namespace dradelin.Engine.Objects
                 return null;
 
             RoomGrid roomGrid = null;
+            HashSet<RoomGameZone> passedRooms = new HashSet<RoomGameZone> { nextRoom };
             do
             {
                 if (goToInRoom)
@@ -785,11 +786,12 @@ namespace dradelin.Engine.Objects
                 }
 
                 // Each flag stays set only while the next room in that direction exists, which is
-                // what ends the loop at the chain's end.
+                // what ends the loop at the chain's end; a room passed before ends it where the chain
+                // comes back on itself.
                 goToInRoom = goToInRoom && nextRoom && nextRoom.inRoom;
                 goToOutRoom = goToOutRoom && nextRoom && nextRoom.outRoom;
             }
-            while (roomGrid == null && (goToInRoom || goToOutRoom));
+            while (roomGrid == null && (goToInRoom || goToOutRoom) && passedRooms.Add(nextRoom));
 
             return roomGrid;
         }
