@@ -514,6 +514,33 @@ namespace Game.Tests
             Assert.False(agent.actions.disabled);
         }
 
+        // On a pad (read through InputInterface, not XInput) Up and Down are one axis name, and Left and
+        // Right another: the axis's sign tells them apart, so pad Up wins a combo of Ups and pad Right one
+        // of Rights.
+        [Fact]
+        public void DirectionComboIsWonWithThePadsUpAndRight()
+        {
+            GameObject managers = Managers();
+            PCController agent = AgentWithMinigames(managers);
+            agent.ChangeControls(PCController.ControlType.Joystick1);
+            Assert.Equal(agent.inputHandler.MinigameUp, agent.inputHandler.MinigameDown);
+            var combo = agent.GetComponent<dradelin.Game.Objects.MinigameHandler>().MGInputCombo;
+            MinigameTerminal terminal = Terminal(dradelin.Game.Objects.MinigameSelection.MinigameType.InputCombo);
+            Action<string> padPush = axis => { Input.SetAxis(axis, 1f); Press(axis); Input.SetAxis(axis, 0f); };
+
+            foreach (var (key, axis) in new[] { (KeyCode.UpArrow, agent.inputHandler.MinigameUp), (KeyCode.RightArrow, agent.inputHandler.MinigameRight) })
+            {
+                combo.m_possibleInputs = new[] { new dradelin.Game.Objects.InputCombo.PossibleInputs { inputs = new[] { key } } };
+                terminal.Play(agent);
+                FrameLoop.Step();
+                for (int i = 0; i < 3; i++) padPush(axis);
+                FrameLoop.Step();
+
+                Assert.True(terminal.minigame.minigameCompleted);
+                Assert.True(terminal.minigame.minigameSuccess);
+            }
+        }
+
         // A terminal's button mash: four presses of the hack button within the time win it.
         [Fact]
         public void ButtonMashMinigameIsWonByPressingFastEnough()

@@ -232,7 +232,8 @@ namespace dradelin.Game.Objects
                     // TEST STATUT JOYSTICK
                     float joystickVerticalP1 = 0.0f;
                     // Each direction has two bindings. Down is read after Up, so it wins if both
-                    // are pressed in the same frame; Left likewise wins over Right.
+                    // are pressed in the same frame; Left likewise wins over Right. Where a pad
+                    // gives both directions one axis name, its sign decides.
                     buttonCtrl = inputHandler.MinigameUp;
                     if (!string.IsNullOrEmpty(buttonCtrl) && Singleton<InputInterface>.instance.GetButtonDown(buttonCtrl))
                         joystickVerticalP1 = 1.0f;
@@ -242,7 +243,7 @@ namespace dradelin.Game.Objects
 
                     buttonCtrl = inputHandler.MinigameDown;
                     if (!string.IsNullOrEmpty(buttonCtrl) && Singleton<InputInterface>.instance.GetButtonDown(buttonCtrl))
-                        joystickVerticalP1 = -1.0f;
+                        joystickVerticalP1 = buttonCtrl == inputHandler.MinigameUp ? Mathf.Sign(Singleton<InputInterface>.instance.GetAxisRaw(buttonCtrl)) : -1.0f;
                     buttonCtrl = inputHandler.MinigameDown2;
                     if (!string.IsNullOrEmpty(buttonCtrl) && Singleton<InputInterface>.instance.GetButtonDown(buttonCtrl))
                         joystickVerticalP1 = -1.0f;
@@ -257,7 +258,7 @@ namespace dradelin.Game.Objects
 
                     buttonCtrl = inputHandler.MinigameLeft;
                     if (!string.IsNullOrEmpty(buttonCtrl) && Singleton<InputInterface>.instance.GetButtonDown(buttonCtrl))
-                        joystickHorizontalP1 = -1.0f;
+                        joystickHorizontalP1 = buttonCtrl == inputHandler.MinigameRight ? Mathf.Sign(Singleton<InputInterface>.instance.GetAxisRaw(buttonCtrl)) : -1.0f;
                     buttonCtrl = inputHandler.MinigameLeft2;
                     if (!string.IsNullOrEmpty(buttonCtrl) && Singleton<InputInterface>.instance.GetButtonDown(buttonCtrl))
                         joystickHorizontalP1 = -1.0f;

@@ -463,7 +463,8 @@ namespace dradelin.Game.Objects
 				return .0f;
 
 			// When several buttons are held, the later checks win, so down overrides up in this
-			// method and left overrides right in the one below.
+			// method and left overrides right in the one below. Where a pad gives both directions
+			// one axis name, the sign of that axis tells them apart.
 			float value = .0f;
 			string tmp = inputHandler.MinigameUp;
 
@@ -487,7 +488,7 @@ namespace dradelin.Game.Objects
 			{
 				if (InputInterface.instance.GetButtonDown(tmp))
 				{
-					value = -1;
+					value = tmp == inputHandler.MinigameUp ? Mathf.Sign(InputInterface.instance.GetAxisRaw(tmp)) : -1;
 				}
 			}
 			tmp = inputHandler.MinigameDown2;
@@ -529,7 +530,7 @@ namespace dradelin.Game.Objects
 			{
 				if (InputInterface.instance.GetButtonDown(tmp))
 				{
-					value = -1;
+					value = tmp == inputHandler.MinigameRight ? Mathf.Sign(InputInterface.instance.GetAxisRaw(tmp)) : -1;
 				}
 			}
 			tmp = inputHandler.MinigameLeft2;

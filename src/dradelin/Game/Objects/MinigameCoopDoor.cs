@@ -813,7 +813,7 @@ namespace dradelin.Game.Objects
 
 			string buttonName = inputHandler.MinigameUp;
 			// The down buttons are checked last, so pressing up and down in the same frame counts
-			// as down.
+			// as down. Where a pad gives both directions one axis name, its sign decides.
 			if (!string.IsNullOrEmpty(buttonName) && Core.Singleton<Inputs.InputInterface>.instance.GetButtonDown(buttonName))
 			{
 				minigameInput = 1.0f;
@@ -827,7 +827,7 @@ namespace dradelin.Game.Objects
 			buttonName = inputHandler.MinigameDown;
 			if (!string.IsNullOrEmpty(buttonName) && Core.Singleton<Inputs.InputInterface>.instance.GetButtonDown(buttonName))
 			{
-				minigameInput = -1.0f;
+				minigameInput = buttonName == inputHandler.MinigameUp ? Mathf.Sign(Core.Singleton<Inputs.InputInterface>.instance.GetAxisRaw(buttonName)) : -1.0f;
 			}
 			buttonName = inputHandler.MinigameDown2;
 			if (!string.IsNullOrEmpty(buttonName) && Core.Singleton<Inputs.InputInterface>.instance.GetButtonDown(buttonName))
@@ -856,7 +856,7 @@ namespace dradelin.Game.Objects
 			buttonName = inputHandler.MinigameLeft;
 			if (!string.IsNullOrEmpty(buttonName) && Core.Singleton<Inputs.InputInterface>.instance.GetButtonDown(buttonName))
 			{
-				minigameInput = -1.0f;
+				minigameInput = buttonName == inputHandler.MinigameRight ? Mathf.Sign(Core.Singleton<Inputs.InputInterface>.instance.GetAxisRaw(buttonName)) : -1.0f;
 			}
 			buttonName = inputHandler.MinigameLeft2;
 			if (!string.IsNullOrEmpty(buttonName) && Core.Singleton<Inputs.InputInterface>.instance.GetButtonDown(buttonName))
