@@ -218,18 +218,27 @@ namespace Game.Tests
             return (agent, hacker, agentHud, hackerHud, coopSwitch);
         }
 
-        // The agent (player 1) opens a co-op door and waits; the hacker (player 2) joins. Each turns
-        // his wheel of codes (which never starts on the answer) until both show the one code they
-        // share: both HUDs show it, the door's switch turns on, the co-op score is counted, and both
-        // players have their controls back.
+        // On each of 20 fresh levels, an Easy co-op door (three codes, the answer drawn among them): the
+        // agent (player 1) opens it and waits; the hacker (player 2) joins. Each turns his wheel of codes
+        // (which never starts on the answer) until both show the one code they share: both HUDs show it,
+        // the door's switch turns on, the co-op score is counted, and both players have their controls back.
         [Fact]
         public void CoopDoorOpensWhenBothPlayersDialTheSameCode()
+        {
+            for (int level = 0; level < 20; level++)
+            {
+                if (level > 0) { Dispose(); NetworkServer.Reset(); NetworkServer.dontListen = true; }
+                OpenEasyCoopDoor();
+            }
+        }
+
+        void OpenEasyCoopDoor()
         {
             MinigameCoopDoor door = null;
             var (agent, hacker, agentHud, hackerHud, doorSwitch) = CoopGame(holder =>
             {
                 door = holder.AddComponent<MinigameCoopDoor>();
-                door.easyPanelNumber = 5;
+                door.easyPanelNumber = 3;
             }, DoorHud, MinigameSelection.MinigameType.CoopDoor);
             Assert.Same(agent, PlayerData.GetPlayer1());
             Assert.Same(hacker, PlayerData.GetPlayer2());
@@ -242,12 +251,12 @@ namespace Game.Tests
             FrameLoop.Step();
 
             int answer = door.sameIndex;
-            Assert.InRange(answer, 0, 4);
+            Assert.InRange(answer, 0, 2);
             Assert.NotEqual(answer, door.GetCoopDoorInteraction(0).value);
             Assert.NotEqual(answer, door.GetCoopDoorInteraction(1).value);
             Assert.NotEqual(agentHud.stealthCodeText.text, agentHud.hackerCodeText.text);
-            while (door.GetCoopDoorInteraction(0).value != answer) Press(agent.inputHandler.MinigameDown);
-            while (door.GetCoopDoorInteraction(1).value != answer) Press(hacker.inputHandler.MinigameDown);
+            for (int i = 0; i < 3 && door.GetCoopDoorInteraction(0).value != answer; i++) Press(agent.inputHandler.MinigameDown);
+            for (int i = 0; i < 3 && door.GetCoopDoorInteraction(1).value != answer; i++) Press(hacker.inputHandler.MinigameDown);
             Assert.Equal(agentHud.stealthCodeText.text, agentHud.hackerCodeText.text);
             Assert.Equal(agentHud.stealthCodeText.text, hackerHud.hackerCodeText.text);
             StepUntil(() => doorSwitch.IsTriggeredOn());

@@ -93,6 +93,8 @@ namespace dradelin.Game.Objects
 				currentInteraction.minigameHandler = PlayerData.GetPlayerControllerByRole((Game.Networking.NetPlayer.PCRole)roleIndex).GetComponentInChildren<MinigameHandler>();
 			}
 
+			// The difficulty's panel count is applied before base.InitMinigame draws the codes.
+			this.SetPanelNumber((MinigameSelection.MinigameDifficulty)minigameDifficulty);
 			base.InitMinigame(minigameDifficulty, seed);
 
 			this.m_minigameEnded = false;
@@ -323,6 +325,12 @@ namespace dradelin.Game.Objects
 			if (duration >= 0)
 				this.m_minigameDuration = duration;
 
+			this.SetPanelNumber(minigameDifficulty);
+			this.Init(role);
+		}
+
+		private void SetPanelNumber(MinigameSelection.MinigameDifficulty minigameDifficulty)
+		{
 			switch (minigameDifficulty) 
 			{
 			case MinigameSelection.MinigameDifficulty.VeryEasy:
@@ -344,8 +352,6 @@ namespace dradelin.Game.Objects
 			default:
 				break;
 			}
-			
-			this.Init(role);
 		}
 
 		protected override void InitSeed (int value)
