@@ -724,7 +724,7 @@ namespace dradelin.Engine.Objects
 			}
 
 			// The use count goes up only for the two players. The stealth player also has to be in
-			// the InAction state.
+			// the Controlled state.
 			if (!currentActor)
 				return;
 			

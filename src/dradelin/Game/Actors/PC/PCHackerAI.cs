@@ -209,7 +209,7 @@ namespace dradelin.Game.Actors.PC
 		
 		void HandlePlayerCaught(PCController pcCtrl, dradelin.Engine.Actors.ActorController npcCtrl)
 		{
-			// Every hacker instance hears the global events, so scarecrow-role players are
+			// Every hacker instance hears the global events, so Stealth-role players are
 			// filtered out here and in the other handlers.
 			if (pcCtrl == null || pcCtrl.actions.role == Networking.NetPlayer.PCRole.Stealth)
 				return;
