@@ -93,6 +93,8 @@ namespace dradelin.Game.Objects
 				currentInteraction.minigameHandler = PlayerData.GetPlayerControllerByRole((Game.Networking.NetPlayer.PCRole)roleIndex).GetComponentInChildren<MinigameHandler>();
 			}
 
+			// The difficulty's panel count is applied before base.InitMinigame draws the codes.
+			this.SetPanelNumber((MinigameSelection.MinigameDifficulty)minigameDifficulty);
 			base.InitMinigame(minigameDifficulty, seed);
 
 			this.m_minigameEnded = false;
@@ -323,6 +325,12 @@ namespace dradelin.Game.Objects
 			if (duration >= 0)
 				this.m_minigameDuration = duration;
 
+			this.SetPanelNumber(minigameDifficulty);
+			this.Init(role);
+		}
+
+		private void SetPanelNumber(MinigameSelection.MinigameDifficulty minigameDifficulty)
+		{
 			switch (minigameDifficulty) 
 			{
 			case MinigameSelection.MinigameDifficulty.VeryEasy:
@@ -344,8 +352,6 @@ namespace dradelin.Game.Objects
 			default:
 				break;
 			}
-			
-			this.Init(role);
 		}
 
 		protected override void InitSeed (int value)
@@ -813,7 +819,7 @@ namespace dradelin.Game.Objects
 
 			string buttonName = inputHandler.MinigameUp;
 			// The down buttons are checked last, so pressing up and down in the same frame counts
-			// as down.
+			// as down. Where a pad gives both directions one axis name, its sign decides.
 			if (!string.IsNullOrEmpty(buttonName) && Core.Singleton<Inputs.InputInterface>.instance.GetButtonDown(buttonName))
 			{
 				minigameInput = 1.0f;
@@ -827,7 +833,7 @@ namespace dradelin.Game.Objects
 			buttonName = inputHandler.MinigameDown;
 			if (!string.IsNullOrEmpty(buttonName) && Core.Singleton<Inputs.InputInterface>.instance.GetButtonDown(buttonName))
 			{
-				minigameInput = -1.0f;
+				minigameInput = buttonName == inputHandler.MinigameUp ? Mathf.Sign(Core.Singleton<Inputs.InputInterface>.instance.GetAxisRaw(buttonName)) : -1.0f;
 			}
 			buttonName = inputHandler.MinigameDown2;
 			if (!string.IsNullOrEmpty(buttonName) && Core.Singleton<Inputs.InputInterface>.instance.GetButtonDown(buttonName))
@@ -856,7 +862,7 @@ namespace dradelin.Game.Objects
 			buttonName = inputHandler.MinigameLeft;
 			if (!string.IsNullOrEmpty(buttonName) && Core.Singleton<Inputs.InputInterface>.instance.GetButtonDown(buttonName))
 			{
-				minigameInput = -1.0f;
+				minigameInput = buttonName == inputHandler.MinigameRight ? Mathf.Sign(Core.Singleton<Inputs.InputInterface>.instance.GetAxisRaw(buttonName)) : -1.0f;
 			}
 			buttonName = inputHandler.MinigameLeft2;
 			if (!string.IsNullOrEmpty(buttonName) && Core.Singleton<Inputs.InputInterface>.instance.GetButtonDown(buttonName))
