@@ -13,10 +13,12 @@ public class AIPath : AIBase
 	// A waypoint this close counts as passed.
 	public float pickNextWaypointDist = 2f;
 	public float endReachedDistance = 0.2f;
+	// How far ahead along the path, from the point of the path nearest the agent, targetPoint is put.
+	public float forwardLook = 1f;
 
 	protected CharacterController controller;
 	protected RVOController rvoController;
-	// Filled in by CalculateVelocity: the waypoint steered to and the way to it.
+	// Filled in by CalculateVelocity: the point forwardLook ahead on the path that is steered to, and the way to it.
 	protected Vector3 targetPoint;
 	protected Vector3 targetDirection;
 
@@ -56,7 +58,8 @@ public class AIPath : AIBase
 		return dx * dx + dz * dz;
 	}
 
-	// The velocity (units per second, in the XZ plane) toward the next waypoint from currentPosition; zero once the end is reached.
+	// The velocity (units per second, in the XZ plane) toward the point forwardLook ahead on the path from currentPosition; zero once
+	// the end is reached.
 	protected Vector3 CalculateVelocity(Vector3 currentPosition)
 	{
 		if (path == null || path.vectorPath == null || path.vectorPath.Count == 0)
@@ -68,7 +71,7 @@ public class AIPath : AIBase
 		while (currentWaypointIndex < last && XZSqrDistance(vPath[currentWaypointIndex], currentPosition) < pickNextWaypointDist * pickNextWaypointDist)
 			currentWaypointIndex++;
 
-		targetPoint = vPath[currentWaypointIndex];
+		targetPoint = currentWaypointIndex > 0 ? CalculateTargetPoint(currentPosition, vPath[currentWaypointIndex - 1], vPath[currentWaypointIndex]) : vPath[0];
 		Vector3 dir = targetPoint - currentPosition;
 		dir.y = 0f;
 		targetDirection = dir;
@@ -86,6 +89,20 @@ public class AIPath : AIBase
 
 		float slow = (currentWaypointIndex == last && slowdownDistance > 0f) ? Mathf.Clamp01(toEnd / slowdownDistance) : 1f;
 		return dir.normalized * speed * slow;
+	}
+
+	// The point of the segment a-b forwardLook ahead of the point of it nearest p, less the distance from p to that nearest point.
+	protected Vector3 CalculateTargetPoint(Vector3 p, Vector3 a, Vector3 b)
+	{
+		a.y = p.y;
+		b.y = p.y;
+		float magn = (a - b).magnitude;
+		if (magn == 0f)
+			return a;
+		float closest = Mathf.Clamp01(Vector3.Dot(p - a, b - a) / (magn * magn));
+		Vector3 point = (b - a) * closest + a;
+		float lookAhead = Mathf.Clamp(forwardLook - (point - p).magnitude, 0f, forwardLook);
+		return (b - a) * Mathf.Clamp01(closest + lookAhead / magn) + a;
 	}
 
 	// Turns toward dir around the vertical axis, at turningSpeed.

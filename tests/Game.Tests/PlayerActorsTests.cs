@@ -198,7 +198,7 @@ namespace Game.Tests
             Input.SetMouseButton(0, true);
             FrameLoop.Step();
             Input.SetMouseButton(0, false);
-            for (int i = 0; i < 30; i++) FrameLoop.Step();
+            for (int i = 0; i < 15; i++) FrameLoop.Step();
             List<NoiseVolume> noise = Sounding();
             Assert.NotEmpty(noise);
             Assert.All(noise, v =>
