@@ -46,7 +46,7 @@ namespace Game.Tests
         }
 
         // The scene managers the players look up, and a host without a socket.
-        static GameObject Managers()
+        internal static GameObject Managers()
         {
             var managers = new GameObject("Managers");
             managers.AddComponent<GameStateManager>();
@@ -74,7 +74,7 @@ namespace Game.Tests
             GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad,
             GameStateManager.EGameState.eGameInitialize, GameStateManager.EGameState.eGameStart };
 
-        static void StartGame()
+        internal static void StartGame()
         {
             GameStates(ToGameStart);
             FrameLoop.Step();
@@ -82,7 +82,7 @@ namespace Game.Tests
 
         // The stealth agent as the host's local player (online, so on pad 1's inputs): path, movement,
         // brain, action, a camera 10 units above (4, 0, 0) looking down, and a floor to click on.
-        static PCController StealthAgent(Action<GameObject> addParts = null)
+        internal static PCController StealthAgent(Action<GameObject> addParts = null)
         {
             var agent = new GameObject("Stealth");
             agent.AddComponent<NetworkIdentity>();
@@ -118,7 +118,7 @@ namespace Game.Tests
             Assert.True(Vector3.Distance(expected, actual) <= tolerance, "expected " + expected + ", got " + actual);
         }
 
-        static void Click()
+        internal static void Click()
         {
             Input.SetMouseButton(0, true);
             FrameLoop.Step();
@@ -155,7 +155,7 @@ namespace Game.Tests
         }
 
         // The agent's own pool of noise waves, filled when he starts as the local player.
-        static void NoisePool(GameObject agent)
+        internal static void NoisePool(GameObject agent)
         {
             var prefab = new GameObject("Noise");
             prefab.AddComponent<NetworkIdentity>();

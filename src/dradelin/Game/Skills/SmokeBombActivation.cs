@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 using dradelin.Game.AI.NPC;
 using dradelin.Engine.Actors;
@@ -23,6 +24,9 @@ namespace dradelin.Game.Skills
 
 		public bool isStealth = false;
 
+		// The guards this smoke stunned; they recover when it ends.
+		private List<NPCAI> m_stunned = new List<NPCAI>();
+
 
 		#region init
 		
@@ -42,6 +46,13 @@ namespace dradelin.Game.Skills
 		{
             // With the owner cleared, OnTriggerEnter ignores contacts until the next enable.
             pcCtrl = null;
+
+            foreach (NPCAI ai in m_stunned)
+            {
+                ai.Stun = false;
+                ai.BroadcastMessage("DoStunEnd", SendMessageOptions.DontRequireReceiver);
+            }
+            m_stunned.Clear();
 		}
 		
 		#endregion
@@ -66,6 +77,7 @@ namespace dradelin.Game.Skills
                 ai.BroadcastMessage("SetFallStun", false, SendMessageOptions.DontRequireReceiver);
 
                 ai.Stun = true;
+                m_stunned.Add(ai);
 
                 // Flee carries the stunned NPC's net id, while Escaped is tied to no NPC and so
                 // carries Invalid.

@@ -197,6 +197,16 @@ namespace dradelin.Engine.Actors.NPC
         }
 
         /// <summary>
+        /// True once the NPC stands where its path stops on the way to the position: within the
+        /// path's endReachedDistance of it, on the ground.
+        /// </summary>
+        public bool HasReached(Vector3 position)
+        {
+            AIPath aiPath = path as AIPath;
+            return aiPath != null && (ActorPath.OnGroundPosition(position) - ActorPath.OnGroundPosition(GetFeetPosition())).magnitude <= aiPath.endReachedDistance;
+        }
+
+        /// <summary>
         /// Aiming always alerts the guard. A null target keeps the previously acquired one, and
         /// sight counts only when a target is present.
         /// </summary>

@@ -66,6 +66,17 @@ namespace dradelin.Engine.Actors.NPC
 			anim.SetBool ("FallStun", false);
 		}
 
+		/// <summary>
+		/// A stun that knocks the NPC down (fall true) or one it takes standing.
+		/// </summary>
+		private void SetFallStun(bool fall)
+		{
+			if (fall)
+				DoFall ();
+			else
+				DoStun ();
+		}
+
 		private void DoStubborn()
 		{
 			if (anim == null)

@@ -8,11 +8,12 @@ namespace dradelin.Game.AI.NPC
 {
 	/// <summary>
 	/// The guard's AI. Its paths are searched on the server: the peer steering the guard
-	/// (NetActorPath) sends the request through CallCmdSearchPath. It brings the guard's GOAP action,
+	/// (NetActorPath) sends the request through CallCmdSearchPath. It brings the guard's GOAP actions,
 	/// which NPCGuardAgent gathers from the guard when no brainActions object is set.
 	/// </summary>
 	[AddComponentMenu("xlDev/Actors/NPC/NPC Guard AI")]
 	[RequireComponent(typeof(CatchIntruderAction))]
+	[RequireComponent(typeof(PatrolAction), typeof(CheckAction), typeof(SeekAction))]
 	public class NPCGuardAI : NPCAI
 	{
 		/// <summary>

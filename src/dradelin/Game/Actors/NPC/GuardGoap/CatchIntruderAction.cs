@@ -16,6 +16,7 @@ namespace dradelin.Game.Actors.NPC.GuardGoap
 	/// (Aim, PlayerCaught), then escorts him (Escort, PlayerEscorted) until he is in jail. The
 	/// triggers go through the player's PCAction.SetPlayerTrigger with this guard's net id, so every
 	/// peer raises them with this guard as the actor; the peer where that player is local sends them.
+	/// A player not found where he was last seen is dropped, and CheckAction looks there.
 	/// </summary>
 	public class CatchIntruderAction : GoapAction
 	{
@@ -113,7 +114,13 @@ namespace dradelin.Game.Actors.NPC.GuardGoap
 			case EStep.Chase:
 				if (!npcAI.HasTargetInSight)
 				{
-					npcAI.SyncChangeTargetPosition(npcAI.CheckSightingPosition());
+					Vector3 sighting = npcAI.CheckSightingPosition();
+					npcAI.SyncChangeTargetPosition(sighting);
+					// Nobody where the player was last seen: the guard, still alerted, has lost him.
+					if (npcAI.HasReached(sighting))
+					{
+						npcAI.AcquiredTarget = null;
+					}
 					break;
 				}
 				m_step = EStep.Caught;
