@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 using dradelin.Engine.Actors;
+using dradelin.Engine.Actors.NPC;
 using dradelin.Engine.Actors.PC;
 using dradelin.Engine.Actors.Sense;
 using dradelin.Game;
@@ -30,7 +31,7 @@ namespace Game.Tests
         }
 
         // The scene managers the players look up, and a host without a socket.
-        static GameObject Managers()
+        internal static GameObject Managers()
         {
             var managers = new GameObject("Managers");
             managers.AddComponent<GameStateManager>();
@@ -58,7 +59,7 @@ namespace Game.Tests
             GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad,
             GameStateManager.EGameState.eGameInitialize, GameStateManager.EGameState.eGameStart };
 
-        static void StartGame()
+        internal static void StartGame()
         {
             GameStates(ToGameStart);
             FrameLoop.Step();
@@ -66,7 +67,7 @@ namespace Game.Tests
 
         // The stealth agent as the host's local player (online, so on pad 1's inputs): path, movement,
         // brain, action, a camera 10 units above (4, 0, 0) looking down, and a floor to click on.
-        static PCController StealthAgent(Action<GameObject> addParts = null)
+        internal static PCController StealthAgent(Action<GameObject> addParts = null)
         {
             var agent = new GameObject("Stealth");
             agent.AddComponent<NetworkIdentity>();
@@ -102,7 +103,7 @@ namespace Game.Tests
             Assert.True(Vector3.Distance(expected, actual) <= tolerance, "expected " + expected + ", got " + actual);
         }
 
-        static void Click()
+        internal static void Click()
         {
             Input.SetMouseButton(0, true);
             FrameLoop.Step();
@@ -139,7 +140,7 @@ namespace Game.Tests
         }
 
         // The agent's own pool of noise waves, filled when he starts as the local player.
-        static void NoisePool(GameObject agent)
+        internal static void NoisePool(GameObject agent)
         {
             var prefab = new GameObject("Noise");
             prefab.AddComponent<NetworkIdentity>();
@@ -182,7 +183,7 @@ namespace Game.Tests
             Input.SetMouseButton(0, true);
             FrameLoop.Step();
             Input.SetMouseButton(0, false);
-            for (int i = 0; i < 30; i++) FrameLoop.Step();
+            for (int i = 0; i < 15; i++) FrameLoop.Step();
             List<NoiseVolume> noise = Sounding();
             Assert.NotEmpty(noise);
             Assert.All(noise, v =>
@@ -408,7 +409,7 @@ namespace Game.Tests
             });
             GameHud();
             var room = RoomOfAZoneWithAJail();
-            var guard = GuardTests.Guard();
+            var guard = GuardTests.Guard(go => GuardTests.Sense(go, go.AddComponent<NPCSight>(), 10f));
             var jailed = new List<(int frame, Vector3 at)>();
             var escaped = new List<int>();
             GameEvents.GamePlayerEvent recordJailed = pc => { if (pc == agent) jailed.Add((Time.frameCount, agent.transform.position)); };
