@@ -16,7 +16,7 @@ using dradelin.Game.Networking;
 using dradelin.Game.Skills;
 using dradelin.Game.Utility;
 
-static class Program
+public static class Program
 {
 	static void Main(string[] args)
 	{
@@ -27,7 +27,7 @@ static class Program
 	}
 
 	// the boot scene's objects, built inactive so that the fields the scene sets are in place before Awake and OnEnable
-	static void BuildBoot()
+	public static void BuildBoot()
 	{
 		GameObject managers = new GameObject("Managers");
 		managers.SetActive(false);
@@ -43,7 +43,10 @@ static class Program
 		managers.AddComponent<CommunicationBubbleFile>();
 		managers.AddComponent<MainStoryDatabase>();
 		managers.AddComponent<NarrativeCharacterHandler>();
-		managers.AddComponent<RandomNameGenerator>();
+		RandomNameGenerator names = managers.AddComponent<RandomNameGenerator>();
+		foreach (NarrativeNPC.RaceEnum race in System.Enum.GetValues(typeof(NarrativeNPC.RaceEnum)))	// one pair of name lists for every species
+			names.generationData.species.Add(new RandomNameGenerator.SpeciesName { race = race,
+				prefixes = Resources.Load<TextAsset>("Names/NameStart"), suffixes = Resources.Load<TextAsset>("Names/NameExt") });
 		managers.AddComponent<AudioManager>();
 		managers.AddComponent<DebugManager>();
 		managers.AddComponent<ScoreManager>();
@@ -58,9 +61,10 @@ static class Program
 		managers.AddComponent<NetDiscovery>();
 		managers.AddComponent<NetConnector>();
 		managers.AddComponent<SocketIO.SocketIOComponent>();
-		managers.AddComponent<dradelin.Engine.Networking.NetMatch>();
 		NetManager net = managers.AddComponent<NetManager>();
 		net.lobbyScene = "_lobby";
+		net.netMatchMaker = managers.AddComponent<dradelin.Engine.Networking.NetMatch>();
+		net.netMatchMaker.enabled = false;	// until StartMatchMaker gives it the match server's address
 
 		GameObject gui = new GameObject("GUI");
 		gui.SetActive(false);

@@ -77,13 +77,12 @@ namespace Game.Tests
         [Fact]
         public void Labels_are_found_across_the_scene_whatever_their_case()
         {
-            GameObject guard = new GameObject("Guard");
-            guard.AddComponent<Labels>().AddLabel("Enemy");
+            new GameObject("Guard").AddComponent<Labels>().AddLabel("Enemy");
             GameObject other = new GameObject("Guard2");
             other.AddLabel("enemy");
             new GameObject("Crate").AddComponent<Labels>().AddLabel("loot");
 
-            Assert.Same(guard, Labels.FindWithLabel("ENEMY"));
+            Assert.Same(other, Labels.FindWithLabel("ENEMY")); // the engine finds the newest first
             Assert.Equal(2, Labels.FindGameObjectsWithLabelCount("enemy"));
             Assert.Null(Labels.FindGameObjectsWithLabel("door"));
             Assert.True(other.HasLabel("Enemy"));

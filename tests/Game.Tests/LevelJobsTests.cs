@@ -38,6 +38,20 @@ namespace Game.Tests
             var managers = new GameObject("Managers");
             managers.AddComponent<GameStateManager>();
             managers.AddComponent<PortalSceneManager>();
+            FloorGenerator gen = MissionScene(genericTheme, guardsPerZone);
+            gen.seed = seed;
+
+            GameStates(ToGameLoad);
+            for (int i = 0; i < 600 && !gen.IsGenerated; i++)
+                FrameLoop.Step();
+            Assert.True(gen.IsGenerated);
+            return gen.GetComponent<FloorGameZone>();
+        }
+
+        // The mission scene's objects: the path finder and a 40x40 floor under its building, to
+        // generate when the game loads (with the generic theme given and that many guards per zone).
+        internal static FloorGenerator MissionScene(ModuleAssetDb genericTheme = null, int guardsPerZone = 0)
+        {
             new GameObject("AStar").AddComponent<AstarPath>();
             var building = new GameObject("Building").AddComponent<Building>();
             building.genericTheme = genericTheme;
@@ -58,17 +72,11 @@ namespace Game.Tests
             zones.floorTilesArray = ScriptableObject.CreateInstance<FloorGameTiles>();
             zones.floorTilesArray.floorTilesDesc = new[] { tileDesc };
             var gen = floor.AddComponent<FloorGenerator>();
-            gen.seed = seed;
             gen.surfaceRect = new Rect(0, 0, 40, 40);
             gen.roomGenerator = RoomPrefab("RoomPrefab");
             gen.hallwayGenerator = RoomPrefab("HallwayPrefab");
             gen.hallGenerator = RoomPrefab("HallPrefab");
-
-            GameStates(ToGameLoad);
-            for (int i = 0; i < 600 && !gen.IsGenerated; i++)
-                FrameLoop.Step();
-            Assert.True(gen.IsGenerated);
-            return zones;
+            return gen;
         }
 
         // Initialising the generated level: the net grid's subspaces are all closed and kept by their

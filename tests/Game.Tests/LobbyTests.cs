@@ -59,12 +59,12 @@ namespace Game.Tests
             return model;
         }
 
-        // The lobby's roles-and-models screen, opened, with the models placed for both players.
-        static UICharacterSelection RolesScreen(UILobby lobby)
+        // The lobby's roles-and-models screen, opened on the lobby screen given.
+        internal static UICharacterSelection RolesScreen(GameObject lobby)
         {
             GameObject prefabs = new GameObject("Models");
             prefabs.SetActive(false);
-            GameObject go = Child(lobby.gameObject, "Roles");
+            GameObject go = Child(lobby, "Roles");
             go.SetActive(false);
             UICharacterSelection roles = go.AddComponent<UICharacterSelection>();
             roles.gui = GUIManager.instance;
@@ -77,9 +77,28 @@ namespace Game.Tests
             roles.WindowsInfo = Child(go, "Windows").AddComponent<Animator>();
             roles.askChangeRoleText = Child(go, "Question").AddComponent<Text>();
             go.SetActive(true);
+            return roles;
+        }
+
+        // The roles screen of the local lobby, with the models placed for both players.
+        static UICharacterSelection LocalRolesScreen(UILobby lobby)
+        {
+            UICharacterSelection roles = RolesScreen(lobby.gameObject);
             roles.InstantiateLocalCoopPlayerPrefab();
             StepUntil(() => roles.InstantiatedOtherChar != null && NetManager.instance.players[1].role != NetPlayer.PCRole.None);
             return roles;
+        }
+
+        // The start button with its countdown on the lobby screen given.
+        internal static LobbyStartButton StartButton(GameObject lobby)
+        {
+            GameObject go = Child(lobby, "Start");
+            go.SetActive(false);
+            LobbyStartButton start = go.AddComponent<LobbyStartButton>();
+            start.gui = GUIManager.instance;
+            start.chronoStartAnim = go.AddComponent<Animator>();
+            go.SetActive(true);
+            return start;
         }
 
         static UILobby Lobby(NetManager net)
@@ -97,7 +116,7 @@ namespace Game.Tests
         public void Roles_screen_swaps_roles_when_player_two_asks_and_player_one_accepts()
         {
             NetManager net = LocalLobbyOfTwo();
-            UICharacterSelection roles = RolesScreen(Lobby(net));
+            UICharacterSelection roles = LocalRolesScreen(Lobby(net));
             Assert.Equal(NetPlayer.PCRole.Stealth, net.players[0].role);
             Assert.Equal(NetPlayer.PCRole.Hacker, net.players[1].role);
             Assert.True(roles.HaloTextAnim.GetBool("StealthAgent"));
@@ -121,13 +140,8 @@ namespace Game.Tests
         {
             NetManager net = LocalLobbyOfTwo();
             UILobby lobby = Lobby(net);
-            UICharacterSelection roles = RolesScreen(lobby);
-            GameObject go = Child(lobby.gameObject, "Start");
-            go.SetActive(false);
-            LobbyStartButton start = go.AddComponent<LobbyStartButton>();
-            start.gui = roles.gui;
-            start.chronoStartAnim = go.AddComponent<Animator>();
-            go.SetActive(true);
+            UICharacterSelection roles = LocalRolesScreen(lobby);
+            LobbyStartButton start = StartButton(lobby.gameObject);
             for (int i = 0; i < 90; i++) FrameLoop.Step(); // it finds the local player after a second
             int started = 0;
             GUIEvents.GUIEvent onPlay = () => started++;
@@ -160,7 +174,7 @@ namespace Game.Tests
         {
             NetManager net = LocalLobbyOfTwo();
             UILobby lobby = Lobby(net);
-            RolesScreen(lobby); // the host plays the stealth agent
+            LocalRolesScreen(lobby); // the host plays the stealth agent
 
             GameObject account = new GameObject("Account");
             account.SetActive(false);

@@ -5,13 +5,21 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using dradelin.Engine.Actors;
+using dradelin.Engine.Actors.PC;
+using dradelin.Engine.Level;
 using dradelin.Engine.Networking;
 using dradelin.Engine.Networking.Match;
+using dradelin.Engine.Objects;
 using dradelin.Game;
+using dradelin.Game.Actors.PC;
 using dradelin.Game.GUI;
 using dradelin.Game.Networking;
+using dradelin.Game.Utility;
+using GameTypes;
 using SocketIO;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -46,9 +54,9 @@ namespace Game.Tests
             return config;
         }
 
-        static bool Until(Func<bool> done, float dt = 1f / 60f)
+        static bool Until(Func<bool> done, float dt = 1f / 60f, int seconds = 15)
         {
-            DateTime end = DateTime.UtcNow.AddSeconds(15);
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
             while (!done())
             {
                 if (DateTime.UtcNow > end)
@@ -433,9 +441,9 @@ namespace Game.Tests
         }
 
         // Joining from the server browser: the other player's advertised match is listed, the game picks
-        // it and joins; the address sent back is this machine's, which the game takes as a match it
-        // already hosts, so it goes to the lobby without connecting a client. Leaving it (DestroyMatch)
-        // frees the seat, so the match is listed again.
+        // it and joins; the address sent back is this machine's, but another game hosts it there, so
+        // the game connects to it. Leaving it (DestroyMatch) frees the seat, so the match is listed
+        // again.
         [Fact]
         public void BrowserJoinsTheListedMatchOfAnotherPlayer()
         {
@@ -444,7 +452,9 @@ namespace Game.Tests
             SignIn(manager.netMatchMaker, Id());
             Peer peer = new Peer("created");
             string name = peer.id + "'s Game";
-            string address = "127.0.0.1:" + FreePort();
+            NetworkServerSimple host = new NetworkServerSimple();
+            Assert.True(host.Listen(FreePort()));
+            string address = "127.0.0.1:" + host.listenPort;
             peer.Emit("create", new CreateNetMatchRequest { name = name, size = 2, advertise = true, password = string.Empty,
                 publicAddress = address, privateAddress = address, eloScore = 10 });
             CreateNetMatchResponse created = peer.Heard<CreateNetMatchResponse>("created");
@@ -452,29 +462,27 @@ namespace Game.Tests
             GameMatch item = Array.Find(Listed(browser), m => m.uiGameName.text == name);
             Assert.NotNull(item);
 
-            bool joining = false, entered = false;
+            bool joining = false;
             GUIEvents.GUIEvent onJoin = () => joining = true;
-            GUIEvents.GUIEvent onEnter = () => entered = true;
             GUIEvents.JoinGame += onJoin;
-            GUIEvents.EnterLobby += onEnter;
             try
             {
                 item.SelectMatch();
                 browser.Join();
-                Assert.True(Until(() => entered));
+                Assert.True(Until(() => { host.Update(); return manager.client != null && manager.client.isConnected; }));
             }
             finally
             {
                 GUIEvents.JoinGame -= onJoin;
-                GUIEvents.EnterLobby -= onEnter;
             }
             Assert.True(joining);
             Assert.Equal(created.seeds, manager.currentSeeds);
-            Assert.False(NetworkClient.active);
+            Assert.Equal(host.listenPort, manager.networkPort);
             Assert.DoesNotContain(Listed(browser), m => m.uiGameName.text == name);
 
             browser.DestroyMatch();
             Assert.Contains(Listed(browser), m => m.uiGameName.text == name);
+            host.Stop();
         }
 
         // Local co-op from the lobby to the mission and back (the lobby's start button, the end
@@ -640,6 +648,196 @@ namespace Game.Tests
             NetMatch.onLogin += PlayerAccount.OnLogin;
             SignIn(match, me);
             Assert.Equal(new List<int> { 7 }, PlayerAccount.GetCharData().unlockedItems);
+        }
+
+        // --- Two games on this machine, the other one in its own process -------------------------
+
+        // A player character as its prefab holds it: network part, the actions of its role, an
+        // inventory of its space and the controller.
+        static GameObject PCPrefab(GameObject prefabs, NetPlayer.PCRole role)
+        {
+            GameObject go = Scenes.Child(prefabs, role.ToString());
+            go.AddComponent<NetworkIdentity>().localPlayerAuthority = true;
+            go.AddComponent<PCNetwork>();
+            go.AddComponent<Seeker>();
+            go.AddComponent<Rigidbody>();
+            PCAction action;
+            if (role == NetPlayer.PCRole.Hacker)
+            {
+                go.AddComponent<dradelin.Game.Actors.ActorNetPath>();
+                go.AddComponent<PCHackerAI>();
+                action = go.AddComponent<PCHackerAction>();
+                action.dimension = GameSpaceEnum.Cyber;
+            }
+            else
+            {
+                go.AddComponent<ActorPath>();
+                go.AddComponent<PCMovement>();
+                go.AddComponent<PCGamePadSettings>();
+                go.AddComponent<PCStealthAI>();
+                action = go.AddComponent<PCStealthAction>();
+            }
+            action.role = role;
+            Scenes.Child(go, "Inventory").AddComponent<Inventory>().dimension = action.dimension;
+            go.AddComponent<PCController>().inputHandler = go.AddComponent<InputHandler>();
+            return go;
+        }
+
+        const float Step = 0.1f; // the frame time of the two games, which run for some seconds
+
+        // A new player's game on this machine as player/Program.cs boots it, up to the main menu, with
+        // what its scenes hold: the play scene (a floor to generate, the players' spawn points), the
+        // network manager's player prefabs, the GUI root's dialog and event system, the main menu's
+        // character, server browser and lobby screens; on a free game port. It is signed in to the match
+        // server, with a character saved there.
+        static MainMenu OnlineGame(string me, bool automatic)
+        {
+            FrameLoop.AddScene("boot", Program.BuildBoot);
+            FrameLoop.AddScene("_lobby", () => new GameObject("Layers").AddComponent<Layers>());
+            FrameLoop.AddScene("mission", () =>
+            {
+                FloorGameZone zones = LevelJobsTests.MissionScene().GetComponent<FloorGameZone>();
+                zones.stealthSpawn = Scenes.Add<SpawnPoint>(zones.gameObject, "StealthSpawn").transform;
+                zones.stealthSpawn.GetComponent<SpawnPoint>().objectType = "Stealth";
+                zones.hackerSpawn = Scenes.Add<SpawnPoint>(zones.gameObject, "HackerSpawn").transform;
+                zones.hackerSpawn.GetComponent<SpawnPoint>().objectType = "Hacker";
+            });
+            SceneManager.LoadScene(0);
+            Assert.True(Until(() => SceneManager.GetActiveScene().name == "_lobby", Step)); // the splash opened the main menu
+
+            NetManager net = NetManager.instance;
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(prefabs);
+            GameObject stealth = PCPrefab(prefabs, NetPlayer.PCRole.Stealth);
+            GameObject lobbyPlayer = Scenes.Child(prefabs, "NetPlayer");
+            lobbyPlayer.AddComponent<NetworkIdentity>().localPlayerAuthority = true;
+            lobbyPlayer.AddComponent<GUIPlayer>().stealthPcPrefabs = new[] { stealth, stealth }; // by gender
+            net.lobbyPlayerPrefab = lobbyPlayer.AddComponent<NetPlayer>();
+            net.gamePlayerPrefab = Scenes.Child(prefabs, "NetCharacter");
+            net.gamePlayerPrefab.AddComponent<NetworkIdentity>().localPlayerAuthority = true;
+            net.gamePlayerPrefab.AddComponent<NetCharacter>().hackerPcPrefab = PCPrefab(prefabs, NetPlayer.PCRole.Hacker);
+            net.spawnPrefabs.AddRange(new[] { stealth, net.gamePlayerPrefab.GetComponent<NetCharacter>().hackerPcPrefab });
+            net.playScene = "mission";
+            net.players = new NetPlayer[NetManager.maxNetPlayers];
+            net.characters = new NetCharacterBase[NetManager.maxNetPlayers];
+            net.networkPort = FreePort();
+            net.automaticMatching = automatic;
+            NetConnector connector = net.GetComponent<NetConnector>();
+            connector.natDiscoverTimeOut = connector.facilitatorTimeOut = 0.1f;
+
+            GameObject gui = GUIManager.instance.gameObject;
+            GUIManager.instance.errorWindow = ScreensTests.Dialog(gui);
+            gui.AddComponent<EventSystem>();
+            gui.AddComponent<StandaloneInputModule>();
+            GameObject menuGo = GUIManager.instance.mainMenu.gameObject;
+            menuGo.SetActive(false);
+            MainMenu menu = menuGo.AddComponent<MainMenu>();
+            ServerBrowser browser = Browser();
+            browser.transform.SetParent(menuGo.transform, false);
+            UILobby lobby = menuGo.AddComponent<UILobby>();
+            lobby.lobbyGO = Scenes.Child(menuGo, "Lobby");
+            lobby.lobbyGO.AddComponent<UILobbyProxy>().uiLobby = lobby;
+            menu.menuLobby = lobby.lobbyGO.transform;
+            LobbyTests.RolesScreen(lobby.lobbyGO);
+            LobbyStartButton start = LobbyTests.StartButton(lobby.lobbyGO);
+            start.loadingGO = Scenes.Child(lobby.lobbyGO, "Loading");
+            start.loadingGO.SetActive(false);
+            ScreensTests.OnlineCharacterScreens(menu, browser.transform);
+
+            net.StartMatchMaker();
+            NetMatch.onLogin += PlayerAccount.OnLogin;
+            PlayerData.instance.playerName = me;
+            SignIn(net.netMatchMaker, me);
+            AddCharResponse added = null;
+            net.netMatchMaker.AddChar(new AddCharRequest { slotId = 0, name = "Vex" }, r => added = r);
+            Assert.True(Wait(() => added).success);
+            menuGo.SetActive(true);
+            menu.EnableScreen(menu.menuSelectCharacter);
+            return menu;
+        }
+
+        // Two new players on this machine play online, the other one in his own process. Each chooses
+        // his character, and they meet through the server browser (how: "create" or "join" the other's
+        // match) or the automatic search ("search"). In the lobby the guest takes the host's role and
+        // both are ready: the host refuses the start, the guest's ready having come. The host steps
+        // back, takes the other role and is ready again: the mission loads and starts. Returns whether
+        // this game hosted, the roles of its character and of the other's, and on the host the roles
+        // of the characters by slot.
+        static string Play(string me, string other, string how)
+        {
+            MainMenu menu = OnlineGame(me, how == "search");
+            UIMenuCharacterSelection selection = menu.menuSelectCharacter.GetComponent<UIMenuCharacterSelection>();
+            Assert.True(Until(() => selection.charSlot1.transform.childCount == 1, Step)); // the server's list came
+            ScreensTests.Submit(selection.validateButton);
+            ServerBrowser browser = menu.GetComponentInChildren<ServerBrowser>(true);
+            if (how == "create")
+                browser.Create();
+            if (how == "join")
+            {
+                GameMatch item = null;
+                Assert.True(Until(() => (item = Array.Find(Listed(browser), m => m.uiGameName.text == other + "'s Game")) != null, Step));
+                item.SelectMatch();
+                browser.Join();
+            }
+
+            UILobby lobby = menu.GetComponent<UILobby>();
+            UICharacterSelection roles = lobby.GetComponentInChildren<UICharacterSelection>(true);
+            LobbyStartButton start = lobby.GetComponentInChildren<LobbyStartButton>(true);
+            NetPlayer[] players = null;
+            Assert.True(Until(() => roles.InstantiatedOtherChar != null && (players = UnityEngine.Object.FindObjectsOfType<NetPlayer>()).Length == 2
+                && Array.TrueForAll(players, p => p.role != NetPlayer.PCRole.None), Step));
+            NetManager net = NetManager.instance;
+            bool host = NetworkServer.active;
+            if (!host)
+                GUIManager.instance.TriggerChangeStealthRoleValue(true);
+            Assert.True(Until(() => Array.TrueForAll(players, p => p.role == NetPlayer.PCRole.Stealth), Step));
+            start.ReadyButtonPressed(true);
+            Assert.True(Until(() => start.loadingGO.activeSelf, Step)); // the countdown ran out
+            if (host)
+            {
+                Assert.True(Until(() => Array.Find(players, p => !p.isLocalPlayer).readyToBegin, Step));
+                Assert.False(net.localPlayer.readyToBegin);
+                Assert.Equal("_lobby", SceneManager.GetActiveScene().name);
+                start.BackButtonPressed(true);
+                GUIManager.instance.TriggerChangeHackerRoleValue(true);
+                Assert.True(Until(() => net.localPlayer.role == NetPlayer.PCRole.Hacker, Step));
+                start.ReadyButtonPressed(true);
+            }
+            Assert.True(Until(() => GameStateManager.instance.state == GameStateManager.EGameState.eGameStart, Step));
+
+            Func<string, NetPlayer.PCRole> role = tag => GameObject.FindGameObjectWithTag(tag).GetComponent<PCController>().actions.role;
+            string seen = (host ? "host, " : "guest, ") + role("Player") + " beside " + role("Teammate");
+            if (host)
+                seen += ", slots " + string.Join(" ", Array.ConvertAll(net.characters, c => c.GetComponent<PCController>().actions.role));
+            return seen;
+        }
+
+        // The other game of Play, in its own process (arguments me, other, how). It reports what it saw,
+        // then plays on until the test ends it.
+        static int PlayOther(string[] args)
+        {
+            SecondProcess.Report(Play(args[0], args[1], args[2]));
+            while (true)
+            {
+                FrameLoop.Step(Step);
+                Thread.Sleep(2);
+            }
+        }
+
+        // The server browser and the lobby between two games on this machine, to the mission's start.
+        [Fact]
+        public void TwoGamesMeetThroughTheBrowserAndStartTheMissionOnceTheirRolesDiffer()
+        {
+            string me = Id();
+            using (SecondProcess other = new SecondProcess(PlayOther, Id(), me, "join"))
+            {
+                Assert.Equal("host, Hacker beside Stealth, slots Hacker Stealth", Play(me, null, "create"));
+                string seen = null;
+                Until(() => (seen = other.Next()) != null || other.Ended, Step, 60);
+                Assert.True(seen != null, other.ToString());
+                Assert.Equal("guest, Stealth beside Hacker", seen);
+            }
         }
     }
 }

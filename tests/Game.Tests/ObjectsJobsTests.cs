@@ -163,7 +163,7 @@ namespace Game.Tests
             Assert.NotEmpty(gridZones);
             Assert.Equal(gridZones.Count, scanners.Length);
             Assert.All(scanners, s => Assert.Contains(s.transform.parent.GetComponent<CellRoom>(), gridZones.Select(z => z.subSpaces[z.subSpaces.Count - 1].outRoom)));
-            Assert.Equal(scanners.OrderBy(s => s.name), zones.enemies.OfType<dradelin.Game.AI.NPC.NPCScannerAI>().OrderBy(s => s.name));
+            Assert.Equal(scanners.OrderBy(s => s.GetInstanceID()), zones.enemies.OfType<dradelin.Game.AI.NPC.NPCScannerAI>().OrderBy(s => s.GetInstanceID()));
         }
 
         // A door switched by the server (as a scene's event list does) opens on every peer through

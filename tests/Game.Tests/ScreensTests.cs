@@ -265,7 +265,7 @@ namespace Game.Tests
 
         // Presses a menu button as the event system's submit does: nothing happens if it is not
         // interactable.
-        static void Submit(Button button)
+        internal static void Submit(Button button)
         {
             ExecuteEvents.Execute(button.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
         }
@@ -281,6 +281,15 @@ namespace Game.Tests
             manager.mainMenu = Child(gui, "MainMenu").transform;
             manager.HUD = Child(gui, "HUD").transform;
             manager.HUD.gameObject.AddComponent<HUD>();
+            manager.errorWindow = Dialog(gui);
+            manager.enabled = false;
+            gui.SetActive(true);
+            return manager;
+        }
+
+        // The GUI root's yes/no dialog.
+        internal static UIErrorWindow Dialog(GameObject gui)
+        {
             UIErrorWindow dialog = Add<UIErrorWindow>(gui, "Dialog");
             dialog.enabled = false;
             dialog.window = Child(dialog.gameObject, "Window");
@@ -288,10 +297,7 @@ namespace Game.Tests
             dialog.validateButton = Add<Button>(dialog.window, "Yes");
             dialog.cancelButton = Add<Button>(dialog.window, "No");
             dialog.window.SetActive(false);
-            manager.errorWindow = dialog;
-            manager.enabled = false;
-            gui.SetActive(true);
-            return manager;
+            return dialog;
         }
 
         // The HUD's anchors, which it empties when the game unloads (its panels are not under test).
@@ -819,13 +825,24 @@ namespace Game.Tests
         // them, with the scene's button wiring.
         static UIMenuCharacterSelection OnlineCharacterScreens(out MainMenu menu)
         {
-            GameObject prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
             GameObject menuGo = new GameObject("MainMenu");
             menuGo.SetActive(false);
-            MainMenu main = menu = menuGo.AddComponent<MainMenu>();
+            menu = menuGo.AddComponent<MainMenu>();
             menu.menuSelection = Child(menuGo, "ChooseGame").transform;
             menu.menuAwaitingCon = Child(menuGo, "AwaitingConnection").transform;
+            UIMenuCharacterSelection selection = OnlineCharacterScreens(menu, menu.menuAwaitingCon);
+            menuGo.SetActive(true);
+            menu.EnableScreen(menu.menuSelectCharacter);
+            return selection;
+        }
+
+        // The character selection and creation screens of the main menu (not yet active), whose
+        // validate button goes on to the given screen.
+        internal static UIMenuCharacterSelection OnlineCharacterScreens(MainMenu menu, Transform next)
+        {
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            GameObject menuGo = menu.gameObject;
             GameObject screen = Child(menuGo, "Selection");
             menu.menuSelectCharacter = screen.transform;
             UIMenuCharacterSelection selection = screen.AddComponent<UIMenuCharacterSelection>();
@@ -852,12 +869,10 @@ namespace Game.Tests
             creation.characterSkins = new List<UICharCreationFromData>();
             Add<Button>(creationGo, "Validate").onClick.AddListener(creation.OnValidate);
             selection.createButton.onClick.AddListener(creation.SetSlotIDFromOnline);
-            selection.createButton.onClick.AddListener(() => main.EnableScreen(main.menuCharacterCreation));
+            selection.createButton.onClick.AddListener(() => menu.EnableScreen(menu.menuCharacterCreation));
             selection.deleteButton.onClick.AddListener(selection.DeleteSelectedCharacter);
             selection.validateButton.onClick.AddListener(selection.OnMenuValidation);
-            selection.validateButton.onClick.AddListener(() => selection.OnValidateButton(main.menuAwaitingCon));
-            menuGo.SetActive(true);
-            menu.EnableScreen(menu.menuSelectCharacter);
+            selection.validateButton.onClick.AddListener(() => selection.OnValidateButton(next));
             return selection;
         }
 
@@ -1250,7 +1265,9 @@ namespace Game.Tests
             StepUntil(() => ClientScene.localPlayers.Count == 2);
             GUIPlayer host = net.players[0].GetComponent<GUIPlayer>();
             host.UpdatePlayerInfos(true, 1234, "MainPlot", 0, 99); // as the lobby makes its host
-            HudInteractionMessage chat = ChatLines(new GameObject("Lobby"), true);
+            UILobby lobby = new GameObject("Lobby").AddComponent<UILobby>();
+            lobby.SetLocalLobby(true);
+            HudInteractionMessage chat = ChatLines(lobby.gameObject, true);
             Button p1Line = Add<Button>(chat.gameObject, "P1ThisOne");
             p1Line.onClick.AddListener(() => chat.SelectInputP1(2));
             Button p2Line = Add<Button>(chat.gameObject, "P2Hurry");

@@ -181,10 +181,12 @@ namespace UnityEngine
 			return (T)FindObjectOfType(typeof(T));
 		}
 
-		// the array is of the asked type, so that callers may cast it to T[]
+		// the array is of the asked type, so that callers may cast it to T[]; as in the engine it is in the order
+		// of instance ids, which run downwards, so the newest object comes first
 		public static Object[] FindObjectsOfType(Type type)
 		{
 			List<Object> found = new List<Object>(Engine.FindObjects(type));
+			found.Sort((a, b) => a.m_instanceId.CompareTo(b.m_instanceId));
 			Object[] result = (Object[])Array.CreateInstance(type, found.Count);
 			found.CopyTo(result);
 			return result;
@@ -192,9 +194,7 @@ namespace UnityEngine
 
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
-			List<T> list = new List<T>();
-			foreach (Object o in Engine.FindObjects(typeof(T))) list.Add((T)o);
-			return list.ToArray();
+			return (T[])FindObjectsOfType(typeof(T));
 		}
 	}
 }

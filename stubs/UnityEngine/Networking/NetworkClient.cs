@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Networking, UNet HLAPI): NetworkClient — a client over TCP to 127.0.0.1:port (or over a connection another transport feeds), and LocalClient, the host's own client inside the server's process.
+// Stand-in for the Unity engine (UnityEngine.Networking, UNet HLAPI): NetworkClient — a client over TCP to 127.0.0.1:port that sends its connect request again as the engine's transport does (or over a connection another transport feeds), and LocalClient, the host's own client inside the server's process.
 using System;
 using System.Collections.Generic;
 
@@ -7,6 +7,11 @@ namespace UnityEngine.Networking
 	public class NetworkClient
 	{
 		enum ConnectState { None, Connecting, Connected, Disconnected, Failed }
+
+		// the engine transport's defaults: a connect request that the host has not taken is sent again after
+		// ConnectTimeout seconds, up to MaxConnectionAttempt requests
+		const int MaxConnectionAttempt = 10;
+		const float ConnectTimeout = 2f;
 
 		static readonly List<NetworkClient> s_Clients = new List<NetworkClient>();
 		static bool s_IsActive;
@@ -17,6 +22,8 @@ namespace UnityEngine.Networking
 		TcpLink m_Link;
 		string m_ServerIp = "";
 		int m_ServerPort;
+		int m_Attempts;
+		float m_AttemptTime;
 
 		public static List<NetworkClient> allClients { get { return s_Clients; } }
 		public static bool active { get { return s_IsActive; } }
@@ -61,6 +68,8 @@ namespace UnityEngine.Networking
 				return;
 			}
 			m_AsyncConnect = ConnectState.Connecting;
+			m_Attempts = 1;
+			m_AttemptTime = Time.realtimeSinceStartup;
 			m_Connection = new NetworkConnection();
 			m_Connection.m_Link = m_Link;
 			m_Connection.SetHandlers(m_Handlers);
@@ -120,6 +129,16 @@ namespace UnityEngine.Networking
 			{
 				int state = m_Link.PollConnect();
 				if (state == 0) return;
+				if (state < 0 && m_Attempts < MaxConnectionAttempt)
+				{
+					if (Time.realtimeSinceStartup - m_AttemptTime >= ConnectTimeout)
+					{
+						m_Link = m_Connection.m_Link = TcpLink.Connect(m_ServerIp, m_ServerPort);
+						m_Attempts++;
+						m_AttemptTime = Time.realtimeSinceStartup;
+					}
+					return;
+				}
 				if (state < 0)
 				{
 					m_AsyncConnect = ConnectState.Failed;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Networking, UNet transport layer): configuration types, NetworkTransport, and the plain TCP link (length-prefixed frames) that carries UNet bytes between processes on the loopback address.
+// Stand-in for the Unity engine (UnityEngine.Networking, UNet transport layer): configuration types, NetworkTransport, and the plain TCP link (length-prefixed frames) that carries UNet bytes between processes on the loopback address, connected once the host has taken it.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -95,13 +95,14 @@ namespace UnityEngine.Networking
 		byte[] m_Recv = new byte[8192];
 		int m_Count;
 		bool m_Connected;
+		bool m_Accepted;	// as in the engine's transport, a client is connected once the host has taken its link
 		bool m_Closed;
 
 		internal TcpLink(Socket accepted)
 		{
 			m_Socket = accepted;
 			m_Socket.NoDelay = true;
-			m_Connected = true;
+			m_Connected = m_Accepted = true;
 		}
 
 		TcpLink() { }
@@ -130,17 +131,30 @@ namespace UnityEngine.Networking
 			}
 		}
 
-		// 0 while the connect is pending, 1 once connected, -1 if it failed or the link is closed.
+		// 0 while the connect is pending, 1 once connected, -1 if it failed or the link is closed. The host
+		// tells that it has taken the link with an empty first frame.
 		internal int PollConnect()
 		{
 			if (m_Closed) return -1;
-			if (m_Connecting == null) return m_Connected ? 1 : -1;
-			if (!m_Connecting.IsCompleted) return 0;
-			bool ok = m_Connecting.Status == TaskStatus.RanToCompletion;
-			m_Connecting = null;
-			if (!ok) { Close(); return -1; }
-			m_Connected = true;
-			return 1;
+			if (m_Connecting != null)
+			{
+				if (!m_Connecting.IsCompleted) return 0;
+				bool ok = m_Connecting.Status == TaskStatus.RanToCompletion;
+				m_Connecting = null;
+				if (!ok) { Close(); return -1; }
+				m_Connected = true;
+			}
+			if (!m_Connected) return -1;
+			if (m_Accepted) return 1;
+			try
+			{
+				int available = m_Socket.Available;
+				if (available >= 5) { m_Socket.Receive(new byte[5]); m_Accepted = true; return 1; }
+				if (available > 0 || !m_Socket.Poll(0, SelectMode.SelectRead)) return 0;	// else the host closed it
+			}
+			catch (SocketException) { }
+			Close();
+			return -1;
 		}
 
 		// Finishes a pending connect, reads what has arrived and hands out every complete frame.
@@ -244,7 +258,9 @@ namespace UnityEngine.Networking
 		internal TcpLink Accept()
 		{
 			if (!m_Listener.Pending()) return null;
-			return new TcpLink(m_Listener.AcceptSocket());
+			TcpLink link = new TcpLink(m_Listener.AcceptSocket());
+			link.Send(new byte[0], 0, 0);	// taken
+			return link;
 		}
 
 		internal void Stop() { m_Listener.Stop(); }

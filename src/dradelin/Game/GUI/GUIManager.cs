@@ -493,9 +493,6 @@ public class GUIManager : Singleton<GUIManager>
 
         public void TriggerStartGame()
         {
-            // Always true, so a non-server can never start; the debug branch below cannot be
-            // reached.
-            bool notLocal = true;
             bool isServer = false;
             foreach (NetPlayer player in NetManager.instance.players)
             {
@@ -524,11 +521,8 @@ public class GUIManager : Singleton<GUIManager>
                 }
             }
 
-            if (isServer || (!isServer && !notLocal &&
-                DebugManager.instance.state == DebugManager.EDebugState.eDebug))
-            {
-                GUIEvents.TriggerPlayGame();
-            }
+            // A client's local player sends its ready too; the server's roles decide the start.
+            GUIEvents.TriggerPlayGame();
         }
 
         public void TriggerChangeRole(NetPlayer.PCRole role)

@@ -266,6 +266,8 @@ namespace dradelin.Game.GUI
                 yield return null;
             }
             
+            // Cleared so that, when the roles refuse the start, ready again starts a new countdown.
+            m_startingCoroutine = null;
             BothPlayersReady();
 		}
 

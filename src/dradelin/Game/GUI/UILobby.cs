@@ -224,12 +224,13 @@ namespace dradelin.Game.GUI
         }
 
         /// <summary>
-        /// Waits until the first player has authority before writing its network info; GUIPlayers
-        /// is indexed before the null check, so it must already hold a player.
+        /// Waits until this machine's own player, the one with authority, has joined before writing
+        /// its network info; GUIPlayers is searched before the null check, so it must exist.
         /// </summary>
         IEnumerator OnLobbyCreateRoutine()
         {
-            while (GUIPlayers[0].hasAuthority == false)
+            GUIPlayer own;
+            while ((own = GUIPlayers.Find(p => p && p.hasAuthority)) == null)
             {
                 yield return null;
             }
@@ -240,8 +241,14 @@ namespace dradelin.Game.GUI
                      PlayerAccount.GetSelectedCharacterLocal().race, PlayerAccount.GetSelectedCharacterLocal().seed));
                 narrativeCharacterP1 = PlayerAccount.GetNarrativeCharacterP1();
                 // The lobby seed sent here comes from the clock ticks truncated to int, so it can
-                // be negative; only -1 would look like no seed.
-                GUIPlayers[0].UpdatePlayerInfos(true, (int)(DateTime.Now.Ticks), PlayerAccount.GetNarrativeCharacterP1().storyMissionData.storyPlot, PlayerAccount.GetSelectedCharacterLocal().storyMissionsWon, PlayerAccount.GetNarrativeCharacterP1().storyMissionData.storySeed);
+                // be negative; only -1 would look like no seed. Only the server's player hosts.
+                own.UpdatePlayerInfos(own.isServer, (int)(DateTime.Now.Ticks), PlayerAccount.GetNarrativeCharacterP1().storyMissionData.storyPlot, PlayerAccount.GetSelectedCharacterLocal().storyMissionsWon, PlayerAccount.GetNarrativeCharacterP1().storyMissionData.storySeed);
+            }
+
+            // A guest waits for the host's player to tell it hosts.
+            while (!GUIPlayers.Exists(p => p && p.isLobbyHost))
+            {
+                yield return null;
             }
 
             OnLobbyStart();
@@ -267,7 +274,9 @@ namespace dradelin.Game.GUI
 
             if (!lobbyHost)
             {
+                // Off again, so that the start can be made once the host is known.
                 Debug.LogError("NO HOST !");
+                lobbyState = LobbyState.Off;
                 return;
             }
 

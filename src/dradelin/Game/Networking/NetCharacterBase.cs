@@ -121,7 +121,7 @@ namespace dradelin.Game.Networking{
 				this.StartCoroutine(this.CoWaitForReady(newState));
 				GameEvents.TriggerPlayerReadyToPlay();
 			} else {
-				this.CmdTryToSyncGameState(newState);
+				this.CallCmdTryToSyncGameState(newState);
 			}
 		}
 
@@ -147,7 +147,7 @@ namespace dradelin.Game.Networking{
 				yield return null;
 			}
 			
-			this.CmdTryToSyncGameState(newState);
+			this.CallCmdTryToSyncGameState(newState);
 		}
 		
 		// player will wait untill all players are ready
@@ -336,10 +336,43 @@ namespace dradelin.Game.Networking{
             SendCommandInternal(networkWriter, 0, "CmdReplaceMe");
         }
 
+        protected static void InvokeCmdCmdTryToSyncGameState(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdTryToSyncGameState called on client.");
+                return;
+            }
+            ((NetCharacterBase)obj).CmdTryToSyncGameState((ECharacterState)reader.ReadInt32());
+        }
+
+        public void CallCmdTryToSyncGameState(ECharacterState newState)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdTryToSyncGameState called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdTryToSyncGameState(newState);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)MsgType.Command);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdTryToSyncGameState);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write((int)newState);
+            SendCommandInternal(networkWriter, 0, "CmdTryToSyncGameState");
+        }
+
         static int kCmdCmdReplaceMe = -1012436491;
+        static int kCmdCmdTryToSyncGameState = 1893604315;
         static NetCharacterBase()
         {
             NetworkBehaviour.RegisterCommandDelegate(typeof(NetCharacterBase), kCmdCmdReplaceMe, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdReplaceMe));
+            NetworkBehaviour.RegisterCommandDelegate(typeof(NetCharacterBase), kCmdCmdTryToSyncGameState, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdTryToSyncGameState));
             NetworkCRC.RegisterBehaviour("NetCharacterBase", 0);
         }
     }

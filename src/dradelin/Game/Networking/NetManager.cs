@@ -1606,9 +1606,9 @@ namespace dradelin.Game.Networking
 					if (!string.IsNullOrEmpty (_matchInfo.address) &&
 						IPAddress.TryParse (_matchInfo.address, out ipAddress) && ipAddress != null)
 					{
-						// A loopback address means the match is on this machine, so the player
+						// A loopback address hosted by this game is its own match, so the player
 						// goes to the lobby instead of starting a client.
-						if(!IPAddress.IsLoopback(ipAddress))
+						if(!IPAddress.IsLoopback(ipAddress) || !NetworkServer.active)
 						{
 							NetworkServer.Reset();
 
