@@ -40,6 +40,7 @@ namespace UnityEngine.Networking
 		public string networkAddress { get { return m_NetworkAddress; } set { m_NetworkAddress = value; } }
 		public GameObject playerPrefab { get { return m_PlayerPrefab; } set { m_PlayerPrefab = value; } }
 		public bool autoCreatePlayer { get { return m_AutoCreatePlayer; } set { m_AutoCreatePlayer = value; } }
+		public List<GameObject> spawnPrefabs { get { return m_SpawnPrefabs; } }
 		public int maxConnections { get { return m_MaxConnections; } set { m_MaxConnections = value; } }
 		public List<QosType> channels { get { return m_Channels; } }
 		public string matchHost { get { return m_MatchHost; } set { m_MatchHost = value; } }
