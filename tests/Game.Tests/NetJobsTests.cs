@@ -53,7 +53,7 @@ namespace Game.Tests
             return config;
         }
 
-        static bool Until(Func<bool> done, float dt = 1f / 60f, int seconds = 15)
+        internal static bool Until(Func<bool> done, float dt = 1f / 60f, int seconds = 15)
         {
             DateTime end = DateTime.UtcNow.AddSeconds(seconds);
             while (!done())

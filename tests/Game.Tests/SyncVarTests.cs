@@ -14,7 +14,8 @@ using static Game.Tests.Scenes;
 namespace Game.Tests
 {
     // The weaver-form OnSerialize/OnDeserialize, commands and RPCs of the game's networked objects,
-    // between a server and a client in the same process that each hold their own copy of the object.
+    // between a server and a client (in the same process, or a host and a guest game in two) that each
+    // hold their own copy of the object.
     [Collection("Engine")]
     public class SyncVarTests : EngineTests
     {
@@ -63,11 +64,8 @@ namespace Game.Tests
             manager.StopServer();
         }
 
-        // A joined client's player is caught: PCAction's command reaches the server's copy of the player,
-        // which fires the trigger there. The server arms an alarm device: AlarmDisabler's RPC reaches the
-        // client's copy, which takes the stealth agent's dimension.
-        [Fact]
-        public void ClientsPlayerCommandRunsOnTheServerAndTheServersAlarmRpcOnTheClient()
+        // The players' and the alarm device's prefabs, as both games hold them.
+        static GameObject[] Prefabs()
         {
             GameObject prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
@@ -78,42 +76,64 @@ namespace Game.Tests
             GameObject device = Child(prefabs, "AlarmPanel");
             device.AddComponent<NetworkIdentity>();
             device.AddComponent<AlarmDisabler>();
-            NetworkManager net = new GameObject("Net").AddComponent<NetworkManager>();
-            net.playerPrefab = player;
-            net.networkPort = 0;
-            Assert.True(net.StartServer());
+            return new[] { player, device };
+        }
+
+        // The guest's game, in its own process (argument: the host's port). It joins with its player,
+        // whose PCAction command tells the host it is caught, and reports the dimension its copy of the
+        // host's alarm device takes.
+        static int Guest(string[] args)
+        {
+            GameObject[] prefabs = Prefabs();
             NetworkClient client = new NetworkClient();
-            ClientScene.RegisterPrefab(player);
-            ClientScene.RegisterPrefab(device);
+            ClientScene.RegisterPrefab(prefabs[0]);
+            ClientScene.RegisterPrefab(prefabs[1]);
             client.RegisterHandler(MsgType.Connect, m => { ClientScene.Ready(m.conn); ClientScene.AddPlayer(m.conn, 0); });
-            client.Connect("127.0.0.1", NetworkServer.listenPort);
+            client.Connect("127.0.0.1", int.Parse(args[0]));
             PCAction guest = null;
             StepUntil(() => (guest = Array.Find(UnityEngine.Object.FindObjectsOfType<PCAction>(), a => a.isLocalPlayer)) != null);
-            AlarmDisabler onServer = UnityEngine.Object.Instantiate(device).GetComponent<AlarmDisabler>();
-            NetworkServer.Spawn(onServer.gameObject);
-            AlarmDisabler onClient = null;
-            StepUntil(() => (onClient = Array.Find(UnityEngine.Object.FindObjectsOfType<AlarmDisabler>(), d => !d.isServer)) != null);
+            guest.SetPlayerTrigger(PlayerTrigger.PlayerCaught, NetworkInstanceId.Invalid);
+            AlarmDisabler device = null;
+            StepUntil(() => (device = UnityEngine.Object.FindObjectOfType<AlarmDisabler>()).dimension == GameTypes.GameSpace.Dimension1);
+            SecondProcess.Report(device.dimension.ToString());
+            return 0;
+        }
+
+        // Host and guest in two processes: the guest's player is caught, and PCAction's command reaches
+        // the host's copy of the player, which fires the trigger there. The host then arms its alarm
+        // device: AlarmDisabler's RPC reaches the guest's copy, which takes the stealth agent's dimension.
+        [Fact]
+        public void GuestsPlayerCommandRunsOnTheHostAndTheHostsAlarmRpcOnTheGuest()
+        {
+            GameObject[] prefabs = Prefabs();
+            NetworkManager net = new GameObject("Net").AddComponent<NetworkManager>();
+            net.playerPrefab = prefabs[0];
+            net.autoCreatePlayer = false;
+            net.networkPort = 0;
+            Assert.NotNull(net.StartHost());
+            AlarmDisabler device = UnityEngine.Object.Instantiate(prefabs[1]).GetComponent<AlarmDisabler>();
+            NetworkServer.Spawn(device.gameObject);
 
             PCController caught = null;
-            GameEvents.GamePlayerAndActorEvent record = (pc, guard) => { if (pc.GetComponent<PCAction>().isServer) caught = pc; };
+            GameEvents.GamePlayerAndActorEvent record = (pc, guard) => caught = pc;
             GameEvents.PlayerCaught += record;
             try
             {
-                guest.SetPlayerTrigger(PlayerTrigger.PlayerCaught, NetworkInstanceId.Invalid);
-                onServer.EnableAlarm(true, null);
-                StepUntil(() => caught != null && onClient.dimension == GameTypes.GameSpace.Dimension1);
+                using (SecondProcess guest = new SecondProcess(Guest, NetworkServer.listenPort.ToString()))
+                {
+                    NetJobsTests.Until(() => caught != null || guest.Ended);
+                    Assert.True(caught != null, guest.ToString());
+                    device.EnableAlarm(true, null);
+                    string seen = null;
+                    NetJobsTests.Until(() => (seen = guest.Next()) != null || guest.Ended);
+                    Assert.True(seen != null, guest.ToString());
+                    Assert.Equal(GameTypes.GameSpace.Dimension1.ToString(), seen);
+                }
             }
             finally
             {
                 GameEvents.PlayerCaught -= record;
-                PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, null);
             }
-
-            Assert.NotNull(caught);
-            Assert.Equal(GameTypes.GameSpace.Dimension1, onClient.dimension);
-            Assert.NotEqual(GameTypes.GameSpace.Dimension1, onServer.dimension); // a server without a client of its own
-            client.Disconnect();
-            net.StopServer();
         }
     }
 }
