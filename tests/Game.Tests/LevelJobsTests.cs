@@ -45,8 +45,9 @@ namespace Game.Tests
         }
 
         // The mission scene's objects: the path finder and a 40x40 floor under its building, to
-        // generate when the game loads (with the generic theme given and that many guards per zone).
-        internal static FloorGenerator MissionScene(ModuleAssetDb genericTheme = null, int guardsPerZone = 0)
+        // generate when the game loads (with the generic theme given and that many guards and scanners
+        // per zone).
+        internal static FloorGenerator MissionScene(ModuleAssetDb genericTheme = null, int guardsPerZone = 0, int scannersPerZone = 0)
         {
             new GameObject("AStar").AddComponent<AstarPath>();
             var building = new GameObject("Building").AddComponent<Building>();
@@ -62,7 +63,7 @@ namespace Game.Tests
             tileDesc.tilesDesc = Enumerable.Range(0, 16).Select(i =>
             {
                 var tile = ScriptableObject.CreateInstance<HacktagGameTileDesc>();
-                tile.roleTileDesc = new[] { new HacktagGameTileDesc.RoleGameTileDesc { enemyCount = guardsPerZone }, new HacktagGameTileDesc.RoleGameTileDesc() };
+                tile.roleTileDesc = new[] { new HacktagGameTileDesc.RoleGameTileDesc { enemyCount = guardsPerZone }, new HacktagGameTileDesc.RoleGameTileDesc { enemyCount = scannersPerZone } };
                 return (GameTileDesc)tile;
             }).ToArray();
             zones.floorTilesArray = ScriptableObject.CreateInstance<FloorGameTiles>();

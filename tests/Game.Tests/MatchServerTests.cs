@@ -7,6 +7,7 @@ using dradelin.Engine.Networking.Match;
 using dradelin.Game.Networking;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Scenes;
 
 // Drives the game's match client (NetMatch) against the match-server stand-in (stubs/MatchServer), which
 // .ci/run starts at the host and port of Assets/StreamingAssets/Config.json. Engine state is static, so
@@ -36,18 +37,6 @@ public class MatchServerTests : IDisposable
 	{
 		match.enabled = false;
 		FrameLoop.Reset();
-	}
-
-	private static T Wait<T>(Func<T> reply) where T : class
-	{
-		DateTime end = DateTime.UtcNow.AddSeconds(10);
-		while (reply() == null && DateTime.UtcNow < end)
-		{
-			FrameLoop.Step();
-			Thread.Sleep(5);
-		}
-		Assert.NotNull(reply());
-		return reply();
 	}
 
 	private LoginNetResponse SignIn(string id, string password)

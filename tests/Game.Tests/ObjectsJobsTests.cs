@@ -63,41 +63,19 @@ namespace Game.Tests
             managers.AddComponent<GameStateManager>();
             managers.AddComponent<dradelin.Game.Utility.Layers>();
             managers.AddComponent<dradelin.Engine.Scene.PortalSceneManager>();
-            new GameObject("AStar").AddComponent<AstarPath>();
-            var building = new GameObject("Building").AddComponent<Building>();
-            building.genericTheme = ScriptableObject.CreateInstance<ModuleAssetDb>();
-            building.genericTheme.labelList.Add(new Label("generic"));
+            var theme = ScriptableObject.CreateInstance<ModuleAssetDb>();
+            theme.labelList.Add(new Label("generic"));
             foreach (var module in modules)
-                Assert.True(building.genericTheme.AddAsset(module));
-            var floor = new GameObject("Floor");
-            floor.tag = "Floor";
-            floor.transform.parent = building.transform;
-            var zones = floor.AddComponent<FloorGameZone>();
-            zones.waypointPrefab = new GameObject("Waypoint");
-            zones.hackerSpawnPrefab = new GameObject("HackerSpawn");
-            zones.stealthSpawnPrefab = new GameObject("StealthSpawn");
-            var tileDesc = ScriptableObject.CreateInstance<FloorGameTileDesc>();
-            tileDesc.tilesDesc = Enumerable.Range(0, 16).Select(i =>
-            {
-                var tile = ScriptableObject.CreateInstance<HacktagGameTileDesc>();
-                tile.roleTileDesc = new[] { new HacktagGameTileDesc.RoleGameTileDesc(), new HacktagGameTileDesc.RoleGameTileDesc { enemyCount = scannersPerZone } };
-                return (GameTileDesc)tile;
-            }).ToArray();
-            zones.floorTilesArray = ScriptableObject.CreateInstance<FloorGameTiles>();
-            zones.floorTilesArray.floorTilesDesc = new[] { tileDesc };
-            var gen = floor.AddComponent<FloorGenerator>();
+                Assert.True(theme.AddAsset(module));
+            var gen = LevelJobsTests.MissionScene(theme, 0, scannersPerZone);
             gen.seed = seed;
-            gen.surfaceRect = new Rect(0, 0, 40, 40);
-            gen.roomGenerator = RoomPrefab("RoomPrefab");
-            gen.hallwayGenerator = RoomPrefab("HallwayPrefab");
-            gen.hallGenerator = RoomPrefab("HallPrefab");
 
             GameStates(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
                     GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad);
             for (int i = 0; i < 600 && !gen.IsGenerated; i++)
                 FrameLoop.Step();
             Assert.True(gen.IsGenerated);
-            return zones;
+            return gen.GetComponent<FloorGameZone>();
         }
 
         // Generating a floor whose theme has doors, a firewall door and a firewall device: the server

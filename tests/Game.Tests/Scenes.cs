@@ -165,6 +165,30 @@ namespace Game.Tests
             if (player) Assert.True(NetworkServer.AddPlayerForConnection(NetworkServer.connections[0], player, 0));
         }
 
+        // Steps frames until the match server's reply (or what it leads to) is there, 10 s at most.
+        internal static T Wait<T>(Func<T> reply) where T : class
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(10);
+            while (reply() == null && DateTime.UtcNow < end)
+            {
+                FrameLoop.Step();
+                Thread.Sleep(5);
+            }
+            Assert.NotNull(reply());
+            return reply();
+        }
+
+        internal static void WaitFor(Func<bool> done)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(10);
+            while (!done() && DateTime.UtcNow < end)
+            {
+                FrameLoop.Step();
+                Thread.Sleep(5);
+            }
+            Assert.True(done());
+        }
+
         internal static void StepUntil(Func<bool> done)
         {
             for (int i = 0; i < 500 && !done(); i++)

@@ -706,29 +706,6 @@ namespace Game.Tests
 
         // --- Online menus ------------------------------------------------------------------------
 
-        static T Wait<T>(Func<T> reply) where T : class
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(10);
-            while (reply() == null && DateTime.UtcNow < end)
-            {
-                FrameLoop.Step();
-                Thread.Sleep(5);
-            }
-            Assert.NotNull(reply());
-            return reply();
-        }
-
-        static void WaitFor(Func<bool> done)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(10);
-            while (!done() && DateTime.UtcNow < end)
-            {
-                FrameLoop.Step();
-                Thread.Sleep(5);
-            }
-            Assert.True(done());
-        }
-
         static dradelin.Engine.Networking.NetMatch MatchClient(GameObject holder)
         {
             NetManager.Config config = new NetManager.Config();
