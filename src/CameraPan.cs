@@ -49,7 +49,8 @@ public class CameraPan : MonoBehaviour
 
 		void OnTriggerExit (Collider other)
 		{
-				triggerZoom = false;
+				if (other.transform.parent != null && other.transform.parent.gameObject == GameObject.FindGameObjectWithTag ("Player"))
+						triggerZoom = false;
 		}
 
 }
