@@ -32,7 +32,7 @@ public class Char_MissionGenerate : MonoBehaviour {
 
         string[] charArray = CharList.ToArray();
 
-        int idex = Random.Range(0, charArray.Length - 1);
+        int idex = Random.Range(0, charArray.Length);
         var randomLine = CharList[idex];
 
         // The placeholder stays out of RandomList, so missions come only from real characters.
@@ -94,7 +94,10 @@ public class Char_MissionGenerate : MonoBehaviour {
         //Affichage des types de missions 
         string[] charArray = lst4.ToArray();
 
-        int idx = Random.Range(0, charArray.Length - 1);
+        if (charArray.Length == 0)
+            return;
+
+        int idx = Random.Range(0, charArray.Length);
         var randomLin = lst4[idx];
         string[] stringar = randomLin.Split(';');
 

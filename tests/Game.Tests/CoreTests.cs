@@ -112,7 +112,19 @@ namespace Game.Tests
             Assert.Equal("Pip", missions.UrSidekick);
             Assert.Equal("Nova", missions.UrSexy);
             Assert.Equal(1, missions.NbreMentor);
-            Assert.Contains(missions.UrMission, new[] { "steal the prototype", "wipe the servers", "copy the ledger", "free the informant" });
+            Assert.Contains(missions.UrMission, new[] { "steal the prototype", "wipe the servers", "copy the ledger", "free the informant", "expose the director", "plant the bug" });
+        }
+
+        [Fact]
+        public void Char_MissionGenerate_with_an_empty_story_list_gives_placeholder_characters()
+        {
+            Char_MissionGenerate missions = new GameObject("Missions").AddComponent<Char_MissionGenerate>();
+            missions.CharacterList = new TextAsset();
+
+            missions.CreateMissions();
+
+            Assert.Equal("N.A.", missions.UrMentor);
+            Assert.Equal(0, missions.NbreSexy);
         }
 
         [Fact]
