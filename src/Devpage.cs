@@ -336,6 +336,8 @@ public class Devpage : MonoBehaviour
 		}
 		else
 		{
+			// Disabled first so Connect sets the URL and handlers on every enable.
+			socket.enabled = false;
 			Connect();
 		}
 	}
