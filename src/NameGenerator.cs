@@ -52,7 +52,7 @@ public class NameGenerator : MonoBehaviour
                 idex = Random.Range(0, ExtNames.Length - 1);
             }
 
-            Suffixe += ExtNames[idex];
+            Suffixe += ExtNames[idex].Replace("\r\n", string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty);
 
             string[] TabSh = GoodSuffixe.ToArray();
 
