@@ -73,8 +73,9 @@ namespace Unity
 
         public static void _ReadStructNoiseVolumeSyncList_NoiseVolumePool(UnityEngine.Networking.NetworkReader reader, dradelin.Engine.Actors.Sense.NoiseVolumePool.NoiseVolumeSyncList instance)
         {
-            // Appends to the existing list without clearing it first.
+            // Clears the existing list, then appends the received items.
             ushort count =  reader.ReadUInt16();
+            instance.Clear();
 
             for (ushort i = 0; (i < count); i += 1)
             {
@@ -115,6 +116,7 @@ namespace Unity
         public static void _ReadStructActorSyncList_Trigger(UnityEngine.Networking.NetworkReader reader, dradelin.Engine.Objects.Trigger.ActorSyncList instance)
         {
             ushort count =  reader.ReadUInt16();
+            instance.Clear();
 
             for (ushort i = 0; (i < count); i += 1)
             {
