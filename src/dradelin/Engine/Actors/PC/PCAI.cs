@@ -62,8 +62,8 @@ namespace dradelin.Engine.Actors.PC
             position.y = 0;
             // Snaps to a cell centre at half-unit offsets on a flat plane. Example: x 3.2 becomes
             // 3.5, and y is always 0.
-            position.x = Mathf.Round(position.x) + 0.5f;
-            position.z = Mathf.Round(position.z) + 0.5f;
+            position.x = Mathf.Floor(position.x) + 0.5f;
+            position.z = Mathf.Floor(position.z) + 0.5f;
             navWayPoint.transform.position = position;
         }
 
@@ -76,8 +76,8 @@ namespace dradelin.Engine.Actors.PC
             }
 
             position.y = 0;
-            position.x = Mathf.Round(position.x) + 0.5f;
-            position.z = Mathf.Round(position.z) + 0.5f;
+            position.x = Mathf.Floor(position.x) + 0.5f;
+            position.z = Mathf.Floor(position.z) + 0.5f;
 
             focusPoint.transform.position = position;
         }
