@@ -158,6 +158,10 @@ namespace dradelin.Engine.Actors.PC
             if(!actions)
             {
 				pcActions = GetComponent<PCAction>();
+				if (pcActions == null)
+				{
+					pcActions = GetComponentInChildren<PCAction>();
+				}
             }
 
 
