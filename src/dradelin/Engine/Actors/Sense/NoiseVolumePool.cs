@@ -88,9 +88,8 @@ public class NoiseVolumePool : dradelin.Engine.Networking.NetBehaviour {
 
 		NoiseVolumeHandler	handler = nullNoiseVolumeHandler;
 		for(int i=0 ; i < usedVolumes.Count ; ++i) {
-			handler = usedVolumes[i];
-
-			if(handler.noiseVolume == releasedNoiseVolume.gameObject) {
+			if(usedVolumes[i].noiseVolume == releasedNoiseVolume.gameObject) {
+				handler = usedVolumes[i];
 				usedVolumes.RemoveAt(i);
 				break;
 			}
