@@ -134,11 +134,7 @@ namespace Game.Tests
             FrameLoop.Step();
             GameStates(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
                         GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad);
-            GameObject prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            GameObject camera = Child(prefabs, "SecurityCamera");
-            camera.AddComponent<NetworkIdentity>();
-            camera.AddComponent<NetSpawnRecorder>();
+            GameObject camera = NetworkedPrefab();
 
             Assert.Null(InstanceManager.Spawn(camera.transform, new Vector3(4f, 0f, 2f), Quaternion.identity, Vector3.one, 7, 11));
             FrameLoop.Step();
@@ -147,6 +143,35 @@ namespace Game.Tests
             Assert.True(spawned.isServer);
             Assert.Equal(new Vector3(4f, 0f, 2f), spawned.transform.position);
             Assert.Equal(new object[] { 7, 11 }, spawned.args);
+        }
+
+        // An inactive networked prefab that records where it is spawned.
+        static GameObject NetworkedPrefab()
+        {
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            GameObject camera = Child(prefabs, "SecurityCamera");
+            camera.AddComponent<NetworkIdentity>();
+            camera.AddComponent<NetSpawnRecorder>();
+            return camera;
+        }
+
+        // Before any InstanceManager is registered (none on the local player), a networked prefab
+        // spawned on the host is skipped, not thrown on.
+        [Fact]
+        public void InstanceManager_skips_a_networked_prefab_while_no_manager_is_registered()
+        {
+            Managers();
+            LocalAgent(NetPlayer.PCRole.Stealth);
+            FrameLoop.Step();
+            GameStates(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
+                        GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad);
+            GameObject camera = NetworkedPrefab();
+
+            Assert.Null(InstanceManager.Spawn(camera.transform, Vector3.zero, Quaternion.identity, Vector3.one, 7, 11));
+            FrameLoop.Step();
+
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<NetSpawnRecorder>());
         }
 
         // --- cameras ---

@@ -148,7 +148,7 @@ namespace dradelin.Engine
                              ms_instance.coDelaySpawn = ms_instance.StartCoroutine(ms_instance.CoDelaySpawn());
                         }
                     }
-                    else
+                    else if(HasInstance())
                     {
                         UnityEngine.Networking.NetworkIdentity netId = net.GetComponent<UnityEngine.Networking.NetworkIdentity>();
                         ms_instance.CallCmdSpawnInstance(netId, pos, rot, scale, parentKey, groupKey);
