@@ -338,8 +338,8 @@ namespace dradelin.Engine.Level
 					}
 				}
 				
-				// Quarter i+1 is read when no quarter has been seen yet, so the first quarter on
-				// the path must not be the last slot.
+				// The next non-empty quarter is read when no quarter has been seen yet; with none,
+				// the ray has no direction and hits nothing.
 				for (int i = 0; i < 4; i++)
 				{
 					// ignore empty quarter
@@ -348,7 +348,11 @@ namespace dradelin.Engine.Level
 
 					Vector3 rayDir;
 					if (prevQuarter == null) {
-						rayDir = zone.quarters[i + 1].transform.position - quarter.transform.position; // reversed !!
+						rayDir = Vector3.zero;
+						for (int k = i + 1; k < 4; k++)
+						{
+							if (zone.quarters[k]) { rayDir = zone.quarters[k].transform.position - quarter.transform.position; break; } // reversed !!
+						}
 					}
 					else {
 						rayDir = quarter.transform.position - prevQuarter.transform.position;
