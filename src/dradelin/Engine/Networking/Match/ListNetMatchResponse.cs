@@ -32,7 +32,7 @@ namespace dradelin.Engine.Networking.Match
         /// <returns>Info string</returns>
         public override string ToString()
         {
-            return string.Format("[{0}]-matches.Count:{1}", base.ToString(), matches.Count);
+            return string.Format("[{0}]-matches.Count:{1}", base.ToString(), matches == null ? 0 : matches.Count);
         }
 
         /// <summary>
