@@ -214,6 +214,7 @@ namespace dradelin.Engine.Networking
                 enabled = false;
                 return;
             }
+            socket.enabled = false;
             
             Connect();
         }
