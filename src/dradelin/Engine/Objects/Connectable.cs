@@ -47,7 +47,7 @@ namespace dradelin.Engine.Objects
 			base.Enable();
 
 			NetNode netNode = GetComponent<NetNode>();
-			if(netNode && netNode.deviceType != NetDeviceType.Firewall)
+			if(!netNode || netNode.deviceType != NetDeviceType.Firewall)
 			{
 				Grabbable grab = GetComponent<Grabbable>();
 				// Only grabbables that have the Digital flag among their dimensions are switched
@@ -56,7 +56,8 @@ namespace dradelin.Engine.Objects
 				{
 					grab.Enable();
 				}
-				objHudLink.SetNormalNodeColor();
+				if(netNode)
+					objHudLink.SetNormalNodeColor();
 			}
 		}
 
