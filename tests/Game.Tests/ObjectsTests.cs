@@ -156,6 +156,25 @@ namespace Game.Tests
             Assert.Equal(1, hackable.playerUseCount);
         }
 
+        // A hack request sent while the role has no player (no user id) still hacks the device.
+        [Fact]
+        public void AHackRequestWithoutAUserStillHacksTheDevice()
+        {
+            Host(NetPlayer.PCRole.Hacker);
+            var pc = new GameObject("PC");
+            pc.AddComponent<NetworkIdentity>();
+            pc.AddComponent<NetNode>().deviceType = NetDeviceType.PC;
+            var hackable = pc.AddComponent<Hackable>();
+            hackable.dimension = GameTypes.GameSpaceEnum.Cyber;
+            NetworkServer.Spawn(pc);
+            ToState(ToGameStart);
+
+            NetworkManager.singleton.client.Send(56, new TriggerMessage(pc, null, hackable.triggerId));
+            for (int i = 0; i < 3; i++) FrameLoop.Step();
+
+            Assert.True(hackable.hacked);
+        }
+
         // Moves a player's capsule and lets the physics frames run.
         static void WalkTo(PCController player, Vector3 position)
         {

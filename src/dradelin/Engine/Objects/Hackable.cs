@@ -295,8 +295,8 @@ namespace dradelin.Engine.Objects
         {
             base.TriggerOnSuccess();
 
-            PCStealthAction sPlayerAction = stealthPlayer.actions as PCStealthAction;
-            PCHackerAction hPlayerAction = hackerPlayer.actions as PCHackerAction;
+            PCStealthAction sPlayerAction = stealthPlayer ? stealthPlayer.actions as PCStealthAction : null;
+            PCHackerAction hPlayerAction = hackerPlayer ? hackerPlayer.actions as PCHackerAction : null;
 
             if (sPlayerAction && stealthPlayer && currentActor == stealthPlayer)
             {
@@ -553,7 +553,8 @@ namespace dradelin.Engine.Objects
             {
                 if (h != null && h.triggerId == triggerMessage.triggerId)
                 {
-                    NetworkIdentity player = NetworkServer.objects[triggerMessage.userNetId];
+                    NetworkIdentity player = null;
+                    NetworkServer.objects.TryGetValue(triggerMessage.userNetId, out player);
                     GameObject playerObj = player ? player.gameObject : null;
                     h.Hack(playerObj);
                 }
@@ -580,7 +581,8 @@ namespace dradelin.Engine.Objects
             {
                 if (h != null && h.triggerId == triggerMessage.triggerId)
                 {
-                    NetworkIdentity player = NetworkServer.objects[triggerMessage.userNetId];
+                    NetworkIdentity player = null;
+                    NetworkServer.objects.TryGetValue(triggerMessage.userNetId, out player);
                     GameObject playerObj = player ? player.gameObject : null;
                     h.ForceHack(playerObj);
                 }
@@ -607,7 +609,8 @@ namespace dradelin.Engine.Objects
             {
                 if (h != null && h.triggerId == triggerMessage.triggerId)
                 {
-                    NetworkIdentity player = NetworkServer.objects[triggerMessage.userNetId];
+                    NetworkIdentity player = null;
+                    NetworkServer.objects.TryGetValue(triggerMessage.userNetId, out player);
                     GameObject playerObj = player ? player.gameObject : null;
                     h.Unhack(playerObj);
                 }
