@@ -170,8 +170,8 @@ namespace dradelin.Engine.Objects
                 return;
 
 
-            // Only events for this bar's own role pass, in this method and the setters and
-            // handlers below.
+            // Only events for this bar's own role pass, in this method and the setters below;
+            // the escort and escape handlers pass only the other role's events.
             if (player.actions.role == NetPlayer.PCRole.Stealth && !m_isStealth)
                 return;
 
@@ -289,10 +289,10 @@ namespace dradelin.Engine.Objects
             if (!player)
                 return;
 
-            if (player.actions.role == NetPlayer.PCRole.Stealth && !m_isStealth)
+            if (player.actions.role == NetPlayer.PCRole.Stealth && m_isStealth)
                 return;
 
-            if (player.actions.role == NetPlayer.PCRole.Hacker && m_isStealth)
+            if (player.actions.role == NetPlayer.PCRole.Hacker && !m_isStealth)
                 return;
 
             //ALERT FEEDBACK | OTHER PLAYER ESCORTED HIS TRAGET
@@ -307,10 +307,10 @@ namespace dradelin.Engine.Objects
             if (!player)
                 return;
 
-            if (player.actions.role == NetPlayer.PCRole.Stealth && !m_isStealth)
+            if (player.actions.role == NetPlayer.PCRole.Stealth && m_isStealth)
                 return;
 
-            if (player.actions.role == NetPlayer.PCRole.Hacker && m_isStealth)
+            if (player.actions.role == NetPlayer.PCRole.Hacker && !m_isStealth)
                 return;
 
 
