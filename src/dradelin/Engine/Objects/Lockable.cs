@@ -344,9 +344,9 @@ namespace dradelin.Engine.Objects
                 if (key == null || stealthPlayer.inv.FindItem(key) != null)
                 {
                     DecrementPlayerPasserbyCount();
-                    if (!HasPasserby())
+                    if (!HasEnemyPasserby())
                     {
-                        // Relocks whenever players and enemies are not both present.
+                        // Relocks unless an enemy is still inside.
                         Lock(other.gameObject);
                     }
                 }
