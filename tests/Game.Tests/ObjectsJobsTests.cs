@@ -139,6 +139,22 @@ namespace Game.Tests
             Assert.Equal(scanners.OrderBy(s => s.GetInstanceID()), zones.enemies.OfType<dradelin.Game.AI.NPC.NPCScannerAI>().OrderBy(s => s.GetInstanceID()));
         }
 
+        // A zone's net grid whose subgrids have no subspace rooms to put a scanner in spawns none, and
+        // the spawning ends instead of looping.
+        [Fact]
+        public void ScannerSpawningEndsWhenNoSubgridHasARoom()
+        {
+            var grid = new GameObject("Grid").AddComponent<NetGrid>();
+            grid.Register(new GameObject("NetGrid0").AddComponent<NetSubGrid>());
+            var tile = ScriptableObject.CreateInstance<HacktagGameTileDesc>();
+            tile.roleTileDesc = new[] { new HacktagGameTileDesc.RoleGameTileDesc(), new HacktagGameTileDesc.RoleGameTileDesc { enemyCount = 1 } };
+            var spawning = (System.Collections.IEnumerator)typeof(NetGrid).GetMethod("SpawnEnemies", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(grid, new object[] { new GameObject("Scanner").transform, tile, new RNG(7), 0f });
+
+            var run = System.Threading.Tasks.Task.Run(() => { while (spawning.MoveNext()) { } });
+            Assert.True(run.Wait(5000));
+        }
+
         // Initialising a floor with a scanner per zone gives each scanner its patrol along its subnet's
         // rooms (here rooms hold no net nodes, so no waypoints); on seed 7 the room chain of a subnet
         // comes back on itself through rooms without a hull, and the walk ends there.

@@ -257,7 +257,7 @@ namespace dradelin.Engine.Objects
 
         /// <summary>
         /// Removes every LineRenderer on this object before making a new one, so repeated calls do
-        /// not stack renderers. Object.Destroy takes effect at the end of the frame.
+        /// not stack renderers. Object.DestroyImmediate removes them at once, so the new one can be added.
         /// </summary>
         protected void CreateRenderer()
         {
@@ -266,7 +266,7 @@ namespace dradelin.Engine.Objects
             var lineRdrs = GetComponents<LineRenderer>();
             for (int i = 0; i < lineRdrs.Length; ++i)
             {
-                Object.Destroy(lineRdrs[i]);
+                Object.DestroyImmediate(lineRdrs[i]);
             }
 
             // With a prefab, the renderer lives on a child object reset to the parent's transform;
@@ -733,7 +733,7 @@ namespace dradelin.Engine.Objects
 
                 curRoomGrid = prevRoomGrid;
             }
-            while (prevRoomGrid != null && curRoomGrid != prevRoomGrid && patrolWayPoints.Count <= wayPointMaxCount);
+            while (prevRoomGrid != null && patrolWayPoints.Count <= wayPointMaxCount);
 
             // The NPC is placed on the first waypoint so its patrol starts on the route.
             npcAI.patrolWayPoints = patrolWayPoints.ToArray();
@@ -868,10 +868,11 @@ namespace dradelin.Engine.Objects
             int enemyCount = enemyMinCount == enemyMaxCount ? enemyMinCount : rng.RandomRange(enemyMinCount, enemyMaxCount + 1);
             int enemyToSpawn = enemyCount;
             // The loop runs until the count is used up. If no child has a usable room with a
-            // RoomGrid, enemyToSpawn never falls and the loop never ends. stepDelay is unused and
+            // RoomGrid, a pass spawns nothing and the coroutine ends. stepDelay is unused and
             // the loop never yields.
             while (enemyToSpawn > 0 && netGrids.Count > 0)
             {
+                int enemyToSpawnBefore = enemyToSpawn;
                 for (int i = netGrids.Count - 1; i >= 0 && enemyToSpawn > 0; --i)
                 {
                     var subGrid = netGrids[i] as NetSubGrid;
@@ -919,6 +920,9 @@ namespace dradelin.Engine.Objects
                     }
                     --enemyToSpawn;
                 }
+
+                if (enemyToSpawn == enemyToSpawnBefore)
+                    yield break;
             }
         }
 
