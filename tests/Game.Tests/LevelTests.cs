@@ -120,5 +120,25 @@ namespace Game.Tests
             Assert.True(pc.IsConnectedTo(server));
             Assert.Null(NetSubGrid.CreateNetLink(server, pc, grid));
         }
+
+        [Fact]
+        public void ANetLinkRedrawnOrWithZeroSegmentsKeepsWorking()
+        {
+            FrameLoop.Reset();
+            new GameObject("Managers").AddComponent<dradelin.Game.Utility.Layers>();
+            var grid = new GameObject("Grid").AddComponent<NetGrid>();
+            NetNode pc = Node("PC", new Vector3(0, 0, 0));
+            NetNode server = Node("Server", new Vector3(4, 0, 2));
+            NetLink link = NetSubGrid.CreateNetLink(pc, server, grid);
+
+            // redrawn within the frame, without a line prefab: one renderer again
+            link.CreateRenderer();
+            Assert.Single(link.GetComponentsInChildren<LineRenderer>());
+
+            // a link whose segments are all zero-length has no direction from either end
+            link.visualSegments = new NetLink.VisualLink(3, null);
+            Assert.Equal(Vector3.zero, link.GetFirstSegmentDirFrom(pc));
+            Assert.Equal(Vector3.zero, link.GetFirstSegmentDirFrom(server));
+        }
     }
 }

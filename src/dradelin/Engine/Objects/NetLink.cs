@@ -391,7 +391,7 @@ namespace dradelin.Engine.Objects
                  Vector3 linkDir = (netNodes[1].GetNetGridPosition()-netNodes[0].GetNetGridPosition()).normalized;
                  testIndex = 0;
                  segmentDir = (visualSegments.points[testIndex+1] - visualSegments.points[testIndex]).normalized;
-                 while (segmentDir.sqrMagnitude==0 && testIndex<=visualSegments.SegmentCount)
+                 while (segmentDir.sqrMagnitude==0 && testIndex<visualSegments.SegmentCount-1)
                  { 
                      testIndex++;
                      segmentDir = (visualSegments.points[testIndex+1] - visualSegments.points[testIndex]).normalized;
@@ -430,7 +430,7 @@ namespace dradelin.Engine.Objects
                  
                  testIndex = 0;
                  segmentDir = (visualSegments.points[testIndex+1] - visualSegments.points[testIndex]).normalized;
-                 while (segmentDir.sqrMagnitude==0 && testIndex<=visualSegments.SegmentCount)
+                 while (segmentDir.sqrMagnitude==0 && testIndex<visualSegments.SegmentCount-1)
                  { 
                      testIndex++;
                      segmentDir = (visualSegments.points[testIndex+1] - visualSegments.points[testIndex]).normalized;
@@ -576,7 +576,7 @@ namespace dradelin.Engine.Objects
             for (int i = 0; i < lineRdrs.Length; ++i)
             {
                 GameObject previousLineGameObject = lineRdrs[i].gameObject;
-                UnityEngine.Object.Destroy(lineRdrs[i]);
+                UnityEngine.Object.DestroyImmediate(lineRdrs[i]);
                 if (previousLineGameObject.GetComponents<Component>().Length == 1)
                 {
                     UnityEngine.Object.DestroyImmediate(previousLineGameObject);
