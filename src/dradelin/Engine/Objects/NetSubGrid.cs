@@ -380,7 +380,7 @@ namespace dradelin.Engine.Objects
             foreach (NetPin node in nodes)
             {
 
-                if (node == currentNode || (!node.IsCompatiblePin(pinFilterMask)))
+                if (node == null || node == currentNode || (!node.IsCompatiblePin(pinFilterMask)))
                     continue;
 
                 Vector2XZ Pi = node.GetNetGridPosition();
