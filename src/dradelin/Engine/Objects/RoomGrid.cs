@@ -68,7 +68,7 @@ namespace dradelin.Engine.Objects
                         // the opposite node; on a failed first attempt this index must stay valid.
                         nodeIndex = 1 - nodeIndex;
                     }
-                    if (!closestLink)
+                    if (!closestLink && nodeIndex >= 0)
                     {
                         closestNode = nearestLink.netNodes[nodeIndex];
                         closestLink = CreateNetLink(inNode, closestNode, netGrid);
