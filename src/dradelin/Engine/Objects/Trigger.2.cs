@@ -187,7 +187,7 @@ namespace dradelin.Engine.Objects
 
 		public bool HasExactDimension(GameTypes.GameSpaceEnum otherDim)
 		{
-			return (dimension & otherDim) != dimension;
+			return (dimension & otherDim) == dimension;
 		}
 
 		public virtual void Enable()
