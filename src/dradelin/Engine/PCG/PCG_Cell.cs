@@ -521,6 +521,7 @@ namespace dradelin.Engine.PCG
 				// Each pass checks one direction and then its opposite; the second pass moves to
 				// the next direction, so two passes cover all four sides.
 				current = current % dirMax;
+				isHallway = false;
 				alongDirection = (CellDirection)current;
 				foreach(CellEdge e in edges[current])
 				{
@@ -533,6 +534,7 @@ namespace dradelin.Engine.PCG
 					return true;
 				
 				alongDirection = alongDirection.Opposite();
+				isHallway = false;
 				foreach(CellEdge e in edges[(int)alongDirection])
 				{
 					isHallway = e.IsOtherCellHallway();
@@ -745,6 +747,7 @@ namespace dradelin.Engine.PCG
 					{
 						// Because the edge is removed from edges[id] by position, removeIndex only
 						// advances for edges that are kept.
+						e.otherCell.RemoveEdgeFromDir(dir.Opposite(), this);
 						edges[id].RemoveAt(removeIndex);
 						continue;
 					}
@@ -876,7 +879,7 @@ namespace dradelin.Engine.PCG
 				[axisOpposite] = rect.min[axisOpposite]
 			};
 			Vector2 max = new Vector2 { 
-				[axisExpanded] = expandPos ? float.MaxValue : Mathf.Max(rect.max[axisExpanded], other.min[axisExpanded]),
+				[axisExpanded] = expandPos ? float.MaxValue : Mathf.Min(rect.max[axisExpanded], other.min[axisExpanded]),
 				[axisOpposite] = rect.max[axisOpposite]
 			};
 			return Rect.MinMaxRect(min.x, min.y, max.x, max.y);
