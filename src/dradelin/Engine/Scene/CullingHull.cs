@@ -36,6 +36,7 @@ namespace dradelin.Engine.Scene
                 if (m_frustum != null)
                 {
                     mshProxy = m_frustum.GetComponent<dradelin.Engine.Graphics.MeshRendererProxy>();
+                    mshCollider = null; mshRdr = null; mshFilter = null;
                     if (mshProxy != null)
                     {
                         mshCollider = mshProxy.MeshCollider;
@@ -104,6 +105,10 @@ namespace dradelin.Engine.Scene
             offsetMtx.SetColumn(1, new Vector4(0, 1f / b.size.y, 0, 0));
             offsetMtx.SetColumn(2, new Vector4(0, 0, 1f / b.size.z, 0));
             offsetMtx.SetColumn(3, new Vector4(-b.center.x / b.size.x, -b.center.y / b.size.y, -b.center.z / b.size.z, 1));
+            if (mesh != null)
+            {
+                if (Application.isPlaying) Destroy(mesh); else DestroyImmediate(mesh);
+            }
             mesh = GeometryTools.CreateFrustumMesh(m_frustum.GetComponent<Camera>(), offsetMtx, bUseCamera);
             mesh.RecalculateNormals();
             mesh.RecalculateBounds();
