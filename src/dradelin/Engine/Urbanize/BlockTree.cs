@@ -395,9 +395,9 @@ namespace dradelin.Engine.Urbanize
 					else if (Mathf.Abs(difference) < newBlock.segment.size * addDist)
 					{
 						if (difference < 0)
-							newPoint[axis] = otherPoint[axis] - (info.size * 0.5f + newBlock.segment.size * 0.5f);
-						else
 							newPoint[axis] = otherPoint[axis] + (info.size * 0.5f + newBlock.segment.size * 0.5f);
+						else
+							newPoint[axis] = otherPoint[axis] - (info.size * 0.5f + newBlock.segment.size * 0.5f);
 						corrected = true;
 					}
 					// adjust new position to snap between existing blocks - not between chunks
@@ -491,9 +491,14 @@ namespace dradelin.Engine.Urbanize
 					{
 						chunkB.surface.min = parallel * minBlockSide + perpendicular * block.surface.min[axis];
 						chunkB.surface.max = parallel * (minBlockSide + divideWidth) + perpendicular * block.surface.max[axis];
+						chunkA.surface.max = parallel * maxBlockSide + perpendicular * block.surface.max[axis];
+						chunkA.surface.min = parallel * (maxBlockSide - other) + perpendicular * block.surface.min[axis];
 					}
-					chunkA.surface.max = parallel * maxBlockSide + perpendicular * block.surface.max[axis];
-					chunkA.surface.min = parallel * (maxBlockSide - other) + perpendicular * block.surface.min[axis];
+					else
+					{
+						chunkA.surface.min = parallel * minBlockSide + perpendicular * block.surface.min[axis];
+						chunkA.surface.max = parallel * (minBlockSide + divideWidth) + perpendicular * block.surface.max[axis];
+					}
 				}
 				// copy existing edges to the process order cells
 				this.block.CopyEdgesToSplitCells(chunkA, hallway, chunkB, order);
