@@ -973,8 +973,11 @@ namespace dradelin.Engine.Urbanize
                 roomIDS.room.hasInPortal = true;
                 roomIDS.room.portalInKey = idsWay.portalKey;
 
-                roomIDS.room.hasOutPortal = true;
-                roomIDS.room.portalOutKey = jailWay.portalKey;
+                if (jailWay != null)
+                {
+                    roomIDS.room.hasOutPortal = true;
+                    roomIDS.room.portalOutKey = jailWay.portalKey;
+                }
 
                 PortalCell idsPortal = 
                     (PortalCell)hierarchy[idsWay.portalKey];
@@ -1073,7 +1076,7 @@ namespace dradelin.Engine.Urbanize
             yield return StartCoroutine(GenCoroutine(CreateRoomInstance(cellFromRoom, stepDelay)));
 
             // Move the in and out portals of the room to the new room.
-            if (isRayInCell)
+            if (!isRayInCell)
             {
                 // The new room takes over the main path role and all portal keys, and the old cell
                 // is cleared to zero. The zone order is swapped so the path order matches.
@@ -2578,6 +2581,7 @@ namespace dradelin.Engine.Urbanize
         {
 
             int lastNotFoundRoomKey = 0;
+            HashSet<int> failedRoomKeys = new HashSet<int>();
             while (rooms.Count > 0)
             {
                 int roomKey = rooms.Dequeue();
@@ -2631,11 +2635,11 @@ namespace dradelin.Engine.Urbanize
                         rooms.Enqueue(unreachable.Dequeue());
                     }
 
-                    // A room that fails is put back once. If the same room is the next to fail
-                    // again, it is logged and dropped.
+                    // A room that fails is put back once. If the same room fails again before
+                    // any room is linked, it is logged and dropped.
                     if (!found)
                     {
-                        if (lastNotFoundRoomKey == roomKey)
+                        if (!failedRoomKeys.Add(roomKey))
                         {
                             Debug.LogError("completely unreachable room: " + room.name);
                         }
@@ -2644,6 +2648,10 @@ namespace dradelin.Engine.Urbanize
                             lastNotFoundRoomKey = roomKey;
                             rooms.Enqueue(roomKey);
                         }
+                    }
+                    else
+                    {
+                        failedRoomKeys.Clear();
                     }
 
                     if (stepDelay > 0)
