@@ -334,6 +334,7 @@ namespace dradelin.Engine.Urbanize
                 return null;
 
             roomGenerator.name = room.name;
+            roomGenerator.transform.position = new Vector3(room.surface.center.x, 0, room.surface.center.y);
             roomGenerator.transform.parent = parentTransform;
 
             return roomGenerator;
@@ -570,6 +571,8 @@ namespace dradelin.Engine.Urbanize
 
 		#region Floors
         private static void InstantiateHorizontalTile(Transform horizontalTile, string name, Vector2 pos, Vector2 size, float unitLength, Transform parent, float height) {
+            if (horizontalTile == null)
+                return;
             GameObject goTile = Object.Instantiate<Transform>(horizontalTile).gameObject;
 
 			// The name encodes grid coordinates with 3-digit padding; e.g. pos (2.5, 7.5) with
