@@ -104,7 +104,7 @@ namespace dradelin.Engine.Utility
             
             foreach(var label in labelsToCheck)
             {
-                if(!HasLabel(exclude, label))
+                if(!HasLabel(false, label))
                     return false;
             }
 
