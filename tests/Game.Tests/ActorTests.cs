@@ -176,6 +176,33 @@ namespace Game.Tests
             Assert.False(scanner.Alerted);
         }
 
+        // Taken down while it holds a target, with no hacker in the game, the scanner still comes back.
+        [Fact]
+        public void ScannerTakenDownWithATargetAndNoHackerReactivates()
+        {
+            var scanner = Guard<NPCScannerAI>("Scanner");
+            var go = scanner.gameObject;
+            go.AddComponent<Rigidbody>();
+            var controller = go.AddComponent<ActorController>();
+            go.AddComponent<dradelin.Game.Actors.NPC.NPCScannerMovement>();
+            var takedown = go.AddComponent<NPCScannerDeactivation>();
+            takedown.autoReactivationDelay = 1f;
+            NetworkServer.Spawn(go);
+            FrameLoop.Step();
+            var agent = new GameObject("Agent");
+            agent.AddComponent<NetworkIdentity>();
+            NetworkServer.Spawn(agent);
+            scanner.NetworkacquiredTarget = agent;
+            Assert.NotNull(scanner.AcquiredTarget);
+
+            takedown.DeactivateTemporarily();
+            FrameLoop.Step(0.1f);
+            Assert.True(takedown.deactivated);
+            for (int i = 0; i < 12; i++) FrameLoop.Step(0.1f);
+            Assert.False(takedown.deactivated);
+            Assert.True(controller.Movement.enabled);
+        }
+
         // The trace of a hack runs along the link at its speed, and once at the end goes back to the pool
         // it came from, ready for the next hack.
         [Fact]

@@ -183,7 +183,7 @@ namespace dradelin.Game.AI.NPC
 			if (m_scannerAI)
 			{
 				//if the target isn't the hacker
-				if(m_scannerAI.AcquiredTarget == null || m_scannerAI.AcquiredTarget != hackerAction.gameObject)
+				if(m_scannerAI.AcquiredTarget == null || !hackerAction || m_scannerAI.AcquiredTarget != hackerAction.gameObject)
 				{
 					return;
 				}
