@@ -232,11 +232,12 @@ namespace dradelin.Game.Actors.PC
 					return;
 				
 				escortedBy = npc;
+				// The owner writes the id locally first, as SetActionState does, so the field is
+				// set even before the command has round-tripped on a remote client.
+				Networkm_attachedToNetId = ident.netId;
 				CallCmdChangeAttachedTo(ident.netId);
 				
-				// The command may not have taken effect yet on a remote client, so the field can
-				// still be Invalid; in that case the state change is skipped. On a host the
-				// command runs at once and the id is already set.
+				// The state change is skipped only if the id could not be set.
 				if (NetworkInstanceId.Invalid == m_attachedToNetId)
 					return;
 			}
