@@ -857,10 +857,10 @@ namespace dradelin.Game.Actors.PC
             string inputStr = string.Empty;
             if (Input.mousePresent && useMouseMovement)
             {
-                // The offset is measured in viewport space from the center of this player's camera
-                // rect, which allows a split-screen viewport.
+                // The offset is measured in normalized screen space from the center of this player's
+                // camera rect, which allows a split-screen viewport.
                 Vector3 center = new Vector3(m_pcCtrl.MainCamera.rect.center.x, m_pcCtrl.MainCamera.rect.center.y, 0f);
-                Vector3 offset = m_pcCtrl.MainCamera.ScreenToViewportPoint(Input.mousePosition) - center;
+                Vector3 offset = new Vector3(Input.mousePosition.x / Screen.width, Input.mousePosition.y / Screen.height, 0f) - center;
                 float normalizedThresholdX = 0.9f;
                 float normalizedThresholdY = 0.9f;
                 mouseAxisX = ComputeAxisFromMouse(offset.x, m_pcCtrl.MainCamera.rect.max.x - m_pcCtrl.MainCamera.rect.center.x, normalizedThresholdX);
@@ -1225,7 +1225,10 @@ namespace dradelin.Game.Actors.PC
         private IEnumerator StartMoveCoroutine()
         {
             if (!moveFeedback)
+            {
+                m_movementData.chargingMove = false;
                 yield break;
+            }
             // With movementStopOnNode, the charge starts one frame late.
             if (movementStopOnNode)
                 yield return null;
