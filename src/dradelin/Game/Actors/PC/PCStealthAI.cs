@@ -193,7 +193,7 @@ namespace dradelin.Game.Actors.PC
 				Ray gamePadRay2						=  new Ray(new Vector3(transform.position.x , transform.position.y + 0.3f, transform.position.z) , currentDirTest2);
 
 				
-				if (Physics.Raycast(gamePadRay2, out gamePadHit2, Vector3.Distance(transform.position,currentDirTest2),	GPSettings.obstacleLayerMask, QueryTriggerInteraction.Ignore))
+				if (Physics.Raycast(gamePadRay2, out gamePadHit2, currentDirTest2.magnitude,	GPSettings.obstacleLayerMask, QueryTriggerInteraction.Ignore))
 				{
 					Vector3 projectedPosition = - new Vector3(transform.position.x - gamePadHit2.point.x,transform.position.y - gamePadHit2.point.y,transform.position.z - gamePadHit2.point.z);
 					SyncChangeTargetPosition(new dradelin.Core.Vector2XZ(transform.position + projectedPosition * 0.8f));
@@ -342,12 +342,12 @@ namespace dradelin.Game.Actors.PC
 			if (!GPSettings.disableSmoothTargetMove)
 			{
 				Vector3 newDir = RotateVectorY(new Vector3(-stickPos[0], 0, -stickPos[1]), -GetCameraAngle());
-				gamePadTarget.position 			+= new Vector3(newDir.x* GPSettings.GetLerp()*Time.deltaTime, transform.position.y  , newDir.z* GPSettings.GetLerp()*Time.deltaTime);
+				gamePadTarget.position 			+= new Vector3(newDir.x* GPSettings.GetLerp()*Time.deltaTime, 0f  , newDir.z* GPSettings.GetLerp()*Time.deltaTime);
 			}
 			else
 			{
 				Vector3 newDir = RotateVectorY(new Vector3(-stickPos[0], 0, -stickPos[1]), -GetCameraAngle());
-				gamePadTarget.position 			+= new Vector3(newDir.x* GPSettings.GPTargetMaxSpeed*Time.deltaTime, gamePadTarget.position.y  , newDir.z* GPSettings.GPTargetMaxSpeed*Time.deltaTime);
+				gamePadTarget.position 			+= new Vector3(newDir.x* GPSettings.GPTargetMaxSpeed*Time.deltaTime, 0f  , newDir.z* GPSettings.GPTargetMaxSpeed*Time.deltaTime);
 			}
 		}
 
@@ -598,9 +598,9 @@ namespace dradelin.Game.Actors.PC
 				if(m_stealthCtrl == null) {
 					m_stealthCtrl				= PlayerData.stealth;
 				}
-				
-				m_mainCamera				= m_stealthCtrl.MainCamera;
 			}
+				
+			m_mainCamera				= m_stealthCtrl.MainCamera;
 		}
 
 		private void HandleGameStart()
