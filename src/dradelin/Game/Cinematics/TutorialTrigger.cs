@@ -114,6 +114,9 @@ namespace dradelin.Game.Cinematics
 		{
 			yield return new WaitForSeconds(delay);
 
+			if (enabled == false)
+				yield break;
+
 			OnTriggerEvent();
 		}
 
