@@ -77,6 +77,14 @@ namespace dradelin.Game.GUI
                 return;
 
             m_isSmall = isSmall;
+            // Earlier fades are stopped once here, so each material below runs its own fade to
+            // the end; only the last one is kept in cutOutCR.
+            if (gameObject.activeInHierarchy)
+            {
+                StopAllCoroutines();
+                cutOutCR = null;
+            }
+
             foreach (var mat in rend.materials)
             {
                 if (!mat)
@@ -85,15 +93,7 @@ namespace dradelin.Game.GUI
                 if (isSmall && mat.HasProperty("_Color"))
                     mat.SetColor("_Color", defaultlineColor);
 
-                // Only one coroutine is kept, so with several materials each new one stops the
-                // previous and only the last material finishes its fade.
-                if (gameObject.activeInHierarchy && cutOutCR != null)
-                {
-                    StopCoroutine(cutOutCR);
-                    cutOutCR = null;
-                }
-
-                if (gameObject.activeInHierarchy && cutOutCR == null)
+                if (gameObject.activeInHierarchy)
                     cutOutCR = StartCoroutine(SmoothCutout(mat, isSmall));
             }
         }
