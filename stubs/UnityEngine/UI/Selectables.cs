@@ -12,6 +12,11 @@ namespace UnityEngine.UI
 		public Color highlightedColor { get; set; }
 		public Color pressedColor { get; set; }
 		public Color disabledColor { get; set; }
+
+		public static ColorBlock defaultColorBlock
+		{
+			get { return new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.white, disabledColor = Color.white }; }
+		}
 	}
 
 	[Serializable]

@@ -194,7 +194,7 @@ namespace dradelin.Game.GUI
             }
 
             // Start Coroutine for Cleaning Hud Canvases
-            coCleaning = StartCoroutine(CleaningDirtyImages());
+            StartCleaningIfIdle();
         }
 
         protected void InstantiateSharedHUD(Transform parentTr) {
@@ -256,8 +256,6 @@ namespace dradelin.Game.GUI
                     m_hudEndDialog.SetAnimOpen(false);
                 }
             }
-
-            m_hudEndDialog = null;
         }
 
 
@@ -456,6 +454,10 @@ namespace dradelin.Game.GUI
 
             // Shared
             if (m_hudShared) Destroy(m_hudShared.gameObject);
+            if (m_hudAlarmChrono) Destroy(m_hudAlarmChrono.gameObject);
+            if (m_hudAchievement) Destroy(m_hudAchievement.gameObject);
+            if (m_hudTutorialPanel) Destroy(m_hudTutorialPanel.gameObject);
+            if (m_hudEndDialog) Destroy(m_hudEndDialog.gameObject);
             m_hudShared = null;
 
             // Notification texts
@@ -535,6 +537,11 @@ namespace dradelin.Game.GUI
             }
 
             coCleaning = null;
+        }
+
+        private void StartCleaningIfIdle() {
+            if (coCleaning == null && isActiveAndEnabled && (dirtyImages.Count > 0 || dirtyImagesToEnable.Count > 0))
+                coCleaning = StartCoroutine(CleaningDirtyImages());
         }
 
         /// <summary>
@@ -726,6 +733,7 @@ namespace dradelin.Game.GUI
 
                 imgComp.sprite  = img.sprite;
                 dirtyImages.Add (imgComp);
+                StartCleaningIfIdle();
             }
 
 
@@ -744,6 +752,7 @@ namespace dradelin.Game.GUI
 
                     // Queued even when no sprite was copied, so the image is refreshed anyway.
                     dirtyImages.Add (hudNetCtrl.disabledImage);
+                    StartCleaningIfIdle();
 
                 } else {
                     Destroy (hudNetCtrl.disabledImage);
@@ -758,7 +767,7 @@ namespace dradelin.Game.GUI
                 Button[] buttons    = newUIElement.GetComponents<Button>();
                 foreach (Button btn in buttons) {
 
-                    ColorBlock cb   = new ColorBlock();
+                    ColorBlock cb   = ColorBlock.defaultColorBlock;
                     cb.normalColor      = normalColor;
                     cb.pressedColor     = selectedColor;
                     cb.disabledColor    = disabledColor;
