@@ -80,21 +80,26 @@ namespace dradelin.Game.GUI
 
         public void SetSelected()
         {
-            animator.speed = 1f;
             if (animator != null)
+            {
+                animator.speed = 1f;
                 animator.SetTrigger("Selected");
+            }
         }
 
         public void SetIdle()
         {
-            animator.speed = 1f;
             if (animator != null)
+            {
+                animator.speed = 1f;
                 animator.SetTrigger("Idle");
+            }
         }
 
         public void SetRemove()
         {
-            animator.speed = 1f;
+            if (animator != null)
+                animator.speed = 1f;
             StopGrabbAnim();
             transform.parent.gameObject.SetActive(true);
 
@@ -120,7 +125,8 @@ namespace dradelin.Game.GUI
 
         public void SetRelease()
         {
-            animator.speed = 1f;
+            if (animator != null)
+                animator.speed = 1f;
             StopGrabbAnim();
             transform.parent.gameObject.SetActive(true);
 
@@ -170,18 +176,18 @@ namespace dradelin.Game.GUI
 
         public void StopGrabbAnim()
         {
-            animator.speed = 1f;
             if (animator != null)
             {
+                animator.speed = 1f;
                 animator.SetBool("Capture", false);
             }
         }
 
         public void Notifydanger()
         {
-            animator.speed = 1f;
             if (animator != null)
             {
+                animator.speed = 1f;
                 animator.SetTrigger("Alert");
             }
         }
