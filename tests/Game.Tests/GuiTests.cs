@@ -308,6 +308,24 @@ namespace Game.Tests
         [Fact]
         public void Hacker_node_stack_fills_a_panel_per_captured_node_and_selects_the_node_moved_to()
         {
+            HUDHackerNodeHandler stack = NodeStack(2, 3);
+            GameObject stackGo = stack.gameObject;
+            NetNode camera = new GameObject("Camera 1").AddComponent<NetNode>();
+            NetNode door = new GameObject("Door 2").AddComponent<NetNode>();
+            FrameLoop.Step();
+
+            stack.HUDAddNode(camera);
+            stack.HUDAddNode(door);
+            stack.NotifyMovement(null, camera);
+
+            Assert.Same(camera, stack.GetSelectedNode());
+            Assert.Contains(stackGo.GetComponentsInChildren<HUDHackerNode>(), n => n.Node == door && n.nodeText.text == "Door 2");
+            Assert.Same(door, stack.SelectNextNodePanel());
+        }
+
+        // A hacker node stack of panelNumber panels drawn from a pool of poolSize, started.
+        static HUDHackerNodeHandler NodeStack(int panelNumber, int poolSize)
+        {
             GameObject prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
             GameObject panel = Child(prefabs, "Panel");
@@ -321,20 +339,50 @@ namespace Game.Tests
             stackGo.AddComponent<RectTransform>();
             HUDHackerNodeHandler stack = stackGo.AddComponent<HUDHackerNodeHandler>();
             stack.hudNodePrefab = panel;
-            stack.panelNumber = 2;
-            stack.maxNodeInPool = 3;
+            stack.panelNumber = panelNumber;
+            stack.maxNodeInPool = poolSize;
+            FrameLoop.Step();
+            FrameLoop.Step();
+            return stack;
+        }
+
+        static bool Shows(HUDHackerNodeHandler stack, NetNode netNode)
+        {
+            foreach (HUDHackerNode n in stack.GetComponentsInChildren<HUDHackerNode>())
+                if (n.Node == netNode) return true;
+            return false;
+        }
+
+        [Fact]
+        public void Hacker_node_stack_grown_by_a_slot_shows_a_panel_for_each_captured_node()
+        {
+            HUDHackerNodeHandler stack = NodeStack(2, 4);
+            NetNode[] nodes = { new GameObject("Camera 1").AddComponent<NetNode>(), new GameObject("Door 2").AddComponent<NetNode>(), new GameObject("Terminal 3").AddComponent<NetNode>() };
+
+            stack.ChangePanelNumber(3);
+            FrameLoop.Step();
+            foreach (NetNode n in nodes)
+                stack.HUDAddNode(n);
+
+            Assert.All(nodes, n => Assert.True(Shows(stack, n)));
+        }
+
+        [Fact]
+        public void Hacker_node_stack_when_full_takes_a_new_capture_in_place_of_the_oldest()
+        {
+            HUDHackerNodeHandler stack = NodeStack(2, 3);
             NetNode camera = new GameObject("Camera 1").AddComponent<NetNode>();
             NetNode door = new GameObject("Door 2").AddComponent<NetNode>();
-            FrameLoop.Step();
-            FrameLoop.Step();
-
+            NetNode terminal = new GameObject("Terminal 3").AddComponent<NetNode>();
             stack.HUDAddNode(camera);
             stack.HUDAddNode(door);
-            stack.NotifyMovement(null, camera);
+            stack.NotifyMovement(null, door);
 
-            Assert.Same(camera, stack.GetSelectedNode());
-            Assert.Contains(stackGo.GetComponentsInChildren<HUDHackerNode>(), n => n.Node == door && n.nodeText.text == "Door 2");
-            Assert.Same(door, stack.SelectNextNodePanel());
+            stack.HUDAddNode(terminal);
+
+            Assert.True(Shows(stack, terminal));
+            Assert.True(Shows(stack, door));
+            Assert.False(Shows(stack, camera));
         }
 
         [Fact]

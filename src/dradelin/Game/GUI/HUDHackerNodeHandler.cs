@@ -168,6 +168,8 @@ namespace dradelin.Game.GUI
         public void ChangePanelNumber(int newValue)
         {
             panelNumber = newValue;
+            for (int i = m_hudNodeList.Count - 1; i >= 0; --i)
+                FreeNode(m_hudNodeList[i]);
             Init();
         }
 
@@ -274,8 +276,10 @@ namespace dradelin.Game.GUI
                 //add to the last fix panel node, remove the oldest node and put it on top
                 isGrabbing = false;
                 FreeNode(m_hudNodeList[0]);
-                // m_onTopNode can be null here when the stack is full but no node has been shown
-                // on top yet.
+                // m_onTopNode is taken from the pool here when the stack is full but no node has
+                // been shown on top yet.
+                if (m_onTopNode == null)
+                    m_onTopNode = TakeNodeFromPool();
                 m_onTopNode.Node = addedNode;
                 m_onTopNode.CaptureTrigger();
                 m_hudNodeList.Add(m_onTopNode);
@@ -409,7 +413,7 @@ namespace dradelin.Game.GUI
             }
             else
             {
-                if (m_hudNodeList != null && m_nodeNumber == panelNumber && m_onTopNode == null)
+                if (m_hudNodeList != null && m_nodeNumber >= panelNumber && m_onTopNode == null)
                 {
                     m_onTopNode = TakeNodeFromPool();
                     m_onTopNode.Node = currentNode;
@@ -417,8 +421,8 @@ namespace dradelin.Game.GUI
                 }
                 else
                 {
-                    // Reached when m_onTopNode already exists. It is null if m_nodeNumber exceeds
-                    // panelNumber or the list is null.
+                    // Reached when m_onTopNode already exists. It is null only if the list is
+                    // null.
                     m_onTopNode.Node = currentNode;
                     IdleAllNodeExcept(m_onTopNode);
                 }
