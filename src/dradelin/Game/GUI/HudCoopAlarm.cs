@@ -61,8 +61,7 @@ namespace dradelin.Game.GUI {
 
         void Update() {
             // Re-shows the other selector whenever it is switched off while the other player is
-            // flagged ready; otherPlayerReady is never cleared here, so OtherPlayerLeft hides it
-            // only until the next frame.
+            // flagged ready; OtherPlayerLeft clears that flag so the selector stays hidden.
             if(otherPlayerReady && otherPlayerSelector && !otherPlayerSelector.activeSelf) {
                 otherPlayerSelector.SetActive(true);
             }
@@ -197,6 +196,7 @@ namespace dradelin.Game.GUI {
         }
 
         public void OtherPlayerLeft() {
+            otherPlayerReady = false;
             if(otherPlayerSelector) otherPlayerSelector.SetActive(false);
         }
 
@@ -270,12 +270,11 @@ namespace dradelin.Game.GUI {
             if(lineNumber < 1)
                 return;
 
+            // Enables only the renderers used this round; lines beyond lineNumber are hidden.
+            for(int j = 0; j < lines.Length; j++) {
+                if(lines[j]) lines[j].enabled = j < lineNumber;
+            }
             for(int i = 0; i < lineNumber; i++) {
-                // Enables every renderer on each pass, including lines beyond lineNumber, which
-                // keep whatever positions they last had.
-                foreach(LineRenderer l in lines) {
-                    if(l) l.enabled = true;
-                }
                 int startID = i;
                 // m_linksIDs maps each local node index to an other-player node index; it must
                 // hold at least lineNumber entries, and lines and localPlayerCircles must cover
