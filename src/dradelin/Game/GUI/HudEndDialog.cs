@@ -141,12 +141,14 @@ namespace dradelin.Game.GUI
         }
 
         /// <summary>
-        /// Index 0 selects the player 1 character and any other index selects player 2. Unlike the
-        /// tutorial handler it resets the story and tutorial flags even while a dialog is open, but
-        /// StartDialog still ignores the request in that case.
+        /// Index 0 selects the player 1 character and any other index selects player 2. Like the
+        /// tutorial handler it ignores the request while another dialog is open.
         /// </summary>
         private void HandleStoryDialogEvent(int index)
         {
+            if (isActive)
+                return;
+
             isStory = true;
             isTuto = false;
             if (index == 0)
