@@ -61,6 +61,9 @@ namespace dradelin.Game.GUI
 
         RectTransform[] m_arrowPositions;
 
+        float[] m_shiftEndX;
+        int m_shiftId;
+
         Coroutine timerCoroutine;
         Coroutine completionCoroutine;
 
@@ -139,6 +142,7 @@ namespace dradelin.Game.GUI
                 // further right, so the row begins at the centre and runs off to the right.
                 rt.anchoredPosition = new Vector3((rect.rect.width / 2f) + (i * imageSize), 0f, 0f);
             }
+            m_shiftEndX = null;
 
             PrintNearArrow();
         }
@@ -160,6 +164,7 @@ namespace dradelin.Game.GUI
         /// </summary>
         IEnumerator ShiftArrowCR()
         {
+            int shiftId = ++m_shiftId;
             float timer = 0;
             float[] baseX = new float[m_inputCombo.m_ImageArray.Count];
             for (int i = 0; i < m_inputCombo.m_ImageArray.Count; i++)
@@ -169,8 +174,11 @@ namespace dradelin.Game.GUI
                 // both loops.
                 if (rt == null)
                     continue;
-                baseX[i] = rt.localPosition.x;
+                baseX[i] = (m_shiftEndX != null && i < m_shiftEndX.Length) ? m_shiftEndX[i] : rt.localPosition.x;
             }
+            m_shiftEndX = new float[baseX.Length];
+            for (int i = 0; i < baseX.Length; i++)
+                m_shiftEndX[i] = baseX[i] - imageSize;
             while (timer < m_shiftduration)
             {
                 timer += Time.deltaTime;
@@ -182,6 +190,8 @@ namespace dradelin.Game.GUI
                     rt.localPosition = new Vector3(Mathf.Lerp(baseX[i], baseX[i] - imageSize, timer / m_shiftduration), 0f, 0f);
                }
                 yield return null;
+                if (shiftId != m_shiftId)
+                    yield break;
             }
             // Snaps every arrow to its exact end position, because the last lerp step can stop
             // short or overshoot once timer passes the duration.
@@ -192,6 +202,7 @@ namespace dradelin.Game.GUI
                     continue;
                 rt.localPosition = new Vector3(baseX[i] - imageSize, 0f, 0f);
             }
+            m_shiftEndX = null;
 
             PrintNearArrow();
         }
