@@ -94,8 +94,8 @@ namespace dradelin.Game.GUI
         }
 
         /// <summary>
-        /// Each time the object is enabled the prompt restarts on the PressX animation, whatever
-        /// button Init chose.
+        /// Each time the object is enabled the prompt restarts on the animation of the button
+        /// Init chose.
         /// </summary>
         void OnEnable()
         {
@@ -104,7 +104,7 @@ namespace dradelin.Game.GUI
                 if (SpamAnim.isActiveAndEnabled)
                 {
                     SpamAnim.Rebind();
-                    SpamAnim.SetTrigger("PressX");
+                    SpamAnim.SetTrigger(m_inputSpam != null && m_inputSpam.usedButton == InputSpam.UsedButton.A ? "PressA" : "PressX");
                 }
             }
         }
@@ -139,7 +139,7 @@ namespace dradelin.Game.GUI
                     ProgressBar.fillAmount = (float)m_inputSpam.actualCount / m_inputSpam.inputNeeded;
                 if (!m_triggerSet && SpamAnim)
                 {
-                    SpamAnim.SetTrigger("PressX");
+                    SpamAnim.SetTrigger(m_inputSpam != null && m_inputSpam.usedButton == InputSpam.UsedButton.A ? "PressA" : "PressX");
                     m_triggerSet = true;
                 }
                     
@@ -186,8 +186,8 @@ namespace dradelin.Game.GUI
             if (TimeRemainingBar == null)
                 return;
             if (SpamAnim)
-                SpamAnim.SetTrigger("PressX");
-            // Clearing m_triggerSet lets Update send PressX once more after this start.
+                SpamAnim.SetTrigger(m_inputSpam != null && m_inputSpam.usedButton == InputSpam.UsedButton.A ? "PressA" : "PressX");
+            // Clearing m_triggerSet lets Update send the button trigger once more after this start.
             m_triggerSet = false;
             m_startTimer = true;
             m_progress = true;
@@ -232,7 +232,7 @@ namespace dradelin.Game.GUI
             m_triggerSet = false;
             m_startCompletionBar = true;
             if (SpamAnim)
-                SpamAnim.SetTrigger("PressX");
+                SpamAnim.SetTrigger(m_inputSpam != null && m_inputSpam.usedButton == InputSpam.UsedButton.A ? "PressA" : "PressX");
             if (ProgressBar)
                 ProgressBar.fillAmount = 0;
         }
