@@ -25,6 +25,7 @@ namespace dradelin.Game.GUI
         public Image r1;
 
         private EmailItemManager emailMgr;
+        private int notificationCount;
       
 		protected void Start()
 		{
@@ -56,6 +57,7 @@ namespace dradelin.Game.GUI
                 // The flag is cleared here, so each notification shows the panel once even if it
                 // stays pending.
                 emailMgr.printNotification = false;
+                notificationCount++;
                 if (notificationPanel != null)
                     notificationPanel.enabled = true;
                 if (r1 != null)
@@ -78,7 +80,7 @@ namespace dradelin.Game.GUI
             if (r1 != null)
               r1.enabled = false;
 
-            // After 10 seconds the coroutine hides the mail panel and any notification; starting
+            // After 10 seconds the coroutine hides the mail panel, and the notification unless a newer one arrived; starting
             // it again runs a second, separate timer.
             StartCoroutine(Countdown());
             mailPanel.SetActive (true);
@@ -110,12 +112,16 @@ namespace dradelin.Game.GUI
 
         public IEnumerator Countdown()
         {
+            int shownCount = notificationCount;
             yield return new WaitForSeconds(10);
 
-            if (notificationPanel != null)
-                notificationPanel.enabled = false;
-            if (r1 != null)
-                r1.enabled = false;
+            if (shownCount == notificationCount)
+            {
+                if (notificationPanel != null)
+                    notificationPanel.enabled = false;
+                if (r1 != null)
+                    r1.enabled = false;
+            }
             if (mailPanel != null)
                  mailPanel.SetActive(false);
         }
