@@ -21,6 +21,7 @@ namespace dradelin.Game.GUI
 		public Text objectiveText;
 		
 		private int m_objective;
+		private string m_objectiveFormat;
 		
 		// Use this for initialization
 		void Start ()
@@ -36,9 +37,9 @@ namespace dradelin.Game.GUI
 		{
 			if (objectiveText)
 			{
-				// string.Format reuses the current text as the format string, so once a "{0}"
-				// placeholder has been replaced, later calls leave the text unchanged.
-				objectiveText.text = string.Format(objectiveText.text, m_objective);
+				// The original text is kept as the format string, so its "{0}" placeholder
+				// stays available for later objective values.
+				objectiveText.text = string.Format(m_objectiveFormat ?? (m_objectiveFormat = objectiveText.text), m_objective);
 			}
 		}
 
@@ -105,7 +106,7 @@ namespace dradelin.Game.GUI
 				
 				if (objectiveText)
 				{
-					objectiveText.text = string.Format(objectiveText.text, m_objective.ToString());
+					objectiveText.text = string.Format(m_objectiveFormat ?? (m_objectiveFormat = objectiveText.text), m_objective.ToString());
 				}
 			}
 		}
