@@ -165,6 +165,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Shared_hud_without_a_completion_label_still_shows_the_mission_time()
+        {
+            GameObject controller = new GameObject("GameController");
+            controller.tag = "GameController";
+            controller.AddComponent<ObjectiveManager>().dataObjective = 12;
+            HudShared shared = new GameObject("Shared").AddComponent<HudShared>();
+            shared.timerText = new GameObject("Timer").AddComponent<Text>();
+            shared.scoreLabels = new Text[0];
+
+            for (int i = 0; i < 70; i++)
+                FrameLoop.Step();
+
+            Assert.Equal("00:01", shared.timerText.text);
+        }
+
+        [Fact]
         public void Alarm_chrono_counts_down_and_running_out_is_a_loss()
         {
             HudAlarmChrono chrono = new GameObject("Chrono").AddComponent<HudAlarmChrono>();

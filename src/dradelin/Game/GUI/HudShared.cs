@@ -97,7 +97,7 @@ namespace dradelin.Game.GUI
             if (objective == null)
                 return;
 
-            if (completionLabel.text != null)
+            if (completionLabel != null)
                 completionLabel.text = objective.dataScore + " / " + objective.dataObjective;
 
             // Integer scores are cast to float so the ratio is fractional, e.g. 3 of 12 gives 0.25
@@ -166,7 +166,8 @@ namespace dradelin.Game.GUI
             // are not capped at 59.
             minutes = (int)(time / 60);
             seconds = ((int)time) % 60;
-            timerText.text = string.Format("{0:00}", minutes) + ":" + string.Format("{0:00}", seconds);
+            if (timerText != null)
+                timerText.text = string.Format("{0:00}", minutes) + ":" + string.Format("{0:00}", seconds);
         }
 
         public void UpdateScore(int score)
