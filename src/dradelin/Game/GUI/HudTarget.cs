@@ -402,6 +402,10 @@ namespace dradelin.Game.GUI
 			{
 				screenPos.z = zPos;
 			}
+			if (!rectTransform)
+			{
+				rectTransform = GetComponent<RectTransform>();
+			}
 			rectTransform.position = screenPos;
 			// With showIfClamped set, the marker deactivates itself as soon as the target comes on
 			// screen, and LateUpdate stops running until it is activated again.
