@@ -136,7 +136,13 @@ namespace dradelin.Game.GUI
 				// disabled.
 				if (player.actions && !player.actions.disabled)
 				{
-					Start();
+					m_isNotReady = true;
+					AnimOpen();
+					StartCoroutine(WaitReady());
+					if (m_currentPage == -1)
+					{
+						m_currentPage = 0;
+					}
 					ChangeText();
 				}
 			}
