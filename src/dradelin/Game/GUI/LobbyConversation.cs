@@ -35,7 +35,7 @@ namespace dradelin.Game.GUI
                 {
                     return possibleDialogs[0];
                 }
-                else if (possibleDialogs != null && possibleDialogs.Count > id)
+                else if (possibleDialogs != null && id >= 0 && possibleDialogs.Count > id)
                     return possibleDialogs[id];
                 else
                     return string.Empty;
