@@ -154,6 +154,21 @@ namespace Game.Tests
             finally { GUIEvents.PlayGame -= onPlay; }
         }
 
+        // Player one picks a story entry whose mission was never set: the lobby keeps the generic
+        // mission scene.
+        [Fact]
+        public void Story_entry_without_a_mission_keeps_the_mission_scene()
+        {
+            NetManager net = LocalLobbyOfTwo();
+            UILobby lobby = Lobby(net);
+            LobbyMissionButton story = Child(lobby.gameObject, "Story").AddComponent<LobbyMissionButton>();
+            net.playScene = "1077455";
+
+            story.OnButtonSelect(0);
+
+            Assert.Equal("mission", net.playScene);
+        }
+
         static Image Img(GameObject parent, string name)
         {
             return Child(parent, name).AddComponent<Image>();

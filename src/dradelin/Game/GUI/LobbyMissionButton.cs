@@ -600,7 +600,7 @@ namespace dradelin.Game.GUI
 					// "mission" may be replaced per procedural seed. Any other original is kept
 					// unchanged.
 					if (!string.IsNullOrEmpty (NetManager.instance.OriginalPlayScene)) {
-						if (NetManager.instance.OriginalPlayScene == "mission") {
+						if (NetManager.instance.OriginalPlayScene == "mission" && mission != null) {
                             // Override Levels for specified procedural seeds.
 							switch (mission.ProceduralSeed) 
 							{
