@@ -106,6 +106,7 @@ namespace dradelin.Game.GUI
 
         void OnDisable()
         {
+            if (PlayerData.isRestarting) { return; }
             // The tutorial story button is the only story button destroyed here; OnLobbyStop then
             // destroys the ones held in missionButtons.
             if (m_tutoButton)
