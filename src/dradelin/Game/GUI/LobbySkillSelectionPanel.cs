@@ -707,10 +707,10 @@ namespace dradelin.Game.GUI
                     continue;
                 if (lsb.skill != null)
                 {
-                    // NotAvailable is kept as it is, so a state set earlier (for example by
-                    // OnSelectActiveSkill) is not overwritten on reopen; Locked and Available are
-                    // both re-evaluated.
-                    if (lsb.skillState == LobbySkillButton.state.NotAvailable) // Active Skill
+                    // NotAvailable on an active skill is kept as it is, so a state set earlier (for
+                    // example by OnSelectActiveSkill) is not overwritten on reopen; Locked and
+                    // Available are both re-evaluated.
+                    if (lsb.skillState == LobbySkillButton.state.NotAvailable && lsb.skill is ActiveSkill) // Active Skill
                         continue;
 
                     // During the tutorial every skill with a set skill is locked and the rest of
