@@ -73,6 +73,7 @@ namespace dradelin.Game.GUI
 			// Both flags reset on every enable so a previous lobby's readiness never carries over.
 			m_currentPlayerReady = false;
 			m_otherPlayerReady = false;
+			m_currentPlayer = null;
 
 			if (!m_uiLobby)
 			{
