@@ -402,7 +402,7 @@ namespace dradelin.Game.GUI
 			CheckButtonDown(buttons.RTButtons, ctrl.RTButton);
 			bool navigHorizontalUsed = false;
 			bool navigVerticalUsed = false;
-			// Axis ids 0 to 11 index isAxisInUse; each direction has its own slot so a held stick
+			// Axis ids 0 to 15 index isAxisInUse; each direction has its own slot so a held stick
 			// fires once. Up and right count as positive.
 			if (!(navigVerticalUsed = CheckAxisDown(buttons.leftStickUps, ctrl.leftStickUp, 0, true, ctrl)))
 			{
@@ -429,9 +429,9 @@ namespace dradelin.Game.GUI
 
 
 			// checking ALT if freeset in preferences has changed buttons ids
-			if (!navigVerticalUsed && !CheckAxisDown(buttons.leftStickUps, ctrl.altLeftStickUp, 0, true, ctrl))
+			if (!navigVerticalUsed && !CheckAxisDown(buttons.leftStickUps, ctrl.altLeftStickUp, 12, true, ctrl))
 			{
-				if (!CheckAxisDown(buttons.leftStickDowns, ctrl.altLeftStickDown, 1, false, ctrl))
+				if (!CheckAxisDown(buttons.leftStickDowns, ctrl.altLeftStickDown, 13, false, ctrl))
 				{
 					if (!CheckButtonDown(buttons.leftStickUps, ctrl.altLeftStickUp))
 					{
@@ -439,9 +439,9 @@ namespace dradelin.Game.GUI
 					}
 				}
 			}
-			if (!navigHorizontalUsed && !CheckAxisDown(buttons.leftStickLefts, ctrl.altLeftStickLeft, 2, false, ctrl))
+			if (!navigHorizontalUsed && !CheckAxisDown(buttons.leftStickLefts, ctrl.altLeftStickLeft, 14, false, ctrl))
 			{
-				if (!CheckAxisDown(buttons.leftStickRights, ctrl.altLeftStickRight, 3, true, ctrl))
+				if (!CheckAxisDown(buttons.leftStickRights, ctrl.altLeftStickRight, 15, true, ctrl))
 				{
 					if (!CheckButtonDown(buttons.leftStickLefts, ctrl.altLeftStickLeft))
 					{
