@@ -79,6 +79,8 @@ namespace dradelin.Game.GUI
             else
             {
                 ShowUnlockables();
+                toUnlockP1 = new List<int>();
+                toUnlockP2 = new List<int>();
             }
 
 			if (enableSound)
