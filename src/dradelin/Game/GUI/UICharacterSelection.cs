@@ -458,12 +458,13 @@ namespace dradelin.Game.GUI
 				mainMenu3D.ChangeMenuState( PlayerAccount.IsTutorial() ? MainMenu3D.Menu3DState.LobbyTuto : MainMenu3D.Menu3DState.Lobby );
 			}
 
-			// The tutorial swap sends both role commands, which relies on both a host and another
-			// player having been found above.
+			// The tutorial swap sends a role command to each player that was found above.
 			if (PlayerAccount.IsHackerTutorial())
 			{
-				currentPlayer.CallCmdSetRole(NetPlayer.PCRole.Hacker);
-				otherPlayer.CallCmdSetRole(NetPlayer.PCRole.Stealth);
+				if (currentPlayer != null)
+					currentPlayer.CallCmdSetRole(NetPlayer.PCRole.Hacker);
+				if (otherPlayer != null)
+					otherPlayer.CallCmdSetRole(NetPlayer.PCRole.Stealth);
 
 				SetHacker();
 			}
