@@ -1,5 +1,6 @@
 using dradelin.Game;
 using dradelin.Game.GUI;
+using dradelin.Game.Narrative;
 using dradelin.Game.Networking;
 using dradelin.Game.Progression;
 using dradelin.Game.Skills;
@@ -167,6 +168,31 @@ namespace Game.Tests
             story.OnButtonSelect(0);
 
             Assert.Equal("mission", net.playScene);
+        }
+
+        // Online, the guest's shared character arrives while the host's has not yet: the guest's
+        // story character is made all the same.
+        [Fact]
+        public void Skin_ready_before_the_hosts_character_arrives_makes_the_guests_story_character()
+        {
+            NetManager net = LocalLobbyOfTwo();
+            UILobby lobby = Lobby(net);
+            LocalRolesScreen(lobby);
+            new GameObject("Story").AddComponent<MainStoryDatabase>();
+            new GameObject("Narrative").AddComponent<NarrativeCharacterHandler>();
+            new GameObject("Account").AddComponent<PlayerAccount>().progressionGO = new GameObject("Progression");
+            GUIPlayer host = net.players[0].GetComponent<GUIPlayer>();
+            GUIPlayer guest = net.players[1].GetComponent<GUIPlayer>();
+            guest.UpdatePlayerInfos(false, 1234, "MainPlot", 0, 7);
+            FrameLoop.Step();
+            lobby.SetLocalLobby(false);
+            lobby.GUIPlayers = new List<GUIPlayer> { host, guest };
+            guest.playerCharData = new PlayerAccount.Character { name = "Rex", slotId = 1 };
+
+            GUIEvents.TriggerOnCharacterSkinReady(false);
+            FrameLoop.Step();
+
+            Assert.NotNull(lobby.narrativeCharacterP2);
         }
 
         static Image Img(GameObject parent, string name)

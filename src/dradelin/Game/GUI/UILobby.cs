@@ -555,13 +555,12 @@ namespace dradelin.Game.GUI
 
             foreach (GUIPlayer play in GUIPlayers)
             {
-                if (play && play.isLobbyHost)
+                if (play && play.isLobbyHost && play.playerCharData != null)
                 {
-                    // This uses playerCharData without a null check, unlike the skin loop above.
                     PlayerAccount.SetNarrativeCharacterP1(NarrativeCharacterHandler.instance.GenerateCharacterFromData(play.storyPlot, play.playerCharData.gender, play.playerCharData.race, play.playerCharData.storyMissionsWon, play.storySeed));
                     narrativeCharacterP1 = PlayerAccount.GetNarrativeCharacterP1();
                 }
-                else if (play && !play.isLobbyHost)
+                else if (play && !play.isLobbyHost && play.playerCharData != null)
                 {
                     PlayerAccount.SetNarrativeCharacterP2(NarrativeCharacterHandler.instance.GenerateCharacterFromData(play.storyPlot, play.playerCharData.gender, play.playerCharData.race, play.playerCharData.storyMissionsWon, play.storySeed));
                     narrativeCharacterP2 = PlayerAccount.GetNarrativeCharacterP2();
