@@ -336,6 +336,7 @@ namespace dradelin.Game.GUI {
             anim.SetTrigger("Position 1");
 
             searching = false;
+            Singleton<PlayerData>.instance.partyReady = false;
 
             arrows.SetActive(true);
 
