@@ -77,8 +77,8 @@ namespace dradelin.Game.GUI
                 yield break;
 
             float xpProgress = 0f;
-            // Starts from m_defaultValue every time, which is never updated, so consecutive calls
-            // animate from the same baseline while m_currentLevel keeps increasing.
+            // Starts from m_defaultValue, which each finished gain updates, so consecutive calls
+            // continue from where the previous one ended.
             float xpValue = m_defaultValue;
 
             //sound
@@ -111,6 +111,7 @@ namespace dradelin.Game.GUI
                 }
 
                 UpdateFillAmount(foregroundBars, xpValue / m_ToNextLevel);
+                m_defaultValue = xpValue;
             }
 
             //stop sound
