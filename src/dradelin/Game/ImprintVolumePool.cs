@@ -66,8 +66,8 @@ public class ImprintVolumePool : dradelin.Engine.Networking.NetBehaviour {
 
 	#region "Network"
 	/// <summary>
-	/// freeVolumes is a plain List and is not synced, so only the copy of this component that runs
-	/// the command holds the pool.
+	/// freeVolumes is a plain List and is not synced, so the copy of this component that runs the
+	/// command holds the pool, and owned pools pass each volume on to the client copies.
 	/// </summary>
 	[Command]
 	private void CmdSpawnImprintVolumes(bool withClientAuthority) {
@@ -97,8 +97,22 @@ public class ImprintVolumePool : dradelin.Engine.Networking.NetBehaviour {
 					}
 
 					freeVolumes.Add(goImprintVolume);
+
+					if(withClientAuthority)
+						CallRpcAddFreeImprintVolume(goImprintVolume);
 				}
 			}
+		}
+	}
+
+	[ClientRpc]
+	private void RpcAddFreeImprintVolume(GameObject goImprintVolume) {
+		if(isServer)
+			return;
+
+		if(goImprintVolume) {
+			goImprintVolume.GetComponent<ImprintVolume>().pool = gameObject;
+			freeVolumes.Add(goImprintVolume);
 		}
 	}
 	#endregion
@@ -165,10 +179,38 @@ public class ImprintVolumePool : dradelin.Engine.Networking.NetBehaviour {
 		SendCommandInternal(networkWriter, 0, "CmdSpawnImprintVolumes");
 	}
 
+	protected static void InvokeRpcRpcAddFreeImprintVolume(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkClient.active)
+		{
+			Debug.LogError("RPC RpcAddFreeImprintVolume called on server.");
+			return;
+		}
+		((ImprintVolumePool)obj).RpcAddFreeImprintVolume(reader.ReadGameObject());
+	}
+
+	public void CallRpcAddFreeImprintVolume(GameObject goImprintVolume)
+	{
+		if (!NetworkServer.active)
+		{
+			Debug.LogError("RPC Function RpcAddFreeImprintVolume called on client.");
+			return;
+		}
+		NetworkWriter networkWriter = new NetworkWriter();
+		networkWriter.Write((short)0);
+		networkWriter.Write((short)MsgType.Rpc);
+		networkWriter.WritePackedUInt32((uint)kRpcRpcAddFreeImprintVolume);
+		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		networkWriter.Write(goImprintVolume);
+		SendRPCInternal(networkWriter, 0, "RpcAddFreeImprintVolume");
+	}
+
 	static int kCmdCmdSpawnImprintVolumes = 581683404;
+	static int kRpcRpcAddFreeImprintVolume = 1573044804;
 	static ImprintVolumePool()
 	{
 		NetworkBehaviour.RegisterCommandDelegate(typeof(ImprintVolumePool), kCmdCmdSpawnImprintVolumes, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdSpawnImprintVolumes));
+		NetworkBehaviour.RegisterRpcDelegate(typeof(ImprintVolumePool), kRpcRpcAddFreeImprintVolume, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcAddFreeImprintVolume));
 		NetworkCRC.RegisterBehaviour("ImprintVolumePool", 0);
 	}
 }
