@@ -292,13 +292,13 @@ namespace dradelin.Game
 
         public void HackerUncaught(Transform player)
         {
-            m_hackerCaught = false;
-            // Jail time is scored only when at least one whole second has passed since the timer
-            // was last set to timeBeforeGameOver.
-            if ((int)(timeBeforeGameOver - hackerJailTimer) > 0)
+            // Jail time is scored only for a caught hacker, when at least one whole second has
+            // passed since the timer was last set to timeBeforeGameOver.
+            if (m_hackerCaught && (int)(timeBeforeGameOver - hackerJailTimer) > 0)
             {
                 ScoreManager.UpdateScore(ScoreManager.ScoreType.JailTime, player.position, NetPlayer.PCRole.Hacker, (int)(timeBeforeGameOver - hackerJailTimer));
             }
+            m_hackerCaught = false;
             // Resetting to the full allowance keeps the released hacker's timer away from the
             // below-zero check in Update.
             hackerJailTimer = timeBeforeGameOver;
