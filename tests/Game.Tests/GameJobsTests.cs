@@ -221,6 +221,33 @@ namespace Game.Tests
             Assert.Equal(new[] { pool[1], pool[0] }, inventory.GetItemList());
         }
 
+        // The cloud prefab array has an empty slot (as an inspector array may); the pools are still built at
+        // game start, the special pool after the cloud one included.
+        [Fact]
+        public void Empty_slot_in_a_loot_prefab_array_does_not_stop_the_pools_being_built()
+        {
+            HostWithLocalPlayer(NetPlayer.PCRole.Stealth);
+            GameObject prefab = new GameObject("Data");
+            prefab.AddComponent<NetworkIdentity>();
+            prefab.AddComponent<Grabbable>();
+            prefab.SetActive(false);
+            GameObject managers = new GameObject("LootManager");
+            managers.AddComponent<NetworkIdentity>();
+            LootManager loot = managers.AddComponent<LootManager>();
+            loot.physicalLoots = new Grabbable[0];
+            loot.netGridLoots = new Grabbable[0];
+            loot.cloudLoots = new[] { prefab.GetComponent<Grabbable>(), null };
+            loot.specificLoots = new[] { prefab.GetComponent<Grabbable>() };
+            loot.LootMaxPerType = 20;
+            NetworkServer.Spawn(managers);
+            GameStates(ToGameStart);
+            FrameLoop.Step();
+
+            // 20 special items plus the cloud items drawn from the filled slot.
+            int built = managers.GetComponentsInChildren<Grabbable>(true).Length;
+            Assert.InRange(built, 21, 39);
+        }
+
         // The stealth agent as the host's local player, played with the mouse from a camera 10 units above
         // (4, 0, 0) over a floor: a click there plays his FX manager's click marker just above that point.
         [Fact]

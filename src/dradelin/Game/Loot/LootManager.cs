@@ -183,12 +183,13 @@ namespace dradelin.Game.Loot
             {
                 GameObject gord = null;
 
-                // Unlike the physical pool, null prefab entries here are not skipped.
+                // As in the physical pool, null prefab entries here are skipped.
                 if (grabAlarm != null && UnityEngine.Random.Range(0f, 1f) > lootChance)
                     gord = grabAlarm.gameObject;
                 else
                 {
                     int rndIndex = Random.Range(0, netGridLoots.Length);
+                    if (!netGridLoots[rndIndex]) { continue; }
                     gord = netGridLoots[rndIndex].gameObject;
                 }
 
@@ -236,6 +237,7 @@ namespace dradelin.Game.Loot
                 else
                 {
                     int rndIndex = Random.Range(0, cloudLoots.Length);
+                    if (!cloudLoots[rndIndex]) { continue; }
                     gord = cloudLoots[rndIndex].gameObject;
                 }
 
@@ -283,6 +285,7 @@ namespace dradelin.Game.Loot
                 else
                 {
                     int rndIndex = Random.Range(0, specificLoots.Length);
+                    if (!specificLoots[rndIndex]) { continue; }
                     gord = specificLoots[rndIndex].gameObject;
                 }
 
@@ -492,7 +495,7 @@ namespace dradelin.Game.Loot
 
         /// <summary>
         /// Items parented to a LootTable go back to that table; everything else goes back to a pool
-        /// chosen by the dimension tag set at creation.
+        /// chosen by the dimension tag set at creation, or to the special pool if picked from it.
         /// </summary>
         public void ReturnLoot(PCController from, Grabbable item) 
         {
@@ -523,6 +526,12 @@ namespace dradelin.Game.Loot
 
                 instance.freeNetGridItems.Add(item);
                 instance.pickedNetGridItems.Remove(item);
+            }
+            else if (instance.pickedSpecialItems.Remove(item))
+            {
+                item.gameObject.SetActive(false);
+
+                instance.freeSpecialItems.Add(item);
             }
             else // cloud loot
             {
