@@ -98,14 +98,16 @@ namespace dradelin.Game.Narrative
 
                 // A null corp throws here. When corp's name occurs at adjacent indices, the
                 // stepping keeps moving until the end of the list.
+                bool bDown = false;
                 while(oCorpo.name == corp.name)
                 {
-                    if (nIndex+1 < m_corpoData.Corpo.Count)
+                    if (!bDown && nIndex+1 < m_corpoData.Corpo.Count)
                     {
                         nIndex++;
                     }
                     else if (nIndex-1 >= 0)
                     {
+                        bDown = true;
                         nIndex--;
                     }
                     else
