@@ -252,21 +252,24 @@ namespace dradelin.Game.Narrative
             else
             {
 
-                // These checks use the bubble's position from before it moves to the new target,
+                // These checks use the new target's position on the HUD when the cameras are set,
                 // and two of them can match when x or y is exactly 0.
-                if (m_rect.position.x >= 0 && m_rect.position.y >= 0)
+                Vector3 screenPos = m_rect.position;
+                if (position && m_guiCamera && m_mainCamera)
+                    screenPos = m_guiCamera.ViewportToWorldPoint(m_mainCamera.WorldToViewportPoint(position.position));
+                if (screenPos.x >= 0 && screenPos.y >= 0)
                 {
                     SetPosition(Position.BotRight, Position.TopRight);
                 }
-                if (m_rect.position.x < 0 && m_rect.position.y > 0)
+                if (screenPos.x < 0 && screenPos.y > 0)
                 {
                     SetPosition(Position.TopRight, Position.TopLeft);
                 }
-                if (m_rect.position.x > 0 && m_rect.position.y < 0)
+                if (screenPos.x > 0 && screenPos.y < 0)
                 {
                     SetPosition(Position.TopRight, Position.BotRight);
                 }
-                if (m_rect.position.x < 0 && m_rect.position.y < 0)
+                if (screenPos.x < 0 && screenPos.y < 0)
                 {
                     SetPosition(Position.TopRight, Position.BotLeft);
                 }
