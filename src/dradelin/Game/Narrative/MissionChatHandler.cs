@@ -49,6 +49,7 @@ namespace dradelin.Game.Narrative {
 
         //Chat queue
         private Queue<MissionChatEntry> m_chatEntryQueue;
+        private Queue<MissionChatEntry> m_playerEntryQueue = new Queue<MissionChatEntry>();
 
         private Coroutine m_isWritingCoroutine;
         private Coroutine m_playerWritingCoroutine;
@@ -306,7 +307,7 @@ namespace dradelin.Game.Narrative {
 
                 // Menu input moves from the lobby and the X button to the answer buttons.
                 // DisableAnswerPanel moves it back in the reverse order.
-                LobbyDirectInput.enabled = false;
+                if (LobbyDirectInput != null) LobbyDirectInput.enabled = false;
                 XButtonDirectInput.enabled = false;
                 AnswerButtonDirectInput.enabled = true;
             }
@@ -443,9 +444,9 @@ namespace dradelin.Game.Narrative {
                 entry.textBody = tagReplace.ReplaceTags(Mission, entry.textBody);
                 entry.chatEntry = tagReplace.ReplaceTags(Mission, entry.chatEntry);
             }
-            m_chatEntryQueue.Enqueue(entry);
+            m_playerEntryQueue.Enqueue(entry);
             // The local reply is typed out by PlayerWriting and dequeued there. This runs in
-            // parallel with WritingCoroutine, and both take entries from the same queue.
+            // parallel with WritingCoroutine, and takes entries from its own queue.
             m_playerWritingCoroutine = StartCoroutine(PlayerWriting());
             if (m_currentPlayer != null)
             {
@@ -474,7 +475,7 @@ namespace dradelin.Game.Narrative {
 
         private IEnumerator PlayerWriting()
         {    
-            if (m_chatEntryQueue == null || m_chatEntryQueue.Count == 0)
+            if (m_playerEntryQueue == null || m_playerEntryQueue.Count == 0)
                 yield break;
 
             m_playerIsWriting = true;
@@ -483,7 +484,7 @@ namespace dradelin.Game.Narrative {
             {
                 keyboardAudio.Play(null);
             }
-            MissionChatEntry currentEntry = m_chatEntryQueue.Dequeue();
+            MissionChatEntry currentEntry = m_playerEntryQueue.Dequeue();
             if (playerWritingText != null)
             {
                 playerWritingText.gameObject.SetActive(true);
