@@ -90,12 +90,12 @@ namespace dradelin.Game.Narrative
         }
 
         /// <summary>
-        /// The returned string is discarded, so this overload only records the mission; the entry's
-        /// text is left unchanged.
+        /// Records the mission and writes the replaced text back into the entry.
         /// </summary>
         public void ReplaceTags(NarrativeMission mission, MissionChatEntry entry)
         {
-            ReplaceTags(mission, entry.chatEntry);
+            entry.textBody = ReplaceTags(mission, entry.textBody);
+            entry.chatEntry = ReplaceTags(mission, entry.chatEntry);
         }
 
 
