@@ -104,6 +104,17 @@ namespace Game.Tests
             Assert.NotEqual("LEXYK", corpos.GenerateOtherCorpo(new NarrativeCorpo("LEXYK")).name);
         }
 
+        // The NPC data holds 16 last names and 8 first names and pseudonyms of each gender; one factory
+        // keeps handing out clients once they are all used, repeating names.
+        [Fact]
+        public void Mission_factory_gives_a_client_for_every_mission_after_the_name_pools_are_used_up()
+        {
+            MissionFactory factory = new MissionFactory();
+
+            for (int i = 0; i < 40; i++)
+                Assert.NotNull(factory.GenerateMission(-1).ClientNPC);
+        }
+
         [Fact]
         public void Guard_one_liners_are_drawn_without_repeats_until_the_pool_is_used_up()
         {

@@ -553,7 +553,8 @@ namespace dradelin.Game.Narrative
                 int index;
                 if (generatedFirstNameValue.Count == 0)
                 {
-                	index = 0;
+                	// Every entry has been handed out: a random repeat, as DialogFactory and CorpoFactory do.
+                	return m_NPCData.MaleFirstName[randomValue % m_NPCData.MaleFirstName.Count].Value;
                 }
                 else 
                 {
@@ -588,7 +589,7 @@ namespace dradelin.Game.Narrative
                 int index;
                 if (generatedFirstNameValue.Count == 0)
                 {
-                	index = 0;
+                	return m_NPCData.FemaleFirstName[randomValue % m_NPCData.FemaleFirstName.Count].Value;
                 }
                 else 
                 {
@@ -623,7 +624,7 @@ namespace dradelin.Game.Narrative
                 int index;
                 if (generatedFirstNameValue.Count == 0)
                 {
-                	index = 0;
+                	return m_NPCData.LastName[randomValue % m_NPCData.LastName.Count].Value;
                 }
                 else 
                 {
@@ -657,7 +658,7 @@ namespace dradelin.Game.Narrative
                 int index;
                 if (generatedFirstNameValue.Count == 0)
                 {
-                	index = 0;
+                	return m_NPCData.MalePseudo[randomValue % m_NPCData.MalePseudo.Count].Value;
                 }
                 else 
                 {
@@ -687,7 +688,7 @@ namespace dradelin.Game.Narrative
                 int index;
                 if (generatedFirstNameValue.Count == 0)
                 {
-                	index = 0;
+                	return m_NPCData.FemalePseudo[randomValue % m_NPCData.FemalePseudo.Count].Value;
                 }
                 else 
                 {
