@@ -544,7 +544,7 @@ namespace dradelin.Game.Networking {
                         if(NetManager.instance.netMatchMaker) {
                                 NetManager.instance.netMatchMaker.SendNatInfo(
                                         "[DiscoverDeviceAsync] " + 
-                                        "[task.Result:" + (task.Result != null) + ", " + 
+                                        "[task.Result:" + (!task.IsFaulted && !task.IsCanceled && task.Result != null) + ", " + 
                                         "task.IsFaulted:" + task.IsFaulted + ", " + 
                                         "task.IsCanceled:" + task.IsCanceled +
                                          "]"
@@ -573,8 +573,8 @@ namespace dradelin.Game.Networking {
                             }
                             return natDevice.CreatePortMapAsync(new Open.Nat.Mapping(Open.Nat.Protocol.Udp, localPort, natPort, "Open.Nat (HackTag)"));
                         },
-                        TaskContinuationOptions.NotOnFaulted
-                    ).ContinueWith(
+                        TaskContinuationOptions.OnlyOnRanToCompletion
+                    ).Unwrap().ContinueWith(
                         task => {
                             publicPort = natPort;
                             if(NetManager.instance.netMatchMaker) {
@@ -585,7 +585,7 @@ namespace dradelin.Game.Networking {
                             }
                             Debug.Log("[NetConnector] CreatePortMap Done");
                         },
-                        TaskContinuationOptions.NotOnFaulted
+                        TaskContinuationOptions.OnlyOnRanToCompletion
                     );
             } catch(System.Exception e) {
                 Debug.LogWarning("[NetConnector] Nat Discover exception[" + e.Message + "]");
