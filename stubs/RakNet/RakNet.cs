@@ -36,6 +36,7 @@ namespace RakNet
 	public enum PacketReliability
 	{
 		UNRELIABLE = 0,
+		RELIABLE = 2,
 		RELIABLE_ORDERED = 3,
 		RELIABLE_SEQUENCED = 4
 	}

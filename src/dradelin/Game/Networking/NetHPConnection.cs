@@ -70,7 +70,7 @@ namespace dradelin.Game.Networking {
             data.Write((byte)PacketEnumerations.ENET_HP_USERPACKET_ENUM);
             data.Write((byte)channelId);
             data.Write(bytes, (uint) numBytes);
-            uint result = rakPeer.Send(data, PacketPriority.IMMEDIATE_PRIORITY, PacketReliability.RELIABLE_SEQUENCED, '\0', otherAddress, false);
+            uint result = rakPeer.Send(data, PacketPriority.IMMEDIATE_PRIORITY, PacketReliability.RELIABLE_ORDERED, '\0', otherAddress, false);
 
             return result != 0;
         }
@@ -168,7 +168,7 @@ namespace dradelin.Game.Networking {
                 case (byte) PacketEnumerations.ENET_HP_ACK:
                     RakNet.BitStream data = new RakNet.BitStream();
                     data.Write((byte)PacketEnumerations.ENET_HP_ACK_RESP);
-                    rakPeer.Send(data, PacketPriority.LOW_PRIORITY, PacketReliability.UNRELIABLE, '\0', otherAddress, false);
+                    rakPeer.Send(data, PacketPriority.LOW_PRIORITY, PacketReliability.RELIABLE, '\0', otherAddress, false);
                     break;
 
                 case (byte) PacketEnumerations.ENET_HP_ACK_RESP:
