@@ -145,6 +145,9 @@ namespace dradelin.Game.Networking
 
 		public void HandleLobbyPlayerReady ()
 		{
+			if (!isLocalPlayer)
+				return;
+
 			CallCmdLobbyPlayerReady ();
 		}
 
@@ -399,12 +402,15 @@ namespace dradelin.Game.Networking
 			
 			GUI.GUIEvents.TriggerEnterLobby ();
 
-			// The player in lobby slot 0 is player 1. PlayerData.isPlayer1 is static, so this
-			// applies to whichever NetPlayer handles the event.
-			if (slot == 0)
-				PlayerData.isPlayer1 = true;
-			else
-				PlayerData.isPlayer1 = false;
+			// The player in lobby slot 0 is player 1. PlayerData.isPlayer1 is static, so only
+			// the local player sets it.
+			if (isLocalPlayer)
+			{
+				if (slot == 0)
+					PlayerData.isPlayer1 = true;
+				else
+					PlayerData.isPlayer1 = false;
+			}
 
 			// Share the name with the other player
 			if (hasAuthority)
