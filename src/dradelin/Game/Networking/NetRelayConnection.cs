@@ -211,7 +211,7 @@ namespace dradelin.Game.Networking
                 sendStream.Write(bytes, (uint) numBytes);
                 return rakPeer.Send(sendStream,
                     PacketPriority.IMMEDIATE_PRIORITY,
-                    PacketReliability.RELIABLE_SEQUENCED,
+                    PacketReliability.RELIABLE_ORDERED,
                     (char) 0,
                     otherAddress,
                     false)
