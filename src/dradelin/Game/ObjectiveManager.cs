@@ -109,14 +109,15 @@ namespace dradelin.Game {
 		}
 		
 		/// <summary>
-		/// The leaderboard handler is added on every call, even when the end screen already ran, so
-		/// repeated calls stack extra subscriptions.
+		/// The leaderboard handler is removed before being added on every call, so repeated calls
+		/// keep a single subscription.
 		/// </summary>
 		protected void MissionEnd(bool win) {
 			if (hud == null || endScreen == null)
 				return;
 			
 			// Register to StopNetMatch event
+			NetMatch.onStopNetMatch -= PopulateLeaderboard;
 			NetMatch.onStopNetMatch += PopulateLeaderboard;
 			
 			ScoreManager.instance.missionComplete = win;
