@@ -566,6 +566,9 @@ namespace dradelin.Game.Objects
                 {
                     if (pcCurrentCtl == null || pcCurrentCtl.actions == null) continue;
 
+                    if (pcCurrentCtl.actions.role != NetPlayer.PCRole.Stealth && pcCurrentCtl.actions.role != NetPlayer.PCRole.Hacker)
+                        continue;
+
                     int role = (int)pcCurrentCtl.actions.role;
                     CoopAlarmInteraction currentInteraction = GetCoopAlarmInteraction(role);
 
@@ -595,6 +598,9 @@ namespace dradelin.Game.Objects
                 PCController pcCurrentCtl = PlayerData.GetPlayerControllerById((PCController.PlayerId)i);
                 {
                     if (pcCurrentCtl == null || pcCurrentCtl.actions == null) continue;
+
+                    if (pcCurrentCtl.actions.role != NetPlayer.PCRole.Stealth && pcCurrentCtl.actions.role != NetPlayer.PCRole.Hacker)
+                        continue;
 
                     int role = (int)pcCurrentCtl.actions.role;
                     CoopAlarmInteraction currentInteraction = GetCoopAlarmInteraction(role);
