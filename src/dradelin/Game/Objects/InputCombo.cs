@@ -402,10 +402,13 @@ namespace dradelin.Game.Objects
 				yield return null;
 			}
 			// This point is reached when the time runs out.
-			hudInputCombo.SendMessage("OnInputComboFail", SendMessageOptions.DontRequireReceiver);
+			if (hudInputCombo)
+				hudInputCombo.SendMessage("OnInputComboFail", SendMessageOptions.DontRequireReceiver);
 			OnInputComboFail();
 			if (hudInputCombo)
 				hudInputCombo.ClosePanel();
+
+			minigameFailed = true;
 		}
 
 		private KeyCode GetInputKeyCodeVertical(float value)
