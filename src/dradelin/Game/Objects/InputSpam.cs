@@ -269,6 +269,7 @@ IEnumerator InputSpamCoroutine()
                 yield return null;
 			}
 			OnMinigameFail();
+			minigameFailed = true;
 		}
 
 		void OnMinigameGoodInput()
