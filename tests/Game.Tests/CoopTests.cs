@@ -288,5 +288,32 @@ namespace Game.Tests
             Assert.False(agent.actions.disabled);
             Assert.False(hacker.actions.disabled);
         }
+
+        // The agent and the hacker both open the alarm box and let its time run out without cutting: the
+        // minigame ends as failed, the switch stays off and both players have their controls back.
+        [Fact]
+        public void AlarmEndsWhenItsTimeRunsOut()
+        {
+            CoopAlarm alarm = null;
+            var (agent, hacker, agentHud, hackerHud, alarmSwitch) = CoopGame(holder =>
+            {
+                alarm = holder.AddComponent<CoopAlarm>();
+                alarm.minigameType = CoopMinigame.MinigameType.CoopAlarm;
+            }, AlarmHud, MinigameSelection.MinigameType.CoopAlarm);
+            alarmSwitch.minigame.minigameDuration = 2f;
+
+            alarmSwitch.Use(agent.gameObject);
+            alarmSwitch.Use(hacker.gameObject);
+            var agentWires = (CoopAlarm.CoopAlarmInteraction)alarm.GetCoopGameInteraction(0);
+            var hackerWires = (CoopAlarm.CoopAlarmInteraction)alarm.GetCoopGameInteraction(1);
+            StepUntil(() => alarm.minigameRunning && agentWires.ready && hackerWires.ready);
+            Assert.True(agent.actions.disabled);
+            StepUntil(() => !agent.actions.disabled && !hacker.actions.disabled);
+
+            Assert.False(alarm.minigameRunning);
+            Assert.False(alarmSwitch.IsTriggeredOn());
+            Assert.False(agent.actions.disabled);
+            Assert.False(hacker.actions.disabled);
+        }
     }
 }

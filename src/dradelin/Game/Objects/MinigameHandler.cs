@@ -223,7 +223,7 @@ namespace dradelin.Game.Objects
                     {
                         coopDoor.GetCoopDoorInteraction(currentRole).ready = false;
                         StartCoroutine(coopDoor.OnMinigameFail());
-                        CoopMinigameLeft(0, CoopMinigame.MinigameType.CoopDoor);
+                        CoopMinigameLeft(1, CoopMinigame.MinigameType.CoopDoor);
                         HandleMinigameFail();
                         yield break;
                     }
@@ -319,6 +319,9 @@ namespace dradelin.Game.Objects
                 mgTimer += Time.deltaTime;
                 yield return null;
             }
+
+            StartCoroutine(minigame.OnMinigameFail());
+            HandleMinigameFail();
         }
 
         bool CheckWaitingCancel(int playerID)
