@@ -53,10 +53,9 @@ namespace dradelin.Engine.Networking.Match
 
         public override string ToString()
         {
-            // Requires characters to be non-null.
             return string.Format("[{0}]-matches.Count:{1}",
                 base.ToString(),
-                characters.Count);
+                characters == null ? 0 : characters.Count);
         }
 
         public override void Parse(object obj)
