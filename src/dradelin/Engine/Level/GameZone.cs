@@ -216,7 +216,7 @@ namespace dradelin.Engine.Level
             // room, walking sub-spaces from last to first, until the count is used up.
             while (enemyToSpawn > 0 && subSpaces.Count > 0)
             {
-
+                int enemyToSpawnBefore = enemyToSpawn;
                 for (int i = subSpaces.Count-1; i >= 0 && enemyToSpawn > 0; --i)
                 {
                     if (subSpaces[i].outRoom == null) continue;
@@ -245,6 +245,9 @@ namespace dradelin.Engine.Level
                         spawnedEnemy.parent = cell.transform;
                     --enemyToSpawn;
                 }
+
+                if (enemyToSpawn == enemyToSpawnBefore)
+                    yield break;
             }
         }
 
