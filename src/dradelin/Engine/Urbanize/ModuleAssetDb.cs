@@ -134,17 +134,20 @@ namespace dradelin.Engine.Urbanize
         }
 
         /// <summary>
-        /// Each string is checked on its own, so with exclude set this only passes when the
-        /// database has exactly one label and every string names it.
+        /// With exclude set, the database must hold exactly as many labels as the query, and
+        /// every string must name one of them.
         /// </summary>
         public bool HasLabels(bool exclude, string[] labelsToCheck)
         {
             if (labelsToCheck.Length == 0)
                 return false;
 
+            if (exclude && labelList.Count != labelsToCheck.Length)
+                return false;
+
             foreach (string item in labelsToCheck)
             {
-                if (!HasLabel(exclude, item))
+                if (!HasLabel(false, item))
                     return false;
             }
 
