@@ -129,8 +129,7 @@ namespace dradelin.Game.Narrative
                         PickRandomExtent = Random.Range(0, ExtNames.Length - 1);
                     }
 
-                    // The appended extension is not stripped of '\r'.
-                    SuffixeRecup += ExtNames[PickRandomExtent];
+                    SuffixeRecup += ExtNames[PickRandomExtent].Replace("\r\n", string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty);
                 }
             }
 
