@@ -126,6 +126,8 @@ namespace dradelin.Game.Objects
 			if (!this.m_minigameStarted || this.seedCalculation || this.m_minigameEnded)
 				return;
 
+			this.m_minigameTimer += Time.deltaTime;
+
 			int localPlayerCount = PlayerData.GetLocalPlayerCount();
 			for (int localplayerIndex = 0; localplayerIndex < localPlayerCount; localplayerIndex++)
 			{
