@@ -502,8 +502,8 @@ namespace dradelin.Engine.Objects
             NetNode firstNode = links[index].netNodes[0];
             NetNode prevNode = firstNode;
 
-            Vector3 takosAreTheBest = firstNode.GetNetGridPosition();
-            Vector3 firstPosition = new Vector3(takosAreTheBest.x, -0.5f, takosAreTheBest.z);
+            Vector3 firstNodePosition = firstNode.GetNetGridPosition();
+            Vector3 firstPosition = new Vector3(firstNodePosition.x, -0.5f, firstNodePosition.z);
 
             Vector3 prevPosition = firstPosition;
 

@@ -2356,10 +2356,10 @@ namespace dradelin.Engine.Urbanize
 
             // iterate over cells that are open neighbors, or over
             // every neighbor when connecting rooms
-            int ptyr = rng.RandomRange(0, 4);
+            int firstDirection = rng.RandomRange(0, 4);
             for (int j = 0; j < 4; ++j)
             {
-                CellDirection roomToOtherDir = (CellDirection)((ptyr + j) % 4);
+                CellDirection roomToOtherDir = (CellDirection)((firstDirection + j) % 4);
                 CellEdge[] curRoomCellEdges = room.GetEdges(roomToOtherDir);
 
                 foreach (CellEdge edge in curRoomCellEdges)

@@ -31,24 +31,24 @@ namespace dradelin.Game.Level
             // waypoints field keeps its old value.
             if (!this.zone || !this.zone.floorZone) { return null; }
 
-            Transform gordon = this.zone.floorZone.waypointPrefab.transform;
+            Transform waypointPrefab = this.zone.floorZone.waypointPrefab.transform;
 
             // determine the 4 corner cell on the surface
             Transform topLeft, topRight, bottomRight, bottomLeft;
 
-            topLeft = (Transform)Instantiate(gordon, 
+            topLeft = (Transform)Instantiate(waypointPrefab, 
                 new Vector3(bounds.min.x + .5f, 0f, bounds.min.z + .5f) + new Vector2XZ(this.room.surfaceRect.center).xyz, 
                 Quaternion.identity);
 
-            topRight = (Transform)Instantiate(gordon, 
+            topRight = (Transform)Instantiate(waypointPrefab, 
                 new Vector3(bounds.min.x + .5f, 0f, bounds.max.z - .5f) + new Vector2XZ(this.room.surfaceRect.center).xyz, 
                 Quaternion.identity);
 
-            bottomRight = (Transform)Instantiate(gordon, 
+            bottomRight = (Transform)Instantiate(waypointPrefab, 
                 new Vector3(bounds.max.x - .5f, 0f, bounds.max.z - 0.5f) + new Vector2XZ(this.room.surfaceRect.center).xyz, 
                 Quaternion.identity);
 
-            bottomLeft = (Transform)Instantiate(gordon, 
+            bottomLeft = (Transform)Instantiate(waypointPrefab, 
                 new Vector3(bounds.max.x - .5f, 0f, bounds.min.z + 0.5f) + new Vector2XZ(this.room.surfaceRect.center).xyz, 
                 Quaternion.identity);
 
@@ -71,7 +71,7 @@ namespace dradelin.Game.Level
         {
             if (!this.zone || !this.zone.floorZone) { return null; }
 
-            Transform gordon = this.zone.floorZone.waypointPrefab.transform;
+            Transform waypointPrefab = this.zone.floorZone.waypointPrefab.transform;
 
             Transform roomWaypoint;
             float minDistance = 5f;
@@ -84,7 +84,7 @@ namespace dradelin.Game.Level
                 room.surfaceRect.size.x > minDistance && room.surfaceRect.size.y > minDistance)
             {
                 // not enough space in room to generate 2 waypoints, so create one instead
-                roomWaypoint = (Transform)Instantiate(gordon, base.transform.position, Quaternion.identity);
+                roomWaypoint = (Transform)Instantiate(waypointPrefab, base.transform.position, Quaternion.identity);
                 roomWaypoint.parent = base.transform;
                 waypoints = new Transform[]
                 {
@@ -116,7 +116,7 @@ namespace dradelin.Game.Level
                 // the room's centre line facing that portal.
                 pos[biggerAxis] = inPortal.surface.center[biggerAxis];
 
-                roomWaypoint = (Transform)Instantiate(gordon, (Vector3)pos, Quaternion.identity);
+                roomWaypoint = (Transform)Instantiate(waypointPrefab, (Vector3)pos, Quaternion.identity);
                 roomWaypoint.parent = base.transform;
                 waypoints[n++] = roomWaypoint;
             }
@@ -127,7 +127,7 @@ namespace dradelin.Game.Level
                 Vector2XZ pos = new Vector2XZ(this.room.surfaceRect.center);
                 pos[biggerAxis] = outPortal.surface.center[biggerAxis];
 
-                roomWaypoint = (Transform)Instantiate(gordon, (Vector3)pos, Quaternion.identity);
+                roomWaypoint = (Transform)Instantiate(waypointPrefab, (Vector3)pos, Quaternion.identity);
                 roomWaypoint.parent = base.transform;
                 waypoints[n++] = roomWaypoint;
             }
@@ -136,7 +136,7 @@ namespace dradelin.Game.Level
             // is created.
             if (numWayponts == 0) // no portals are assigned, so just create a waypoint in middle of room
             {
-                roomWaypoint = (Transform)Instantiate(gordon, base.transform.position, Quaternion.identity);
+                roomWaypoint = (Transform)Instantiate(waypointPrefab, base.transform.position, Quaternion.identity);
                 roomWaypoint.parent = base.transform;
                 waypoints = new Transform[] { roomWaypoint};
             }

@@ -125,23 +125,23 @@ namespace dradelin.Game.Loot
 
             for (int i = 0; i < LootMaxPerType; i++)
             {
-                GameObject gord = null;
+                GameObject lootPrefab = null;
 
                 if (grabAlarm != null && UnityEngine.Random.Range(0f, 1f) > lootChance)
-                    gord = grabAlarm.gameObject;
+                    lootPrefab = grabAlarm.gameObject;
                 else
                 {
                     int rndIndex = Random.Range(0, physicalLoots.Length);
                     // Empty slots in the prefab array are skipped, so the pool may end up smaller
                     // than LootMaxPerType.
                     if (physicalLoots[rndIndex])
-                        gord = physicalLoots[rndIndex].gameObject;
+                        lootPrefab = physicalLoots[rndIndex].gameObject;
                 }
 
-                if (gord == null) { continue; }
+                if (lootPrefab == null) { continue; }
 
                 GameObject newLootInstance = null;
-                newLootInstance = Instantiate(gord);
+                newLootInstance = Instantiate(lootPrefab);
 
                 // Any failed instantiation or prefab lacking Grabbable stops filling the whole
                 // pool, not just this slot.
@@ -181,20 +181,20 @@ namespace dradelin.Game.Loot
 
             for (int i = 0; i < LootMaxPerType; i++)
             {
-                GameObject gord = null;
+                GameObject lootPrefab = null;
 
                 // As in the physical pool, null prefab entries here are skipped.
                 if (grabAlarm != null && UnityEngine.Random.Range(0f, 1f) > lootChance)
-                    gord = grabAlarm.gameObject;
+                    lootPrefab = grabAlarm.gameObject;
                 else
                 {
                     int rndIndex = Random.Range(0, netGridLoots.Length);
                     if (!netGridLoots[rndIndex]) { continue; }
-                    gord = netGridLoots[rndIndex].gameObject;
+                    lootPrefab = netGridLoots[rndIndex].gameObject;
                 }
 
                 GameObject newLootInstance = null;
-                newLootInstance = Instantiate(gord);
+                newLootInstance = Instantiate(lootPrefab);
 
                 if (newLootInstance == null)
                 {
@@ -230,19 +230,19 @@ namespace dradelin.Game.Loot
 
             for (int i = 0; i < LootMaxPerType; i++)
             {
-                GameObject gord = null;
+                GameObject lootPrefab = null;
 
                 if (grabAlarm != null && UnityEngine.Random.Range(0f, 1f) > lootChance)
-                    gord = grabAlarm.gameObject;
+                    lootPrefab = grabAlarm.gameObject;
                 else
                 {
                     int rndIndex = Random.Range(0, cloudLoots.Length);
                     if (!cloudLoots[rndIndex]) { continue; }
-                    gord = cloudLoots[rndIndex].gameObject;
+                    lootPrefab = cloudLoots[rndIndex].gameObject;
                 }
 
                 GameObject newLootInstance = null;
-                newLootInstance = Instantiate(gord);
+                newLootInstance = Instantiate(lootPrefab);
 
                 if (newLootInstance == null)
                 {
@@ -278,19 +278,19 @@ namespace dradelin.Game.Loot
 
             for (int i = 0; i < LootMaxPerType; i++)
             {
-                GameObject gord = null;
+                GameObject lootPrefab = null;
 
                 if (grabAlarm != null && UnityEngine.Random.Range(0f, 1f) > lootChance)
-                    gord = grabAlarm.gameObject;
+                    lootPrefab = grabAlarm.gameObject;
                 else
                 {
                     int rndIndex = Random.Range(0, specificLoots.Length);
                     if (!specificLoots[rndIndex]) { continue; }
-                    gord = specificLoots[rndIndex].gameObject;
+                    lootPrefab = specificLoots[rndIndex].gameObject;
                 }
 
                 GameObject newLootInstance = null;
-                newLootInstance = Instantiate(gord);
+                newLootInstance = Instantiate(lootPrefab);
 
                 if (newLootInstance == null)
                 {
