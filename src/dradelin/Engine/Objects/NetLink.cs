@@ -674,8 +674,8 @@ namespace dradelin.Engine.Objects
                     linePoint = new Vector3(visualSegments.points[indexNext].x, -0.5f, visualSegments.points[indexNext].z);
                 }
                 dir = (linePoint - linePrev).normalized;
-                mLineRdr.SetPosition(i * 2, lineCurr - (dir * 0.025f));
-                mLineRdr.SetPosition(i * 2 + 1, lineCurr + (dir * 0.025f));
+                mLineRdr.SetPosition(i * 2, lineCurr - (dir * VisualLink.LINE_OFFSET_VALUE));
+                mLineRdr.SetPosition(i * 2 + 1, lineCurr + (dir * VisualLink.LINE_OFFSET_VALUE));
                 linePrev = lineCurr;
             }
         }
