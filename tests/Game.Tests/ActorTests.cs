@@ -43,7 +43,7 @@ namespace Game.Tests
         void Awake() { last = this; }
     }
 
-    // The actors (issue 10): guards' brains and senses, scanners, skills, the hacker's traces.
+    // The actors: guards' brains and senses, scanners, skills, the hacker's traces.
     [Collection("Engine")]
     public class ActorTests : EngineTests
     {

@@ -25,7 +25,7 @@ using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
-    // The shared core's remaining jobs (gaps/A.md section 1): solo debug mode, camera zoom and shake, VR cameras,
+    // The shared core's remaining jobs: solo debug mode, camera zoom and shake, VR cameras,
     // effects, audio, menus, tutorial zones and server error texts. Engine state is static, so
     // these run one at a time.
     [Collection("Engine")]

@@ -12,7 +12,7 @@ using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
-    // Level generation and the level's objects (issue 9): floors from a seed, jails, net links.
+    // Level generation and the level's objects: floors from a seed, jails, net links.
     [Collection("Engine")]
     public class LevelTests
     {

@@ -13,7 +13,7 @@ using static Game.Tests.Scenes;
 
 namespace Game.Tests
 {
-    // The lobby's roles-and-models screen, skill loadout and start countdown (gaps G 1.6), in a
+    // The lobby's roles-and-models screen, skill loadout and start countdown, in a
     // local co-op lobby of two players. Engine state is static, so these run one at a time.
     [Collection("Engine")]
     public class LobbyTests : EngineTests

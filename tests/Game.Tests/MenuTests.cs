@@ -20,7 +20,7 @@ namespace Game.Tests
         void OnProgressBarOver(UIXPBar bar) { over = true; }
     }
 
-    // The menus, lobby and end screens (issue 12). Engine state is static, so these run one at a time.
+    // The menus, lobby and end screens. Engine state is static, so these run one at a time.
     [Collection("Engine")]
     public class MenuTests : EngineTests
     {
