@@ -85,7 +85,7 @@ namespace dradelin.Game
                 Singleton<EmailItemManager>.instance.printNotification = true;
                 if (Singleton<EmailItemManager>.instance.possibleEmailList == null) { return; }
 
-                Email m_email = Singleton<EmailItemManager>.instance.possibleEmailList.PickEmail() as Email;
+                Email m_email = Singleton<EmailItemManager>.instance.possibleEmailList.PickEmail();
 
                 if (m_email != null)
                 {

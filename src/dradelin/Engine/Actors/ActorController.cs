@@ -38,7 +38,7 @@ namespace dradelin.Engine.Actors {
 				// Fetched lazily, because these references stay null until the game-loading event
 				// fills them.
 				if(null == m_ActorAI) {
-					m_ActorAI = (ActorAI)GetComponentInChildren<ActorAI>();
+					m_ActorAI = GetComponentInChildren<ActorAI>();
 				}
 				return m_ActorAI;
 			}
@@ -51,7 +51,7 @@ namespace dradelin.Engine.Actors {
 		public ActorMovement Movement {
 			get {
 				if(null == m_ActorMovement) {
-					m_ActorMovement = (ActorMovement)GetComponentInChildren<ActorMovement>();
+					m_ActorMovement = GetComponentInChildren<ActorMovement>();
 				}
 				return m_ActorMovement;
 			}
@@ -64,7 +64,7 @@ namespace dradelin.Engine.Actors {
 		public ActorInteraction Interactions {
 			get {
 				if(null == m_ActorInteractions) {
-					m_ActorInteractions = (ActorInteraction)GetComponentInChildren<ActorInteraction>();
+					m_ActorInteractions = GetComponentInChildren<ActorInteraction>();
 				}
 				return m_ActorInteractions;
 			}

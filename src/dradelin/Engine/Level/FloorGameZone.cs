@@ -183,7 +183,7 @@ namespace dradelin.Engine.Level
 				if (orderedIndicesLength == 0 && i != 2)
 				{
 					denominator--;
-					if (random.NextDouble() <= 1.0f / (float)Mathf.Max(1, denominator))
+					if (random.NextDouble() <= 1.0f / Mathf.Max(1, denominator))
 					{
 						visitedMap[i] = true;						
 						orderedIndices[orderedIndicesLength++] = i;						
@@ -716,7 +716,7 @@ namespace dradelin.Engine.Level
 		protected void InitNetLinksToJail(Jail jail, float stepDelay=0.0f)
 		{
 			if(!jail) return;
-			CellRoom room = (CellRoom)jail.GetComponentInParent<CellRoom>();
+			CellRoom room = jail.GetComponentInParent<CellRoom>();
 			// The jail is linked through the node of its in-portal. Without that portal or node,
 			// the jail stays unlinked and its door locks are left as they were.
 			if (!room.hasInPortal) return;
@@ -979,8 +979,7 @@ namespace dradelin.Engine.Level
 
 		public uint GetHilbertIndex(Vector3 pos)
 		{
-			uint index = HilbertCurve.Hilbert2dIndex(ConvertTo2dTilePos(pos), hilbertSide);
-			return index;
+			return HilbertCurve.Hilbert2dIndex(ConvertTo2dTilePos(pos), hilbertSide);
 		}
 
 		private void HandleGamePreInit()

@@ -472,8 +472,7 @@ namespace dradelin.Engine.Objects
 			if(entryPoint == null || toNet == null)
 				return;
 
-			Connectable entryConnect = null;
-			entryConnect = entryPoint.GetComponent<Connectable>();
+			Connectable entryConnect = entryPoint.GetComponent<Connectable>();
 			if(entryConnect == null)
 				return;
 

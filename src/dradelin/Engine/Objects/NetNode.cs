@@ -114,7 +114,7 @@ namespace dradelin.Engine.Objects
                     continue;
 
                 if (connections[i].Nodes.Contains(destination)
-                    && connections[i].Nodes.Contains((NetNode) this))
+                    && connections[i].Nodes.Contains(this))
                 {
                     return connections[i];
                 }

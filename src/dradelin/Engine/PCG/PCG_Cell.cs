@@ -326,8 +326,7 @@ namespace dradelin.Engine.PCG
 
 		public PortalRoomPair GetDoorConnectedTo(int otherKey, CellDirection dir)
 		{
-			PortalRoomPair doorCell = doors[(int)dir].FirstOrDefault(p => p.roomKey == otherKey);
-			return doorCell;
+			return doors[(int)dir].FirstOrDefault(p => p.roomKey == otherKey);
 		}
 
 		public bool HasDoorConnectedTo(int otherKey)
@@ -558,7 +557,7 @@ namespace dradelin.Engine.PCG
 		public void CopyDoorsFromDirTo(Cell other, int targetCellKey, CellDirection dir, bool removeCopied = false)
 		{
 			int id = (int)dir;
-			PortalRoomPair[] list = (PortalRoomPair[])doors[id].ToArray();
+			PortalRoomPair[] list = doors[id].ToArray();
 			int removeIndex = 0;
 			for(int i = 0; i < list.Length; ++i)
 			{
@@ -593,7 +592,7 @@ namespace dradelin.Engine.PCG
 		public void UpdateDoorsFromDirTo(int oldCellKey, int newCellKey, CellDirection dir)
 		{
 			int id = (int)dir;
-			PortalRoomPair[] list = (PortalRoomPair[])doors[id].ToArray();
+			PortalRoomPair[] list = doors[id].ToArray();
 			for(int i = 0; i < list.Length; ++i)
 			{
 				if(list[i].roomKey == oldCellKey)
@@ -656,7 +655,7 @@ namespace dradelin.Engine.PCG
 		public void RemoveDoorToCellFromDir(int targetCellKey, CellDirection dir)
 		{
 			int id = (int)dir;
-			PortalRoomPair[] list = (PortalRoomPair[])doors[id].ToArray();
+			PortalRoomPair[] list = doors[id].ToArray();
 			int removeIndex = 0;
 			for(int i = 0; i < list.Length; ++i)
 			{

@@ -1361,7 +1361,7 @@ namespace dradelin.Engine.Urbanize
 
             CellRoom cellRoom0 = neighbour0.instance.GetComponent<CellRoom>(), cellRoom1 = neighbour1.instance.GetComponent<CellRoom>();
 
-            InstantiateDoor(portal, cellRoom0, cellRoom1, (Transform)null);
+            InstantiateDoor(portal, cellRoom0, cellRoom1, null);
         }
 
         internal void InstantiateDoor(PortalCell portal, CellRoom cellRoom0, CellRoom cellRoom1, Transform prefabDoor = null)
@@ -2460,8 +2460,8 @@ namespace dradelin.Engine.Urbanize
             DoorWay doorPairOther = new DoorWay(portalKey, cell.Key, newPortalSurface.center,
                 (way == DoorWay.Way.None) ? way : way == DoorWay.Way.Front ? DoorWay.Way.Back : DoorWay.Way.Front);
 
-            cell.doors[(int)dirRoomToOther].Add((Cell.PortalRoomPair)doorPair);
-            otherCell.doors[(int)otherSideFromPortal].Add((Cell.PortalRoomPair)doorPairOther);
+            cell.doors[(int)dirRoomToOther].Add(doorPair);
+            otherCell.doors[(int)otherSideFromPortal].Add(doorPairOther);
 
             cell.neighbors.Add(otherCell.Key);
             otherCell.neighbors.Add(cell.Key);
@@ -2485,7 +2485,7 @@ namespace dradelin.Engine.Urbanize
                 }
             }
 
-            hierarchy.Add(portalKey, (Cell)portalCell);
+            hierarchy.Add(portalKey, portalCell);
             portals.Enqueue(portalKey);
 
             // Mark as reachable
@@ -2889,8 +2889,7 @@ namespace dradelin.Engine.Urbanize
 
         private float GetRandomForCellSplit3(Cell curCell, CellDirection splitAlongDir)
         {
-            float randValue = rng.RandomValue;
-            return randValue;
+            return rng.RandomValue;
         }
 
         private void RandomCellSplit3(Cell curCell, ref Cell chunkA, ref Cell hallway, ref Cell chunkB, CellDirection splitAlongDir)

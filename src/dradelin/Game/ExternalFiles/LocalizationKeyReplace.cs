@@ -166,8 +166,7 @@ namespace dradelin.Game.ExternalFiles {
 			int startBracket = toReplace.IndexOf('%');
 			int endBracket = toReplace.IndexOf(']');
 
-			string foundTag = toReplace.Substring(startBracket, endBracket - startBracket + 1);
-			return foundTag;
+			return toReplace.Substring(startBracket, endBracket - startBracket + 1);
 		}
 
 		//multi purpose split helper

@@ -178,7 +178,7 @@ namespace dradelin.Game.FX {
 			}
 
 			// Find the dynamic objects under every root object that is not a floor
-			GameObject[] gObjects = FindObjectsOfType<GameObject>() as GameObject[];
+			GameObject[] gObjects = FindObjectsOfType<GameObject>();
 			foreach (GameObject g in gObjects)
 			{
 				if(g.tag == "Floor")

@@ -140,8 +140,7 @@ namespace dradelin.Game.Loot
 
                 if (lootPrefab == null) { continue; }
 
-                GameObject newLootInstance = null;
-                newLootInstance = Instantiate(lootPrefab);
+                GameObject newLootInstance = Instantiate(lootPrefab);
 
                 // Any failed instantiation or prefab lacking Grabbable stops filling the whole
                 // pool, not just this slot.
@@ -193,8 +192,7 @@ namespace dradelin.Game.Loot
                     lootPrefab = netGridLoots[rndIndex].gameObject;
                 }
 
-                GameObject newLootInstance = null;
-                newLootInstance = Instantiate(lootPrefab);
+                GameObject newLootInstance = Instantiate(lootPrefab);
 
                 if (newLootInstance == null)
                 {
@@ -241,8 +239,7 @@ namespace dradelin.Game.Loot
                     lootPrefab = cloudLoots[rndIndex].gameObject;
                 }
 
-                GameObject newLootInstance = null;
-                newLootInstance = Instantiate(lootPrefab);
+                GameObject newLootInstance = Instantiate(lootPrefab);
 
                 if (newLootInstance == null)
                 {
@@ -289,8 +286,7 @@ namespace dradelin.Game.Loot
                     lootPrefab = specificLoots[rndIndex].gameObject;
                 }
 
-                GameObject newLootInstance = null;
-                newLootInstance = Instantiate(lootPrefab);
+                GameObject newLootInstance = Instantiate(lootPrefab);
 
                 if (newLootInstance == null)
                 {

@@ -66,8 +66,7 @@ public class NoiseVolumePool : dradelin.Engine.Networking.NetBehaviour {
 		int	lastIndex = freeVolumes.Count-1;
 		NoiseVolumeHandler	handler = freeVolumes.GetItem(lastIndex);
 		
-		NoiseVolume	noiseVolume = null;
-		noiseVolume = (handler.noiseVolume == null) ? null : handler.noiseVolume.GetComponent<NoiseVolume>();
+		NoiseVolume	noiseVolume = (handler.noiseVolume == null) ? null : handler.noiseVolume.GetComponent<NoiseVolume>();
 		if(noiseVolume != null)
 			usedVolumes.Add(handler);
 		

@@ -428,7 +428,7 @@ namespace dradelin.Game.Actors.PC
 		
 		public Vector3 RotateVectorY(Vector3 v,float angle)
 		{    
-			float angleRadian			= (float)Mathf.Deg2Rad * angle;
+			float angleRadian			= Mathf.Deg2Rad * angle;
 			float cosT					= (float)System.Math.Cos(angleRadian);
 			float sinT					= (float)System.Math.Sin(angleRadian);
 			
