@@ -6,8 +6,8 @@ namespace dradelin.Engine.GUI
 {
 	/// <summary>
 	/// Base of the HUD panels. HUD (or PCHud) instantiates a panel, parents it, calls Resize and
-	/// gives it the player it belongs to through pcCtrl; akp is the same player under its other
-	/// name. The cameras project world points onto the panel's canvas.
+	/// gives it the player it belongs to through pcCtrl. The cameras
+	/// project world points onto the panel's canvas.
 	/// </summary>
 	[AddComponentMenu("")]
 	public class HUDElement : MonoBehaviour
@@ -36,15 +36,6 @@ namespace dradelin.Engine.GUI
 				m_owner = value;
 				OnPCControllerReady();
 			}
-		}
-
-		/// <summary>
-		/// Same player as pcCtrl.
-		/// </summary>
-		public PCController akp
-		{
-			get { return pcCtrl; }
-			set { pcCtrl = value; }
 		}
 
 		protected virtual void Awake()

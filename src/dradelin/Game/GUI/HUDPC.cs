@@ -37,7 +37,7 @@ namespace dradelin.Game.GUI
 			GameEvents.GameTerminating  += HandleGameTerm;
 
 			Resize ();
-			// Stays disabled until HandleGameInit finds both the HUD and the inventory on akp.
+			// Stays disabled until HandleGameInit finds both the HUD and the inventory on pcCtrl.
 			enabled = false;
         }
 
@@ -63,9 +63,9 @@ namespace dradelin.Game.GUI
 			playerStealth = PlayerData.stealth;
 			playerHacker = PlayerData.hacker;
 
-            if (akp.hud != null && akp.inv != null)
+            if (pcCtrl.hud != null && pcCtrl.inv != null)
 			{
-				akp.inv.Widget = invWidget;
+				pcCtrl.inv.Widget = invWidget;
 				enabled = true;
 			}
 			

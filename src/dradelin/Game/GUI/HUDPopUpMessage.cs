@@ -99,9 +99,9 @@ namespace dradelin.Game.GUI
 
 			StartCoroutine(WaitForActive(false));
 
-			// The answer is broadcast with the stored type and akp; listeners compare the player
+			// The answer is broadcast with the stored type and pcCtrl; listeners compare the player
 			// to tell whose answer it is.
-			GameEvents.TriggerPopUpAnswer((int)m_popUpType, validate, akp);
+			GameEvents.TriggerPopUpAnswer((int)m_popUpType, validate, pcCtrl);
 		}
 
 		IEnumerator WaitForActive(bool active)

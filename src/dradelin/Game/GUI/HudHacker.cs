@@ -33,13 +33,13 @@ namespace dradelin.Game.GUI
         protected override void HandleGameInit()
         {
             base.HandleGameInit();
-            if (akp.inv != null)
+            if (pcCtrl.inv != null)
             {
                 remainingNodesUILabel = remainingNodesLabel.GetComponent<Text>();
 
                 if (remainingNodesUILabel != null)
                 {
-                    akp.inv.ThisInventory.OnChangeItemCount += OnChangeItemCount;
+                    pcCtrl.inv.ThisInventory.OnChangeItemCount += OnChangeItemCount;
                 }
             }
 
@@ -66,7 +66,7 @@ namespace dradelin.Game.GUI
             base.HandleGameTerm();
             if (remainingNodesUILabel != null)
             {
-                akp.inv.ThisInventory.OnChangeItemCount -= OnChangeItemCount;
+                pcCtrl.inv.ThisInventory.OnChangeItemCount -= OnChangeItemCount;
             }
         }
 

@@ -23,7 +23,7 @@ namespace dradelin.Game.GUI
         {
             // Only the panel that matches the owner's role, hacker or stealth, is kept. Both start
             // hidden and the animator starts with the "Disabled" trigger.
-            if (!akp)
+            if (!pcCtrl)
                 return;
 
             if (HackerControl != null)
@@ -32,7 +32,7 @@ namespace dradelin.Game.GUI
             if (StealthControl != null)
                 StealthControl.SetActive(false);
 
-            if (akp == PlayerData.hacker)
+            if (pcCtrl == PlayerData.hacker)
             {
                 if (HackerControl != null)
                 {
@@ -41,7 +41,7 @@ namespace dradelin.Game.GUI
                     currentPlayerControlGO.SetActive(false);
                 }
             }
-            else if (akp == PlayerData.stealth)
+            else if (pcCtrl == PlayerData.stealth)
             {
                 if (StealthControl != null)
                 {
@@ -65,10 +65,10 @@ namespace dradelin.Game.GUI
             if (currentPlayerControlGO == null)
                 return;
 
-            if (!akp || !akp.inputHandler)
+            if (!pcCtrl || !pcCtrl.inputHandler)
                 return;
 
-            string inputNameUsed = akp.inputHandler.helpController;
+            string inputNameUsed = pcCtrl.inputHandler.helpController;
 
             if (!string.IsNullOrEmpty(inputNameUsed) && dradelin.Core.Singleton<Game.Inputs.InputInterface>.instance.GetButtonDown(inputNameUsed))
             {
@@ -87,8 +87,8 @@ namespace dradelin.Game.GUI
                     if (anim != null)
                         anim.SetTrigger("Disabled");
 
-                    if (akp.actions)
-                        akp.actions.disabled = false;
+                    if (pcCtrl.actions)
+                        pcCtrl.actions.disabled = false;
 
                     m_helpPrinted = false;
 
@@ -100,8 +100,8 @@ namespace dradelin.Game.GUI
                     if (anim != null)
                         anim.SetTrigger("Normal");
 
-                    if (akp.actions)
-                        akp.actions.disabled = true;
+                    if (pcCtrl.actions)
+                        pcCtrl.actions.disabled = true;
 
                     m_helpPrinted = true;
 
@@ -110,12 +110,12 @@ namespace dradelin.Game.GUI
                 }
             }
 
-            inputNameUsed = akp.inputHandler.helpRight;
+            inputNameUsed = pcCtrl.inputHandler.helpRight;
             // Left and right paging only works while help is shown, and right takes priority when
             // both are pressed.
             if (m_helpPrinted && !string.IsNullOrEmpty(inputNameUsed) && dradelin.Core.Singleton<Game.Inputs.InputInterface>.instance.GetButtonDown(inputNameUsed))
                 currentPlayerHelpAnim.MovePanelRight();
-            else if (m_helpPrinted && !string.IsNullOrEmpty(akp.inputHandler.helpLeft) && dradelin.Core.Singleton<Game.Inputs.InputInterface>.instance.GetButtonDown(akp.inputHandler.helpLeft))
+            else if (m_helpPrinted && !string.IsNullOrEmpty(pcCtrl.inputHandler.helpLeft) && dradelin.Core.Singleton<Game.Inputs.InputInterface>.instance.GetButtonDown(pcCtrl.inputHandler.helpLeft))
                 currentPlayerHelpAnim.MovePanelLeft();
         }
     }

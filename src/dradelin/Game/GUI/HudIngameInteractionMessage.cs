@@ -138,15 +138,15 @@ namespace dradelin.Game.GUI
 
             // Without a local player there is nothing to bind, so roles, dialogs and texts stay
             // unset and Update later returns early on the same check.
-            if (!akp) {
+            if (!pcCtrl) {
                 return;
             }
 
-            m_networkPlayer = akp.GetComponent<PCNetwork>();
+            m_networkPlayer = pcCtrl.GetComponent<PCNetwork>();
 
             // The local player is the stealth one or else the hacker; the other role always
             // becomes the other player.
-            if(akp == PlayerData.stealth) {
+            if(pcCtrl == PlayerData.stealth) {
                 m_currentPlayer = PlayerData.stealth;
                 m_otherPlayer   = PlayerData.hacker;
             }else {
@@ -226,13 +226,13 @@ namespace dradelin.Game.GUI
                 return;
             }
 
-            if (!akp || !akp.inputHandler) {
+            if (!pcCtrl || !pcCtrl.inputHandler) {
                 return;
             }
 
             string buttonName = string.Empty;
 
-            buttonName = akp.inputHandler.leftTrigger;
+            buttonName = pcCtrl.inputHandler.leftTrigger;
 
             if (!string.IsNullOrEmpty(buttonName)) {
                 // The trigger value is kept between frames; if no trigger name is mapped, the last
@@ -240,7 +240,7 @@ namespace dradelin.Game.GUI
                 m_LTpressed = ProcessXboxPS4Trigger(buttonName);
             }
             
-            buttonName = akp.inputHandler.tab;
+            buttonName = pcCtrl.inputHandler.tab;
             
             // Holding the left trigger or the tab key opens the panel; releasing both closes it,
             // and the wheel is disabled only while the panel is open.
@@ -308,7 +308,7 @@ namespace dradelin.Game.GUI
           
             // A message whose stealth flag matches the local role is the local player's own, shown
             // with true as the third argument.
-            if( isStealth == (akp.actions.role == NetPlayer.PCRole.Stealth)) {
+            if( isStealth == (pcCtrl.actions.role == NetPlayer.PCRole.Stealth)) {
 
                 if (m_currentPlayer && m_currentPlayer.actions)
                 {
@@ -385,7 +385,7 @@ namespace dradelin.Game.GUI
 
         void InputProcess()
         {
-            if (!akp || !akp.inputHandler) {
+            if (!pcCtrl || !pcCtrl.inputHandler) {
                 return;
             }
 
@@ -395,26 +395,26 @@ namespace dradelin.Game.GUI
             
             string buttonName = string.Empty;
 
-            buttonName = akp.inputHandler.commHere;
+            buttonName = pcCtrl.inputHandler.commHere;
 
             // Face buttons fire once on press; they are tested before the directions, so a face
             // button wins when both are down in one frame.
             if (!string.IsNullOrEmpty(buttonName) && Singleton<InputInterface>.instance.GetButtonDown(buttonName)) {
                 m_selected = 2;
-            } else if (!string.IsNullOrEmpty(akp.inputHandler.commBeware) && Singleton<InputInterface>.instance.GetButtonDown(akp.inputHandler.commBeware)) {
+            } else if (!string.IsNullOrEmpty(pcCtrl.inputHandler.commBeware) && Singleton<InputInterface>.instance.GetButtonDown(pcCtrl.inputHandler.commBeware)) {
                 m_selected = 3;
-            } else if (!string.IsNullOrEmpty(akp.inputHandler.commNo) && Singleton<InputInterface>.instance.GetButtonDown(akp.inputHandler.commNo)) {
+            } else if (!string.IsNullOrEmpty(pcCtrl.inputHandler.commNo) && Singleton<InputInterface>.instance.GetButtonDown(pcCtrl.inputHandler.commNo)) {
                 m_selected = 1;
-            } else if (!string.IsNullOrEmpty(akp.inputHandler.commOk) && Singleton<InputInterface>.instance.GetButtonDown(akp.inputHandler.commOk)) {
+            } else if (!string.IsNullOrEmpty(pcCtrl.inputHandler.commOk) && Singleton<InputInterface>.instance.GetButtonDown(pcCtrl.inputHandler.commOk)) {
                 m_selected = 0;
 
-            } else if (!string.IsNullOrEmpty(akp.inputHandler.MinigameUp) && Singleton<InputInterface>.instance.GetButton(akp.inputHandler.MinigameUp)) {
+            } else if (!string.IsNullOrEmpty(pcCtrl.inputHandler.MinigameUp) && Singleton<InputInterface>.instance.GetButton(pcCtrl.inputHandler.MinigameUp)) {
                 m_selected = 0;
-            } else if (!string.IsNullOrEmpty(akp.inputHandler.MinigameDown) && Singleton<InputInterface>.instance.GetButton(akp.inputHandler.MinigameDown)) {
+            } else if (!string.IsNullOrEmpty(pcCtrl.inputHandler.MinigameDown) && Singleton<InputInterface>.instance.GetButton(pcCtrl.inputHandler.MinigameDown)) {
                 m_selected = 3;
-            } else if (!string.IsNullOrEmpty(akp.inputHandler.MinigameLeft) && Singleton<InputInterface>.instance.GetButton(akp.inputHandler.MinigameLeft)) {
+            } else if (!string.IsNullOrEmpty(pcCtrl.inputHandler.MinigameLeft) && Singleton<InputInterface>.instance.GetButton(pcCtrl.inputHandler.MinigameLeft)) {
                 m_selected = 1;
-            } else if (!string.IsNullOrEmpty(akp.inputHandler.MinigameRight) && Singleton<InputInterface>.instance.GetButton(akp.inputHandler.MinigameRight)) {
+            } else if (!string.IsNullOrEmpty(pcCtrl.inputHandler.MinigameRight) && Singleton<InputInterface>.instance.GetButton(pcCtrl.inputHandler.MinigameRight)) {
                 m_selected = 2;
             } else if (m_networkPlayer && m_selected != -1) {
                 

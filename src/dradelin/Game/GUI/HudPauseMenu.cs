@@ -92,7 +92,7 @@ namespace dradelin.Game.GUI
 			{
 				// Only the answer given by this HUD's own player is forwarded, so each player
 				// reports once.
-				if (player != akp)
+				if (player != pcCtrl)
 					break;
 				
 				OnRetryAnswer(validate);
@@ -152,20 +152,19 @@ namespace dradelin.Game.GUI
 
 		public void OnRetry()
 		{
-			if (akp == null || akp.actions == null)
+			if (pcCtrl == null || pcCtrl.actions == null)
 				return;
 
-			akp.actions.AskForRetry();
+			pcCtrl.actions.AskForRetry();
 			Debug.Log("OnRetry()");
 		}
 
 		public void OnRetryAnswer(bool validated)
 		{
-			if (akp == null || akp.actions == null)
+			if (pcCtrl == null || pcCtrl.actions == null)
 				return;
 
-			// The role is read from pcCtrl while the request is checked on akp.
-			akp.actions.AnswerRetry((int)pcCtrl.actions.role, validated);
+			pcCtrl.actions.AnswerRetry((int)pcCtrl.actions.role, validated);
 			Debug.Log("OnRetry()");
 		}
 					

@@ -58,8 +58,8 @@ namespace dradelin.Game.GUI
             m_updateLateScoreBar = null;
             m_dataScore = 0f;
             objective = GameObject.FindGameObjectWithTag("GameController").GetComponent<ObjectiveManager>();
-            if (!akp)
-                akp = PlayerData.GetPlayerControllerById(PCController.PlayerId.Player1);
+            if (!pcCtrl)
+                pcCtrl = PlayerData.GetPlayerControllerById(PCController.PlayerId.Player1);
             if (progressionBar == null)
                 Debug.Log("progressionBar is null");
             else
@@ -207,12 +207,12 @@ namespace dradelin.Game.GUI
                 // instead.
                 if ((PlayerData.IsLocalMultiplayer()) == false)
                 {
-                    if (akp)
+                    if (pcCtrl)
                     {
                         // The cameras are stored for SnappedScoreUpCoroutine, which reads them on
                         // every frame.
-                        mainCamera = akp.MainCamera;
-                        guiCamera = akp.HudCamera;
+                        mainCamera = pcCtrl.MainCamera;
+                        guiCamera = pcCtrl.HudCamera;
 
                         foreach (GameObject go in SnappedScoreUpObjects)
                         {
