@@ -336,11 +336,11 @@ namespace dradelin.Engine.Level
                 CellRoom otherRoom = null;
                 if (roomGameZone.room == roomGameZone.subnet.outRoom && roomGameZone && roomGameZone.inRoom)
                 {
-                    otherRoom = (CellRoom)roomGameZone.inRoom.room;
+                    otherRoom = roomGameZone.inRoom.room;
                 }
                 else if (roomGameZone.room == roomGameZone.subnet.inRoom && roomGameZone && roomGameZone.outRoom)
                 {
-                    otherRoom = (CellRoom)roomGameZone.outRoom.room;
+                    otherRoom = roomGameZone.outRoom.room;
                 }
                 // Only logged; the guard then patrols its own room alone.
                 if(!otherRoom)

@@ -93,7 +93,7 @@ namespace dradelin.Engine.Urbanize
 			if (modules == null || modules.Length == 0)
 				return;
 			// randomize module's instance
-			prefab = modules[(int)GetNextRandom() % modules.Length].transform;
+			prefab = modules[GetNextRandom() % modules.Length].transform;
 		}
 
 		public static int GetNextRandom()

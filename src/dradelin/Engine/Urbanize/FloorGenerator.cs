@@ -576,7 +576,7 @@ namespace dradelin.Engine.Urbanize
                     Cell block = edge.cell;
                     // The edge list being scanned includes open cells, which are skipped; only
                     // closed blocks next to the hall get a room cut from a touching sibling.
-                    CellRoom prevCellRoom = ((Component)gameZone.SelectRoomFromCell(block)).GetComponent<CellRoom>();
+                    CellRoom prevCellRoom = gameZone.SelectRoomFromCell(block).GetComponent<CellRoom>();
 
                     List<Cell> cells = hierarchy.Values.Where(c => c.parent == block.parent).ToList();
                     
