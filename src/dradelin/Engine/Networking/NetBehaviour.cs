@@ -44,8 +44,7 @@ namespace dradelin.Engine.Networking
         /// </summary>
         public override bool OnSerialize(NetworkWriter writer, bool forceAll)
         {
-            bool isDirty = false;
-            return isDirty;
+            return false;
         }
 
         /// <summary>

@@ -17,8 +17,7 @@ namespace dradelin.Engine.Networking
         public static IPAddress[] GetIPAddresses()
         {
             List<IPAddress> listIP = new List<IPAddress>();
-            IPHostEntry host;
-            host = Dns.GetHostEntry(Dns.GetHostName());
+            IPHostEntry host = Dns.GetHostEntry(Dns.GetHostName());
             foreach (IPAddress ip in host.AddressList)
             {
                 if (ip.AddressFamily == AddressFamily.InterNetwork)
@@ -41,8 +40,7 @@ namespace dradelin.Engine.Networking
                 return "127.0.0.1";
             }
 
-            IPHostEntry host;
-            host = Dns.GetHostEntry(Dns.GetHostName());
+            IPHostEntry host = Dns.GetHostEntry(Dns.GetHostName());
             foreach (IPAddress ip in host.AddressList)
             {
                 if (ip.AddressFamily == AddressFamily.InterNetwork)

@@ -98,8 +98,7 @@ namespace dradelin.Engine.Objects
                 pos = GetInteractivePosition();
             }
 
-            UnityEngine.Vector3 newPos = new UnityEngine.Vector3(pos.x, -0.5f, pos.z);
-            return newPos;
+            return new UnityEngine.Vector3(pos.x, -0.5f, pos.z);
         }
 
         /// <summary>

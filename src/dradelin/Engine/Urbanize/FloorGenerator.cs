@@ -1525,8 +1525,7 @@ namespace dradelin.Engine.Urbanize
                 SimplePortal goPortal = go.GetComponent<SimplePortal>();
 
                 // Get the direction of the portal compared to_its center.
-                Vector2XZ v2;
-                v2 = new Vector2XZ(portal.surface.size).normalized;
+                Vector2XZ v2 = new Vector2XZ(portal.surface.size).normalized;
                 CellDirection portalDir = CellDirections.ToClosestDirection(v2);
 
                 // Compute the position of the sector, in the middle of the portal.

@@ -6,8 +6,7 @@ namespace dradelin.Engine.Urbanize
     {
         public static float ProbabilityTotal(this ModuleAsset[] assets)
         {
-            float total = 1;
-            return total;
+            return 1;
         }
     }
 

@@ -73,8 +73,7 @@ namespace dradelin.Engine.Actors.PC
                     return;
             }
 
-            GameObject comInst;
-            comInst = (GameObject)Instantiate(comObj, new Vector3(x, y, z), Quaternion.identity);
+            GameObject comInst = (GameObject)Instantiate(comObj, new Vector3(x, y, z), Quaternion.identity);
 
             if (comInst == null) { return; }
 
