@@ -583,7 +583,7 @@ namespace dradelin.Engine.Objects
                 }
             }
             CreateLineRenderer(netGrid.netLinkPrefab);
-            mLineRdr.SetWidth(0.05f, 0.05f);
+            mLineRdr.SetWidth(NetGrid.NETGRID_DISPLAY_LINEWIDTH, NetGrid.NETGRID_DISPLAY_LINEWIDTH);
 
             gameObject.layer = Singleton<Game.Utility.Layers>.instance.netgrid;
         }
@@ -658,7 +658,7 @@ namespace dradelin.Engine.Objects
             mLineRdr.SetVertexCount(listCount);
 
             Vector3 linePrev, lineCurr;
-            Vector3 linePoint = new Vector3(visualSegments.points[0].x, -0.5f, visualSegments.points[0].z);
+            Vector3 linePoint = new Vector3(visualSegments.points[0].x, NetGrid.NETGRID_Y_POSITION, visualSegments.points[0].z);
 
             linePrev = lineCurr = linePoint;
             Vector3 dir = Vector3.zero;
@@ -671,7 +671,7 @@ namespace dradelin.Engine.Objects
                 // and the direction comes from the previous point.
                 if (indexNext < pointCount)
                 {
-                    linePoint = new Vector3(visualSegments.points[indexNext].x, -0.5f, visualSegments.points[indexNext].z);
+                    linePoint = new Vector3(visualSegments.points[indexNext].x, NetGrid.NETGRID_Y_POSITION, visualSegments.points[indexNext].z);
                 }
                 dir = (linePoint - linePrev).normalized;
                 mLineRdr.SetPosition(i * 2, lineCurr - (dir * VisualLink.LINE_OFFSET_VALUE));

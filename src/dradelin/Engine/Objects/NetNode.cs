@@ -98,7 +98,7 @@ namespace dradelin.Engine.Objects
                 pos = GetInteractivePosition();
             }
 
-            return new UnityEngine.Vector3(pos.x, -0.5f, pos.z);
+            return new UnityEngine.Vector3(pos.x, NetGrid.NETGRID_Y_POSITION, pos.z);
         }
 
         /// <summary>

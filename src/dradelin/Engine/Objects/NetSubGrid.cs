@@ -503,7 +503,7 @@ namespace dradelin.Engine.Objects
             NetNode prevNode = firstNode;
 
             Vector3 firstNodePosition = firstNode.GetNetGridPosition();
-            Vector3 firstPosition = new Vector3(firstNodePosition.x, -0.5f, firstNodePosition.z);
+            Vector3 firstPosition = new Vector3(firstNodePosition.x, NETGRID_Y_POSITION, firstNodePosition.z);
 
             Vector3 prevPosition = firstPosition;
 
