@@ -629,7 +629,7 @@ namespace dradelin.Engine.Urbanize
 				// update ranges to be the fitted space
 				last.surface = Rect.MinMaxRect(min.x, min.y, max.x, max.y);
 				// create edges for the new deallway
-				for (int direction = 0; direction < 4; direction++)
+				for (int direction = 0; direction < CellDirections.Count; direction++)
 					for (int i = 0, count = neighbours[direction].Length; i < count; i++)
 						CellEdge.CreateOppositeEdges(last, neighbours[direction][i], (CellDirection)direction);
 

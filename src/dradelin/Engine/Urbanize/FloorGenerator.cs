@@ -2138,7 +2138,7 @@ namespace dradelin.Engine.Urbanize
             hierarchy.Add(hall.Key, hall);
 
             // The hall inherits every edge of the block it replaces.
-            for (int edgedir = 0; edgedir < 4; ++edgedir)
+            for (int edgedir = 0; edgedir < CellDirections.Count; ++edgedir)
             {
                 CellDirection edgeAlongDir = (CellDirection)edgedir;
                 CellEdge[] curEdges = block.GetEdges(edgeAlongDir);
@@ -2168,7 +2168,7 @@ namespace dradelin.Engine.Urbanize
                 CellDirection hallDir = CellDirections.ToClosestDirection(relativeDir);
                 bool newEdge = CellEdge.CreateOppositeEdges(hall, hallNeighbor, hallDir);
 
-                for (int edgedir = 0; edgedir < 4; ++edgedir)
+                for (int edgedir = 0; edgedir < CellDirections.Count; ++edgedir)
                 {
                     CellDirection edgeAlongDir = (CellDirection)edgedir;
 
@@ -2355,10 +2355,10 @@ namespace dradelin.Engine.Urbanize
 
             // iterate over cells that are open neighbors, or over
             // every neighbor when connecting rooms
-            int firstDirection = rng.RandomRange(0, 4);
-            for (int j = 0; j < 4; ++j)
+            int firstDirection = rng.RandomRange(0, CellDirections.Count);
+            for (int j = 0; j < CellDirections.Count; ++j)
             {
-                CellDirection roomToOtherDir = (CellDirection)((firstDirection + j) % 4);
+                CellDirection roomToOtherDir = (CellDirection)((firstDirection + j) % CellDirections.Count);
                 CellEdge[] curRoomCellEdges = room.GetEdges(roomToOtherDir);
 
                 foreach (CellEdge edge in curRoomCellEdges)
@@ -2698,7 +2698,7 @@ namespace dradelin.Engine.Urbanize
             Cell blockFinal = blockA.surface.Area() > 0 ? blockA : blockB;
             Cell blockRemove = blockB.surface.Area() > 0 ? blockB : blockA;
 
-            for (int edgedir = 0; edgedir < 4; ++edgedir)
+            for (int edgedir = 0; edgedir < CellDirections.Count; ++edgedir)
             {
                 CellDirection edgeAlongDir = (CellDirection)edgedir;
 
