@@ -157,12 +157,12 @@ namespace dradelin.Engine.Actors.NPC
 
         public override bool OnSerialize(NetworkWriter writer, bool forceAll)
         {
-            bool something = false;
+            bool stateWritten = false;
             // Serialize everything required for your script's networked functionality.
             // Return true if there is something to sync, false if not
-            bool what = base.OnSerialize(writer, forceAll);
+            bool baseWritten = base.OnSerialize(writer, forceAll);
             // Only the base state is written, so this component adds nothing to sync.
-            return something || what;
+            return stateWritten || baseWritten;
         }
 
         public override void OnDeserialize(NetworkReader reader, bool initialState)

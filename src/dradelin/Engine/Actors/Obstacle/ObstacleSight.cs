@@ -180,11 +180,11 @@ namespace dradelin.Engine.Actors.Obstacle
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-      bool something = false;
+      bool stateWritten = false;
       // Serialize everything required for your script's networked functionality.
       // Return true if there is something to sync, false if not
-      bool what = base.OnSerialize(writer, forceAll);
-      return something || what;
+      bool baseWritten = base.OnSerialize(writer, forceAll);
+      return stateWritten || baseWritten;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)
