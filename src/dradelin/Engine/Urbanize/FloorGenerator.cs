@@ -2428,10 +2428,10 @@ namespace dradelin.Engine.Urbanize
         {
             // An existing door pair is reused, with its way updated, so the same two cells never
             // get two portals in the same direction.
-            DoorWay hasDoorWay = FindPortalCellAgainstCell(cell, otherCell, dirRoomToOther, doorBreadth, minDoorBreadth, way);
-            if (hasDoorWay != null)
+            DoorWay existingDoorWay = FindPortalCellAgainstCell(cell, otherCell, dirRoomToOther, doorBreadth, minDoorBreadth, way);
+            if (existingDoorWay != null)
             {
-                return hasDoorWay;
+                return existingDoorWay;
             }
 
             // A portal is open only when both cells are open; that choice affects the door surface
@@ -2499,9 +2499,9 @@ namespace dradelin.Engine.Urbanize
         {
             // When the way differs, the stored way and the portal's front data are overwritten to
             // match the request.
-            DoorWay hasDoorWay = (DoorWay)cell.FindDoor(otherCell, dirRoomToOther);
+            DoorWay existingDoorWay = (DoorWay)cell.FindDoor(otherCell, dirRoomToOther);
             
-            if (hasDoorWay != null)
+            if (existingDoorWay != null)
             {
                 DoorWay otherDoorWay = (DoorWay)otherCell.FindDoor(cell, CellDirections.Opposite(dirRoomToOther));
 
@@ -2511,14 +2511,14 @@ namespace dradelin.Engine.Urbanize
                     // This is an error but handle it so issue doesnt persist.
                     return null;
                 }
-                else if (hasDoorWay.way != way)
+                else if (existingDoorWay.way != way)
                 {
-                    hasDoorWay.way = way;
+                    existingDoorWay.way = way;
                     otherDoorWay.way = (way == DoorWay.Way.None) ? way : way == DoorWay.Way.Front ? DoorWay.Way.Back : DoorWay.Way.Front;
 
                     if (way != DoorWay.Way.None)
                     {
-                        PortalCell portalCell = (PortalCell)hierarchy[hasDoorWay.portalKey];
+                        PortalCell portalCell = (PortalCell)hierarchy[existingDoorWay.portalKey];
 
                         if (way == DoorWay.Way.Front)
                         {
@@ -2534,7 +2534,7 @@ namespace dradelin.Engine.Urbanize
                 }
             }
 
-            return hasDoorWay;
+            return existingDoorWay;
         }
         #endregion
         #region Algorithm
