@@ -344,7 +344,7 @@ namespace dradelin.Game.GUI
                      PlayerAccount.GetSelectedCharacterLocal().race, PlayerAccount.GetSelectedCharacterLocal().seed);
                 // Unlike OnLobbyCreateRoutine, this sends the shared lobby seed rather than a
                 // clock value.
-                localPlayer.UpdatePlayerInfos(localPlayer.isLobbyHost, (int)(lobbySeed), character.storyMissionData.storyPlot, PlayerAccount.GetSelectedCharacterLocal().storyMissionsWon, character.storyMissionData.storySeed);
+                localPlayer.UpdatePlayerInfos(localPlayer.isLobbyHost, lobbySeed, character.storyMissionData.storyPlot, PlayerAccount.GetSelectedCharacterLocal().storyMissionsWon, character.storyMissionData.storySeed);
                 localPlayer.SendCharacterInfo(PlayerAccount.GetSelectedCharacterLocal());
             }
             StartCoroutine(WaitForBothPlayers());

@@ -76,13 +76,13 @@ namespace dradelin.Game.Networking
             {
                 DefaultMessageIDTypes eventId = (DefaultMessageIDTypes) aPacket.data[0];
 
-                if ((DefaultMessageIDTypes) eventId == DefaultMessageIDTypes.ID_NAT_PUNCHTHROUGH_SUCCEEDED)
+                if (eventId == DefaultMessageIDTypes.ID_NAT_PUNCHTHROUGH_SUCCEEDED)
                 {
                 }
-                else if ((DefaultMessageIDTypes) eventId == DefaultMessageIDTypes.ID_NAT_PUNCHTHROUGH_FAILED)
+                else if (eventId == DefaultMessageIDTypes.ID_NAT_PUNCHTHROUGH_FAILED)
                 {
                 }
-                else if ((DefaultMessageIDTypes) eventId == DefaultMessageIDTypes.ID_CONNECTION_REQUEST_ACCEPTED)
+                else if (eventId == DefaultMessageIDTypes.ID_CONNECTION_REQUEST_ACCEPTED)
                 {
                     Debug.Log("ID_CONNECTION_REQUEST_ACCEPTED to " + aPacket.systemAddress.ToString() + " with GUID " + aPacket.guid);
                     Debug.Log("My external address is " + rakPeer.GetExternalID(aPacket.systemAddress).ToString());
@@ -102,7 +102,7 @@ namespace dradelin.Game.Networking
                     // The topology allows 2 connections, one for each player.
                     Initialize(aPacket.systemAddress.ToString(false), netHostId, 1, new HostTopology(config, 2));
                 }
-                else if ((DefaultMessageIDTypes) eventId == DefaultMessageIDTypes.ID_NEW_INCOMING_CONNECTION)
+                else if (eventId == DefaultMessageIDTypes.ID_NEW_INCOMING_CONNECTION)
                 {
                     Debug.Log("[Host: " + host + "] CONNECTED TO CLIENT[" + aPacket.systemAddress.ToString(true) + "]");
                     if (!NetworkTransport.IsStarted)
@@ -156,7 +156,7 @@ namespace dradelin.Game.Networking
                         otherAddress,
                         false);
                 }
-                else if ((DefaultMessageIDTypes) eventId == DefaultMessageIDTypes.ID_CONNECTION_LOST)
+                else if (eventId == DefaultMessageIDTypes.ID_CONNECTION_LOST)
                 {
                     Debug.LogError("[NetRelayConnection] ID_CONNECTION_LOST[" + aPacket.systemAddress.ToString(true) + "]");
                     // Lost-connection and disconnect notices both go to OnClientDisconnect, either
@@ -170,7 +170,7 @@ namespace dradelin.Game.Networking
                         NetManager.instance.OnClientDisconnect(this);
                     }
                 }
-                else if ((DefaultMessageIDTypes) eventId == DefaultMessageIDTypes.ID_DISCONNECTION_NOTIFICATION)
+                else if (eventId == DefaultMessageIDTypes.ID_DISCONNECTION_NOTIFICATION)
                 {
                     Debug.LogError("[NetRelayConnection] ID_DISCONNECTION_NOTIFICATION[" + aPacket.systemAddress.ToString(true) + "]");
                     if (NetworkServer.active)
