@@ -226,8 +226,7 @@ namespace dradelin.Game.Actors.PC
         /// <returns></returns>
         public PCNodeHolder GetTakenNodeHolder(NetNode node)
         {
-            PCNodeHolder nodeHolder = null;
-            return nodeHolder;
+            return null;
         }
 
         /// <summary>
