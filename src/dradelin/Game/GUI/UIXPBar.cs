@@ -69,7 +69,7 @@ namespace dradelin.Game.GUI
         /// Fill advances by time, not by exact XP, so it can overshoot the gain by up to one
         /// frame's step.
         /// </summary>
-        public IEnumerator UpdateProgressBar(float _upedxPvalue)
+        public IEnumerator UpdateProgressBar(float gainedXP)
         {
             // progressSettings is set only by SetDefaultValue; without that call, no sounds or
             // notifications are sent.
@@ -85,9 +85,9 @@ namespace dradelin.Game.GUI
             if (soundOnXPBar)
                 soundOnXPBar.Play(soundOnXPBar.gameObject);
 
-            if (_upedxPvalue > 0f)
+            if (gainedXP > 0f)
             {
-                while (xpProgress < _upedxPvalue)
+                while (xpProgress < gainedXP)
                 {
                     xpProgress += Time.deltaTime * progressSpeed;
                     xpValue += Time.deltaTime * progressSpeed;
