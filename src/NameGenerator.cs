@@ -20,8 +20,8 @@ public class NameGenerator : MonoBehaviour
         string Prefixe;
         string Suffixe;
 
-        bool IsCorectedPrefixeWord = true;
-        bool IsCorectedSuffixeWord = true;
+        bool prefixEndsWithVowel = true;
+        bool suffixStartsWithVowel = true;
 
         // The inner loop rejects a vowel on both sides of the join and the outer loop rejects
         // consonants on both sides, so exactly one side is a vowel; y counts, uppercase does not.
@@ -31,12 +31,12 @@ public class NameGenerator : MonoBehaviour
             {
                 PickPartName(out Prefixe, out Suffixe);
 
-                IsCorectedPrefixeWord = Prefixe.EndsWith("a") || Prefixe.EndsWith("o") || Prefixe.EndsWith("i") || Prefixe.EndsWith("e") || Prefixe.EndsWith("u") || Prefixe.EndsWith("y");
+                prefixEndsWithVowel = Prefixe.EndsWith("a") || Prefixe.EndsWith("o") || Prefixe.EndsWith("i") || Prefixe.EndsWith("e") || Prefixe.EndsWith("u") || Prefixe.EndsWith("y");
 
-                IsCorectedSuffixeWord = Suffixe.StartsWith("a") || Suffixe.StartsWith("o") || Suffixe.StartsWith("i") || Suffixe.StartsWith("e") || Suffixe.StartsWith("u") || Suffixe.StartsWith("y");
-            } while (IsCorectedPrefixeWord && IsCorectedSuffixeWord);
+                suffixStartsWithVowel = Suffixe.StartsWith("a") || Suffixe.StartsWith("o") || Suffixe.StartsWith("i") || Suffixe.StartsWith("e") || Suffixe.StartsWith("u") || Suffixe.StartsWith("y");
+            } while (prefixEndsWithVowel && suffixStartsWithVowel);
         }
-        while (!IsCorectedPrefixeWord && !IsCorectedSuffixeWord);
+        while (!prefixEndsWithVowel && !suffixStartsWithVowel);
 
         // The max is exclusive, so nbPart is 1 or 2.
         int nbPart = Random.Range(1, 3);
