@@ -54,12 +54,12 @@ public class NameGenerator : MonoBehaviour
 
             Suffixe += ExtNames[idex].Replace("\r\n", string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty);
 
-            string[] TabSh = GoodSuffixe.ToArray();
+            string[] goodSuffixes = GoodSuffixe.ToArray();
 
             // A combined suffix listed as bad is replaced with a plain pick from GoodSuffixe.
             while (BadSuffixe.Contains(Suffixe) && GoodSuffixe != null)
             {
-                Suffixe = TabSh[Random.Range(0, TabSh.Length - 1)];
+                Suffixe = goodSuffixes[Random.Range(0, goodSuffixes.Length - 1)];
             }
         }
 
@@ -67,11 +67,11 @@ public class NameGenerator : MonoBehaviour
 
         // The trailing colon leaves an empty last entry; every other entry is an initial such as
         // "K.".
-        string[] tab = txt.Split(':');
+        string[] initials = txt.Split(':');
 
-        int Delim = Random.Range(0, tab.Length - 1);
+        int initialIndex = Random.Range(0, initials.Length - 1);
 
-        string Firstname = tab[Delim];
+        string Firstname = initials[initialIndex];
 
         Lastname = Firstname + " " + Prefixe + Suffixe;
 
