@@ -21,13 +21,13 @@ public class Char_MissionGenerate : MonoBehaviour {
     /// Lines read "Role;Name;..." and field 1 is returned. An empty category gets a placeholder
     /// line so that field still exists.
     /// </summary>
-    string SelectCharLine(List<string> CharList, string stringINFO, List<string> RandomList, ref int NbrChar) {
+    string SelectCharLine(List<string> CharList, string placeholderLine, List<string> RandomList, ref int NbrChar) {
         // Counted before the placeholder is added, so an empty category reports 0.
         NbrChar = CharList.Count;
 
         if (CharList.Count == 0)
         {
-            CharList.Add(stringINFO);
+            CharList.Add(placeholderLine);
         }
 
         string[] charArray = CharList.ToArray();
@@ -36,12 +36,12 @@ public class Char_MissionGenerate : MonoBehaviour {
         var randomLine = CharList[idex];
 
         // The placeholder stays out of RandomList, so missions come only from real characters.
-        if (randomLine != stringINFO)
+        if (randomLine != placeholderLine)
             RandomList.Add(randomLine);
 
-        string[] stringarr = randomLine.Split(';');
+        string[] fields = randomLine.Split(';');
 
-        return stringarr[1];
+        return fields[1];
     }
 	// Use this for initialization
 	void Start () {
@@ -58,48 +58,48 @@ public class Char_MissionGenerate : MonoBehaviour {
         // Splitting on '\n' leaves any '\r' at line ends; StartsWith still matches.
         string[] tab = CharacterList.text.Split('\n');
 
-        List<string> lst = new List<string>();
-        List<string> lst2 = new List<string>();
-        List<string> lst3 = new List<string>();
+        List<string> mentorLines = new List<string>();
+        List<string> sidekickLines = new List<string>();
+        List<string> sexyLines = new List<string>();
 
         foreach (string str in tab)
         {
 
             if (str.StartsWith("Mentor"))
             {
-                lst.Add(str);
+                mentorLines.Add(str);
             }
 
             if (str.StartsWith("Sidekick"))
             {
-                lst2.Add(str);
+                sidekickLines.Add(str);
             }
 
             if (str.StartsWith("Sexy"))
             {
-                lst3.Add(str);
+                sexyLines.Add(str);
             }
         }
 
 
-        string charCaseB = "N.A.;N.A.;N.A.;N.A.;N.A.;N.A.;N.A.;N.A.;";
+        string placeholderLine = "N.A.;N.A.;N.A.;N.A.;N.A.;N.A.;N.A.;N.A.;";
 
-        List<string> lst4 = new List<string>();
+        List<string> pickedLines = new List<string>();
 
-        UrMentor = SelectCharLine(lst, charCaseB, lst4, ref NbreMentor);
-        UrSidekick = SelectCharLine(lst2, charCaseB, lst4, ref NbreSidekick);
-        UrSexy = SelectCharLine(lst3, charCaseB, lst4, ref NbreSexy);
+        UrMentor = SelectCharLine(mentorLines, placeholderLine, pickedLines, ref NbreMentor);
+        UrSidekick = SelectCharLine(sidekickLines, placeholderLine, pickedLines, ref NbreSidekick);
+        UrSexy = SelectCharLine(sexyLines, placeholderLine, pickedLines, ref NbreSexy);
 
 
         //Affichage des types de missions 
-        string[] charArray = lst4.ToArray();
+        string[] charArray = pickedLines.ToArray();
 
         if (charArray.Length == 0)
             return;
 
         int idx = Random.Range(0, charArray.Length);
-        var randomLin = lst4[idx];
-        string[] stringar = randomLin.Split(';');
+        var randomLin = pickedLines[idx];
+        string[] fields = randomLin.Split(';');
 
         // The max is exclusive: object is field 2 or 3, mission 8 or 9, condition 11 or 12, so a
         // line needs at least 13 fields.
@@ -108,11 +108,11 @@ public class Char_MissionGenerate : MonoBehaviour {
         int acceptIndex = Random.Range(11, 13);
 
         //type de l'objet 
-        UrObject = stringar[objectIndex];
+        UrObject = fields[objectIndex];
         //type de mission 
-        UrMission = stringar[missionIndex];
+        UrMission = fields[missionIndex];
         //condition de la mission
-        UrAccept = stringar[acceptIndex];
+        UrAccept = fields[acceptIndex];
 
         
     }
