@@ -15,8 +15,7 @@ namespace UnityEngine
 				Debug.LogError("Instance of " + (type == null ? "null" : type.Name) + " couldn't be created. The script class needs to derive from ScriptableObject.");
 				return null;
 			}
-			ScriptableObject so = Create(type, true);
-			return so;
+			return Create(type, true);
 		}
 
 		public static T CreateInstance<T>() where T : ScriptableObject
