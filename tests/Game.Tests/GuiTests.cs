@@ -103,8 +103,8 @@ namespace Game.Tests
             return go;
         }
 
-        [Fact]
-        public void Hud_builds_the_shared_panels_fitted_to_their_parent()
+        // A HUD (still off) with the prefabs of its shared panels.
+        static HUD SharedHud()
         {
             GameObject prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
@@ -118,8 +118,15 @@ namespace Game.Tests
             hud.hudTutorialPanelPrefab = Prefab<HudTutorial>(prefabs);
             hud.hudTutorialPanelPrefab.GetComponent<HudTutorial>().pageNumber = 0;
             hud.hudEndDialogPrefab = Prefab<HudEndDialog>(prefabs);
+            return hud;
+        }
 
-            hudGo.SetActive(true);
+        [Fact]
+        public void Hud_builds_the_shared_panels_fitted_to_their_parent()
+        {
+            HUD hud = SharedHud();
+
+            hud.gameObject.SetActive(true);
 
             Assert.Same(hud.HudSharedParent, hud.hudShared.transform.parent);
             Assert.Same(hud.HudSharedParent, hud.hudAlarmChrono.transform.parent);
@@ -127,6 +134,22 @@ namespace Game.Tests
             Assert.Equal(Vector3.one, panel.localScale);
             Assert.Equal(Vector2.zero, panel.sizeDelta);
             Assert.Equal(Vector2.zero, panel.anchoredPosition);
+        }
+
+        // Turning the HUD off and on again leaves one of each shared panel, the end dialog among them.
+        [Fact]
+        public void Hud_turned_off_and_on_keeps_one_of_each_shared_panel()
+        {
+            HUD hud = SharedHud();
+            hud.gameObject.SetActive(true);
+
+            hud.enabled = false;
+            hud.enabled = true;
+            FrameLoop.Step();
+
+            Assert.Equal(5, hud.HudSharedParent.childCount);
+            Assert.Single(hud.HudSharedParent.GetComponentsInChildren<HudEndDialog>(true));
+            Assert.Same(hud.HudSharedParent, hud.hudEndDialog.transform.parent);
         }
 
         [Fact]
@@ -455,5 +478,6 @@ namespace Game.Tests
             Assert.NotNull(ping);
             Assert.Equal(new Vector3(4f, 0f, 7f), ping.transform.position);
         }
+
     }
 }
