@@ -2,6 +2,7 @@ using dradelin.Engine.Actors.PC;
 using dradelin.Engine.Objects;
 using dradelin.Game;
 using dradelin.Game.GUI;
+using dradelin.Game.Networking;
 using dradelin.Game.Skills;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -479,5 +480,40 @@ namespace Game.Tests
             Assert.Equal(new Vector3(4f, 0f, 7f), ping.transform.position);
         }
 
+        // Player 1's help button opens the closed tutorial popup on its first page.
+        [Fact]
+        public void Help_button_opens_the_tutorial_popup_on_its_first_page()
+        {
+            new GameObject("Input").AddComponent<dradelin.Game.Inputs.InputInterface>();
+            PCController stealth = NewPlayer("Stealth");
+            stealth.gameObject.AddComponent<PCAction>().role = NetPlayer.PCRole.Stealth;
+            stealth.gameObject.AddComponent<PCNetwork>();
+            stealth.inputHandler.SetJoystick1();
+            Host(stealth.gameObject);
+            GameStates(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart,
+                GameStateManager.EGameState.eLobbyEnd, GameStateManager.EGameState.eGameLoad);
+            PlayerData.SetPlayerController(NetPlayer.PCRole.Stealth, stealth);
+            PlayerData.SetPlayerController(NetPlayer.PCRole.Hacker, NewPlayer("Hacker"));
+            GameObject popupGo = new GameObject("Tutorial");
+            popupGo.SetActive(false);
+            var pages = popupGo.AddComponent<dradelin.Game.ExternalFiles.TaggedTextCollection>();
+            pages.textTags = new System.Collections.Generic.List<string> { "Sneak past the guards" };
+            HudTutorial popup = popupGo.AddComponent<HudTutorial>();
+            popup.pageNumber = 1;
+            popup.hackerTitlesCollection = popup.hackerTextCollection = pages;
+            popup.stealthTitlesCollection = popup.stealthTextCollection = pages;
+            popup.tutoAnim = popupGo.AddComponent<Animator>();
+            popup.stealthTextZone = Add<Text>(popupGo, "StealthText");
+            popupGo.SetActive(true);
+            FrameLoop.Step(); // its Start hides it; shown again, it finds the players in a frame
+            popupGo.SetActive(true);
+            FrameLoop.Step();
+
+            Press(stealth.inputHandler.helpController);
+
+            Assert.True(popupGo.activeSelf);
+            Assert.True(popup.tutoAnim.GetBool("Open"));
+            Assert.Equal("Sneak past the guards", popup.stealthTextZone.text);
+        }
     }
 }
