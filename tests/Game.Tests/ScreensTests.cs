@@ -524,6 +524,44 @@ namespace Game.Tests
             Assert.True(end.rewardMenu.m_skillIconsP2[0].gameObject.activeSelf);
         }
 
+        // The mission end is reached twice (the tutorial's end, then the mission-ended event); the match's
+        // result then puts the team on the end screen's leaderboard once.
+        [Fact]
+        public void Mission_ended_twice_puts_the_match_result_on_the_leaderboard_once()
+        {
+            new GameObject("Managers").AddComponent<GameStateManager>();
+            GUIManager gui = Gui();
+            new GameObject("Score").AddComponent<ScoreManager>().timerBase = 300;
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            GameObject endScreen = Child(prefabs, "EndScreen");
+            endScreen.AddComponent<RectTransform>();
+            endScreen.AddComponent<EndMenu>();
+            Add<LeaderBoard>(endScreen, "LeaderBoard");
+            ObjectiveManager objective = new GameObject("GameController").AddComponent<ObjectiveManager>();
+            objective.endScreen = endScreen;
+            FrameLoop.Step();
+            GameStates(ToGameStart);
+            var line = new dradelin.Engine.Networking.Match.StopNetMatchResponse.Line { score = 750, characters = new[] {
+                new dradelin.Engine.Networking.Match.StopNetMatchResponse.Character { name = "Vex" },
+                new dradelin.Engine.Networking.Match.StopNetMatchResponse.Character { name = "Rex" } } };
+            try
+            {
+                objective.HackerTutorialEnd();
+                GameEvents.TriggerMissionEnded(true);
+                FrameLoop.Step();
+                dradelin.Engine.Networking.NetMatch.onStopNetMatch(new dradelin.Engine.Networking.Match.StopNetMatchResponse { lines = new[] { line } }); // the server's reply
+            }
+            finally
+            {
+                dradelin.Engine.Networking.NetMatch.onStopNetMatch = null;
+            }
+
+            LeaderBoard board = gui.HUD.GetComponentInChildren<LeaderBoard>(true);
+            LeaderBoard.ScoreEntry entry = Assert.Single(board.leaderBoardEntries.ScoreEntry);
+            Assert.Equal("750", entry.Score);
+        }
+
         // --- Character screens -------------------------------------------------------------------
 
         // A character model dressed from the saved data: two cloth styles, one race.
