@@ -1487,6 +1487,26 @@ namespace Game.Tests
             Assert.False(panel.gameObject.activeSelf);
         }
 
+        // Arrow combo on a HUD that has only the button-mash prompt: when the combo's time runs out
+        // without a key pressed, the run ends as failed (not completed) instead of aborting.
+        [Fact]
+        public void Arrow_combo_without_its_prompt_ends_failed_when_the_time_runs_out()
+        {
+            HudInputSpam otherPrompt;
+            HudActionPanelMinigames panel;
+            dradelin.Game.Objects.InputCombo combo = MinigameWithHud<dradelin.Game.Objects.InputCombo, HudInputSpam>(out otherPrompt, out panel);
+            combo.normalComboLenght = 2;
+            combo.m_possibleInputs = new[] { new dradelin.Game.Objects.InputCombo.PossibleInputs { inputs = new[] { KeyCode.UpArrow } } };
+            FrameLoop.Step();
+
+            combo.StartMinigame(dradelin.Game.Objects.MinigameSelection.MinigameDifficulty.Normal, 1f);
+            for (int i = 0; i < 15; i++)
+                FrameLoop.Step(0.1f);
+
+            Assert.True(combo.minigameFailed);
+            Assert.False(combo.minigameCompleted);
+        }
+
         // --- Menu input --------------------------------------------------------------------------
 
         static MenuInputSetter ButtonSet(GameObject parent, string name, Button a, bool player1 = true)
