@@ -76,6 +76,41 @@ namespace Game.Tests
             return gen;
         }
 
+        // Rooms allowed down to 2x2 while a door needs 3 wide: on seed 7 several rooms can get no door
+        // to any neighbour; each is logged as unreachable and dropped, and the floor still finishes.
+        [Fact]
+        public void AFloorWithSeveralRoomsThatCannotGetADoorStillFinishesGenerating()
+        {
+            var managers = new GameObject("Managers");
+            managers.AddComponent<GameStateManager>();
+            managers.AddComponent<PortalSceneManager>();
+            FloorGenerator gen = MissionScene();
+            gen.seed = 7;
+            gen.minRoomWidth = 2;
+            gen.minRoomArea = 4;
+            var log = new System.IO.StringWriter();
+            var stderr = Console.Error;
+            Console.SetError(log);
+            try
+            {
+                // bounded: with no step delay a room queue that never empties freezes the frame
+                var loading = System.Threading.Tasks.Task.Run(() =>
+                {
+                    GameStates(ToGameLoad);
+                    for (int i = 0; i < 600 && !gen.IsGenerated; i++)
+                        FrameLoop.Step();
+                });
+                Assert.True(loading.Wait(10000), "floor generation hangs");
+            }
+            finally
+            {
+                Console.SetError(stderr);
+            }
+
+            Assert.True(gen.IsGenerated);
+            Assert.True(log.ToString().Split('\n').Count(l => l.Contains("completely unreachable room")) >= 2);
+        }
+
         // Initialising the generated level: the net grid's subspaces are all closed and kept by their
         // zones, the level reports itself initialised, and the portal culling sees the hall's sector
         // from a camera standing in the hall.
