@@ -3,6 +3,7 @@ using dradelin.Game.GUI;
 using dradelin.Game.GUI.Menu;
 using dradelin.Game.Networking;
 using dradelin.Game.Progression;
+using dradelin.Game.Skills;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -161,6 +162,48 @@ namespace Game.Tests
             dradelin.Game.GameEvents.TriggerPlayerReadyToPlay();
             Assert.Equal("Press any key...", screen.loadingText.text);
             Assert.False(screen.loadingIcon.activeSelf);
+        }
+
+        // The reward menu opened again after showing a first reward and closing shows only the new
+        // reward: its first icon takes the new skill (an active one) and the second stays hidden.
+        [Fact]
+        public void Reward_menu_opened_again_shows_only_the_new_reward()
+        {
+            GameObject progression = new GameObject("Progression");
+            GameObject stealthSkill = Child(progression, "FastHands");
+            stealthSkill.AddComponent<PassiveSkill>().actorType = PassiveSkill.ActorType.Stealth;
+            GameObject activeSkill = Child(progression, "Decoy");
+            activeSkill.AddComponent<ActiveSkill>();
+            progression.AddComponent<ProgressionSettings>().levels.Add(
+                new UnlockablePool { unlockablesGO = new System.Collections.Generic.List<GameObject> { stealthSkill, activeSkill } });
+            GameObject menu = new GameObject("Rewards");
+            menu.SetActive(false);
+            RewardMenu rewards = menu.AddComponent<RewardMenu>();
+            rewards.ProgressionPrefab = progression;
+            rewards.stealthSkillColorBG = Color.blue;
+            rewards.activeSkillColorBG = Color.red;
+            rewards.parentGOP1 = Child(menu, "Player1");
+            rewards.m_skillIconsP1 = new System.Collections.Generic.List<RewardMenuButton>();
+            for (int i = 0; i < 2; i++)
+            {
+                RewardMenuButton icon = Add<RewardMenuButton>(rewards.parentGOP1, "Skill" + i);
+                icon.background = Add<Image>(icon.gameObject, "Background");
+                rewards.m_skillIconsP1.Add(icon);
+            }
+            rewards.m_skillIconsP2 = new System.Collections.Generic.List<RewardMenuButton>();
+
+            rewards.AddToP1(0);
+            menu.SetActive(true);
+            for (int i = 0; i < 3; i++) FrameLoop.Step(1f);
+            Assert.Equal(Color.blue, rewards.m_skillIconsP1[0].background.color);
+            menu.SetActive(false);
+
+            rewards.AddToP1(1);
+            menu.SetActive(true);
+            for (int i = 0; i < 3; i++) FrameLoop.Step(1f);
+
+            Assert.Equal(Color.red, rewards.m_skillIconsP1[0].background.color);
+            Assert.False(rewards.m_skillIconsP1[1].gameObject.activeSelf);
         }
 
         // The end-of-mission XP bar: 80 of 100 XP, then 40 more gives one level up and the bar
