@@ -94,6 +94,14 @@ namespace dradelin.Game.GUI
         }
 
         /// <summary>
+        /// The prompt animation's trigger for the button Init chose.
+        /// </summary>
+        string PressTrigger
+        {
+            get { return m_inputSpam != null && m_inputSpam.usedButton == InputSpam.UsedButton.A ? "PressA" : "PressX"; }
+        }
+
+        /// <summary>
         /// Each time the object is enabled the prompt restarts on the animation of the button
         /// Init chose.
         /// </summary>
@@ -104,7 +112,7 @@ namespace dradelin.Game.GUI
                 if (SpamAnim.isActiveAndEnabled)
                 {
                     SpamAnim.Rebind();
-                    SpamAnim.SetTrigger(m_inputSpam != null && m_inputSpam.usedButton == InputSpam.UsedButton.A ? "PressA" : "PressX");
+                    SpamAnim.SetTrigger(PressTrigger);
                 }
             }
         }
@@ -139,7 +147,7 @@ namespace dradelin.Game.GUI
                     ProgressBar.fillAmount = (float)m_inputSpam.actualCount / m_inputSpam.inputNeeded;
                 if (!m_triggerSet && SpamAnim)
                 {
-                    SpamAnim.SetTrigger(m_inputSpam != null && m_inputSpam.usedButton == InputSpam.UsedButton.A ? "PressA" : "PressX");
+                    SpamAnim.SetTrigger(PressTrigger);
                     m_triggerSet = true;
                 }
                     
@@ -186,7 +194,7 @@ namespace dradelin.Game.GUI
             if (TimeRemainingBar == null)
                 return;
             if (SpamAnim)
-                SpamAnim.SetTrigger(m_inputSpam != null && m_inputSpam.usedButton == InputSpam.UsedButton.A ? "PressA" : "PressX");
+                SpamAnim.SetTrigger(PressTrigger);
             // Clearing m_triggerSet lets Update send the button trigger once more after this start.
             m_triggerSet = false;
             m_startTimer = true;
@@ -232,7 +240,7 @@ namespace dradelin.Game.GUI
             m_triggerSet = false;
             m_startCompletionBar = true;
             if (SpamAnim)
-                SpamAnim.SetTrigger(m_inputSpam != null && m_inputSpam.usedButton == InputSpam.UsedButton.A ? "PressA" : "PressX");
+                SpamAnim.SetTrigger(PressTrigger);
             if (ProgressBar)
                 ProgressBar.fillAmount = 0;
         }
