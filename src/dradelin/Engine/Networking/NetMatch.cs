@@ -44,7 +44,7 @@ namespace dradelin.Engine.Networking
             get { return m_BaseUri; }
             set { m_BaseUri = value; }
         }
-        private Uri m_BaseUri = new Uri(@"ws://games.matchserver.example");
+        private Uri m_BaseUri = new Uri(@"wss://games.matchserver.example");
         private string m_ProjectID = string.Empty;
         private const string kMultiNetIdKey = "CloudTalreLiaStudios";
 
