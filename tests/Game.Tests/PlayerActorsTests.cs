@@ -250,6 +250,18 @@ namespace Game.Tests
             Assert.False(((PCStealthAction)agent.actions).Sneaking);
             Assert.True(guard.Alerted);
             Assert.Same(agent.gameObject, guard.AcquiredTarget);
+
+            // he leaves the guard's sight with a trigger volume between them: the guard no longer
+            // has him in sight
+            Assert.True(guard.HasTargetInSight);
+            var volume = new GameObject("Volume");
+            volume.transform.position = new Vector3(0f, 1f, 1.5f);
+            var volumeCollider = volume.AddComponent<BoxCollider>();
+            volumeCollider.isTrigger = true;
+            volumeCollider.size = new Vector3(2f, 4f, 0.5f);
+            agent.transform.position = new Vector3(0f, 0f, 8f);
+            for (int i = 0; i < 3; i++) FrameLoop.Step();
+            Assert.False(guard.HasTargetInSight);
         }
 
         // The jail manager on the object tagged GameController.

@@ -136,9 +136,9 @@ namespace dradelin.Engine.Actors.NPC
             RaycastHit rayBoxHit;
 
 
-            // Unlike the stay check, trigger colliders are not ignored here, so a trigger volume
-            // in the ray's path can block the message.
-            if (Physics.Raycast(rayOriginR, boxRayV.normalized, out rayBoxHit, Mathf.Infinity, layerMask) && rayBoxHit.collider.gameObject == other.gameObject)
+            // As in the stay check, trigger colliders are ignored, so no trigger volume in the
+            // ray's path can block the message.
+            if (Physics.Raycast(rayOriginR, boxRayV.normalized, out rayBoxHit, Mathf.Infinity, layerMask, QueryTriggerInteraction.Ignore) && rayBoxHit.collider.gameObject == other.gameObject)
             {
                 m_lastPlayerSighting.Position = other.transform.position;
                 // Leaving the trigger always reports the player as not in sight, but only when the
