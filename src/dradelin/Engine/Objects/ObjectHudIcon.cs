@@ -325,7 +325,7 @@ namespace dradelin.Engine.Objects
                 //we use 3d icons, change it here
                 if (hudIcon3D)
                 {                
-                    hudIcon3D.SetEnabledIcon();
+                    hudIcon3D.SetDisabledIcon();
                 }
             }
             else
@@ -335,7 +335,7 @@ namespace dradelin.Engine.Objects
                 //we use 3d icons, change it here
                 if (hudIcon3D)
                 {
-                    hudIcon3D.SetDisabledColor();
+                    hudIcon3D.SetEnabledIcon();
                 }
             }
         }
