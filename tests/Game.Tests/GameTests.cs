@@ -144,6 +144,15 @@ namespace Game.Tests
             text.gameObject.AddComponent<LocalizationKeyReplace>().Translate();
 
             Assert.Equal("Theo says he is ready.", text.text);
+
+            // the tag is found by its keyword: a percent sign before it or a keyword with no
+            // closing bracket leaves the other words as they are
+            text.text = "100% sure, %MentorName says %MentorGender[he;she] is ready.";
+            text.GetComponent<LocalizationKeyReplace>().Translate();
+            Assert.Equal("100% sure, Theo says he is ready.", text.text);
+            text.text = "Ask %MentorGender.";
+            text.GetComponent<LocalizationKeyReplace>().Translate();
+            Assert.Equal("Ask %MentorGender.", text.text);
         }
 
         static ExternalFilesManager Lexicons(params string[] files)

@@ -132,15 +132,14 @@ namespace dradelin.Game.ExternalFiles {
 				if(string.IsNullOrEmpty(key.keyword))
 					continue;
 
-				// The keyword only gates the loop; the tag that gets replaced is the first
-				// '%'..']' span in the whole text, whatever the keyword.
+				// The tag that gets replaced runs from the keyword to the first ']' after it.
 				if(!textToReplace.text.Contains(key.keyword))
 					continue;
 
 				//replace all gender tags in the string potentially
 				while(textToReplace.text.Contains(key.keyword))
 				{
-					//set the text from the gender tag by finding the first % and the first ]
+					//set the text from the gender tag by finding the keyword and the first ] after it
 					string genderTag = FindGenderTag(textToReplace.text, key.keyword);
 
 					// A null or empty tag ends this keyword's loop.
@@ -161,10 +160,12 @@ namespace dradelin.Game.ExternalFiles {
 		/// </summary>
 		string FindGenderTag(string toReplace, string genderTag)
 		{
-			// Takes the first '%' and the first ']' in the text; the genderTag parameter is not
-			// used. For "a %g[he;she] b" it returns "%g[he;she]".
-			int startBracket = toReplace.IndexOf('%');
-			int endBracket = toReplace.IndexOf(']');
+			// Takes the keyword and the first ']' after it. For "a %g[he;she] b" and the keyword
+			// "%g" it returns "%g[he;she]"; a keyword with no ']' after it gives null.
+			int startBracket = toReplace.IndexOf(genderTag, System.StringComparison.Ordinal);
+			int endBracket = toReplace.IndexOf(']', startBracket);
+			if(endBracket < 0)
+				return null;
 
 			return toReplace.Substring(startBracket, endBracket - startBracket + 1);
 		}
