@@ -659,7 +659,7 @@ namespace dradelin.Engine.Actors.PC
             if (!hasAuthority)
                  return;
 
-            CallCmdSelectEndChatAnswer(ansID, true);
+            CallCmdSelectEndChatAnswer(ansID, isServer);
         }
 
         [Command]
