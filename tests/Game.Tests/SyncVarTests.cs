@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using dradelin.Engine.Actors.PC;
+using dradelin.Engine.Actors.Sense;
 using dradelin.Engine.Objects;
 using dradelin.Game;
 using dradelin.Game.Networking;
@@ -23,7 +24,8 @@ namespace Game.Tests
         public SyncVarTests() { NetworkServer.dontListen = false; }
 
         // The server spawns a minigame station; a joined client gets its own copy. A progress change made
-        // on the server through the synced setter reaches the client's copy as a delta.
+        // on the server through the synced setter reaches the client's copy as a delta. A minigame started
+        // at the station once the game has started shows on the client's copy of its jail door.
         [Fact]
         public void MinigameProgressSetOnTheServerReachesTheClientsCopy()
         {
@@ -44,6 +46,7 @@ namespace Game.Tests
             GameObject prefab = new GameObject("Minigame");
             prefab.AddComponent<NetworkIdentity>();
             prefab.AddComponent<MinigameSelection>();
+            Child(prefab, "Door").AddComponent<Animator>().gameObject.AddComponent<DoorJailAnimation>();
             NetworkClient client = new NetworkClient();
             ClientScene.RegisterPrefab(prefab);
             client.RegisterHandler(MsgType.Connect, m => ClientScene.Ready(m.conn));
@@ -56,6 +59,13 @@ namespace Game.Tests
             StepUntil(() => (onClient = Array.Find(UnityEngine.Object.FindObjectsOfType<MinigameSelection>(), m => m.isClient && !m.isServer)) != null);
             Assert.NotNull(onClient);
 
+            new GameObject("Managers").AddComponent<GameStateManager>();
+            GameStates(GameStateManager.EGameState.eMainMenu, GameStateManager.EGameState.eLobbyStart, GameStateManager.EGameState.eLobbyEnd,
+                GameStateManager.EGameState.eGameLoad, GameStateManager.EGameState.eGameInitialize, GameStateManager.EGameState.eGameStart);
+            onServer.NetworkminigameCompleted = false;
+            StepUntil(() => !onClient.minigameCompleted);
+            Assert.True(onClient.GetComponentInChildren<Animator>().GetBool("Minigame"));
+
             onServer.Networkprogress = 0.5f;
             StepUntil(() => onClient.progress == 0.5f);
 
@@ -64,19 +74,66 @@ namespace Game.Tests
             manager.StopServer();
         }
 
-        // The players' and the alarm device's prefabs, as both games hold them.
+        // The players' (with a pool of one noise wave), the alarm device's and the noise wave's
+        // prefabs, as both games hold them.
         static GameObject[] Prefabs()
         {
             GameObject prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
             GameObject player = Child(prefabs, "Stealth");
-            player.AddComponent<NetworkIdentity>();
+            player.AddComponent<NetworkIdentity>().localPlayerAuthority = true;
             player.AddComponent<PCAction>().role = NetPlayer.PCRole.Stealth;
             player.AddComponent<PCController>();
             GameObject device = Child(prefabs, "AlarmPanel");
             device.AddComponent<NetworkIdentity>();
             device.AddComponent<AlarmDisabler>();
-            return new[] { player, device };
+            GameObject wave = Child(prefabs, "Noise");
+            wave.AddComponent<NetworkIdentity>().localPlayerAuthority = true;
+            wave.AddComponent<NoiseVolume>();
+            NoiseVolumePool pool = player.AddComponent<NoiseVolumePool>();
+            pool.poolSize = 1;
+            pool.prefabNoiseVolume = wave;
+            return new[] { player, device, wave };
+        }
+
+        // The guest's game (argument: the host's port): it joins with its player, takes the wave
+        // the host made for his pool, lets it die down and reports whether it went back to the pool.
+        static int NoiseGuest(string[] args)
+        {
+            GameObject[] prefabs = Prefabs();
+            foreach (GameObject prefab in prefabs)
+                ClientScene.RegisterPrefab(prefab);
+            NetworkClient client = new NetworkClient();
+            client.RegisterHandler(MsgType.Connect, m => { ClientScene.Ready(m.conn); ClientScene.AddPlayer(m.conn, 0); });
+            client.Connect("127.0.0.1", int.Parse(args[0]));
+            NoiseVolumePool pool = null;
+            StepUntil(() => (pool = Array.Find(UnityEngine.Object.FindObjectsOfType<NoiseVolumePool>(), p => p.isLocalPlayer)) != null);
+            NoiseVolume wave = null;
+            StepUntil(() => (wave = pool.GetFreeNoiseVolume()) != null);
+            wave.enabled = true;
+            for (int i = 0; i < 6; i++) FrameLoop.Step(0.25f);
+            SecondProcess.Report((!wave.enabled && pool.GetFreeNoiseVolume() == wave).ToString());
+            return 0;
+        }
+
+        // Host and guest in two processes: the host makes the guest's noise wave for his pool; the
+        // guest's copies of pool and wave know each other, so his wave, once died down, is his again.
+        [Fact]
+        public void GuestsNoiseWaveGoesBackToHisPoolOnceItHasDiedDown()
+        {
+            NetworkManager net = new GameObject("Net").AddComponent<NetworkManager>();
+            net.playerPrefab = Prefabs()[0];
+            net.autoCreatePlayer = false;
+            net.networkPort = 0;
+            Assert.NotNull(net.StartHost());
+
+            using (SecondProcess guest = new SecondProcess(NoiseGuest, NetworkServer.listenPort.ToString()))
+            {
+                string seen = null;
+                NetJobsTests.Until(() => (seen = guest.Next()) != null || guest.Ended);
+                Assert.True(seen != null, guest.ToString());
+                Assert.Equal(true.ToString(), seen);
+            }
         }
 
         // The guest's game, in its own process (argument: the host's port). It joins with its player,

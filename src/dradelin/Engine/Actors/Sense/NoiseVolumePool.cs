@@ -144,6 +144,9 @@ public class NoiseVolumePool : dradelin.Engine.Networking.NetBehaviour {
 #region "MonoBehaviour API"
     protected virtual void Awake() {
 		dradelin.Game.GameEvents.GameStarted += HandleGameStart;
+
+		freeVolumes.InitializeBehaviour(this, kListfreeVolumes);
+		usedVolumes.InitializeBehaviour(this, kListusedVolumes);
 	}
 	
 	protected virtual void OnDestroy() {
@@ -199,10 +202,34 @@ public class NoiseVolumePool : dradelin.Engine.Networking.NetBehaviour {
 		SendCommandInternal(networkWriter, 0, "CmdSpawnNoiseVolumes");
 	}
 
+	protected static void InvokeSyncListfreeVolumes(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkClient.active)
+		{
+			Debug.LogError("SyncList freeVolumes called on server.");
+			return;
+		}
+		((NoiseVolumePool)obj).freeVolumes.HandleMsg(reader);
+	}
+
+	protected static void InvokeSyncListusedVolumes(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkClient.active)
+		{
+			Debug.LogError("SyncList usedVolumes called on server.");
+			return;
+		}
+		((NoiseVolumePool)obj).usedVolumes.HandleMsg(reader);
+	}
+
 	static int kCmdCmdSpawnNoiseVolumes = 1202316010;
+	static int kListfreeVolumes = "freeVolumes".GetStableHashCode();
+	static int kListusedVolumes = "usedVolumes".GetStableHashCode();
 	static NoiseVolumePool()
 	{
 		NetworkBehaviour.RegisterCommandDelegate(typeof(NoiseVolumePool), kCmdCmdSpawnNoiseVolumes, new NetworkBehaviour.CmdDelegate(InvokeCmdCmdSpawnNoiseVolumes));
+		NetworkBehaviour.RegisterSyncListDelegate(typeof(NoiseVolumePool), kListfreeVolumes, new NetworkBehaviour.CmdDelegate(InvokeSyncListfreeVolumes));
+		NetworkBehaviour.RegisterSyncListDelegate(typeof(NoiseVolumePool), kListusedVolumes, new NetworkBehaviour.CmdDelegate(InvokeSyncListusedVolumes));
 		NetworkCRC.RegisterBehaviour("NoiseVolumePool", 0);
 	}
 }
