@@ -112,8 +112,8 @@ namespace Game.Tests
         }
 
         // Initialising the generated level: the net grid's subspaces are all closed and kept by their
-        // zones, the level reports itself initialised, and the portal culling sees the hall's sector
-        // from a camera standing in the hall.
+        // zones, one has the jail split off its spare room, the level reports itself initialised, and
+        // the portal culling sees the hall's sector from a camera standing in the hall.
         [Fact]
         public void TheLoadedFloorIsInitialisedAndItsSectorsAreSeenByTheCamera()
         {
@@ -141,6 +141,7 @@ namespace Game.Tests
             var subspaces = zones.GetComponentsInChildren<NetSubSpace>();
             Assert.NotEmpty(subspaces);
             Assert.All(subspaces, s => { Assert.Contains(s, s.zone.subSpaces); Assert.NotNull(s.inRoom); Assert.NotNull(s.outRoom); });
+            Assert.Contains(subspaces, s => s.jailRoom);
             Assert.Same(hall.GetComponent<SimpleSector>(), culling.currentSector);
         }
 

@@ -291,7 +291,7 @@ namespace dradelin.Engine.Objects
 						if(visitedSubnet && !room.isOpen)
 						{
 							Rect overlap = room.surfaceRect.OverlappingRect(visitedSubnet.inRoom.surfaceRect);
-							if(!overlap.IsInversed() && overlap.size.x > 0 || overlap.size.y > 0)
+							if(!overlap.IsInversed() && (overlap.size.x > 0 || overlap.size.y > 0))
 							{
 								// in-out case, spare room is corridor's outRoom
 								visitedSubnet.spareRoom = room;
