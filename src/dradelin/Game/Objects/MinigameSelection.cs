@@ -153,6 +153,7 @@ namespace dradelin.Game.Objects
 
 		void Awake()
 		{
+			GameEvents.GameStarted += HandleGameStarted;
 			GameEvents.PlayerInJail += HandlePlayerInJail;
 			GameEvents.PlayerEscaped += HandlePlayerEscaped;
 			this.minigameLeft = false;
@@ -160,6 +161,7 @@ namespace dradelin.Game.Objects
 
 		protected virtual void OnDestroy()
 		{
+			GameEvents.GameStarted -= HandleGameStarted;
 			GameEvents.PlayerInJail -= HandlePlayerInJail;
 			GameEvents.PlayerEscaped -= HandlePlayerEscaped;
 		}
