@@ -684,6 +684,36 @@ namespace Game.Tests
             Assert.False(coop.p2Anim.GetBool("Ready"));
         }
 
+        // Player 2 joins on the second pad while player 1 is on the keyboard, and opens character
+        // creation on his empty slot: the menu's controls go to his pad, so his A presses the
+        // creation screen's buttons, which are player 1's menu as its setters are by default.
+        [Fact]
+        public void Local_coop_player_two_on_the_second_pad_drives_character_creation()
+        {
+            Account();
+            MainMenu menu;
+            CharacterSelectMenuLocalCoop coop = LocalCoopScreen(out menu);
+            coop.joystick2 = new CharacterSelectMenuLocalCoop.SelectionInput { validate = "Use_P2", back = "Cancel_P2", horizontal = "Horizontal_P2", delete = "Delete_P2" };
+            MenuInputHandler handler = MenuInput("MenuInput");
+            GameObject inputs = handler.gameObject;
+            coop.menuInputHandler = handler;
+            FrameLoop.Step();
+            Press("Use_Keyboard");
+            Press("Use_P2");
+
+            coop.P2CharCreationPressed();
+            FrameLoop.Step();
+            Assert.True(coop.charCreationMenu.gameObject.activeSelf);
+            int clicks = 0;
+            Button validate = Add<Button>(coop.charCreationMenu.gameObject, "Validate");
+            validate.onClick.AddListener(() => clicks++);
+            ButtonSet(inputs, "NameStep", validate);
+            FrameLoop.Step();
+            Press("Use_P2");
+
+            Assert.Equal(1, clicks);
+        }
+
         // From an empty slot of the local co-op screen, player 1 creates a character: he names it,
         // picks a cloth colour (the preview model takes it) and saves; back on the local co-op
         // screen his new character stands on that slot with its name.
@@ -1509,6 +1539,19 @@ namespace Game.Tests
 
         // --- Menu input --------------------------------------------------------------------------
 
+        // The menu input of the keyboard and both pads, each with its A button.
+        static MenuInputHandler MenuInput(string name)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            MenuInputHandler handler = go.AddComponent<MenuInputHandler>();
+            handler.keyboardController = new MenuInputHandler.Controller { AButton = "Use_Keyboard" };
+            handler.firstController = new MenuInputHandler.Controller { AButton = "Use_P1" };
+            handler.secondController = new MenuInputHandler.Controller { AButton = "Use_P2" };
+            go.SetActive(true);
+            return handler;
+        }
+
         static MenuInputSetter ButtonSet(GameObject parent, string name, Button a, bool player1 = true)
         {
             GameObject go = Child(parent, name);
@@ -1528,13 +1571,8 @@ namespace Game.Tests
         public void Menu_input_clicks_the_top_screens_button_and_each_players_own()
         {
             new GameObject("Input").AddComponent<dradelin.Game.Inputs.InputInterface>();
-            GameObject menu = new GameObject("Menu");
-            menu.SetActive(false);
-            MenuInputHandler handler = menu.AddComponent<MenuInputHandler>();
-            handler.keyboardController = new MenuInputHandler.Controller { AButton = "Use_Keyboard" };
-            handler.firstController = new MenuInputHandler.Controller { AButton = "Use_P1" };
-            handler.secondController = new MenuInputHandler.Controller { AButton = "Use_P2" };
-            menu.SetActive(true);
+            MenuInputHandler handler = MenuInput("Menu");
+            GameObject menu = handler.gameObject;
             List<string> clicks = new List<string>();
             Button play = Add<Button>(menu, "Play");
             play.onClick.AddListener(() => clicks.Add("play"));

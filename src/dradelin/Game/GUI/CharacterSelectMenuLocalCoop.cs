@@ -217,21 +217,11 @@ namespace dradelin.Game.GUI
 				return;
 			}
 
-			// Before opening creation for player 2, the menu controls are handed to a gamepad
-			// chosen from player 1's device, so player 2 drives the creation screen.
-			if (P1Inputs == PlayerData.InputType.Keyboard)
+			// Before opening creation for player 2, the menu controls are handed to player 2's own
+			// device, so player 2 drives the creation screen.
+			if (menuInputHandler != null)
 			{
-				if (menuInputHandler != null)
-				{
-					menuInputHandler.AssignControls(MenuInputHandler.ControllerType.Joystick1, true);
-				}
-			}
-			else if (P1Inputs == PlayerData.InputType.Joystick1)
-			{
-				if (menuInputHandler != null)
-				{
-					menuInputHandler.AssignControls(MenuInputHandler.ControllerType.Joystick2, true);
-				}
+				menuInputHandler.AssignControls((MenuInputHandler.ControllerType)(int)(P2Inputs - 1), true);
 			}
 
 			charCreationInputs.isPlayer1 = false;
