@@ -96,16 +96,21 @@ namespace Game.Tests
             return new[] { player, device, wave };
         }
 
+        // The guest's game with the prefabs registered joins the host on that port and adds its player.
+        static void JoinWithPlayer(string port)
+        {
+            foreach (GameObject prefab in Prefabs())
+                ClientScene.RegisterPrefab(prefab);
+            NetworkClient client = new NetworkClient();
+            client.RegisterHandler(MsgType.Connect, m => { ClientScene.Ready(m.conn); ClientScene.AddPlayer(m.conn, 0); });
+            client.Connect("127.0.0.1", int.Parse(port));
+        }
+
         // The guest's game (argument: the host's port): it joins with its player, takes the wave
         // the host made for his pool, lets it die down and reports whether it went back to the pool.
         static int NoiseGuest(string[] args)
         {
-            GameObject[] prefabs = Prefabs();
-            foreach (GameObject prefab in prefabs)
-                ClientScene.RegisterPrefab(prefab);
-            NetworkClient client = new NetworkClient();
-            client.RegisterHandler(MsgType.Connect, m => { ClientScene.Ready(m.conn); ClientScene.AddPlayer(m.conn, 0); });
-            client.Connect("127.0.0.1", int.Parse(args[0]));
+            JoinWithPlayer(args[0]);
             NoiseVolumePool pool = null;
             StepUntil(() => (pool = Array.Find(UnityEngine.Object.FindObjectsOfType<NoiseVolumePool>(), p => p.isLocalPlayer)) != null);
             NoiseVolume wave = null;
@@ -116,8 +121,8 @@ namespace Game.Tests
             return 0;
         }
 
-        // Host and guest in two processes: the host makes the guest's noise wave for his pool; the
-        // guest's copies of pool and wave know each other, so his wave, once died down, is his again.
+        // Host and guest in two processes: the noise wave the host makes for the guest's pool reaches
+        // the guest's copy of the pool, and once used and died down it is back in that pool.
         [Fact]
         public void GuestsNoiseWaveGoesBackToHisPoolOnceItHasDiedDown()
         {
@@ -141,12 +146,7 @@ namespace Game.Tests
         // host's alarm device takes.
         static int Guest(string[] args)
         {
-            GameObject[] prefabs = Prefabs();
-            NetworkClient client = new NetworkClient();
-            ClientScene.RegisterPrefab(prefabs[0]);
-            ClientScene.RegisterPrefab(prefabs[1]);
-            client.RegisterHandler(MsgType.Connect, m => { ClientScene.Ready(m.conn); ClientScene.AddPlayer(m.conn, 0); });
-            client.Connect("127.0.0.1", int.Parse(args[0]));
+            JoinWithPlayer(args[0]);
             PCAction guest = null;
             StepUntil(() => (guest = Array.Find(UnityEngine.Object.FindObjectsOfType<PCAction>(), a => a.isLocalPlayer)) != null);
             guest.SetPlayerTrigger(PlayerTrigger.PlayerCaught, NetworkInstanceId.Invalid);
